@@ -121,7 +121,7 @@ namespace Bluetooth
         #region Send and receive
 
         internal async Task<T> SendMessage<T>(BleDevice device, BleMessage<T> message,
-            CancellationToken token, byte? version = null, params object[] data) where T : IBleData
+            CancellationToken token, byte? version = null, params object[] paramsValue) where T : IBleData
         {
             token.ThrowIfCancellationRequested();
             device.AssertConnection();
@@ -136,7 +136,7 @@ namespace Bluetooth
                 TokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
                 using (message)
                     return await SendAndReceive(device, message, MAX_TRIES,
-                        SEND_TIMEOUT_MS, ANSWER_TIMEOUT_MS, TokenSource.Token, version, data);
+                        SEND_TIMEOUT_MS, ANSWER_TIMEOUT_MS, TokenSource.Token, version, paramsValue);
             }
             finally
             {
@@ -1102,7 +1102,7 @@ namespace Bluetooth
 
                     if (!result.IsNext)
                     {
-                        throw new InternalFailureException(dataMsg.QueryCode, dataMsg.QueryVersion,
+                        throw new InternalFailureException((int)dataMsg.QueryCode, dataMsg.QueryVersion,
                             "Wrong control code; NEXT expected");
                     }
                 }
@@ -1112,7 +1112,7 @@ namespace Bluetooth
 
                     if (!result.IsOk)
                     {
-                        throw new CorruptedMessageException(dataMsg.QueryCode, dataMsg.QueryVersion,
+                        throw new CorruptedMessageException((int)dataMsg.QueryCode, dataMsg.QueryVersion,
                             "Hash check failed");
                     }
 
@@ -1247,7 +1247,7 @@ namespace Bluetooth
                                 if (!HashUtils.CheckHash(endMsg.HashType, downloadStream, endMsg.Hash))
                                 {
                                     throw new CorruptedMessageException(
-                                        startMessage.QueryCode, startMessage.QueryVersion,
+                                        (int)startMessage.QueryCode, startMessage.QueryVersion,
                                         "Download Hash check failed");
                                 }
 
@@ -1276,7 +1276,7 @@ namespace Bluetooth
                     if (e is BleException or OperationCanceledException)
                         ExceptionDispatchInfo.Capture(e).Throw();
                     else
-                        throw new InvalidMessageException(startMessage.QueryCode, startMessage.QueryVersion,
+                        throw new InvalidMessageException((int)startMessage.QueryCode, startMessage.QueryVersion,
                             "Download failed", e, false);
                 }
 

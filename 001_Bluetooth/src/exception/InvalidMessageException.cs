@@ -83,7 +83,7 @@ namespace Bluetooth.exception
 				ErrorCode.INVALID_SIGNATURE => new InvalidSignature(messageCode, messageVersion, ((int) data[0]).ToEnum<HashUtils.SignatureType>(), details),
 				ErrorCode.INVALID_HASH_TYPE => new InvalidHashType(messageCode, messageVersion, ((int) data[0]).ToEnum<HashUtils.HashType>(), details, true),
 				ErrorCode.UNAUTHORIZED => new Unauthorized(messageCode, messageVersion, details),
-				_ => new InvalidMessageException(messageCode, messageVersion, details)
+				_ => new InvalidMessageException(messageCode, messageVersion, details, false)
 			};
 		}
 	}
@@ -141,6 +141,27 @@ namespace Bluetooth.exception
 		}
 	}
 	
+	public class UnsupportedMessageCode : InvalidMessageException
+	{
+		public UnsupportedMessageCode(int messageCode, int messageVersion, string details = "") : base(messageCode, messageVersion, "Unsupported message code", details, false)
+		{
+		}
+	}
+
+	public class UnsupportedMessageVersion : InvalidMessageException
+	{
+		public UnsupportedMessageVersion(int messageCode, int messageVersion, string details = "", bool recoverable = false) : base(messageCode, messageVersion, "Unsupported message version", details, recoverable)
+		{
+		}
+	}
+
+	public class Unauthorized : InvalidMessageException
+	{
+		public Unauthorized(int messageCode, int messageVersion, string details = "") : base(messageCode, messageVersion, "Unauthorized", details, false)
+		{
+		}
+	}
+
 	public class ResourceNotFound : InvalidMessageException
 	{
 		public ResourceNotFound(int messageCode, int messageVersion, string details = "") : base(messageCode, messageVersion, "Unable to find the specified resource", details)

@@ -353,7 +353,8 @@ namespace Bluetooth.message
                         AnswerLength = _answerBuffer.ReadAt(LEN_POS, StreamUtils.ReadUInt16);
                         if (AnswerLength <= MAX_MSG_LENGTH)
                         {
-                            _answerStatus = Receiving.PAYLOAD;
+                            // An empty payload goes straight on to the tail.
+                            _answerStatus = AnswerLength == 0 ? Receiving.ID : Receiving.PAYLOAD;
                         }
                         else
                         {

@@ -1,5 +1,6 @@
 using Bluetooth.dataModel;
 using Bluetooth.exception;
+using Slave = Bluetooth.dataModel.Slave.Device;
 
 namespace Bluetooth.message
 {

@@ -82,7 +82,7 @@ namespace Bluetooth.message
 				// An id that was not requested, or every id after a request for all, is decoded as
 				// NULL.
 				var dataType = ReqProperties.GetValueOrDefault(id, DataType.NULL);
-				var data = ReadVariableLenType(_answerBuffer, dataType);
+				var data = _answerBuffer.ReadVariableLenType(dataType);
 				
 				// Entries that decode to null are dropped, so the result can hold fewer entries
 				// than propertyCount.
@@ -123,7 +123,7 @@ namespace Bluetooth.message
 				_queryBuffer.WritePair<BinaryStream, int, object>(
 					new KeyValuePair<int, object>(id, value),
 					StreamUtils.WriteUInt16,
-					(stream, val) => WriteVariableLenType(stream, val, dataType));
+					(stream, val) => stream.WriteVariableLenType(val, dataType));
 
 				// Add throws on a duplicate id, so a message instance composed twice without a
 				// fresh ReqProperties would fail here.
@@ -154,7 +154,7 @@ namespace Bluetooth.message
 		{
 			// The count is one byte, so at most 255 modes fit in one answer.
 			var len = _answerBuffer.Read1Byte();
-			return new DeviceModes(_answerBuffer.ReadMap<DeviceModes.DeviceModeType, bool>
+			return new DeviceModes(_answerBuffer.ReadMap<BinaryStream, DeviceModes.DeviceModeType, bool>
 			(len,
 				stream => stream.ReadUInt16Ex().ToEnum<DeviceModes.DeviceModeType>(),
 				stream => stream.ReadBoolean()));

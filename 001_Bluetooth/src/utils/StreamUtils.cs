@@ -61,6 +61,12 @@ namespace Bluetooth.utils
         }
         
         
+        /// <returns>-1 if the value is unavailable</returns>
+        public static int TryReadAt<S>(this S stream, long index, Func<S, int> readFun) where S : Stream
+        {
+            return stream.TryReadAt(index, readFun, -1);
+        }
+
         /// <summary>
         /// Any exception from the read, including end of stream, yields defaultVal. The position is
         /// still restored by ReadAt.

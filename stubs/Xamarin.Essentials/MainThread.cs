@@ -1,0 +1,43 @@
+// Stand-in for Xamarin.Essentials.MainThread (the served 1.8.1 throws off a phone): work goes to
+// Xamarin.Forms' main thread once the platform has started it (Forms.Init), and runs on the
+// caller's thread before that.
+using System;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+
+namespace Xamarin.Essentials
+{
+    public static class MainThread
+    {
+        public static bool IsMainThread => Device.PlatformServices == null || !Device.IsInvokeRequired;
+
+        public static void BeginInvokeOnMainThread(Action action)
+        {
+            if (IsMainThread)
+                action();
+            else
+                Device.BeginInvokeOnMainThread(action);
+        }
+
+        public static Task InvokeOnMainThreadAsync(Func<Task> funcTask)
+        {
+            if (IsMainThread)
+                return funcTask();
+
+            var completion = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                try
+                {
+                    await funcTask();
+                    completion.SetResult(true);
+                }
+                catch (Exception e)
+                {
+                    completion.SetException(e);
+                }
+            });
+            return completion.Task;
+        }
+    }
+}
