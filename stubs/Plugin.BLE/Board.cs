@@ -20,7 +20,7 @@ namespace Plugin.BLE.Simulation
     {
         #region Protocol
 
-        /// <summary>Message codes; an answer is its request's code plus one.</summary>
+        /// <summary>Message codes; a read's answer is its request's code plus one.</summary>
         public enum Code : byte
         {
             OK = 0x01,
@@ -135,7 +135,7 @@ namespace Plugin.BLE.Simulation
             FirmwareBuild = data.FirmwareBuild;
             _lastTransmission = data.Cell != null ? TRANSMISSION_OK : TRANSMISSION_NOT_OK;
             _properties = data.Properties.ToDictionary(p => p.Id, p => (p.Type, Encode(p.Type, p.Value)));
-            _modes = Enum.GetValues<Mode>().ToDictionary(m => m, _ => false);
+            _modes = data.Modes.ToDictionary(Enum.Parse<Mode>, _ => false);
             Log = BuildLog(data);
         }
 
@@ -154,6 +154,9 @@ namespace Plugin.BLE.Simulation
         /// <summary>Until then the board answers every request with KO BUSY.</summary>
         public DateTime BusyUntil { get; set; } = DateTime.MinValue;
 
+        /// <summary>How many of the next answers go out with a damaged CRC.</summary>
+        public int CorruptAnswers { get; set; }
+
         /// <summary>The board ends its next log downloads with a hash that does not match.</summary>
         public bool CorruptLogHash { get; set; }
 
@@ -163,7 +166,7 @@ namespace Plugin.BLE.Simulation
         public bool IsModeOn(Mode mode)
         {
             lock (_state)
-                return _modes[mode];
+                return _modes.GetValueOrDefault(mode);
         }
 
         /// <summary>The last file of this upload type the board received whole, or null.</summary>
@@ -341,7 +344,7 @@ namespace Plugin.BLE.Simulation
                         if (written == null)
                             await Ko(frame, Error.ILLEGAL_INPUT, token);
                         else
-                            await Answer(frame, 2, PropertiesPayload(written), token);
+                            await Answer(frame, Code.PROPERTIES_ANS, 2, PropertiesPayload(written), token);
                         break;
                     case Code.DO_UPLOAD_REQ:
                         await StartUpload(frame, request, token);
@@ -524,11 +527,11 @@ namespace Plugin.BLE.Simulation
             var mode = (Mode)request.U16();
             var enabled = request.Bool();
             var value = request.U32();
-            if (!Enum.IsDefined(mode))
-                return false;
-
             lock (_state)
             {
+                if (!_modes.ContainsKey(mode))
+                    return false;
+
                 if (_modeTimers.Remove(mode, out var running))
                     running.Cancel();
 
@@ -690,7 +693,7 @@ namespace Plugin.BLE.Simulation
             return values.Select(v => v.Id).ToList();
         }
 
-        /// <summary>Each asked id with its value; an id the board lacks goes with no value.</summary>
+        /// <summary>Each asked id the board has, with its value.</summary>
         private byte[] PropertiesPayload(List<ushort> ids)
         {
             var p = new PayloadWriter();
@@ -698,14 +701,13 @@ namespace Plugin.BLE.Simulation
             p.U8(0);
             lock (_state)
             {
-                ids ??= _properties.Keys.ToList();
-                p.U16((ushort)ids.Count);
-                foreach (var id in ids)
+                var known = (ids ?? _properties.Keys.ToList()).Where(_properties.ContainsKey).ToList();
+                p.U16((ushort)known.Count);
+                foreach (var id in known)
                 {
                     p.U16(id);
-                    var raw = _properties.TryGetValue(id, out var property) ? property.Raw : Array.Empty<byte>();
-                    p.U8((byte)raw.Length);
-                    p.Bytes(raw);
+                    p.U8((byte)_properties[id].Raw.Length);
+                    p.Bytes(_properties[id].Raw);
                 }
             }
             return p.ToArray();
@@ -909,8 +911,16 @@ namespace Plugin.BLE.Simulation
         private Task Answer(Frame query, byte version, byte[] payload, CancellationToken token) =>
             Answer(query, query.Code + 1, version, payload, token);
 
-        private Task Answer(Frame query, Code code, byte version, byte[] payload, CancellationToken token) =>
-            Send(Frame.Compose(_boardId, code, version, payload, query.Id), token);
+        private Task Answer(Frame query, Code code, byte version, byte[] payload, CancellationToken token)
+        {
+            var frame = Frame.Compose(_boardId, code, version, payload, query.Id);
+            if (CorruptAnswers > 0)
+            {
+                CorruptAnswers--;
+                frame[^1] ^= 0xFF;
+            }
+            return Send(frame, token);
+        }
 
         private Task Ok(Frame query, byte okCode, CancellationToken token) =>
             Answer(query, Code.OK, 0, new[] { okCode }, token);

@@ -37,6 +37,9 @@ namespace Plugin.BLE.Simulation
         public List<AccessPointData> AccessPoints { get; set; } = new List<AccessPointData>();
         public List<PropertyData> Properties { get; set; } = new List<PropertyData>();
 
+        /// <summary>The modes the board runs (NETWORK_SCAN, WIFI_SCAN, TRANSMISSION_TEST).</summary>
+        public List<string> Modes { get; set; } = new List<string>();
+
         /// <summary>Entries in the board's log; 0 when it has nothing to download.</summary>
         public int LogEntries { get; set; }
 

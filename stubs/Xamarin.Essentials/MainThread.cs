@@ -2,6 +2,7 @@
 // Xamarin.Forms' main thread once the platform has started it (Forms.Init), and runs on the
 // caller's thread before that.
 using System;
+using System.Reflection;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
@@ -9,7 +10,13 @@ namespace Xamarin.Essentials
 {
     public static class MainThread
     {
-        public static bool IsMainThread => Device.PlatformServices == null || !Device.IsInvokeRequired;
+        private static readonly FieldInfo PlatformServicesField =
+            typeof(Device).GetField("s_platformServices", BindingFlags.NonPublic | BindingFlags.Static);
+
+        /// <summary>Device.PlatformServices throws until Forms.Init has set it.</summary>
+        private static bool PlatformStarted => PlatformServicesField?.GetValue(null) != null;
+
+        public static bool IsMainThread => !PlatformStarted || !Device.IsInvokeRequired;
 
         public static void BeginInvokeOnMainThread(Action action)
         {

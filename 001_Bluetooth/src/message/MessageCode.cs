@@ -2,7 +2,8 @@ namespace Bluetooth.message
 {
     /// <summary>
     /// Code of a message on the wire (one byte of the header). A request and its answer sit side by
-    /// side: an answer is its request's code plus one.
+    /// side: a read's answer is its request's code plus one; writes answer OK or, for properties,
+    /// PROPERTIES_ANS.
     /// </summary>
     internal enum MessageCode : byte
     {
