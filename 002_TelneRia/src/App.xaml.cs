@@ -3,36 +3,16 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 
 using Telneria.Pages;
-using Telneria.Pages.Welcome;
-using Telneria.Pages.MainPage;
 using Telneria.Helpers;
-using Telneria.Models.EventArgs;
 using Telneria.Services.Live;
-using Telneria.Services.ApplicationLink;
-using Telneria.Utilities.Extensions;
-using Telneria.Services.iBeacon;
-using Telneria.Services.Sales;
-using Telneria.Services.Update;
-using Telneria.Commands;
-using Telneria.Models.Uis.AppMenus;
-using Telneria.Utilities.RxFuncScheduler.Interfaces;
 using Telneria.Services.Ui;
-using Telneria.Services.Database;
-using Telneria.Services.Identity;
-using TelneRia.Mocks.Services.EndOfDay;
-using Telneria.Utilities.RxFuncScheduler;
-using Telneria.Bluetooth;
-using Telneria.Utilities.BluetoothFuncScheduler.Interfaces;
 using Plugin.Settings;
-using Telneria.Services.Printers;
-using Telneria.Services.Tooltips;
-using Telneria.Services.Iris;
-using Telneria.Services.FlowerDataService;
-using Telneria.Helpers.LocalizationResources;
-using Telneria.Services.Cartridges;
-using Telneria.Services.Maintenance;
 using Plugin.Settings.Abstractions;
 using Telneria.Constants;
+using Telneria.Pages.Main;
+using Telneria.Services.Data.RestApi.network;
+using Telneria.Services.Navigation;
+using Telneria.Services.Notifications.NotificationTypes;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
@@ -41,7 +21,36 @@ namespace Telneria
 {
     public partial class App : Application
     {
+        /// <summary>
+        /// The start: the splash page as the root of the navigation; it gets the position and
+        /// logs in.
+        /// </summary>
+        public App() : this(null)
+        {
+        }
+
+        /// <param name="notificationData">the notification the app was opened from, if any</param>
+        public App(NotificationData notificationData)
+        {
+            InitializeComponent();
+
+            PendingNotification = notificationData;
+            NavigationService = new ViewNavigationService();
+            MainPage = NavigationService.SetRootPage(new SplashPage());
+        }
+
         #region PROPERTIES
+        public static INavigationService NavigationService { get; private set; }
+
+        /// <summary>The main menu page once the user is in; null before.</summary>
+        public static FlyoutMenuPage FlyoutMenuPage { get; set; }
+
+        /// <summary>The notification the app was opened from, shown once the user is in.</summary>
+        public static NotificationData PendingNotification { get; set; }
+
+        /// <summary>The logged-in user's username; null before login.</summary>
+        public static string ProslinkUsername => Authenticator.Get().LoggedUser?.username;
+
         public static App SharedInstance
         {
             get

@@ -8,6 +8,7 @@ using Telneria.Pages.PrivacyPolicy;
 using Telneria.Pages.SignUp;
 using Telneria.Pages.TermsOfService;
 using Telneria.Services.Data.RestApi;
+using network = Telneria.Services.Data.RestApi.network;
 
 namespace Telneria.Pages
 {

@@ -9,6 +9,7 @@ using Telneria.Services.Data.RestApi.network;
 using Telneria.Services.Notifications;
 using Telneria.Services.Permissions;
 using Rg.Plugins.Popup.Services;
+using Telneria.Models.Api;
 
 namespace Telneria.ViewModels
 {

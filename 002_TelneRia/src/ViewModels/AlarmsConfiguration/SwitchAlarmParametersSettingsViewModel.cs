@@ -8,7 +8,6 @@ using Telneria.Helpers;
 using Telneria.Models;
 using Telneria.Models.Api.Configuration;
 using Telneria.Models.Api;
-using Telneria.Views.AlarmsConfiguration;
 using static Bluetooth.utils.StreamUtils;
 
 #endregion

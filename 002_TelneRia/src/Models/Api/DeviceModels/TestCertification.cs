@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using Telneria.Utilities;
 
 namespace Telneria.Models.Api.DeviceModels {
     /// <summary>

@@ -1,4 +1,3 @@
-using Telneria.Views.MyZone.SalesTrends;
 using System.Collections.Generic;
 
 namespace Telneria.Models.Api.Sales

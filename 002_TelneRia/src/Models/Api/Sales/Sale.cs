@@ -1,5 +1,4 @@
 using Telneria.Helpers;
-using Telneria.Views.MyZone.SalesTrends;
 using System;
 
 namespace Telneria.Models.Api.Sales

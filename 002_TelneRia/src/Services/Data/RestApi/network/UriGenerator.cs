@@ -109,6 +109,7 @@ namespace Telneria.Services.Data.RestApi.network
             DEVICES_ALARM_TYPES = API_VERSION + "/devices/{0}/alarmTypes",
             DEVICE_TESTS = API_VERSION + "/devices/{0}/tests",
             DEVICE_LOG = API_VERSION + "/devices/{0}/logs",
+            DEVICES_RECLAIM = API_VERSION + "/devices/reclaim",
             THERMOSTAT_CONFIG_MEDIA = API_VERSION + "/devices/{0}/configuration/messages/thermostat/{1}",
             DIAGNOSTIC_FILTERS = API_VERSION + "/filters/diagnostics",
             DEVICES_FILTERS = API_VERSION + "/filters/devices",
@@ -390,6 +391,11 @@ namespace Telneria.Services.Data.RestApi.network
             if (deviceFilter.installed != null)
                 url += Params.ParamInstalled + "=" + deviceFilter.installed.ToString().ToLower() + "&";
             return url;
+        }
+
+        public static string GetDeviceReclaimUrl()
+        {
+            return URL_BASE + DEVICES_RECLAIM + "?";
         }
 
         public static string GetDeviceLog(string deviceGuid)

@@ -1,0 +1,55 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace Telneria.Models.Api.LocationsModels
+{
+    /// <summary>What identifies a location: its names, owner, address, position and contacts.</summary>
+    [DataContract]
+    public class LocationCore
+    {
+        [DataMember]
+        public string guid { get; set; }
+
+        [DataMember]
+        public string code { get; set; }
+
+        [DataMember]
+        public string name { get; set; }
+
+        [DataMember]
+        public Address address { get; set; }
+
+        [DataMember]
+        public GeoPosition geoPosition { get; set; }
+
+        /// <summary>IANA name, e.g. "Europe/Rome".</summary>
+        [DataMember]
+        public string timezoneName { get; set; }
+
+        [DataMember]
+        public LocationType type { get; set; }
+
+        [DataMember]
+        public string dataOwnerGuid { get; set; }
+
+        [DataMember]
+        public string dataOwnerName { get; set; }
+
+        [DataMember]
+        public string email { get; set; }
+
+        [DataMember]
+        public string phoneNumber { get; set; }
+
+        public string BaseDisplayName => !string.IsNullOrEmpty(name) ? name : code;
+    }
+
+    [DataContract]
+    public class Address : ICloneable
+    {
+        [DataMember]
+        public string fullAddress { get; set; }
+
+        public object Clone() => MemberwiseClone();
+    }
+}

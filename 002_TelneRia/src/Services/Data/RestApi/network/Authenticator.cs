@@ -1,0 +1,130 @@
+using System;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Telneria.Models.Api;
+using Telneria.Pages;
+using Xamarin.Essentials;
+
+namespace Telneria.Services.Data.RestApi.network
+{
+    /// <summary>
+    /// The login: the OAuth token (kept in secure storage so the next start logs in by itself),
+    /// its refresh, the logged-in user, and the device a user reclaimed before logging in.
+    /// </summary>
+    public class Authenticator
+    {
+        private const string TOKEN_KEY = "auth_token";
+        private const string RECLAIMED_DEVICE_KEY = "reclaimed_device";
+
+        private static readonly Authenticator Instance = new Authenticator();
+
+        private Token _token;
+
+        public static Authenticator Get() => Instance;
+
+        /// <summary>Null until a login succeeds, and again after logout.</summary>
+        public User LoggedUser { get; private set; }
+
+        internal string AccessToken => _token?.token;
+
+        /// <summary>
+        /// Password grant; on success the token is stored and the user loaded.
+        /// </summary>
+        public async Task<ApiResponse<User>> Login(string username, string password)
+        {
+            var url = UriGenerator.GetTokenUrl()
+                      + UriGenerator.Params.ParamGrantType + "=password&"
+                      + UriGenerator.Params.ParamUsername + "=" + Uri.EscapeDataString(username) + "&"
+                      + UriGenerator.Params.ParamPassword + "=" + Uri.EscapeDataString(password) + "&";
+            var tokenResponse = await ApiService.SendOnce<Token>(HttpMethod.Post, url, null, null);
+            if (tokenResponse.Error != null)
+                return new ApiResponse<User>(tokenResponse.Error);
+
+            await SetToken(tokenResponse.Response);
+            return await LoadUser();
+        }
+
+        /// <summary>
+        /// Logs in again with the token kept from the last login, refreshing it when it expired.
+        /// </summary>
+        /// <returns>false when there is no usable stored login</returns>
+        public async Task<bool> LoginWithStoredToken()
+        {
+            var stored = await SecureStorage.GetAsync(TOKEN_KEY);
+            if (string.IsNullOrEmpty(stored))
+                return false;
+
+            _token = JsonConvert.DeserializeObject<Token>(stored);
+            var check = await ApiService.SendOnce<object>(HttpMethod.Get,
+                UriGenerator.GetCheckTokenUrl() + UriGenerator.Params.ParamToken + "=" + Uri.EscapeDataString(_token.token) + "&",
+                null, null);
+            if (check.Error != null && !await RefreshToken())
+                return false;
+
+            return (await LoadUser()).Error == null;
+        }
+
+        /// <returns>true when a new token replaced the expired one</returns>
+        public async Task<bool> RefreshToken()
+        {
+            if (_token?.refreshToken == null)
+                return false;
+
+            var url = UriGenerator.GetTokenUrl()
+                      + UriGenerator.Params.ParamGrantType + "=refresh_token&"
+                      + UriGenerator.Params.ParamRefreshToken + "=" + Uri.EscapeDataString(_token.refreshToken) + "&";
+            var response = await ApiService.SendOnce<Token>(HttpMethod.Post, url, null, null);
+            if (response.Error != null)
+            {
+                await Logout();
+                return false;
+            }
+
+            await SetToken(response.Response);
+            return true;
+        }
+
+        /// <summary>Reads the logged-in user again, e.g. after the user changed.</summary>
+        public async Task<ApiResponse<User>> LoadUser()
+        {
+            var user = await ApiService.Get<User>(UriGenerator.GetCurrentUserUrl());
+            if (user.Error == null)
+                LoggedUser = user.Response;
+            return user;
+        }
+
+        /// <summary>Forgets the login: the token, its stored copy and the user.</summary>
+        public Task Logout()
+        {
+            _token = null;
+            LoggedUser = null;
+            SecureStorage.Remove(TOKEN_KEY);
+            return Task.CompletedTask;
+        }
+
+        public async Task LogoutAndGoToLogin()
+        {
+            await Logout();
+            await CommonFlowDecisors.Login.Get().NextAsync(CommonFlowDecisors.Login.Actions.LOGIN_REQUIRED);
+        }
+
+        /// <returns>the device the user reclaimed before logging in, or null</returns>
+        public DeviceReclaim GetReclaimedDevice()
+        {
+            var stored = Preferences.Get(RECLAIMED_DEVICE_KEY, null);
+            return stored == null ? null : JsonConvert.DeserializeObject<DeviceReclaim>(stored);
+        }
+
+        public void RemoveReclaimedDevice()
+        {
+            Preferences.Remove(RECLAIMED_DEVICE_KEY);
+        }
+
+        private async Task SetToken(Token token)
+        {
+            _token = token;
+            await SecureStorage.SetAsync(TOKEN_KEY, JsonConvert.SerializeObject(token));
+        }
+    }
+}
