@@ -7,6 +7,8 @@ using Telneria.Droid.Notifications;
 using Telneria.Services.Data;
 using Telneria.Services.Notifications;
 using Console = System.Console;
+using NotificationTypeUtils = Telneria.Services.Notifications.NotificationTypeUtils;
+using RestApi = Telneria.Services.Data.RestApi;
 using Color = Android.Graphics.Color;
 
 namespace Telneria.Droid

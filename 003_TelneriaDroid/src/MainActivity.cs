@@ -163,10 +163,10 @@ namespace Telneria.Droid
         }
     }
     /// <summary>
-    /// Android creates this class through the JNI-handle constructor.
+    /// Android creates this class through the JNI-handle constructor. The app's one application
+    /// class is MainApplication; this is it under its older name.
     /// </summary>
-    [Application]
-    public class MyApp : Application
+    public class MyApp : MainApplication
     {
         public MyApp(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
         {

@@ -1885,3 +1885,189 @@ namespace Telneria.Droid {
         }
     }
 }
+
+namespace Telneria.Droid {
+    // Declarations and resource ids that the generated file above lacks; the ids are the ones
+    // aapt gives the resources in Resources/ (AndroidManifest.xml beside them).
+    public partial class Resource {
+
+        public partial class Styleable {
+            public static int[] ActionBar;
+            public static int[] ActionBarLayout;
+            public static int[] ActionMenuItemView;
+            public static int[] ActionMenuView;
+            public static int[] ActionMode;
+            public static int[] ActivityChooserView;
+            public static int[] AlertDialog;
+            public static int[] AnimatedStateListDrawableCompat;
+            public static int[] AnimatedStateListDrawableItem;
+            public static int[] AnimatedStateListDrawableTransition;
+            public static int[] AppBarLayout;
+            public static int[] AppBarLayoutStates;
+            public static int[] AppBarLayout_Layout;
+            public static int[] AppCompatImageView;
+            public static int[] AppCompatSeekBar;
+            public static int[] AppCompatTextHelper;
+            public static int[] AppCompatTextView;
+            public static int[] AppCompatTheme;
+            public static int[] Badge;
+            public static int[] BaseProgressIndicator;
+            public static int[] BottomAppBar;
+            public static int[] BottomNavigationView;
+            public static int[] BottomSheetBehavior_Layout;
+            public static int[] ButtonBarLayout;
+            public static int[] CardView;
+            public static int[] Chip;
+            public static int[] ChipGroup;
+            public static int[] CircularProgressIndicator;
+            public static int[] ClockFaceView;
+            public static int[] ClockHandView;
+            public static int[] CollapsingToolbarLayout;
+            public static int[] CollapsingToolbarLayout_Layout;
+            public static int[] ColorStateListItem;
+            public static int[] CompoundButton;
+            public static int[] Constraint;
+            public static int[] ConstraintLayout_Layout;
+            public static int[] ConstraintLayout_placeholder;
+            public static int[] ConstraintSet;
+            public static int[] CoordinatorLayout;
+            public static int[] CoordinatorLayout_Layout;
+            public static int[] CustomAttribute;
+            public static int[] DrawableStates;
+            public static int[] DrawerArrowToggle;
+            public static int[] DrawerLayout;
+            public static int[] ExtendedFloatingActionButton;
+            public static int[] ExtendedFloatingActionButton_Behavior_Layout;
+            public static int[] FloatingActionButton;
+            public static int[] FloatingActionButton_Behavior_Layout;
+            public static int[] FlowLayout;
+            public static int[] FontFamily;
+            public static int[] FontFamilyFont;
+            public static int[] ForegroundLinearLayout;
+            public static int[] Fragment;
+            public static int[] FragmentContainerView;
+            public static int[] GradientColor;
+            public static int[] GradientColorItem;
+            public static int[] ImageFilterView;
+            public static int[] Insets;
+            public static int[] ItemsViewRendererTheme;
+            public static int[] KeyAttribute;
+            public static int[] KeyCycle;
+            public static int[] KeyFrame;
+            public static int[] KeyFramesAcceleration;
+            public static int[] KeyFramesVelocity;
+            public static int[] KeyPosition;
+            public static int[] KeyTimeCycle;
+            public static int[] KeyTrigger;
+            public static int[] Layout;
+            public static int[] LinearLayoutCompat;
+            public static int[] LinearLayoutCompat_Layout;
+            public static int[] LinearProgressIndicator;
+            public static int[] ListPopupWindow;
+            public static int[] LoadingImageView;
+            public static int[] LottieAnimationView;
+            public static int[] MapAttrs;
+            public static int[] MaterialAlertDialog;
+            public static int[] MaterialAlertDialogTheme;
+            public static int[] MaterialAutoCompleteTextView;
+            public static int[] MaterialButton;
+            public static int[] MaterialButtonToggleGroup;
+            public static int[] MaterialCalendar;
+            public static int[] MaterialCalendarItem;
+            public static int[] MaterialCardView;
+            public static int[] MaterialCheckBox;
+            public static int[] MaterialRadioButton;
+            public static int[] MaterialShape;
+            public static int[] MaterialTextAppearance;
+            public static int[] MaterialTextView;
+            public static int[] MaterialTimePicker;
+            public static int[] MaterialToolbar;
+            public static int[] MediaRouteButton;
+            public static int[] MenuGroup;
+            public static int[] MenuItem;
+            public static int[] MenuView;
+            public static int[] MockView;
+            public static int[] Motion;
+            public static int[] MotionHelper;
+            public static int[] MotionLayout;
+            public static int[] MotionScene;
+            public static int[] MotionTelltales;
+            public static int[] NavigationView;
+            public static int[] OnClick;
+            public static int[] OnSwipe;
+            public static int[] PopupWindow;
+            public static int[] PopupWindowBackgroundState;
+            public static int[] PropertySet;
+            public static int[] RadialViewGroup;
+            public static int[] RangeSlider;
+            public static int[] RecycleListView;
+            public static int[] RecyclerView;
+            public static int[] ScrimInsetsFrameLayout;
+            public static int[] ScrollViewRendererTheme;
+            public static int[] ScrollingViewBehavior_Layout;
+            public static int[] SearchView;
+            public static int[] SfBusyIndicator;
+            public static int[] SfCheckBox;
+            public static int[] SfNumericTextBox;
+            public static int[] SfPicker;
+            public static int[] SfRangeSlider;
+            public static int[] SfSegmentedControl;
+            public static int[] ShapeAppearance;
+            public static int[] ShapeableImageView;
+            public static int[] SignInButton;
+            public static int[] Slider;
+            public static int[] Snackbar;
+            public static int[] SnackbarLayout;
+            public static int[] Spinner;
+            public static int[] State;
+            public static int[] StateListDrawable;
+            public static int[] StateListDrawableItem;
+            public static int[] StateSet;
+            public static int[] SwipeRefreshLayout;
+            public static int[] SwitchCompat;
+            public static int[] SwitchMaterial;
+            public static int[] TabItem;
+            public static int[] TabLayout;
+            public static int[] TextAppearance;
+            public static int[] TextInputEditText;
+            public static int[] TextInputLayout;
+            public static int[] ThemeEnforcement;
+            public static int[] Toolbar;
+            public static int[] Tooltip;
+            public static int[] Transform;
+            public static int[] Transition;
+            public static int[] Variant;
+            public static int[] View;
+            public static int[] ViewBackgroundHelper;
+            public static int[] ViewPager2;
+            public static int[] ViewStubCompat;
+        }
+
+        public partial class Drawable {
+            // aapt resource value: 0x7f020000
+            public const int baseline_drawer_base_24px = 2130837504;
+            // aapt resource value: 0x7f020001
+            public const int baseline_drawer_notifications_24px = 2130837505;
+            // aapt resource value: 0x7f020002
+            public const int ic_alarm_bell = 2130837506;
+            // aapt resource value: 0x7f020003
+            public const int ic_pin_blue = 2130837507;
+            // aapt resource value: 0x7f020004
+            public const int ic_pin_gray = 2130837508;
+            // aapt resource value: 0x7f020005
+            public const int ic_widget_alarm_red = 2130837509;
+        }
+
+        public partial class Id {
+            // aapt resource value: 0x7f040000
+            public const int action_bar = 2130968576;
+        }
+
+        public partial class Layout {
+            // aapt resource value: 0x7f030000
+            public const int Tabbar = 2130903040;
+            // aapt resource value: 0x7f030001
+            public const int Toolbar = 2130903041;
+        }
+    }
+}

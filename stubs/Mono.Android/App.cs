@@ -51,12 +51,23 @@ namespace Android.App
         public void RunOnUiThread(Action action) { if (AndroidHost.IsMainThread) action(); else AndroidHost.Post(action); }
 
         // What Android's ActivityThread does; a launcher calls these (on the main loop).
-        public void PerformCreate(Bundle savedInstanceState) => OnCreate(savedInstanceState);
+        /// <summary>The activities created and not destroyed, newest last.</summary>
+        public static System.Collections.Generic.List<Activity> Running { get; } = new System.Collections.Generic.List<Activity>();
+
+        public void PerformCreate(Bundle savedInstanceState)
+        {
+            lock (Running) Running.Add(this);
+            OnCreate(savedInstanceState);
+        }
         public void PerformStart() => OnStart();
         public void PerformResume() => OnResume();
         public void PerformPause() => OnPause();
         public void PerformStop() => OnStop();
-        public void PerformDestroy() => OnDestroy();
+        public void PerformDestroy()
+        {
+            lock (Running) Running.Remove(this);
+            OnDestroy();
+        }
         public void PerformNewIntent(Intent intent) => OnNewIntent(intent);
         public void PerformBackPressed() => OnBackPressed();
     }

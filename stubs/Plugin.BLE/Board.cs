@@ -90,6 +90,9 @@ namespace Plugin.BLE.Simulation
         private const int TAIL_LENGTH = 4;
         private const int MAX_PAYLOAD = 1024;
         private const ushort UPLOAD_CHUNK = 240;
+
+        /// <summary>FileTransfer.UploadType.FwUpdate (a thermostat configuration, 1, is only kept).</summary>
+        private const byte UPLOAD_FIRMWARE = 0;
         private const int DOWNLOAD_CHUNK = 200;
 
         private static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
@@ -114,6 +117,9 @@ namespace Plugin.BLE.Simulation
         private CancellationTokenSource _linkCts;
         private CancellationTokenSource _downloadCts;
         private Upload _upload;
+
+        /// <summary>The firmware received whole and checked, which the board runs after its reboot.</summary>
+        private (string Type, int Build)? _pendingFirmware;
 
         private byte _lastTransmission;
         private bool _cellsScanned;
@@ -198,8 +204,21 @@ namespace Plugin.BLE.Simulation
             Task.Run(() => ReadLoop(reader, token));
         }
 
+        /// <summary>
+        /// The link is gone. A board that received a firmware image of its own type reboots into
+        /// it now: FirmwareType and FirmwareBuild (READ_INFO) become those of the image.
+        /// </summary>
         internal void Stop()
         {
+            lock (_state)
+            {
+                if (_pendingFirmware is { } firmware)
+                {
+                    FirmwareType = firmware.Type;
+                    FirmwareBuild = firmware.Build;
+                    _pendingFirmware = null;
+                }
+            }
             _linkCts?.Cancel();
             _downloadCts?.Cancel();
             _incoming?.Writer.TryComplete();
@@ -834,8 +853,31 @@ namespace Plugin.BLE.Simulation
                     return OK_NEXT;
 
                 _uploaded[upload.Type] = upload.Content;
+                if (upload.Type == UPLOAD_FIRMWARE)
+                    _pendingFirmware = FirmwareHeader(upload.Content) is { } header && header.Type == FirmwareType
+                        ? header
+                        : null;
             }
             return OK_OK;
+        }
+
+        /// <summary>
+        /// The first line of a firmware image, "&lt;firmwareType&gt; &lt;build&gt;\n" (as the server
+        /// makes them), or null when the image does not start with one.
+        /// </summary>
+        private static (string Type, int Build)? FirmwareHeader(byte[] image)
+        {
+            var end = Array.IndexOf(image, (byte)'\n', 0, Math.Min(image.Length, 64));
+            if (end <= 0)
+                return null;
+            var line = image.Take(end).ToArray();
+            if (line.Any(b => b < 0x20 || b > 0x7E))
+                return null;
+            var parts = Encoding.ASCII.GetString(line).Split(' ');
+            return parts.Length == 2 && parts[0].Length > 0 && int.TryParse(parts[1], System.Globalization.NumberStyles.None,
+                System.Globalization.CultureInfo.InvariantCulture, out var build) && build <= ushort.MaxValue
+                ? (parts[0], build)
+                : null;
         }
 
         #endregion

@@ -53,6 +53,7 @@ namespace Telneria.Server
             DeviceEndpoints.Map(app, store);
             AlarmEndpoints.Map(app, store);
             DiagnosticEndpoints.Map(app, store);
+            TestEndpoints.Map(app, store);
             SubscriptionEndpoints.Map(app, store);
             MediaEndpoints.Map(app, store);
 

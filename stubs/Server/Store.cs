@@ -54,7 +54,9 @@ namespace Telneria.Server
             Sections = "sections",
             Media = "media",
             Filters = "filters",
-            DeviceLogs = "deviceLogs";
+            DeviceLogs = "deviceLogs",
+            LockReasons = "lockReasons",
+            ContentTypes = "contentTypes";
 
         private readonly object _gate = new object();
         private readonly Dictionary<string, List<JsonObject>> _collections = new Dictionary<string, List<JsonObject>>();

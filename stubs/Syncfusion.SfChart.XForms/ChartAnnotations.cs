@@ -15,6 +15,19 @@ namespace Syncfusion.SfChart.XForms
         /// <summary>y position.</summary>
         public double Y1 { get => (double)GetValue(Y1Property); set => SetValue(Y1Property, value); }
 
+        public static readonly BindableProperty X1Property = Bp.Create<ChartAnnotation, object>(nameof(X1), null);
+        public static readonly BindableProperty X2Property = Bp.Create<ChartAnnotation, object>(nameof(X2), null);
+        public static readonly BindableProperty Y2Property = Bp.Create<ChartAnnotation, double>(nameof(Y2), 0d);
+
+        /// <summary>x position (a value of the x axis: a number or a date).</summary>
+        public object X1 { get => GetValue(X1Property); set => SetValue(X1Property, value); }
+
+        /// <summary>second x position, for shapes that span an area.</summary>
+        public object X2 { get => GetValue(X2Property); set => SetValue(X2Property, value); }
+
+        /// <summary>second y position, for shapes that span an area.</summary>
+        public double Y2 { get => (double)GetValue(Y2Property); set => SetValue(Y2Property, value); }
+
         IEnumerable<BindableObject> IChartNode.Children => NodeChildren();
 
         internal virtual IEnumerable<BindableObject> NodeChildren()
@@ -62,6 +75,9 @@ namespace Syncfusion.SfChart.XForms
             yield return AxisLabelStyle;
         }
     }
+
+    /// <summary>A line across the plot at X1.</summary>
+    public class VerticalLineAnnotation : LineAnnotation { }
 
     /// <summary>A view placed over the plot.</summary>
     public class ViewAnnotation : ChartAnnotation

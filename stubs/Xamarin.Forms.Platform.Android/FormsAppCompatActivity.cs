@@ -72,12 +72,4 @@ namespace Xamarin.Forms.Platform.Android
             PerformPause();
         }
     }
-
-    /// <summary>002_TelneRia/src/Droid/MainApplication derives from this. NOTE: the real Xamarin.Forms 5 has no
-    /// FormsApplication type; this is only a plain Android Application so that file compiles.</summary>
-    public class FormsApplication : global::Android.App.Application
-    {
-        public FormsApplication() { }
-        public FormsApplication(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
-    }
 }

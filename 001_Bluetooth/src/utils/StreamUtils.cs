@@ -690,6 +690,10 @@ namespace Bluetooth.utils
             C_STRING          = 0x20, // Null-Terminated | Small-Count-prepended   | | values consist of any character except null.
             BYTES             = 0x30, // raw bytes       | Count-prepended         | |
             NULL              = 0xFF, // undefined       |                         | |
+
+            // Names the app uses for the same tags: 16-bit unsigned, and 16-bit signed (offsets).
+            UINT16            = UINT_16,
+            U_16_INT          = INT_16,
             
         }
     }

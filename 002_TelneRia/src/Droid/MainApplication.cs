@@ -7,7 +7,7 @@ using Android.Content;
 namespace Telneria.Droid
 {
     [Application]
-    public partial class MainApplication : Xamarin.Forms.Platform.Android.FormsApplication
+    public partial class MainApplication : Application
     {
         private static MainApplication _sharedInstance = null;
 

@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 
 namespace Telneria.Helpers
 {
-    public static class CommonHelper
+    public static partial class CommonHelper
     {
         /// <summary>A second tap within this time of the last one is ignored.</summary>
         private const int DOUBLE_CLICK_MS = 500;
@@ -29,7 +29,7 @@ namespace Telneria.Helpers
         }
 
         /// <summary>"generic ok" becomes "Generic Ok", whatever the current culture.</summary>
-        public static string ToInvarianTitleCase(string text)
+        public static string ToInvarianTitleCase(this string text)
         {
             return text == null ? null : CultureInfo.InvariantCulture.TextInfo.ToTitleCase(text.ToLowerInvariant());
         }

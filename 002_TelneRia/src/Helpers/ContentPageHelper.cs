@@ -36,7 +36,7 @@ namespace Telneria.Helpers
         {
             if (value)
             {
-                NavigationPage.SetHasNavigationBar(page, false);
+                Xamarin.Forms.NavigationPage.SetHasNavigationBar(page, false);
 
                 if (Device.RuntimePlatform == $"{Device.Android}")
                 {
@@ -49,7 +49,7 @@ namespace Telneria.Helpers
             }
             else
             {
-                NavigationPage.SetHasNavigationBar(page, true);
+                Xamarin.Forms.NavigationPage.SetHasNavigationBar(page, true);
                 if (Device.RuntimePlatform == $"{Device.iOS}")
                 {
                     page.On<iOS>().SetUseSafeArea(false);

@@ -27,6 +27,12 @@ namespace Telneria.Templates
         public static readonly BindableProperty ImageSourceTextProperty =
             BindableProperty.Create(nameof(ImageSourceText), typeof(string), typeof(EntryWithError));
 
+        public static readonly BindableProperty EntryKeyboardProperty =
+            BindableProperty.Create(nameof(EntryKeyboard), typeof(Keyboard), typeof(EntryWithError), Keyboard.Default);
+
+        public static readonly BindableProperty PlaceHolderProperty =
+            BindableProperty.Create(nameof(PlaceHolder), typeof(string), typeof(EntryWithError));
+
         public static readonly BindableProperty EntryDescriptionTextProperty =
             BindableProperty.Create(nameof(EntryDescriptionText), typeof(string), typeof(EntryWithError));
 
@@ -43,6 +49,8 @@ namespace Telneria.Templates
             Entry = new Entry();
             Entry.SetBinding(Entry.TextProperty, new Binding(nameof(EntryText), BindingMode.TwoWay, source: this));
             Entry.SetBinding(Entry.IsPasswordProperty, new Binding(nameof(IsPassword), source: this));
+            Entry.SetBinding(InputView.KeyboardProperty, new Binding(nameof(EntryKeyboard), source: this));
+            Entry.SetBinding(Entry.PlaceholderProperty, new Binding(nameof(PlaceHolder), source: this));
             Entry.Unfocused += (sender, args) => OnEntryUnfocusedAction?.Invoke();
 
             var description = new Label { FontSize = 12 };
@@ -101,6 +109,18 @@ namespace Telneria.Templates
         {
             get => (bool)GetValue(IsPasswordProperty);
             set => SetValue(IsPasswordProperty, value);
+        }
+
+        public Keyboard EntryKeyboard
+        {
+            get => (Keyboard)GetValue(EntryKeyboardProperty);
+            set => SetValue(EntryKeyboardProperty, value);
+        }
+
+        public string PlaceHolder
+        {
+            get => (string)GetValue(PlaceHolderProperty);
+            set => SetValue(PlaceHolderProperty, value);
         }
 
         public string ImageSourceText

@@ -1,5 +1,4 @@
 using Telneria.Models.Api.EquipmentModels;
-using Telneria.Models.NavigationParameters;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

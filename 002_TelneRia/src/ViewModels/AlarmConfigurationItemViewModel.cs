@@ -1,11 +1,9 @@
 using Telneria.Helpers;
 using Telneria.Models;
 using Telneria.Models.Api;
-using Telneria.Models.Api.DataModels;
 using Telneria.Models.Api.DeviceModels;
 using Telneria.Pages.Equipment.Settings.Alarms;
 using Telneria.Services.Data.RestApi;
-using Telneria.Services.Data.RestApi.model.parameters;
 using Telneria.ViewModels.AlarmsConfiguration;
 using TelemetryDeviceDataConfiguration = Telneria.Models.Api.Configuration.DataConfiguration;
 

@@ -7,8 +7,6 @@ using Telneria.Services.Permissions;
 using Telneria.Pages.Equipment.AlarmsList;
 using Telneria.Services.Data.RestApi.network;
 using Telneria.Models.Api;
-using Telneria.Strings;
-using Telneria.Pages.Equipment.IntrusionAlarms;
 
 namespace Telneria.ViewModels
 {
@@ -84,7 +82,7 @@ namespace Telneria.ViewModels
                 if (PermissionsService.PermitsAccessEquipmentListAlarms)
                 {
                     var pageToNavigate = new AlarmsListPage(EquipmentGuid);
-                    App.NavigationService.NavigateAsync(pageToNavigate, addToNavigation: true);
+                    App.NavigationService.NavigateAsync(pageToNavigate, true);
                 }
             });
         }

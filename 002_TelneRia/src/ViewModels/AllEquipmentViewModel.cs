@@ -1,10 +1,9 @@
-using Bluetooth.Services;
+using Bluetooth.service;
 using Telneria.Models.Api;
 using Telneria.Models.Api.DeviceModels;
 using Telneria.Models.Api.EquipmentModels;
 using Telneria.Models.Api.Filters;
 using Telneria.Pages.Equipment;
-using Telneria.Pages.ScanAndAdd;
 using Telneria.Services.Data.RestApi;
 using Telneria.Services.Data.RestApi.network;
 using System;

@@ -1,7 +1,4 @@
 using Telneria.Models.Api;
-using Telneria.Services.Data.Ble;
-using Telneria.Services.Data.Ble.BleLogger.Impl;
-using Telneria.Services.Logger;
 using Telneria.Services.Permissions;
 using Xamarin.Essentials;
 using Telneria.Models.Api.EquipmentModels;

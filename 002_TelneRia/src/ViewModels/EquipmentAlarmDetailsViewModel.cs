@@ -5,7 +5,6 @@ using Telneria.Models.Api.EquipmentModels;
 using Telneria.Pages;
 using Telneria.Pages.Equipment;
 using Telneria.Pages.Locations;
-using Telneria.Pages.WorkOrders;
 using Telneria.Services.Data.RestApi;
 using Telneria.Services.Permissions;
 using Telneria.ViewModels.LocationMovementProcess;
@@ -339,7 +338,7 @@ namespace Telneria.ViewModels
         {
             // Trimmed only on read, so the stored text keeps its whitespace. A null value is
             // returned as null.
-            get => _parametersAlarmText != null && !_parametersAlarmText.IsEmpty() ? _parametersAlarmText.Trim() : _parametersAlarmText;
+            get => _parametersAlarmText != null && _parametersAlarmText.Length > 0 ? _parametersAlarmText.Trim() : _parametersAlarmText;
             set
             {
                 _parametersAlarmText = value;

@@ -7,21 +7,17 @@ using Bluetooth;
 using Bluetooth.dataModel;
 using Plugin.Settings;
 using Telneria.Helpers;
-using Telneria.Helpers.Dialog;
-using Telneria.Helpers.Extensions;
 using Telneria.Helpers.Observables;
 using Telneria.Interfaces;
 using Telneria.Models.Api;
 using Telneria.Models.Api.Configuration;
 using Telneria.Models.Api.DeviceModels;
-using Telneria.Models.Api.DiagnosticModels;
 using Telneria.Models.Api.EquipmentModels;
 using Telneria.Models.Api.Haccp;
 using Telneria.Pages.Equipment.Widget;
 using Telneria.Services.Data.RestApi;
 using Telneria.Services.Data.RestApi.network;
 using Telneria.Services.FirmwareUpdate;
-using Telneria.ViewModels.Equipment.Live;
 using Rg.Plugins.Popup.Extensions;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -681,7 +677,7 @@ namespace Telneria.ViewModels
 
 
 
-        private void UpdateDiagnostics(Diagnostics diagnostics)
+        private void UpdateDiagnostics(Bluetooth.dataModel.Diagnostics diagnostics)
         {
 
             foreach (LiveDiagnosticViewModel dvm in DiagnosticViewModels)

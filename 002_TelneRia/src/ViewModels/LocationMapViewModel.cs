@@ -90,7 +90,7 @@ namespace Telneria.ViewModels
                 // HaversineDistance returns.
                 if (GeolocationHelper.HaversineDistance(
                     new Xamarin.Essentials.Location(latitude, longitude),
-                    new Xamarin.Essentials.Location(item.core.geoPosition.latitude, item.core.geoPosition.longitude)) < Radius/2.0)
+                    new Xamarin.Essentials.Location(item.core.geoPosition.latitude, item.core.geoPosition.longitude), false) < Radius/2.0)
                 {
                     NearLocations.Add(item);
                 }

@@ -533,7 +533,7 @@ namespace Telneria.ViewModels {
                 var selectedLocation = (Location) e.SelectedItem;
                 App.NavigationService.NavigateAsync(
                     new LocationsDetailPage(selectedLocation, DeleteLocationFromList, UpdateSelectedLocation),
-                    animate: false);
+                    animated: false);
             });
         }
 

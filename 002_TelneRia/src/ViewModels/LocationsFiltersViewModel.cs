@@ -10,7 +10,6 @@ using Telneria.Services.Data.RestApi.network;
 using Telneria.Services.Notifications;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Constants = Telneria.Helpers.Constants;
 
 namespace Telneria.ViewModels
 {

@@ -1,9 +1,7 @@
-using Telneria.Extensions;
 using Telneria.Helpers;
 using Telneria.Models;
 using Telneria.Models.Api;
 using Telneria.Models.Api.EquipmentModels;
-using Telneria.Models.Api.EquipmentModels.EquipmentFilter;
 using Telneria.Models.Api.LocationsModels;
 using Telneria.Pages.Equipment;
 using Telneria.Services.Data.RestApi;
@@ -104,7 +102,7 @@ namespace Telneria.ViewModels
                 }
                 else
                 {
-                    await App.NavigationService.NavigateAsync(new EquipmentTabbedPage(selectedDeviceAndEquipment.Equipment.core.guid), animate: false);
+                    await App.NavigationService.NavigateAsync(new EquipmentTabbedPage(selectedDeviceAndEquipment.Equipment.core.guid), animated: false);
                     IsClickEnabled = true;
                 }
                 

@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using Telneria.Helpers;
 using Telneria.Models.Api.DeviceModels;
 using Telneria.Models.Api.Subscriptions;
-using Telneria.Models.DevicesSettings;
 using Telneria.Pages.InputConfiguration;
 using Telneria.Services.Permissions;
 using System.Threading.Tasks;

@@ -28,6 +28,7 @@ namespace Telneria.ViewModels
         private string _surnameError;
         private string _phone;
         private string _phoneError;
+        private string _email;
         private ICommand _changeUsernameAndPasswordCommand;
         private ICommand _completeUserCommand;
 
@@ -133,7 +134,12 @@ namespace Telneria.ViewModels
 
         public bool HasPhoneError => !string.IsNullOrEmpty(PhoneError);
 
-        public string Email => Authenticator.Get().LoggedUser?.email;
+        /// <summary>What the user types; the logged-in user's e-mail until then.</summary>
+        public string Email
+        {
+            get => _email ?? Authenticator.Get().LoggedUser?.email;
+            set => SetValue(ref _email, value);
+        }
 
         /// <summary>First login: a username of the user's own and a new password.</summary>
         public ICommand ChangeUsernameAndPasswordCommand =>

@@ -71,6 +71,64 @@ namespace Telneria.Server.Endpoints
             app.MapGet(Paths.SINGLE_HACCP_CONFIGURATION, (string guid, string diagnosticTypeGuid) =>
                 FindHaccp(store, guid, diagnosticTypeGuid) is { } h ? Api.Json(Haccp(store, h)) : Api.NotFound("HACCP configuration"));
 
+            // {"date", "diagnosticGuid", "defrostDiagnosticGuid" ("" for none), "minTemperature",
+            // "maxTemperature" (Celsius), "productCategoryGuid" (a content type of the equipment's model)}:
+            // the HACCP configuration of a probe of the equipment that supports HACCP, new or replaced.
+            app.MapPut(Paths.SINGLE_HACCP_CONFIGURATION, async (string guid, string diagnosticTypeGuid, HttpRequest request) =>
+            {
+                var body = (await Api.Body(request)) as JsonObject;
+                var equipment = store.Find(Store.Equipment, guid);
+                if (equipment == null)
+                    return Api.NotFound("Equipment");
+                if (body == null)
+                    return Api.BadRequest("A HACCP setup is expected");
+                var type = store.Find(Store.DiagnosticTypes, diagnosticTypeGuid);
+                if (type == null || !Types(equipment).Contains(diagnosticTypeGuid) || type["supportsHaccp"]?.GetValue<bool>() != true)
+                    return Api.BadRequest("The equipment has no probe " + diagnosticTypeGuid + " that supports HACCP");
+                if (Store.Str(body, "diagnosticGuid") is { Length: > 0 } sent && sent != diagnosticTypeGuid)
+                    return Api.BadRequest("diagnosticGuid is not the probe of the address");
+                var defrost = Store.Str(body, "defrostDiagnosticGuid") is { Length: > 0 } d ? d : null;
+                if (defrost != null && store.Find(Store.DiagnosticTypes, defrost) == null)
+                    return Api.BadRequest("Unknown defrost diagnostic type: " + defrost);
+                var category = store.Find(Store.ContentTypes, Store.Str(body, "productCategoryGuid") ?? "");
+                var model = Store.Str(equipment, "model");
+                if (category == null || (category["_models"] as JsonArray)?.Any(m => (string)m == model) != true)
+                    return Api.BadRequest("Unknown content type for the equipment's model: " + body["productCategoryGuid"]);
+                double? min = Number(body["minTemperature"]), max = Number(body["maxTemperature"]);
+                if (min == null || max == null || min > max)
+                    return Api.BadRequest("minTemperature and maxTemperature are numbers, min not above max");
+                var record = new JsonObject
+                {
+                    ["equipmentGuid"] = guid,
+                    ["haccpConfigurationGuid"] = Store.Str(FindHaccp(store, guid, diagnosticTypeGuid), "haccpConfigurationGuid") ?? Guid.NewGuid().ToString(),
+                    ["targetDiagnosticType"] = diagnosticTypeGuid,
+                    ["defrostDiagnosticType"] = defrost,
+                    ["productCategory"] = new JsonObject { ["guid"] = Store.Key(category), ["name"] = Store.Str(category, "name") },
+                    ["minTemperature"] = min,
+                    ["maxTemperature"] = max,
+                    ["_date"] = Store.Str(body, "date") ?? Api.Iso(DateTimeOffset.Now)
+                };
+                store.Replace(Store.HaccpConfigurations, h => Store.Str(h, "equipmentGuid") == guid && Store.Str(h, "targetDiagnosticType") == diagnosticTypeGuid, record);
+                return Api.Json(Haccp(store, record));
+            });
+
+            // The types of typeGuid's family: those with the same root (following
+            // sourceDiagnosticType), by order; onlyMine=true: those the caller's equipment has.
+            app.MapGet(Paths.DIAGNOSTIC_TYPES_TREE, (string guid, HttpContext context) =>
+            {
+                if (store.Find(Store.DiagnosticTypes, guid) == null)
+                    return Api.NotFound("Diagnostic type");
+                var root = Root(store, guid);
+                var family = store.Where(Store.DiagnosticTypes, t => Root(store, Store.Key(t)) == root);
+                if (Api.Bool(context.Request, "onlyMine") == true)
+                {
+                    var owners = Access.Owners(store, context);
+                    var mine = store.Where(Store.Equipment, e => owners(Store.Str(e, "dataOwnerGuid"))).SelectMany(Types).ToHashSet();
+                    family = family.Where(t => mine.Contains(Store.Key(t))).ToList();
+                }
+                return Api.List(family.OrderBy(t => (int?)t["order"] ?? int.MaxValue).Select(t => (JsonNode)Views.DiagnosticType(store, Store.Key(t))));
+            });
+
             app.MapDelete(Paths.SINGLE_HACCP_CONFIGURATION, (string guid, string diagnosticTypeGuid) =>
                 store.RemoveWhere(Store.HaccpConfigurations, h => Store.Str(h, "equipmentGuid") == guid && Store.Str(h, "targetDiagnosticType") == diagnosticTypeGuid)
                     ? Api.Ok() : Api.NotFound("HACCP configuration"));
@@ -121,6 +179,19 @@ namespace Telneria.Server.Endpoints
                 });
             });
         }
+
+        /// <summary>The type at the end of the sourceDiagnosticType links from guid.</summary>
+        private static string Root(Store store, string guid)
+        {
+            var seen = new HashSet<string>();
+            while (seen.Add(guid) && Store.Str(store.Find(Store.DiagnosticTypes, guid), "sourceDiagnosticType") is { } source)
+                guid = source;
+            return guid;
+        }
+
+        private static double? Number(JsonNode node) =>
+            node is JsonValue v && v.TryGetValue(out double d) ? d : node is JsonValue s && s.TryGetValue(out string text)
+                && double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var parsed) ? parsed : null;
 
         private static List<string> Types(JsonObject equipment) =>
             (equipment["_diagnosticTypes"] as JsonArray)?.Select(t => (string)t).ToList() ?? new List<string>();

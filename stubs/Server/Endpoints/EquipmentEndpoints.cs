@@ -242,6 +242,52 @@ namespace Telneria.Server.Endpoints
                 store.Replace(Store.StockLevels, s => Store.Str(s, "equipmentGuid") == guid, record);
                 return Api.Json(Store.Public(record));
             });
+
+            // lockReason: ALL (or none) for every reason, else the reason with that guid.
+            app.MapGet(Paths.EQUIPMENT_LOCK_REASON, (HttpRequest request) =>
+            {
+                var wanted = Api.Query(request, "lockReason") ?? "ALL";
+                return Api.List(store.Where(Store.LockReasons, r => wanted == "ALL" || Store.Key(r) == wanted).Select(Store.Public));
+            });
+
+            // Whether the equipment is locked ("_lock" of the record: the reason's guid and the date).
+            app.MapGet(Paths.EQUIPMENT_LOCK, (string guid) =>
+                store.Find(Store.Equipment, guid) is { } e ? Api.Json(Lock(store, e)) : Api.NotFound("Equipment"));
+
+            // ?reasonGuid=: locks it for that reason (a locked one takes the new reason and date).
+            app.MapPut(Paths.EQUIPMENT_LOCK, (string guid, HttpRequest request) =>
+            {
+                var reason = Api.Query(request, "reasonGuid");
+                if (reason == null || store.Find(Store.LockReasons, reason) == null)
+                    return Api.BadRequest(reason == null ? "reasonGuid is required" : "Unknown lock reason: " + reason);
+                var equipment = store.Update(Store.Equipment, guid, e => e["_lock"] = new JsonObject { ["reason"] = reason, ["date"] = Api.Iso(DateTimeOffset.Now) });
+                return equipment == null ? Api.NotFound("Equipment") : Api.Json(Lock(store, equipment));
+            });
+
+            app.MapDelete(Paths.EQUIPMENT_LOCK, (string guid) =>
+            {
+                var equipment = store.Update(Store.Equipment, guid, e => e.Remove("_lock"));
+                return equipment == null ? Api.NotFound("Equipment") : Api.Json(Lock(store, equipment));
+            });
+
+            // The content types (product categories, limits in Celsius) kept for the model ("_models").
+            app.MapGet(Paths.EQUIPMENT_CONTENT_TYPE, (string guid) =>
+                store.Find(Store.EquipmentModels, guid) == null
+                    ? Api.NotFound("Equipment model")
+                    : Api.List(store.Where(Store.ContentTypes, c => (c["_models"] as JsonArray)?.Any(m => (string)m == guid) == true).Select(Store.Public)));
+        }
+
+        /// <summary>The app's EquipmentLock: {locked, reason {guid, name}, date}.</summary>
+        private static JsonObject Lock(Store store, JsonObject equipment)
+        {
+            var locked = equipment["_lock"] as JsonObject;
+            var reason = locked == null ? null : store.Find(Store.LockReasons, Store.Str(locked, "reason"));
+            return new JsonObject
+            {
+                ["locked"] = locked != null,
+                ["reason"] = reason == null ? null : new JsonObject { ["guid"] = Store.Key(reason), ["name"] = Store.Str(reason, "name") },
+                ["date"] = Store.Str(locked, "date")
+            };
         }
 
         /// <summary>Ends the equipment's current installation and installs it at the location's plant.</summary>

@@ -74,6 +74,9 @@ namespace Telneria.Server.Endpoints
 
             app.MapGet(Paths.LOCATIONS_TYPE, () => Api.List(store.All(Store.LocationTypes).Select(Store.Public)));
 
+            // The app's PlantCore: its guid and the location it is at.
+            app.MapGet(Paths.PLANTS, (string guid) => Views.PlantCore(store, guid) is { } p ? Api.Json(p) : Api.NotFound("Plant"));
+
             app.MapGet(Paths.LOCATION, (string guid) =>
                 store.Find(Store.Locations, guid) is { } l ? Api.Json(Views.Location(store, l)) : Api.NotFound("Location"));
 

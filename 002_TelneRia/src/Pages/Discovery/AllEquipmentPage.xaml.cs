@@ -64,12 +64,12 @@ namespace Telneria.Pages.Discovery
         {
             CommonHelper.ManageDoubleClick(() =>
             {
-                App.NavigationService.GoBack(resetTabs: true);
+                App.NavigationService.GoBack();
             });
         }
         protected override bool OnBackButtonPressed()
         {
-            App.NavigationService.GoBack(resetTabs: true);
+            App.NavigationService.GoBack();
             // Returning true stops the platform's own back handling, so back always goes through
             // the navigation service.
             return true;

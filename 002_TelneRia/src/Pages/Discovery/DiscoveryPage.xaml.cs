@@ -1,22 +1,15 @@
 using Newtonsoft.Json;
-using Telneria.Abstractions;
-using Telneria.Core.Model;
 using Telneria.GraphicElements;
 using Telneria.Helpers;
 using Telneria.Models;
-using Telneria.Pages.Base;
 using Telneria.Services;
-using Telneria.Utils;
 using Telneria.ViewModels;
-using Telneria.ViewModels.Base;
 using System;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 using static Telneria.ViewModels.DiscoveryPageViewModel;
-using static Telneria.Core.Model.TelemetryDeviceInstallation;
-using Telneria.Media;
 
 namespace Telneria.Pages.Discovery
 {

@@ -41,7 +41,7 @@ namespace Telneria.Pages.Discovery
         private void OnBackButtonPressed(object sender, EventArgs e)
         {
             CommonHelper.ManageDoubleClick(() => {
-                App.NavigationService.GoBack(backCounter: 1, pageAnimation: true);
+                App.NavigationService.GoBack(1, true);
             });
         }
         /// <summary>
@@ -50,7 +50,7 @@ namespace Telneria.Pages.Discovery
         /// </summary>
         protected override bool OnBackButtonPressed()
         {
-            App.NavigationService.GoBack(backCounter: 1, pageAnimation: true);
+            App.NavigationService.GoBack(1, true);
             return true;
         }
 

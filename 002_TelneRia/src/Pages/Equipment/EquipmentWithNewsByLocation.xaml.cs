@@ -7,16 +7,12 @@ using Xamarin.Forms.Xaml;
 using Telneria.Models.Api;
 using Telneria.Interfaces;
 using Telneria.Templates;
-using Telneria.UtilityMethods;
 using Telneria.ViewModels;
 using Lottie.Forms;
 using System.Drawing;
 using Telneria.Helpers;
 using Color = Xamarin.Forms.Color;
 using Telneria.Models.Api.EquipmentModels;
-using Telneria.Pages.Maintenance;
-using Telneria.UtilityMethods.EventArgs;
-using Telneria.ViewModels.BottomSheets;
 
 namespace Telneria.Pages.Equipment
 {
@@ -53,7 +49,7 @@ namespace Telneria.Pages.Equipment
             // fresh first page cannot be appended to stale rows.
             this._viewModel.EquipmentList.Clear();
             EquipmentsContainer.Children.Clear();
-            this._viewModel.ReloadList(isNewLoad: true, requestId: this._viewModel.getRequestId());
+            this._viewModel.ReloadList(withNews: true, requestId: this._viewModel.getRequestId());
         }
 
         private void OnRetryTapped(object sender, EventArgs args)
@@ -62,7 +58,7 @@ namespace Telneria.Pages.Equipment
             // overlapping reloads.
             CommonHelper.ManageDoubleClick(async () =>
             {
-                await this._viewModel.ReloadList(isNewLoad: true, requestId: this._viewModel.getRequestId());
+                await this._viewModel.ReloadList(withNews: true, requestId: this._viewModel.getRequestId());
             });
         }
     }

@@ -1,7 +1,6 @@
 using System;
 using Telneria.Helpers;
 using Telneria.Models.Api.EquipmentModels;
-using Telneria.Models.Api.LocationModels;
 using Telneria.Pages.Equipment;
 using Telneria.Pages.Equipment.AlarmDetails;
 using Telneria.Pages.Locations;

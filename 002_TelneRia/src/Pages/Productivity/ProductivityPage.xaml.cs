@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Telneria.Actions;
 using Telneria.Annotations;
 using Telneria.Helpers;
 using Telneria.Models.Api.LocationsModels;
@@ -21,6 +20,7 @@ namespace Telneria.Pages.Productivity
     public partial class ProductivityPage
     {
         private const int GridHeight = 400;
+        private readonly Color _circleColor;
 
         public ProductivityPage()
         {

@@ -27,7 +27,7 @@ namespace Telneria.Pages.SignUp
                 else
                 {
                     //success callback
-                    action((Tuple<string, string>)o);
+                    action?.Invoke((Tuple<string, string>)o);
                 }
             };
 

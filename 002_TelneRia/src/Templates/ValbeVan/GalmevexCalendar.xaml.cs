@@ -7,6 +7,7 @@ using System;
 using System.Runtime.CompilerServices;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using SelectionMode = Syncfusion.SfCalendar.XForms.SelectionMode;
 
 namespace Telneria.Templates.ValbeVan
 {

@@ -11,7 +11,6 @@ using Telneria.Models;
 using Telneria.Models.Api;
 using Telneria.Models.Api.Configuration;
 using Telneria.Services.Data.RestApi;
-using Telneria.Services.Log;
 using Xamarin.Forms;
 
 namespace Telneria.ViewModels.AlarmsConfiguration
@@ -519,7 +518,7 @@ namespace Telneria.ViewModels.AlarmsConfiguration
         /// returnCurrent chooses the configured value when one exists; otherwise the backbone
         /// default is used even if a configured value is present.
         /// </summary>
-        protected double? GetParamDefaultValue(string paramMeaning,bool returnCurrent)
+        protected double? GetParamDefaultValue(string paramMeaning,bool returnCurrent = true)
         {
             _configuredParam.TryGetValue(paramMeaning, out DataConfigurationAlarmParam configuredParam);
             _backboneParam.TryGetValue(paramMeaning, out ConfigurationBackboneAlarmParam param);

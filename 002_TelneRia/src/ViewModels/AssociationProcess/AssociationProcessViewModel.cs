@@ -540,7 +540,7 @@ namespace Telneria.ViewModels.AssociationProcess
                         await StartDeviceConnectionOrSkipIt();
                     }
                 }
-                else if (tag == TestStepViewModel.TAG)
+                else if (tag == TestStepViewModel.Tag)
                 {
                     await StartDeviceConnectionOrSkipIt();
                 }
@@ -655,7 +655,7 @@ namespace Telneria.ViewModels.AssociationProcess
 
             public async Task Previous(string tag)
             {
-                if (tag == TestStepViewModel.TAG)
+                if (tag == TestStepViewModel.Tag)
                 {
                     Parent.TestStepViewModel = null;
                 }

@@ -43,39 +43,6 @@ namespace Telneria.ViewModels.AssociationProcess
             }
         }
 
-        public double minTemp;
-        public double MinTemp
-        {
-            get => this.minTemp;
-            set
-            {
-                this.minTemp = value;
-                this.OnPropertyChanged("MinTemp");
-            }
-        }
-        public double maxTemp;
-
-        public double MaxTemp
-        {
-            get => this.maxTemp;
-            set
-            {
-                this.maxTemp = value;
-                this.OnPropertyChanged("MaxTemp");
-            }
-        }
-
-        public string unitOfMeasure;
-        public string UnitOfMeasure
-        {
-            get => this.unitOfMeasure;
-            set
-            {
-                this.unitOfMeasure = value;
-                this.OnPropertyChanged("UnitOfMeasure");
-            }
-        }
-
         public bool isSwitchEnabled;
         public bool IsSwitchEnabled
         {

@@ -5,7 +5,6 @@ using Telneria.Models.Api.DeviceModels;
 using Telneria.Models.Api.EquipmentModels;
 using Telneria.Models.Api.LocationsModels;
 using Telneria.Pages.AssociationProcess.LocationStep;
-using Telneria.Resources.Themes;
 using Telneria.Services.Data.RestApi;
 using Telneria.Services.Data.RestApi.network;
 using Telneria.Services.Permissions;

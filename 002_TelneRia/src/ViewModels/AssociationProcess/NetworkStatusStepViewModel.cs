@@ -3,7 +3,6 @@ using Bluetooth.dataModel;
 using Telneria.Models.Api;
 using System;
 using Xamarin.Forms;
-using Telneria.Resources.Themes;
 using Telneria.Services.Data.RestApi;
 using Telneria.Services.Data.RestApi.network;
 using Telneria.Helpers;

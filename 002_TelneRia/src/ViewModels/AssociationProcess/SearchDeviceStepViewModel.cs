@@ -1,5 +1,4 @@
 using Telneria.Helpers;
-using Telneria.Helpers.Extensions;
 using Telneria.Models.Api;
 using Telneria.Models.Api.DeviceModels;
 using Telneria.Models.Api.LocationsModels;

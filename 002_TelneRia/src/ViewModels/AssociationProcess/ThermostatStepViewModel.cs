@@ -142,7 +142,7 @@ namespace Telneria.ViewModels.AssociationProcess
 
             if (IsThermostatConfigurable)
             {
-                await Process.Next(TAG, clearStack: true);
+                await Process.Next(TAG);
             }
 
             IsRefreshing = false;
@@ -262,7 +262,7 @@ namespace Telneria.ViewModels.AssociationProcess
                 else
                 {
                     // With no models available the step is skipped.
-                    await Process.Next(TAG, clearStack: true);
+                    await Process.Next(TAG);
                 }
             }
 
@@ -324,7 +324,7 @@ namespace Telneria.ViewModels.AssociationProcess
             else
             {
                 // Non-configurable devices, or no selection, just advance.
-                await Process.Next(TAG, clearStack: true);
+                await Process.Next(TAG);
                 IsRefreshing = false;
             }
         }

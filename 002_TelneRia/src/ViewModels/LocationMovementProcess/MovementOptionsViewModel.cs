@@ -46,7 +46,7 @@ namespace Telneria.ViewModels.LocationMovementProcess
         {
             if (_process.TargetEquipment.telemetryDeviceInstallation == null)
                 return false;
-            var response = await ApiRepository.GetDeviceByGuid(_process.TargetEquipment.telemetryDeviceInstallation.guid);
+            var response = await ApiRepository.GetDeviceByGuid(_process.TargetEquipment.telemetryDeviceInstallation.device.guid);
             return response.Error == null && response.Response.DeviceInstallations.Count > 1;
         }
 

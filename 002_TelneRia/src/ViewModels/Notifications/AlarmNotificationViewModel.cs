@@ -3,7 +3,6 @@ using Telneria.Models.Api;
 using Telneria.Models.Api.EquipmentModels;
 using Telneria.Models.Api.LocationsModels;
 using System.Threading.Tasks;
-using Telneria.Database;
 using Telneria.Pages.NotificationsCenter;
 using Telneria.Services.Data.RestApi;
 using Telneria.Services.Notifications.NotificationTypes;

@@ -209,7 +209,7 @@ namespace Telneria.ViewModels.Productivity
                 Radius = CalculateRadius(RadiusValue),
                 RankType = new RankType
                 {
-                    type = SalesRadioChecked ? RankType.RankTipology.Sale : RankType.RankTipology.EmptyDays
+                    type = SalesRadioChecked ? RankType.RankTipology.SALES : RankType.RankTipology.EMPTY_SPEED
                 },
                 EquipmentModel = EquipmentModels[EquipmentModelIndex],
                 LimitOperator = ProductivityFilterEventArgs.GetLimitOperator(LimitOperatorPickerSelectedIndex),

@@ -117,7 +117,7 @@ namespace Telneria.ViewModels.Productivity
             _popUpOpened = true;
             App.NavigationService.PushPopup(new FancyAlertDialog(TranslationHelper.Translate("generic_error_label"),
                 TranslationHelper.Translate("generic_error"),
-                TranslationHelper.Translate("generic_ok").ToInvarianTitleCase(), (s, e) =>
+                CommonHelper.ToInvarianTitleCase(TranslationHelper.Translate("generic_ok")), (s, e) =>
                 {
                     App.NavigationService.PopPopup();
                     _popUpOpened = false;

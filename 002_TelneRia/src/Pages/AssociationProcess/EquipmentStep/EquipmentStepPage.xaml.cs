@@ -11,6 +11,8 @@ using Xamarin.Forms.Xaml;
 
 namespace Telneria.Pages.AssociationProcess.EquipmentStep
 {
+    using Equipment = Telneria.Models.Api.EquipmentModels.Equipment;
+
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EquipmentStepPage : ContentPage
     {

@@ -83,7 +83,7 @@ namespace Telneria.Pages.AssociationProcess.RecapStep
             SubscriptionsLayout.Children.Add(new SubscriptionSection(ViewModel.ActivePlan));
         }
 
-        private View GetEquipmentLayout(EquipmentModels.EquipmentCore equipment)
+        private View GetEquipmentLayout(Models.Api.EquipmentModels.EquipmentCore equipment)
         {
             var layout = new StackLayout
             {

@@ -16,7 +16,7 @@ public partial class ThermostatStepPage : ContentPage
         // from the start.
         BindingContext = ViewModel = viewModel;
         InitializeComponent();
-        ContentPageHelper.SetFullScreenMode(this, pIsFullScreen: true);
+        ContentPageHelper.SetFullScreenMode(this, true);
     }
 
     /// <summary>

@@ -8,9 +8,11 @@ using Xamarin.Forms.Xaml;
 
 namespace Telneria.Pages.DeviceTests.Details
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DeviceInstallationTestDetailPage : ContentPage
     {
+        private StackLayout DotsView;
+        private GalmevexCard DotsCard;
+
         /// <summary>
         /// Content comes from bindings to the view model assigned as BindingContext; without it,
         /// all three state layouts stay visible and empty.

@@ -1,8 +1,6 @@
 using Telneria.Converters;
 using Telneria.Helpers;
 using Telneria.Models.Api;
-using Telneria.Models.Api.Requests;
-using Telneria.Resources;
 using Telneria.Templates;
 using Telneria.Templates.ValbeVan;
 using Telneria.ViewModels;
@@ -16,6 +14,15 @@ namespace Telneria.Pages.Equipment.AlarmsList
 {
     public partial class AlarmsListPage : ContentPage
     {
+        private ContentPage ContentPageView;
+        private ListView AlarmListView;
+        private SfPullToRefresh PullToRefresh;
+        private Frame ExternalCircleNoAlams;
+        private GalmevexCard NoAlarmCard;
+        private ContentView settingsView;
+        private StackLayout popupLegendView;
+        private ContentView highlightLegendView;
+
         /// <summary>
         /// Builds the page in code. The relative layout adds the list first and the legend overlay
         /// last, so later children draw on top and catch taps before the list.
@@ -342,8 +349,10 @@ namespace Telneria.Pages.Equipment.AlarmsList
                 Constraint.RelativeToParent(parent => parent.Height));
             relativeLayout.Children.Add(NoAlarmCard,
                 widthConstraint: Constraint.RelativeToParent(parent => parent.Width));
-            relativeLayout.Children.Add(settingsView);
-            relativeLayout.Children.Add(highlightLegendView);
+            relativeLayout.Children.Add(settingsView, Constraint.Constant(0), Constraint.Constant(0),
+                Constraint.RelativeToParent(parent => parent.Width), Constraint.RelativeToParent(parent => parent.Height));
+            relativeLayout.Children.Add(highlightLegendView, Constraint.Constant(0), Constraint.Constant(0),
+                Constraint.RelativeToParent(parent => parent.Width), Constraint.RelativeToParent(parent => parent.Height));
 
             var contentLayout = new StackLayout
             {

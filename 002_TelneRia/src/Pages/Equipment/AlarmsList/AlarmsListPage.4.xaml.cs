@@ -1,19 +1,17 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DynamicData;
-using Telneria.Base.Enums;
 using Telneria.Converters;
-using Telneria.Models;
 using Telneria.Models.Api;
-using Telneria.Pages.WorkOrders.AlarmList;
-using Telneria.Services;
-using Telneria.Services.Api;
 using Xamarin.Essentials;
 
 namespace Telneria.Pages.Equipment.AlarmsList
 {
     public partial class AlarmsListPage : ContentPage
     {
+        /// <summary>A list row: the alarm item template's view in a cell.</summary>
+        private static object CreateAlarmCell() => new ViewCell { View = (View)CreateAlarmItemTemplate().CreateContent() };
+
         /// <summary>
         /// Builds the row template for the alarm list; the factory runs once per realised row, so
         /// every view and binding here is fresh for each alarm rather than shared.

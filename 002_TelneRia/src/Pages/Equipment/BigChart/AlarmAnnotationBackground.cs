@@ -1,5 +1,4 @@
 using Telneria.Models.Api;
-using Telneria.Pages.Equipment.HaccpTasks;
 using Syncfusion.SfChart.XForms;
 using Xamarin.Forms;
 

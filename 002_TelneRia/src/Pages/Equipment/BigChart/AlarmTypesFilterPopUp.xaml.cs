@@ -7,8 +7,7 @@ using System.Linq;
 using DynamicData;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Telneria.Services.Interfaces;
-using Syncfusion.DataSource.Extensions;
+using Telneria.Helpers;
 using Bluetooth.utils;
 
 namespace Telneria.Pages.Equipment.BigChart
@@ -86,7 +85,7 @@ namespace Telneria.Pages.Equipment.BigChart
         private void CheckBox_OnCheckedChanged(object sender, CheckedChangedEventArgs e)
         {
             // True only when every item is checked; an empty list gives true.
-            SelectAll = AlarmTypesFilters.Fold<bool, AlarmFilter>((b, filter) => filter.Checked && b, true);
+            SelectAll = AlarmTypesFilters.Fold((bool b, AlarmFilter filter) => filter.Checked && b, true);
         }
 
         private void OnCloseTapped(object sender, EventArgs e)

@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Telneria.Pages.Equipment.HaccpConfiguration
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HaccpConfigurationPage : ContentPage
     {
         private Label SavingLabel;
@@ -312,30 +311,6 @@ namespace Telneria.Pages.Equipment.HaccpConfiguration
 
         private void ComponentHaccp_ValueChanged(object sender, ValueEventArgs e)
         {
-        }
-
-        private void OnContentTypeSelected(object sender, EventArgs e)
-        {
-            var picker = (Picker)sender;
-            var viewModel = ((HaccpConfigurationViewModel)BindingContext);
-
-            // SelectedIndex is -1 when nothing is picked, so clamping to 0 treats an empty
-            // selection as the first content type instead of passing a negative index to
-            // FillContentTypeLimits.
-            var index = Math.Max(picker.SelectedIndex, 0);
-
-            viewModel.FillContentTypeLimits(index);
-
-            // Index 0 moves focus to the minimum field; every other content type moves it to the
-            // maximum field.
-            if (index == 0)
-            {
-                MinTempEntry.Focus();
-            }
-            else
-            {
-                MaxTempEntry.Focus();
-            }
         }
     }
 }

@@ -120,7 +120,7 @@ namespace Telneria.Pages.Equipment.HaccpConfiguration
                 {
                     Text = t.ToString() + AppSettingsHelper.TemperatureUnitOfMeasureText,
                     FontSize = 10,
-                    Style = GeneralDevicesStyle.SharedInstance["ContentStyle"]
+                    Style = (Style)GeneralDevicesStyle.SharedInstance["ContentStyle"]
                 }, i, 1);
             }
             // The delay gives layout time to set ContentSize before scrolling. Setting Min and

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using Telneria.Models.Api.Haccp.HaccpReport;
+using static Telneria.Models.Api.Haccp.HaccpReport;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

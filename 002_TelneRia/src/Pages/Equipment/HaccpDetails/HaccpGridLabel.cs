@@ -7,7 +7,7 @@ namespace Telneria.Pages.Equipment.HaccpDetails
 {
     internal class HaccpGridLabel : Label
     {
-        public HaccpGridLabel(string text, Color? background, bool bold = false)
+        public HaccpGridLabel(string text, Color? background = null, bool bold = false)
         {
             Text = text;
             BackgroundColor = background ?? Color.Transparent;

@@ -3,10 +3,7 @@ using Telneria.Models;
 using Telneria.Models.Api;
 using Telneria.Models.Api.EquipmentModels;
 using Telneria.Pages.Equipment.Settings.Alarms;
-using Telneria.Pages.New;
-using Telneria.Services.Cloud;
 using Telneria.Templates.ValbeVan;
-using Telneria.Templates.ValbeVan.Popups;
 using Telneria.ViewModels;
 using Rg.Plugins.Popup.Pages;
 using System;
@@ -33,7 +30,7 @@ namespace Telneria.Pages.Equipment.Settings
             BindingContext = _model = new AlarmSettingsViewModel(equipment, this);
             InitializeComponent();
 
-            ContentPageHelper.SetFullScreenMode(this);
+            ContentPageHelper.SetFullScreenMode(this, true);
         }
 
         void OnBackButtonClicked(object? sender, EventArgs eventArgs)

@@ -1,13 +1,11 @@
 using Telneria.Services.Data.RestApi.network;
 using Telneria.ViewModels.EquipmentPageVM.Tabs;
-using Telneria.ViewModels.SummaryPageVM;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Telneria.Pages.Equipment.Widget;
 using Telneria.ViewModels;
-using Telneria.Services.Data.RestApi.device;
 using Syncfusion.SfNumericTextBox.XForms;
 using Telneria.Services.Data.RestApi;
 

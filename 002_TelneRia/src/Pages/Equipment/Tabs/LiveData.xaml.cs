@@ -1,13 +1,7 @@
-using Telneria.Bluetooth.scanner.Abstractions;
 using Telneria.Interfaces;
-using Telneria.Models.Api.DeviceDefinition;
 using Telneria.Models.Api.DeviceModels;
-using Telneria.Models.Api.Response;
 using Telneria.Models.Database;
 using Telneria.Pages.Equipment.Widget;
-using Telneria.Services.Api;
-using Telneria.Services.Router;
-using Telneria.Services.Settings;
 using Telneria.ViewModels;
 using System;
 using System.Reactive.Linq;

@@ -1,14 +1,10 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Telneria.Entities.Models;
 using Syncfusion.SfChart.XForms;
 using Telneria.ViewModels;
 using Syncfusion.XForms;
-using Telneria.AppInformation;
-using Telneria.Interfaces.Services;
 using Telneria.Services;
 using System.Resources;
-using static Telneria.AppInformation.AppInfo;
 
 namespace Telneria.Pages.Equipment.Widget
 {

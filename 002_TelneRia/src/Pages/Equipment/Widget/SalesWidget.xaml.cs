@@ -1,11 +1,8 @@
 using FontAwesome;
 using ImageCircle.Forms.Plugin.Abstractions;
 using Telneria.Helpers;
-using Telneria.Helpers.Renderers;
 using Telneria.Models;
 using Telneria.Templates;
-using Telneria.Templates.CollapseView;
-using Telneria.Templates.CrossPageTemplates;
 using Telneria.Templates.ValbeVan;
 using Telneria.ViewModels;
 using Syncfusion.SfChart.XForms;

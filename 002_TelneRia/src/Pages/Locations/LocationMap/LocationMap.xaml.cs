@@ -11,7 +11,6 @@ using Telneria.Pages.Locations;
 using Telneria.Pages.Locations.LocationMap;
 using Telneria.Pages.Locations.LocationMap.OverlayWidgets;
 using Telneria.Services.Data.RestApi;
-using Telneria.Services.Data.RestApi.locations.get_alarms;
 using Telneria.Services.Data.RestApi.network;
 using Telneria.ViewModels;
 using Xamarin.Forms;
@@ -37,6 +36,7 @@ namespace TelneRia.Pages.Locations.LocationMap
         private readonly List<LocationMapPin> _pins;
         private readonly WState _state;
         private readonly LocationMapViewModel _viewModel;
+        private readonly Color _smallCircleColor, _bigCircleColor;
 
         public LocationMap(LocationMapViewModel model)
         {

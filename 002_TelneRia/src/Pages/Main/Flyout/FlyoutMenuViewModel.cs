@@ -2,6 +2,15 @@ using System;
 using System.Collections.ObjectModel;
 using System.Reflection;
 using Telneria.Helpers;
+using Telneria.Pages.CompanyAccounts;
+using Telneria.Pages.Discovery;
+using Telneria.Pages.Locations;
+using Telneria.Pages.NotificationsCenter;
+using Telneria.Pages.Productivity;
+using Telneria.Pages.Settings.AppSettings;
+using Telneria.Pages.Settings.User;
+using Telneria.Services.Permissions;
+using Telneria.ViewModels.AssociationProcess;
 using Telneria.Services.Data.RestApi.network;
 using Telneria.ViewModels;
 using Xamarin.Forms;
@@ -55,10 +64,49 @@ namespace Telneria.Pages.Main.Flyout
         /// <summary>The entries, in menu order, as far as the user's permissions allow.</summary>
         public void InitItemList()
         {
+            var company = Authenticator.Get().LoggedUser.company;
             MenuItems.Clear();
-            MenuItems.Add(new FlyoutMenuItem(TranslationHelper.Translate("generic_logout"), "ic_generic_exit",
-                action: async () => await Authenticator.Get().LogoutAndGoToLogin()));
-            AlertItem = null;
+            if (PermissionsService.PermitsDiscoveryAccess)
+                Add("base_drawer_equipment_discovery_text", "ic_tower", () => new DiscoveryPage());
+            if (PermissionsService.PermitsLocationsListAccess)
+                Add("generic_locations", "ic_location", () => new LocationsPage());
+            if (PermissionsService.PermitsProductivityAccess)
+                Add("generic_productivity", "ic_gold_medal", () => new ProductivityPage());
+            if (PermissionsService.PermitsAssociationProccessAccess)
+                Add("generic_associate_device", "ic_add", action: () => new AssociationProcessViewModel(
+                    company.IsQuavalix() ? AssociationProcessViewModel.Mode.MANUFACTURER : AssociationProcessViewModel.Mode.DEFAULT));
+            if (PermissionsService.PermitsDeviceReclaim)
+                Add("generic_reclaim_device", "ic_add", action: () => new AssociationProcessViewModel(AssociationProcessViewModel.Mode.RECLAIM));
+            if (PermissionsService.PermitsCompanyAccountsAccess)
+                Add("generic_company_accounts", "ic_user_information", () => new CompanyAccountsPage());
+            Add("generic_notifications", "ic_notification", () => new NotificationsCenterPage());
+            AlertItem = Add("base_drawer_account_settings_text", "ic_settings", () => new UserSettingsPage());
+            Add("generic_app_settings", "ic_settings", () => new AppSettingsPage());
+            Add("generic_logout", "ic_generic_exit", action: async () => await Authenticator.Get().LogoutAndGoToLogin());
+
+            // The first entry that opens a page is shown first.
+            foreach (var item in MenuItems)
+            {
+                if (item.CreatePage != null)
+                {
+                    _mask.SetDetail(new NavigationPage(item.CreatePage()));
+                    break;
+                }
+            }
+
+            // The app was opened from a notification: now that the user is in, it is shown.
+            if (App.PendingNotification != null)
+            {
+                App.OpenNotification(App.PendingNotification);
+                App.PendingNotification = null;
+            }
+        }
+
+        private FlyoutMenuItem Add(string titleKey, string icon, Func<Page> createPage = null, Action action = null)
+        {
+            var item = new FlyoutMenuItem(TranslationHelper.Translate(titleKey), icon, createPage, action);
+            MenuItems.Add(item);
+            return item;
         }
 
         public void Select(int index)

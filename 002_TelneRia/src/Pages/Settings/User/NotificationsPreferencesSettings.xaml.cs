@@ -1,10 +1,6 @@
 using System;
-using Telneria.Device;
 using Telneria.Helpers;
-using Telneria.Pages.Repair;
-using Telneria.PostObjects.UpdateUser;
 using Telneria.Services;
-using Telneria.Settings;
 using Telneria.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -20,6 +20,7 @@ namespace Telneria.Pages.Settings.User
 
             // The page's fields, errors and confirm command all bind to this view model.
             BindingContext = new UserViewModel(UserViewModel.Mode.BASE, null);
+            ((UserViewModel)BindingContext).LoadUserData();
             // The translation may contain a literal backslash-n sequence for line breaks
             // elsewhere; a page title needs one line, so it becomes a space.
             this.Title = TranslationHelper.Translate("generic_change_user_data").Replace("\\n", " ");

@@ -6,7 +6,7 @@ using Telneria.Helpers;
 using Telneria.Interfaces;
 using Telneria.Models.Api;
 using Telneria.Models.Api.Configuration;
-using CalibrationProcess = Telneria.ViewModels.EquipmentPageVM.Process.CalibrationProcess;
+using CalibrationProcess = Telneria.ViewModels.EquipmentPageVM.Calibration.CalibrationProcess;
 using Telneria.Services.Data.RestApi;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 using Telneria.ViewModels;
 using Telneria.Helpers;
 
-using Telneria.Resx;
 
 namespace Telneria.Pages.Equipment.Settings.Alarms
 {

@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Telneria.ViewModels.AlarmsConfiguration;
 using Telneria.Helpers;
-using Telneria.CustomViews;
 
 namespace Telneria.Pages.Equipment.Settings.Alarms
 {

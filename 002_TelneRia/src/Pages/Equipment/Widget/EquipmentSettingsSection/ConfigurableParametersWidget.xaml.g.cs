@@ -50,7 +50,7 @@ namespace Telneria.Pages.Equipment.Widget.EquipmentSettingsSection {
                 return false;
             }
 
-            _model.HasSetPoint = FunctionalExtensions.FoldLeft(result, (b, e) => e.Guid == "cf88efda-29ef-4e64-a503-46e94fec08ac" || b, false);
+            _model.HasSetPoint = Telneria.Helpers.FunctionalExtensions.FoldLeft(result, (b, e) => e.Guid == "cf88efda-29ef-4e64-a503-46e94fec08ac" || b, false);
 
             Device.BeginInvokeOnMainThread(() =>
             {

@@ -2,7 +2,6 @@ using System;
 using Telneria.Helpers;
 using Telneria.Models.Api;
 using Telneria.Models.Api.Subscriptions;
-using Telneria.Models.Device;
 using Telneria.Pages.Settings.User.SubscriptionsDetails;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -1,8 +1,5 @@
-using Telneria.ApiInterfaces;
 using Telneria.Models;
 using Telneria.Models.Api;
-using Telneria.Models.Interfaces;
-using Telneria.Models.Syncfusion;
 using Telneria.ViewModels;
 using Xamarin.Forms;
 

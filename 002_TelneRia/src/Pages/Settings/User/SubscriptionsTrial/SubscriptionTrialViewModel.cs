@@ -1,4 +1,3 @@
-using Telneria.Dependency;
 using Telneria.Helpers;
 using Telneria.Interfaces;
 using Telneria.Models.Api.Subscriptions;
@@ -23,6 +22,7 @@ namespace Telneria.Pages.Settings.User.SubscriptionsTrial
     public sealed class SubscriptionTrialViewModel : BaseViewModel
     {
         public const string Tag = nameof(SubscriptionTrialViewModel);
+        public const string TAG = Tag;
         /// <summary>
         /// Static, so every instance shares this set, and each constructor call replaces it with an
         /// empty one, discarding counts from earlier screens.

@@ -23,6 +23,12 @@ namespace Telneria.Services.Data.RestApi.network
 
         public static Authenticator Get() => Instance;
 
+        /// <summary>
+        /// The same instance, for code that runs outside the app's own flow (a push message
+        /// received in the background), where LoggedUser may not be loaded yet.
+        /// </summary>
+        public static Authenticator UnsafeGet() => Instance;
+
         /// <summary>Null until a login succeeds, and again after logout.</summary>
         public User LoggedUser { get; private set; }
 
@@ -114,6 +120,12 @@ namespace Telneria.Services.Data.RestApi.network
         {
             var stored = Preferences.Get(RECLAIMED_DEVICE_KEY, null);
             return stored == null ? null : JsonConvert.DeserializeObject<DeviceReclaim>(stored);
+        }
+
+        /// <summary>Keeps the device to reclaim at the next login.</summary>
+        public void SetReclaimedDevice(DeviceReclaim reclaim)
+        {
+            Preferences.Set(RECLAIMED_DEVICE_KEY, JsonConvert.SerializeObject(reclaim));
         }
 
         public void RemoveReclaimedDevice()

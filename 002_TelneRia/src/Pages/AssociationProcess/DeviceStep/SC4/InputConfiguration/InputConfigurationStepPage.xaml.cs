@@ -1,7 +1,6 @@
 using Rg.Plugins.Popup.Services;
 using Telneria.Converters;
 using Telneria.Helpers;
-using Telneria.Pages.AssociationProcess.DeviceStep.SC4.Diagnostics;
 using Telneria.Pages.Equipment.HaccpConfiguration;
 using Telneria.Templates;
 using System;

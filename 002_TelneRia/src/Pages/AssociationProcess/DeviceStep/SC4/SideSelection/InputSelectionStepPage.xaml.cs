@@ -11,6 +11,8 @@ using Telneria.Templates;
 
 namespace Telneria.Pages.AssociationProcess.DeviceStep.SC4.SideSelection
 {
+    using Equipment = Telneria.Models.Api.EquipmentModels.Equipment;
+
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class InputSelectionStepPage : ContentPage
     {

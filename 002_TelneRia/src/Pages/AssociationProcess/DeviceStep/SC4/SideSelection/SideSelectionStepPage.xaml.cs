@@ -17,7 +17,7 @@ namespace Telneria.Pages.AssociationProcess.DeviceStep.SC4.SideSelection
 
             InitializeComponent();
 
-            ContentPageHelper.SetFullScreenMode(this);
+            ContentPageHelper.SetFullScreenMode(this, true);
         }
 
         private SideSelectionStepViewModel ViewModel { get; }

@@ -1,10 +1,12 @@
 using System.Collections.Generic;
+using System.Net.Http;
+using Newtonsoft.Json;
 using Telneria.Annotations;
 using Telneria.Helpers;
 using Telneria.Models.Api;
 using Telneria.Models.Api.EquipmentModels.EquipmentSections;
 using Telneria.ViewModels.EquipmentPageVM.Widgets.EquipmentSettingsSection;
-using Telneria.Models.Api.EquipmentModels.EquipmentSections.SectionItemAction;
+using static Telneria.Models.Api.EquipmentModels.EquipmentSections.SectionItemAction;
 
 namespace Telneria.Pages.Equipment.Widget.EquipmentSettingsSection.DefaultLayouts
 {
@@ -84,6 +86,21 @@ namespace Telneria.Pages.Equipment.Widget.EquipmentSettingsSection.DefaultLayout
                         sectionItem.UpdateInfo.Values[4]
                     });
             }
+        }
+
+        /// <summary>
+        /// Sends Min under the first parameter name of the action and Max under the second, for
+        /// example {"min": "2", "max": "8"}.
+        /// </summary>
+        protected override HttpContent CreateContent()
+        {
+            var configs = new Dictionary<string, object>
+            {
+                { Item.Action.ParamsToSet[0], Min },
+                { Item.Action.ParamsToSet[1], Max }
+            };
+
+            return new StringContent(JsonConvert.SerializeObject(configs));
         }
 
         /// <summary>

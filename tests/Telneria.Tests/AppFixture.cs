@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using Android.App;
+using Android.Content;
+using Android.Runtime;
+using Telneria.Droid;
+using Telneria.Server;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace Telneria.Tests
+{
+    [CollectionDefinition("App", DisableParallelization = true)]
+    public class AppCollection : ICollectionFixture<AppFixture>
+    {
+    }
+
+    /// <summary>
+    /// The back-end stand-in on the port env.json names, and the phone's main thread; each test
+    /// starts the app through MainActivity as Android does.
+    /// </summary>
+    public class AppFixture : IAsyncLifetime
+    {
+        private readonly string _data = Path.Combine(Path.GetTempPath(), "telneria-tests-" + Guid.NewGuid().ToString("N"));
+        private IAsyncDisposable _server;
+
+        public async Task InitializeAsync()
+        {
+            Environment.SetEnvironmentVariable("ESSENTIALS_DATA_DIR", Path.Combine(_data, "essentials"));
+            Environment.SetEnvironmentVariable("PLUGIN_SETTINGS_DIR", Path.Combine(_data, "settings"));
+            Environment.SetEnvironmentVariable("TELNERIA_ANDROID_DATA", Path.Combine(_data, "android"));
+            _server = await ServerHost.StartAsync(5217);
+            if (!AndroidHost.IsRunning)
+                AndroidHost.Start();
+        }
+
+        public async Task DisposeAsync()
+        {
+            await _server.DisposeAsync();
+        }
+
+        /// <summary>A fresh start of the app, with what the phone kept from earlier runs.</summary>
+        public async Task<MainActivity> Start(Intent intent = null)
+        {
+            await AndroidHost.InvokeAsync(() =>
+                new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer).OnCreate());
+            return await AndroidHost.LaunchAsync<MainActivity>(intent);
+        }
+
+        /// <summary>Forgets what the phone kept (login, settings) as a new install would have.</summary>
+        public void ClearPhone()
+        {
+            var essentials = Path.Combine(_data, "essentials");
+            if (Directory.Exists(essentials))
+                Directory.Delete(essentials, true);
+        }
+
+        public static Task<T> Shown<T>() where T : Page => Screen.WaitForPageAsync<T>(TimeSpan.FromSeconds(30));
+
+        /// <summary>Runs on the main thread, as a tap does.</summary>
+        public static Task OnMain(Action action) => AndroidHost.InvokeAsync(action);
+    }
+}

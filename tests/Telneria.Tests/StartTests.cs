@@ -1,0 +1,131 @@
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Telneria.Pages;
+using Telneria.Pages.Locations;
+using Telneria.Pages.Main;
+using Telneria.Pages.Main.Flyout;
+using Telneria.Services.Data.RestApi.network;
+using Telneria.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace Telneria.Tests
+{
+    /// <summary>Area C: the app starts from MainActivity, logs in, shows its menu, logs out.</summary>
+    [Collection("App")]
+    public class StartTests
+    {
+        private readonly AppFixture _app;
+
+        public StartTests(AppFixture app)
+        {
+            _app = app;
+        }
+
+        private async Task<UserViewModel> LoginPage()
+        {
+            _app.ClearPhone();
+            await _app.Start();
+            return (UserViewModel)(await AppFixture.Shown<LoginPage>()).BindingContext;
+        }
+
+        private static async Task<FlyoutMenuPage> LogIn(UserViewModel login, string username, string password)
+        {
+            await AppFixture.OnMain(() =>
+            {
+                login.Username = username;
+                login.Password = password;
+                login.LoginCommand.Execute(null);
+            });
+            return await InTheMenu();
+        }
+
+        /// <summary>The main menu is up once the page it opens first is shown in it.</summary>
+        private static async Task<FlyoutMenuPage> InTheMenu()
+        {
+            await Screen.WaitForPageAsync(p => App.FlyoutMenuPage?.Detail is NavigationPage detail && detail.CurrentPage == p,
+                System.TimeSpan.FromSeconds(30), "the main menu's first page");
+            return App.FlyoutMenuPage;
+        }
+
+        // J87, J01
+        [Fact]
+        public async Task FirstStartShowsTheSplashThenTheLogin()
+        {
+            await LoginPage();
+
+            var pages = Screen.Lines.Where(l => l.StartsWith("[screen] page:")).ToList();
+            var splash = pages.FindLastIndex(l => l.Contains("Telneria.SplashPage"));
+            Assert.True(splash >= 0 && pages.FindLastIndex(l => l.Contains("Telneria.Pages.LoginPage")) > splash);
+        }
+
+        // J02
+        [Fact]
+        public async Task ASeededUserLogsInAndReachesTheMenu()
+        {
+            var menu = await LogIn(await LoginPage(), "demo.user", "Demo#2026");
+
+            Assert.Equal("demo.user", Authenticator.Get().LoggedUser.username);
+            Assert.Contains(menu, Screen.VisiblePages);
+        }
+
+        [Fact]
+        public async Task LoginRefusesAWrongPasswordAndEmptyFields()
+        {
+            var login = await LoginPage();
+
+            await AppFixture.OnMain(() => login.LoginCommand.Execute(null));
+            Assert.Equal("This field is required", login.Info);
+
+            await AppFixture.OnMain(() =>
+            {
+                login.Username = "demo.user";
+                login.Password = "wrong";
+                login.LoginCommand.Execute(null);
+            });
+            for (var i = 0; i < 100 && (!login.CanSubmit || login.Info == null); i++)
+                await Task.Delay(50);
+
+            Assert.Equal("Wrong username or password", login.Info);
+            Assert.IsType<LoginPage>(Screen.CurrentPage);
+        }
+
+        // J01: a stored login
+        [Fact]
+        public async Task AStartWithAStoredLoginLogsInByItself()
+        {
+            await LogIn(await LoginPage(), "demo.user", "Demo#2026");
+
+            var before = Screen.Lines.Count;
+            await _app.Start();
+            await AppFixture.Shown<SplashPage>();
+            await InTheMenu();
+
+            Assert.DoesNotContain(Screen.Lines.Skip(before), l => l.Contains("Telneria.Pages.LoginPage"));
+        }
+
+        // J12, J13
+        [Fact]
+        public async Task TheMenuFollowsThePermissionsAndLogsOut()
+        {
+            var menuPage = await LogIn(await LoginPage(), "demo.user", "Demo#2026");
+            var menu = (FlyoutMenuViewModel)menuPage.Flyout.BindingContext;
+
+            Assert.Equal("demo.user@telneria.example", menu.Email);
+            var titles = menu.MenuItems.Select(i => i.Title).ToList();
+            Assert.Contains("Locations", titles);
+            Assert.Equal("Log out", titles.Last());
+
+            await AppFixture.OnMain(() => menu.Select(titles.IndexOf("Locations")));
+            Assert.IsType<LocationsPage>(((NavigationPage)menuPage.Detail).CurrentPage);
+
+            await AppFixture.OnMain(() => menu.Select(titles.Count - 1));
+            await AppFixture.Shown<LoginPage>();
+            Assert.Null(Authenticator.Get().LoggedUser);
+            Assert.DoesNotContain("auth_token",
+                File.ReadAllText(Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "secure_storage.json")));
+        }
+    }
+}
