@@ -24,21 +24,22 @@ namespace Telneria.Tests
     public class AppFixture : IAsyncLifetime
     {
         private readonly string _data = Path.Combine(Path.GetTempPath(), "telneria-tests-" + Guid.NewGuid().ToString("N"));
-        private IAsyncDisposable _server;
+        /// <summary>The back-end stand-in; a test may change its data through Server.Store.</summary>
+        public ServerHandle Server { get; private set; }
 
         public async Task InitializeAsync()
         {
             Environment.SetEnvironmentVariable("ESSENTIALS_DATA_DIR", Path.Combine(_data, "essentials"));
             Environment.SetEnvironmentVariable("PLUGIN_SETTINGS_DIR", Path.Combine(_data, "settings"));
             Environment.SetEnvironmentVariable("TELNERIA_ANDROID_DATA", Path.Combine(_data, "android"));
-            _server = await ServerHost.StartAsync(5217);
+            Server = await ServerHost.StartAsync(5217);
             if (!AndroidHost.IsRunning)
                 AndroidHost.Start();
         }
 
         public async Task DisposeAsync()
         {
-            await _server.DisposeAsync();
+            await Server.DisposeAsync();
         }
 
         /// <summary>A fresh start of the app, with what the phone kept from earlier runs.</summary>

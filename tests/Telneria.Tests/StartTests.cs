@@ -127,5 +127,30 @@ namespace Telneria.Tests
             Assert.DoesNotContain("auth_token",
                 File.ReadAllText(Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "secure_storage.json")));
         }
+    
+        // J13: the alert badge
+        [Fact]
+        public async Task AnExpiredSubscriptionShowsTheMenusAlertBadge()
+        {
+            const string instance = "ee000000-0000-4000-8000-000000123456";
+            void Status(string status) => _app.Server.Store.Update("serviceInstances", instance,
+                r => r["plan"]!["status"] = status);
+            Status("EXPIRED");
+            try
+            {
+                var menu = (FlyoutMenuViewModel)(await LogIn(await LoginPage(), "demo.user", "Demo#2026")).Flyout.BindingContext;
+                var settings = menu.MenuItems.Single(i => i.Title == "Account settings");
+                for (var i = 0; i < 100 && string.IsNullOrEmpty(settings.DotText); i++)
+                    await Task.Delay(50);
+
+                Assert.False(string.IsNullOrEmpty(settings.DotText));
+                Assert.Equal("baseline_drawer_notifications_24px", ((FileImageSource)menu.HamburgerIconSource).File);
+                Assert.True(AppAlertEngine.Get().HasAlerts);
+            }
+            finally
+            {
+                Status("ACTIVE");
+            }
+        }
     }
 }
