@@ -4,6 +4,8 @@ using Telneria.Droid;
 using Telneria.Interfaces;
 using static Android.App.ActionBar;
 
+[assembly: Xamarin.Forms.Dependency(typeof(StatusBar))]
+
 namespace Telneria.Droid
 {
     public class StatusBar : IStatusBar

@@ -84,6 +84,11 @@ namespace Telneria.Server
                 ? header.Substring(7).Trim()
                 : context.Request.Query["access_token"].FirstOrDefault();
 
+            // Sign-up (POST v7/users) and account recovery are made before any login.
+            if (string.IsNullOrEmpty(token) && (context.Request.Path.StartsWithSegments("/v7/support/recovery")
+                    || HttpMethods.IsPost(context.Request.Method) && context.Request.Path.Equals(Paths.USERS)))
+                return next();
+
             string problem = null;
             var grant = tokens.Find(token);
             if (string.IsNullOrEmpty(token))

@@ -73,7 +73,8 @@ namespace Telneria.Tests
             Assert.False(Manager.IsOn);
             CrossBluetoothLE.Simulated.Switch(true);
 
-            await Task.Delay(100);
+            for (var i = 0; i < 250 && !states.Contains(true); i++)
+                await Task.Delay(20);
             Assert.Equal(new[] { false, true }, states);
             Assert.True(Manager.IsOn);
         }

@@ -196,7 +196,7 @@ namespace Telneria.ViewModels
         {
             NameError = string.IsNullOrWhiteSpace(Name) ? TranslationHelper.Translate("generic_mandatory_field") : null;
             SurnameError = string.IsNullOrWhiteSpace(Surname) ? TranslationHelper.Translate("generic_mandatory_field") : null;
-            PhoneError = !string.IsNullOrEmpty(Phone) && !CommonHelper.containsOnlyDigits(Phone)
+            PhoneError = !string.IsNullOrEmpty(Phone) && !CommonHelper.containsOnlyDigits(Phone.TrimStart('+'))
                 ? TranslationHelper.Translate("generic_error_must_contain_only_digits")
                 : null;
             if (HasNameError || HasSurnameError || HasPhoneError)

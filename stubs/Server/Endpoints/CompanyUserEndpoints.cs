@@ -32,9 +32,13 @@ namespace Telneria.Server.Endpoints
             });
 
             // A new account of the caller's company, username its e-mail; its password goes by e-mail.
+            // Without a caller, a sign-up: {challenge "<device code>:<pin>", company {name, country},
+            // username, password, ...} makes a company and its first account.
             app.MapPost(Paths.USERS, async (HttpContext context) =>
             {
                 var body = (await Api.Body(context.Request))?.AsObject();
+                if (Api.UserGuid(context) == null)
+                    return SignUp(store, body);
                 var email = Store.Str(body, "email");
                 if (string.IsNullOrWhiteSpace(email) || !email.Contains('@'))
                     return Api.Error(StatusCodes.Status400BadRequest, "invalid_email", "An e-mail address is required");
@@ -142,6 +146,40 @@ namespace Telneria.Server.Endpoints
         {
             Console.WriteLine($"Server: e-mail to {Store.Str(user, "email")}: {field.TrimStart('_')} {Store.Str(user, field)}");
             return Api.Ok();
+        }
+
+        private static IResult SignUp(Store store, JsonObject body)
+        {
+            var challenge = (Store.Str(body, "challenge") ?? "").Split(':');
+            var device = store.FindBy(Store.Devices, d => string.Equals(Store.Str(d, "code"), challenge[0].Trim(), StringComparison.OrdinalIgnoreCase));
+            if (Store.Str(body, "challengeType") != "DEVICE_PIN" || device == null)
+                return Api.Error(StatusCodes.Status404NotFound, "not_found", "No such device");
+            if (challenge.Length != 2 || Store.Str(device, "_pin") != challenge[1].Trim())
+                return Api.Error(StatusCodes.Status403Forbidden, "invalid_challenge", "Wrong PIN");
+            var email = Store.Str(body, "email");
+            if (string.IsNullOrWhiteSpace(email) || !email.Contains('@'))
+                return Api.Error(StatusCodes.Status400BadRequest, "invalid_email", "An e-mail address is required");
+            var username = Store.Str(body, "username")?.Trim();
+            if (username == null || !System.Text.RegularExpressions.Regex.IsMatch(username, "^[A-Za-z0-9._-]{4,30}$")
+                || store.FindBy(Store.Users, u => Store.Str(u, "username") == username || Store.Str(u, "_login") == username) != null)
+                return Api.Error(StatusCodes.Status400BadRequest, "invalid_username", "The username is not valid or taken");
+            if (store.FindBy(Store.Users, u => string.Equals(Store.Str(u, "email"), email, StringComparison.OrdinalIgnoreCase)) != null)
+                return Api.Error(StatusCodes.Status409Conflict, "user_exists", "An account with this e-mail exists");
+            var company = store.Add(Store.Companies, new JsonObject
+            {
+                ["customerOriented"] = true, ["name"] = Store.Str(body?["company"] as JsonObject, "name"), ["parentCustomerOriented"] = false,
+                ["country"] = Store.Str(body?["company"] as JsonObject, "country")
+            });
+            var user = store.Add(Store.Users, new JsonObject
+            {
+                ["company"] = Store.Key(company), ["email"] = email, ["enabled"] = true, ["incompleteData"] = false, ["locale"] = Store.Str(body, "locale") ?? "en",
+                ["name"] = Store.Str(body, "name"), ["surname"] = Store.Str(body, "surname"), ["phone"] = Store.Str(body, "phone"),
+                ["privacyPolicyOK"] = body?["privacyPolicyOK"]?.GetValue<bool>() == true, ["termsOfServiceOK"] = body?["termsOfServiceOK"]?.GetValue<bool>() == true,
+                ["termsOfServiceRequired"] = true, ["receiveEmailNotifications"] = body?["receiveEmailNotifications"]?.GetValue<bool>() == true,
+                ["receivePushNotifications"] = body?["receivePushNotifications"]?.GetValue<bool>() == true, ["roles"] = new JsonArray("ROLE_CUSTOMER"),
+                ["timezone"] = Store.Str(body, "timezone"), ["username"] = username, ["_password"] = Store.Str(body, "password")
+            });
+            return Api.Json(Views.User(store, user));
         }
 
         private static string NewPassword() => "Pw#" + Random.Shared.Next(100000, 1000000);

@@ -116,6 +116,9 @@ namespace Telneria.Server.Endpoints
                 plan["planDefinition"] = Store.Public(store.FindBy(Store.Plans, p => Store.Str(p, "name") == Store.Str(plan, "planDefinition")));
             view["planOptions"] = new JsonArray(store.All(Store.Plans).Where(p => view["plan"] == null || p["trial"]?.GetValue<bool>() != true)
                 .Select(p => (JsonNode)Store.Public(p)).ToArray());
+            // A trial offered now ends 30 days from now.
+            foreach (var option in view["planOptions"].AsArray().Where(o => o["trial"]?.GetValue<bool>() == true))
+                option["endsOn"] ??= Api.Iso(DateTimeOffset.Now.AddDays(30));
             return view;
         }
 

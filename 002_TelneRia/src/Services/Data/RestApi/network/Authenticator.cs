@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Telneria.Models.Api;
 using Telneria.Pages;
+using Telneria.Services.Notifications;
 using Xamarin.Essentials;
 
 namespace Telneria.Services.Data.RestApi.network
@@ -59,7 +60,11 @@ namespace Telneria.Services.Data.RestApi.network
         {
             var stored = await SecureStorage.GetAsync(TOKEN_KEY);
             if (string.IsNullOrEmpty(stored))
+            {
+                // Nothing kept: no token of an earlier session is sent (e.g. with a sign-up).
+                await Logout();
                 return false;
+            }
 
             _token = JsonConvert.DeserializeObject<Token>(stored);
             var check = await ApiService.SendOnce<object>(HttpMethod.Get,
@@ -96,13 +101,24 @@ namespace Telneria.Services.Data.RestApi.network
         {
             var user = await ApiService.Get<User>(UriGenerator.GetCurrentUserUrl());
             if (user.Error == null)
+            {
                 LoggedUser = user.Response;
+                // Alarm notifications for this user reach the phone through the user's topic.
+                var notifications = AppNotificationManager.GetInstance();
+                notifications.SubscribeToTopic(notifications.GetTopicFromUser(LoggedUser.guid));
+            }
             return user;
         }
 
         /// <summary>Forgets the login: the token, its stored copy and the user.</summary>
         public Task Logout()
         {
+            if (LoggedUser != null)
+            {
+                var notifications = AppNotificationManager.GetInstance();
+                notifications.UnsubscribeToTopic(notifications.GetTopicFromUser(LoggedUser.guid));
+            }
+
             _token = null;
             LoggedUser = null;
             SecureStorage.Remove(TOKEN_KEY);

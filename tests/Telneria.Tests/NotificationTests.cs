@@ -1,0 +1,109 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Android.App;
+using Android.OS;
+using Firebase.Messaging;
+using Telneria.Droid;
+using Telneria.Pages;
+using Telneria.Pages.Main.Flyout;
+using Telneria.Pages.NotificationsCenter;
+using Telneria.ViewModels;
+using Telneria.ViewModels.Notifications;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace Telneria.Tests
+{
+    /// <summary>Area L: push notifications about alarms, from the message to the alarm shown.</summary>
+    [Collection("App")]
+    public class NotificationTests
+    {
+        private const string DEMO_USER_GUID = "a0000000-0000-4000-8000-000000000001";
+        private const string ALARM = "aa000000-0000-4000-8000-000000000001";
+        private const string EQUIPMENT = "40000000-0000-4000-8000-000000000001";
+        private const string LOCATION = "10000000-0000-4000-8000-000000000001";
+
+        private readonly AppFixture _app;
+
+        public NotificationTests(AppFixture app)
+        {
+            _app = app;
+        }
+
+        private async Task<FlyoutMenuViewModel> LoggedIn()
+        {
+            _app.ClearPhone();
+            await _app.Start();
+            var login = (UserViewModel)(await AppFixture.Shown<LoginPage>()).BindingContext;
+            await AppFixture.OnMain(() =>
+            {
+                login.Username = "demo.user";
+                login.Password = "Demo#2026";
+                login.LoginCommand.Execute(null);
+            });
+            await Xamarin.Forms.Platform.Android.Screen.WaitForPageAsync(
+                p => App.FlyoutMenuPage?.Detail is Xamarin.Forms.NavigationPage d && d.CurrentPage == p,
+                System.TimeSpan.FromSeconds(30), "the main menu's first page");
+            return (FlyoutMenuViewModel)App.FlyoutMenuPage.Flyout.BindingContext;
+        }
+
+        private static Task Push(string username, bool withType = true) => AndroidHost.InvokeAsync(() =>
+        {
+            var data = new Bundle();
+            data.PutString("from", "/topics/" + DEMO_USER_GUID);
+            data.PutString("title", "Temperature alarm");
+            data.PutString("body", "Cabinet above 8 °C");
+            data.PutString("username", username);
+            if (withType)
+                data.PutString("type", "ALARM");
+            data.PutString("alarmGuid", ALARM);
+            data.PutString("equipmentGuid", EQUIPMENT);
+            data.PutString("locationGuid", LOCATION);
+            new FirebaseNotificationsService().OnMessageReceived(new RemoteMessage(data));
+        });
+
+        // J89
+        [Fact]
+        public async Task TheUsersTopicIsSubscribedAtLoginAndDroppedAtLogout()
+        {
+            var menu = await LoggedIn();
+            Assert.Contains(DEMO_USER_GUID, FirebaseMessaging.Instance.SubscribedTopics);
+
+            await AppFixture.OnMain(() => menu.Select(menu.MenuItems.Count - 1));
+            await AppFixture.Shown<LoginPage>();
+            Assert.DoesNotContain(DEMO_USER_GUID, FirebaseMessaging.Instance.SubscribedTopics);
+        }
+
+        // J83, J84, J85
+        [Fact]
+        public async Task AnAlarmPushIsPostedOpensItsAlarmAndStaysInTheCentre()
+        {
+            await LoggedIn();
+            var before = NotificationManager.Posted.Count;
+
+            await Push("someone.else");
+            await Push("demo.user", withType: false);
+            Assert.Equal(before, NotificationManager.Posted.Count);
+
+            await Push("demo.user");
+            var posted = NotificationManager.Posted.Last();
+            Assert.Equal("Temperature alarm", posted.Value.ContentTitle);
+
+            var centre = new NotificationCenterViewModel();
+            await centre.Load();
+            Assert.Contains(centre.Notifications, n => n.AlarmGuid == ALARM && n.IsClickable);
+
+            await NotificationManager.Tap(posted.Key);
+            var page = await AppFixture.Shown<NotificationPage>();
+            var alarm = (AlarmNotificationViewModel)page.BindingContext;
+            for (var i = 0; i < 100 && !alarm.Loaded; i++)
+                await Task.Delay(50);
+            Assert.True(alarm.HasAlarm);
+            Assert.Equal(EQUIPMENT, alarm.Equipment.core.guid);
+
+            // Seen, the alarm's notification leaves the centre.
+            await centre.Load();
+            Assert.DoesNotContain(centre.Notifications, n => n.AlarmGuid == ALARM);
+        }
+    }
+}
