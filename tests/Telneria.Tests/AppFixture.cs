@@ -50,12 +50,15 @@ namespace Telneria.Tests
             return await AndroidHost.LaunchAsync<MainActivity>(intent);
         }
 
-        /// <summary>Forgets what the phone kept (login, settings) as a new install would have.</summary>
+        /// <summary>Forgets the login and preferences the phone kept, as a new install would.</summary>
         public void ClearPhone()
         {
-            var essentials = Path.Combine(_data, "essentials");
-            if (Directory.Exists(essentials))
-                Directory.Delete(essentials, true);
+            foreach (var name in new[] { "secure_storage.json", "preferences.json" })
+            {
+                var file = Path.Combine(_data, "essentials", name);
+                if (File.Exists(file))
+                    File.Delete(file);
+            }
         }
 
         public static Task<T> Shown<T>() where T : Page => Screen.WaitForPageAsync<T>(TimeSpan.FromSeconds(30));
