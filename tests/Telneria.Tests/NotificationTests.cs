@@ -89,8 +89,13 @@ namespace Telneria.Tests
             var posted = NotificationManager.Posted.Last();
             Assert.Equal("Temperature alarm", posted.Value.ContentTitle);
 
+            // The notice is kept as it is posted; the centre is opened a moment later.
             var centre = new NotificationCenterViewModel();
-            await centre.Load();
+            for (var i = 0; i < 40 && !centre.Notifications.Any(n => n.AlarmGuid == ALARM); i++)
+            {
+                await Task.Delay(50);
+                await centre.Load();
+            }
             Assert.Contains(centre.Notifications, n => n.AlarmGuid == ALARM && n.IsClickable);
 
             await NotificationManager.Tap(posted.Key);
