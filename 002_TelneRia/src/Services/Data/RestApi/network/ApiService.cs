@@ -1,7 +1,8 @@
 using System;
-using System.Net;
+using System.Collections.Generic;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 
@@ -13,7 +14,12 @@ namespace Telneria.Services.Data.RestApi.network
     /// </summary>
     public static class ApiService
     {
-        private static readonly HttpClient Client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+        private static readonly TimeSpan JsonTimeout = TimeSpan.FromSeconds(30);
+
+        /// <summary>Uploads and downloads of whole files get longer.</summary>
+        internal static readonly TimeSpan ContentTimeout = TimeSpan.FromSeconds(60);
+
+        private static readonly HttpClient Client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
 
         private static readonly JsonSerializerSettings JsonSettings = new JsonSerializerSettings
         {
@@ -37,30 +43,55 @@ namespace Telneria.Services.Data.RestApi.network
         public static Task<ApiResponse<T>> Delete<T>(string url) => Send<T>(HttpMethod.Delete, url, null);
 
         /// <summary>A call made with the token of the login; an expired token is refreshed once.</summary>
-        public static async Task<ApiResponse<T>> Send<T>(HttpMethod method, string url, object body)
+        public static Task<ApiResponse<T>> Send<T>(HttpMethod method, string url, object body) =>
+            Send(method, url, JsonBody(body), Array.Empty<KeyValuePair<string, string>>(), ReadJson<T>, JsonTimeout);
+
+        /// <summary>One call with the given token (null: none), without refreshing it.</summary>
+        public static Task<ApiResponse<T>> SendOnce<T>(HttpMethod method, string url, object body, string token) =>
+            SendOnce(method, url, JsonBody(body), Array.Empty<KeyValuePair<string, string>>(), ReadJson<T>, JsonTimeout, token);
+
+        /// <summary>
+        /// Any call: the body as made (sent again after a refresh), extra headers, and how the
+        /// answer is read.
+        /// </summary>
+        internal static async Task<ApiResponse<T>> Send<T>(HttpMethod method, string url, HttpContent content,
+            KeyValuePair<string, string>[] headers, Func<HttpResponseMessage, Task<T>> read, TimeSpan timeout)
         {
-            var response = await SendOnce<T>(method, url, body, Authenticator.Get().AccessToken);
+            var response = await SendOnce(method, url, content, headers, read, timeout, Authenticator.Get().AccessToken);
             if (response.Error != null && response.Error.IsAuthError() && await Authenticator.Get().RefreshToken())
-                response = await SendOnce<T>(method, url, body, Authenticator.Get().AccessToken);
+                response = await SendOnce(method, url, content, headers, read, timeout, Authenticator.Get().AccessToken);
             return response;
         }
 
-        public static async Task<ApiResponse<T>> SendOnce<T>(HttpMethod method, string url, object body, string token)
+        internal static async Task<T> ReadJson<T>(HttpResponseMessage response)
         {
-            using var request = new HttpRequestMessage(method, url);
+            var text = await response.Content.ReadAsStringAsync();
+            return string.IsNullOrEmpty(text) ? default : JsonConvert.DeserializeObject<T>(text, JsonSettings);
+        }
+
+        private static HttpContent JsonBody(object body) => body == null
+            ? null
+            : new StringContent(JsonConvert.SerializeObject(body, JsonSettings), Encoding.UTF8, "application/json");
+
+        private static async Task<ApiResponse<T>> SendOnce<T>(HttpMethod method, string url, HttpContent content,
+            KeyValuePair<string, string>[] headers, Func<HttpResponseMessage, Task<T>> read, TimeSpan timeout, string token)
+        {
+            // Not disposed: disposing the request would dispose content, which a retry sends again.
+            var request = new HttpRequestMessage(method, url) { Content = content };
             if (token != null)
                 request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
-            if (body != null)
-                request.Content = new StringContent(JsonConvert.SerializeObject(body, JsonSettings), Encoding.UTF8, "application/json");
+            foreach (var header in headers)
+                request.Headers.TryAddWithoutValidation(header.Key, header.Value);
 
             try
             {
-                using var response = await Client.SendAsync(request);
-                var text = await response.Content.ReadAsStringAsync();
-                if (!response.IsSuccessStatusCode)
-                    return new ApiResponse<T>(new ApiError(response.StatusCode, ParseError(text)));
+                using var cancel = new CancellationTokenSource(timeout);
+                using var response = await Client.SendAsync(request, cancel.Token);
+                if (response.IsSuccessStatusCode)
+                    return new ApiResponse<T>(await read(response));
 
-                return new ApiResponse<T>(string.IsNullOrEmpty(text) ? default : JsonConvert.DeserializeObject<T>(text, JsonSettings));
+                var text = await response.Content.ReadAsStringAsync();
+                return new ApiResponse<T>(new ApiError(response.StatusCode, ParseError(text)));
             }
             catch (Exception e) when (e is HttpRequestException or TaskCanceledException or JsonException)
             {
@@ -72,7 +103,7 @@ namespace Telneria.Services.Data.RestApi.network
         {
             try
             {
-                return JsonConvert.DeserializeObject<ApiError.ParsedError>(text);
+                return JsonConvert.DeserializeObject<ApiError.ParsedError>(text) ?? new ApiError.ParsedError { error = "unknown" };
             }
             catch (JsonException)
             {
