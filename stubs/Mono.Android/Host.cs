@@ -193,7 +193,8 @@ namespace Android.App
         }
     }
 
-    sealed class MainLoopSynchronizationContext : SynchronizationContext
+    /// <summary>Work posted to it runs on the host's main loop.</summary>
+    public sealed class MainLoopSynchronizationContext : SynchronizationContext
     {
         public override void Post(SendOrPostCallback d, object state) => AndroidHost.Post(() => d(state));
 

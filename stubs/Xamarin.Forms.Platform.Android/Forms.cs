@@ -47,24 +47,9 @@ namespace Xamarin.Forms
                 Screen.SubscribeDialogs();
                 // As ReactiveUI's Android platform does: its main-thread scheduler is the UI loop.
                 ReactiveUI.RxApp.MainThreadScheduler =
-                    new System.Reactive.Concurrency.SynchronizationContextScheduler(new MainLoopContext());
+                    new System.Reactive.Concurrency.SynchronizationContextScheduler(new global::Android.App.MainLoopSynchronizationContext());
                 IsInitialized = true;
             }
-        }
-    }
-
-    /// <summary>Runs posted work on the host's main loop.</summary>
-    internal sealed class MainLoopContext : System.Threading.SynchronizationContext
-    {
-        public override void Post(System.Threading.SendOrPostCallback d, object state) =>
-            global::Android.App.AndroidHost.Post(() => d(state));
-
-        public override void Send(System.Threading.SendOrPostCallback d, object state)
-        {
-            if (global::Android.App.AndroidHost.IsMainThread)
-                d(state);
-            else
-                global::Android.App.AndroidHost.InvokeAsync(() => d(state)).Wait();
         }
     }
 }
