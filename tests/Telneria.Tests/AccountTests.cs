@@ -57,25 +57,14 @@ namespace Telneria.Tests
             }
         }
 
-        private async Task<UserViewModel> LoginPage()
-        {
-            _app.ClearPhone();
-            await _app.Start();
-            return (UserViewModel)(await AppFixture.Shown<LoginPage>()).BindingContext;
-        }
+        private Task<UserViewModel> LoginPage() => _app.LoginPage();
 
-        private static Task LogIn(UserViewModel login, string username, string password) => AppFixture.OnMain(() =>
-        {
-            login.Username = username;
-            login.Password = password;
-            login.LoginCommand.Execute(null);
-        });
+        private static Task LogIn(UserViewModel login, string username, string password) =>
+            AppFixture.TypeCredentials(login, username, password);
 
         private static async Task<T> Shown<T>() where T : Page => await Screen.WaitForPageAsync<T>(TimeSpan.FromSeconds(10));
 
-        private static async Task InTheMenu() =>
-            await Screen.WaitForPageAsync(p => App.FlyoutMenuPage?.Detail is NavigationPage detail && detail.CurrentPage == p,
-                TimeSpan.FromSeconds(10), "the main menu's first page");
+        private static Task InTheMenu() => AppFixture.InTheMenu(TimeSpan.FromSeconds(10));
 
         private static async Task Until(Func<bool> condition)
         {

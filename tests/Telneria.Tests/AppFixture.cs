@@ -5,7 +5,10 @@ using Android.App;
 using Android.Content;
 using Android.Runtime;
 using Telneria.Droid;
+using Telneria.Pages;
+using Telneria.Pages.Main;
 using Telneria.Server;
+using Telneria.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -62,6 +65,30 @@ namespace Telneria.Tests
         }
 
         public static Task<T> Shown<T>() where T : Page => Screen.WaitForPageAsync<T>(TimeSpan.FromSeconds(30));
+
+        /// <summary>A new install started: its login page's form.</summary>
+        public async Task<UserViewModel> LoginPage()
+        {
+            ClearPhone();
+            await Start();
+            return (UserViewModel)(await Shown<LoginPage>()).BindingContext;
+        }
+
+        /// <summary>Types the credentials and taps Log in.</summary>
+        public static Task TypeCredentials(UserViewModel login, string username, string password) => OnMain(() =>
+        {
+            login.Username = username;
+            login.Password = password;
+            login.LoginCommand.Execute(null);
+        });
+
+        /// <summary>The main menu is up once the page it opens first is shown in it.</summary>
+        public static async Task<FlyoutMenuPage> InTheMenu(TimeSpan? timeout = null)
+        {
+            await Screen.WaitForPageAsync(p => App.FlyoutMenuPage?.Detail is NavigationPage detail && detail.CurrentPage == p,
+                timeout ?? TimeSpan.FromSeconds(30), "the main menu's first page");
+            return App.FlyoutMenuPage;
+        }
 
         /// <summary>Runs on the main thread, as a tap does.</summary>
         public static Task OnMain(Action action) => AndroidHost.InvokeAsync(action);

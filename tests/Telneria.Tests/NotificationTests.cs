@@ -32,19 +32,8 @@ namespace Telneria.Tests
 
         private async Task<FlyoutMenuViewModel> LoggedIn()
         {
-            _app.ClearPhone();
-            await _app.Start();
-            var login = (UserViewModel)(await AppFixture.Shown<LoginPage>()).BindingContext;
-            await AppFixture.OnMain(() =>
-            {
-                login.Username = "demo.user";
-                login.Password = "Demo#2026";
-                login.LoginCommand.Execute(null);
-            });
-            await Xamarin.Forms.Platform.Android.Screen.WaitForPageAsync(
-                p => App.FlyoutMenuPage?.Detail is Xamarin.Forms.NavigationPage d && d.CurrentPage == p,
-                System.TimeSpan.FromSeconds(30), "the main menu's first page");
-            return (FlyoutMenuViewModel)App.FlyoutMenuPage.Flyout.BindingContext;
+            await AppFixture.TypeCredentials(await _app.LoginPage(), "demo.user", "Demo#2026");
+            return (FlyoutMenuViewModel)(await AppFixture.InTheMenu()).Flyout.BindingContext;
         }
 
         private static Task Push(string username, bool withType = true) => AndroidHost.InvokeAsync(() =>

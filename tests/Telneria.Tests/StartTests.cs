@@ -24,30 +24,12 @@ namespace Telneria.Tests
             _app = app;
         }
 
-        private async Task<UserViewModel> LoginPage()
-        {
-            _app.ClearPhone();
-            await _app.Start();
-            return (UserViewModel)(await AppFixture.Shown<LoginPage>()).BindingContext;
-        }
+        private Task<UserViewModel> LoginPage() => _app.LoginPage();
 
         private static async Task<FlyoutMenuPage> LogIn(UserViewModel login, string username, string password)
         {
-            await AppFixture.OnMain(() =>
-            {
-                login.Username = username;
-                login.Password = password;
-                login.LoginCommand.Execute(null);
-            });
-            return await InTheMenu();
-        }
-
-        /// <summary>The main menu is up once the page it opens first is shown in it.</summary>
-        private static async Task<FlyoutMenuPage> InTheMenu()
-        {
-            await Screen.WaitForPageAsync(p => App.FlyoutMenuPage?.Detail is NavigationPage detail && detail.CurrentPage == p,
-                System.TimeSpan.FromSeconds(30), "the main menu's first page");
-            return App.FlyoutMenuPage;
+            await AppFixture.TypeCredentials(login, username, password);
+            return await AppFixture.InTheMenu();
         }
 
         // J87, J01
@@ -101,7 +83,7 @@ namespace Telneria.Tests
             var before = Screen.Lines.Count;
             await _app.Start();
             await AppFixture.Shown<SplashPage>();
-            await InTheMenu();
+            await AppFixture.InTheMenu();
 
             Assert.DoesNotContain(Screen.Lines.Skip(before), l => l.Contains("Telneria.Pages.LoginPage"));
         }
