@@ -66,12 +66,7 @@ namespace Telneria.Tests
 
         private static Task InTheMenu() => AppFixture.InTheMenu(TimeSpan.FromSeconds(10));
 
-        private static async Task Until(Func<bool> condition)
-        {
-            for (var i = 0; i < 100 && !condition(); i++)
-                await Task.Delay(50);
-            Assert.True(condition());
-        }
+        private static Task Until(Func<bool> condition) => AppFixture.Until(condition);
 
         private static UserViewModel Form(Page page) => (UserViewModel)page.BindingContext;
 

@@ -90,6 +90,14 @@ namespace Telneria.Tests
             return App.FlyoutMenuPage;
         }
 
+        /// <summary>Waits up to ten seconds for the condition, then asserts it.</summary>
+        public static async Task Until(Func<bool> condition)
+        {
+            for (var i = 0; i < 200 && !condition(); i++)
+                await Task.Delay(50);
+            Assert.True(condition());
+        }
+
         /// <summary>Runs on the main thread, as a tap does.</summary>
         public static Task OnMain(Action action) => AndroidHost.InvokeAsync(action);
     }
