@@ -1,14 +1,20 @@
+using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Android.App;
 using Android.OS;
 using Firebase.Messaging;
 using Telneria.Droid;
 using Telneria.Pages;
+using Telneria.Pages.Equipment;
+using Telneria.Pages.Equipment.AlarmDetails;
+using Telneria.Pages.Locations;
 using Telneria.Pages.Main.Flyout;
 using Telneria.Pages.NotificationsCenter;
 using Telneria.ViewModels;
 using Telneria.ViewModels.Notifications;
+using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
 
@@ -98,6 +104,43 @@ namespace Telneria.Tests
             // Seen, the alarm's notification leaves the centre.
             await centre.Load();
             Assert.DoesNotContain(centre.Notifications, n => n.AlarmGuid == ALARM);
+        }
+
+        /// <summary>A tap on the element whose Tapped/Clicked handler is this one (after the app's double-tap guard).</summary>
+        private static async Task Tap(object owner, string handler)
+        {
+            await Task.Delay(600);
+            await AppFixture.OnMain(() => owner.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic)!
+                .Invoke(owner, new object[] { null, EventArgs.Empty }));
+        }
+
+        // J86
+        [Fact]
+        public async Task TheAlarmNotificationsCardsOpenTheAlarmTheLocationAndTheEquipment()
+        {
+            await LoggedIn();
+            await Push("demo.user");
+            await NotificationManager.Tap(NotificationManager.Posted.Last().Key);
+            var page = await AppFixture.Shown<NotificationPage>();
+            var alarm = (AlarmNotificationViewModel)page.BindingContext;
+            await AppFixture.Until(() => alarm.Loaded);
+            var view = (AlarmNotificationView)page.FindByName<StackLayout>("NotificationContent").Children.Single();
+            Assert.Equal(LOCATION, alarm.Location.core.guid);
+
+            await Tap(view, "AlarmDetails");
+            await AppFixture.Shown<AlarmDetailsPage>();
+            await Task.Delay(600);
+            await Screen.PressBackAsync();
+            await AppFixture.Shown<NotificationPage>();
+
+            await Tap(view, "OnLocationCardTapped");
+            await AppFixture.Shown<LocationsDetailPage>();
+            await Task.Delay(600);
+            await Screen.PressBackAsync();
+            await AppFixture.Shown<NotificationPage>();
+
+            await Tap(view.FindByName<StackLayout>("EquipmentContainer").Children.Single(), "OnCardTapped");
+            await AppFixture.Shown<EquipmentTabbedPage>();
         }
     }
 }
