@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
@@ -85,9 +87,53 @@ namespace Telneria.Tests
         /// <summary>The main menu is up once the page it opens first is shown in it.</summary>
         public static async Task<FlyoutMenuPage> InTheMenu(TimeSpan? timeout = null)
         {
-            await Screen.WaitForPageAsync(p => App.FlyoutMenuPage?.Detail is NavigationPage detail && detail.CurrentPage == p,
-                timeout ?? TimeSpan.FromSeconds(30), "the main menu's first page");
+            try
+            {
+                await Screen.WaitForPageAsync(p => App.FlyoutMenuPage?.Detail is NavigationPage detail && detail.CurrentPage == p,
+                    timeout ?? TimeSpan.FromSeconds(30), "the main menu's first page");
+            }
+            catch (TimeoutException e) when (Screen.CurrentPage?.BindingContext is UserViewModel form)
+            {
+                throw new TimeoutException($"{e.Message} (it says: {form.Info})", e);
+            }
             return App.FlyoutMenuPage;
+        }
+
+        /// <summary>The user taps an alarm's notice while the app runs: MainActivity gets its intent.</summary>
+        public static Task TapAlarmNotice(string alarm, string equipment, string location)
+        {
+            var intent = new Intent(Intent.ActionMain);
+            intent.PutExtra("AlarmGuid", alarm);
+            intent.PutExtra("Username", "demo.user");
+            intent.PutExtra("LocationGuid", location);
+            intent.PutExtra("EquipmentGuid", equipment);
+            return AndroidHost.DeliverNewIntentAsync((Activity)Screen.Activity, intent);
+        }
+
+        /// <summary>Runs test, then puts the server's collections back as they were.</summary>
+        public async Task Keeping(string[] collections, Func<Task> test)
+        {
+            var saved = collections.ToDictionary(c => c, c => Server.Store.All(c));
+            try
+            {
+                await test();
+            }
+            finally
+            {
+                foreach (var (collection, records) in saved)
+                {
+                    Server.Store.RemoveWhere(collection, _ => true);
+                    records.ForEach(r => Server.Store.Add(collection, r));
+                }
+            }
+        }
+
+        /// <summary>A tap on the element whose Tapped/Clicked handler is this one (after the app's double-tap guard).</summary>
+        public static async Task Tap(object owner, string handler)
+        {
+            await Task.Delay(600);
+            await OnMain(() => owner.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic, new[] { typeof(object), typeof(EventArgs) })!
+                .Invoke(owner, new object[] { null, EventArgs.Empty }));
         }
 
         /// <summary>Waits up to ten seconds for the condition, then asserts it.</summary>

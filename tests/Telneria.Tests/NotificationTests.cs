@@ -106,14 +106,6 @@ namespace Telneria.Tests
             Assert.DoesNotContain(centre.Notifications, n => n.AlarmGuid == ALARM);
         }
 
-        /// <summary>A tap on the element whose Tapped/Clicked handler is this one (after the app's double-tap guard).</summary>
-        private static async Task Tap(object owner, string handler)
-        {
-            await Task.Delay(600);
-            await AppFixture.OnMain(() => owner.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic)!
-                .Invoke(owner, new object[] { null, EventArgs.Empty }));
-        }
-
         // J86
         [Fact]
         public async Task TheAlarmNotificationsCardsOpenTheAlarmTheLocationAndTheEquipment()
@@ -127,19 +119,19 @@ namespace Telneria.Tests
             var view = (AlarmNotificationView)page.FindByName<StackLayout>("NotificationContent").Children.Single();
             Assert.Equal(LOCATION, alarm.Location.core.guid);
 
-            await Tap(view, "AlarmDetails");
+            await AppFixture.Tap(view, "AlarmDetails");
             await AppFixture.Shown<AlarmDetailsPage>();
             await Task.Delay(600);
             await Screen.PressBackAsync();
             await AppFixture.Shown<NotificationPage>();
 
-            await Tap(view, "OnLocationCardTapped");
+            await AppFixture.Tap(view, "OnLocationCardTapped");
             await AppFixture.Shown<LocationsDetailPage>();
             await Task.Delay(600);
             await Screen.PressBackAsync();
             await AppFixture.Shown<NotificationPage>();
 
-            await Tap(view.FindByName<StackLayout>("EquipmentContainer").Children.Single(), "OnCardTapped");
+            await AppFixture.Tap(view.FindByName<StackLayout>("EquipmentContainer").Children.Single(), "OnCardTapped");
             await AppFixture.Shown<EquipmentTabbedPage>();
         }
     }

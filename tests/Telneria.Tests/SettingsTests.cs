@@ -39,24 +39,6 @@ namespace Telneria.Tests
 
         private Store Store => _app.Server.Store;
 
-        /// <summary>Runs test, then puts the collections back as they were.</summary>
-        private async Task Keeping(string[] collections, Func<Task> test)
-        {
-            var saved = collections.ToDictionary(c => c, c => Store.All(c));
-            try
-            {
-                await test();
-            }
-            finally
-            {
-                foreach (var (collection, records) in saved)
-                {
-                    Store.RemoveWhere(collection, _ => true);
-                    records.ForEach(r => Store.Add(collection, r));
-                }
-            }
-        }
-
         /// <summary>demo.user logged in; the page of the menu entry with this title.</summary>
         private async Task<T> FromTheMenu<T>(string title, string username = "demo.user", string password = "Demo#2026") where T : Page
         {
@@ -70,7 +52,7 @@ namespace Telneria.Tests
             FromTheMenu<UserSettingsPage>("Account settings", username, password);
 
         /// <summary>A tap on a row of the page's list (after the app's double-tap guard).</summary>
-        private static async Task Tap(Page page, string list, Func<object, bool> row)
+        private static async Task TapRow(Page page, string list, Func<object, bool> row)
         {
             await Task.Delay(600);
             var view = page.FindByName<ListView>(list);
@@ -79,15 +61,7 @@ namespace Telneria.Tests
         }
 
         private static Task TapSetting(UserSettingsPage page, string list, string name) =>
-            Tap(page, list, o => ((SettingsListOption)o).OptionName == name);
-
-        /// <summary>A tap on the button whose Clicked handler is this one.</summary>
-        private static async Task Click(Page page, string handler)
-        {
-            await Task.Delay(600);
-            await AppFixture.OnMain(() => page.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic, new[] { typeof(object), typeof(EventArgs) })!
-                .Invoke(page, new object[] { null, EventArgs.Empty }));
-        }
+            TapRow(page, list, o => ((SettingsListOption)o).OptionName == name);
 
         private static Task Until(Func<bool> condition) => AppFixture.Until(condition);
 
@@ -113,7 +87,7 @@ namespace Telneria.Tests
 
         // J14: subscriptions are offered only where the user's role allows them
         [Fact]
-        public async Task SubscriptionsAreNotOfferedWithoutThePermission() => await Keeping(new[] { Store.Roles }, async () =>
+        public async Task SubscriptionsAreNotOfferedWithoutThePermission() => await _app.Keeping(new[] { Store.Roles }, async () =>
         {
             Store.Update(Store.Roles, "b0000000-0000-4000-8000-000000000001",
                 r => r["permissions"] = new System.Text.Json.Nodes.JsonArray(r["permissions"]!.AsArray()
@@ -127,7 +101,7 @@ namespace Telneria.Tests
 
         // J15
         [Fact]
-        public async Task PersonalInformationIsSavedAndShown() => await Keeping(new[] { Store.Users }, async () =>
+        public async Task PersonalInformationIsSavedAndShown() => await _app.Keeping(new[] { Store.Users }, async () =>
         {
             var settings = await AccountSettings();
             await TapSetting(settings, "overviewPersonalData", "Review your personal information");
@@ -152,7 +126,7 @@ namespace Telneria.Tests
 
         // J16
         [Fact]
-        public async Task TheUsernameIsChangedWithThePassword() => await Keeping(new[] { Store.Users }, async () =>
+        public async Task TheUsernameIsChangedWithThePassword() => await _app.Keeping(new[] { Store.Users }, async () =>
         {
             await TapSetting(await AccountSettings(), "overviewLoginData", "Username");
             var form = Form(await AppFixture.Shown<ChangeUsernameSettings>());
@@ -170,7 +144,7 @@ namespace Telneria.Tests
 
         // J17
         [Fact]
-        public async Task ThePasswordIsChangedOnceTheOldOneIsRight() => await Keeping(new[] { Store.Users }, async () =>
+        public async Task ThePasswordIsChangedOnceTheOldOneIsRight() => await _app.Keeping(new[] { Store.Users }, async () =>
         {
             await TapSetting(await AccountSettings(), "overviewLoginData", "Change your password");
             var form = Form(await AppFixture.Shown<ChangePasswordSettings>());
@@ -196,7 +170,7 @@ namespace Telneria.Tests
 
         // J18
         [Fact]
-        public async Task NotificationPreferencesAreSavedAndThePushTopicFollowsThem() => await Keeping(new[] { Store.Users }, async () =>
+        public async Task NotificationPreferencesAreSavedAndThePushTopicFollowsThem() => await _app.Keeping(new[] { Store.Users }, async () =>
         {
             await TapSetting(await AccountSettings(), "overviewOther", "Notifications");
             var form = Form(await AppFixture.Shown<NotificationsPreferencesSettings>());
@@ -227,7 +201,7 @@ namespace Telneria.Tests
                     page.FindByName<RadioButton>("FahrenheitRadio").IsChecked = true;
                     page.FindByName<RadioButton>("MilesRadio").IsChecked = true;
                 });
-                await Tap(page, "LanguagesList", l => ((LanguageOption)l).Locale == "it-IT");
+                await TapRow(page, "LanguagesList", l => ((LanguageOption)l).Locale == "it-IT");
                 Assert.Equal("it-IT", Telneria.Resources.Strings.AppResources.Culture?.Name);
                 await AppFixture.OnMain(() => page.FindByName<Button>("btnConfirm").Command.Execute(null));
                 await AppFixture.InTheMenu();
@@ -253,7 +227,7 @@ namespace Telneria.Tests
         private async Task<SubscriptionsGroup> TelemetryGroup()
         {
             var subscriptions = await Subscriptions();
-            await Tap(subscriptions, "List", s => ((Subscription)s).productCode == "TELEMETRY");
+            await TapRow(subscriptions, "List", s => ((Subscription)s).productCode == "TELEMETRY");
             var group = await AppFixture.Shown<SubscriptionsGroup>();
             await Until(() => Instances(group).Count == 2);
             return group;
@@ -281,54 +255,54 @@ namespace Telneria.Tests
             var group = await TelemetryGroup();
             Assert.Equal(new[] { "SC4-123456", "SC4-123457" }, Instances(group).OrderBy(n => n));
 
-            await Click(group, "OnFilterButtonPressed");
+            await AppFixture.Tap(group, "OnFilterButtonPressed");
             var filters = await AppFixture.Shown<SubscriptionsFilter>();
             var form = (SubscriptionsFilterViewModel)filters.BindingContext;
             await AppFixture.OnMain(() => form.SearchBarText = "3456");
-            await Click(filters, "OnApplyButtonClicked");
+            await AppFixture.Tap(filters, "OnApplyButtonClicked");
             await AppFixture.Shown<SubscriptionsGroup>();
             await Until(() => Instances(group).SequenceEqual(new[] { "SC4-123456" }));
             Assert.Equal("ic_action_filter_active", ((SubscriptionsGroupViewModel)group.BindingContext).FilterImage);
 
-            await Click(group, "OnFilterButtonPressed");
+            await AppFixture.Tap(group, "OnFilterButtonPressed");
             await AppFixture.Shown<SubscriptionsFilter>();
             await AppFixture.OnMain(() => { form.SearchBarText = ""; form.IsExpirationDateChecked = true; form.SelectedDate = new DateTime(2027, 1, 1); });
-            await Click(filters, "OnApplyButtonClicked");
+            await AppFixture.Tap(filters, "OnApplyButtonClicked");
             await AppFixture.Shown<SubscriptionsGroup>();
             await Until(() => Instances(group).SequenceEqual(new[] { "SC4-123457" }));
         }
 
         // J22
         [Fact]
-        public async Task APlanIsOrderedForADeviceAndAnActiveOneDismissed() => await Keeping(new[] { "serviceInstances" }, async () =>
+        public async Task APlanIsOrderedForADeviceAndAnActiveOneDismissed() => await _app.Keeping(new[] { "serviceInstances" }, async () =>
         {
             Store.Update("serviceInstances", "ee000000-0000-4000-8000-000000123457", i => i["plan"]!["status"] = "EXPIRED");
             var group = await TelemetryGroup();
-            await Tap(group, "List", i => ((ServiceInstance)i).entityName == "SC4-123457");
+            await TapRow(group, "List", i => ((ServiceInstance)i).entityName == "SC4-123457");
             var details = await AppFixture.Shown<SubscriptionDetails>();
             var plan = (SubscriptionDetailsViewModel)details.BindingContext;
             Assert.True(plan.IsPlanOptionsLayoutVisible);
             await AppFixture.OnMain(() => plan.SelectedPlanOption = plan.PlanOptions.Single(o => o.name == "YEARLY"));
 
-            await Click(details, "OnActivationButtonClicked");
+            await AppFixture.Tap(details, "OnActivationButtonClicked");
             await Until(() => plan.IsReviewOrderVisible);
 
             var ordered = Store.Find("serviceInstances", "ee000000-0000-4000-8000-000000123457")["plan"]!;
             Assert.Equal(("YEARLY", "REQUESTED"), (ordered["plan"]!.ToString(), ordered["status"]!.ToString()));
             Assert.Contains(Screen.Lines, l => l.Contains("open: https://shop.example/cart/"));
-            await Click(details, "OnBackButtonPressed");
+            await AppFixture.Tap(details, "OnBackButtonPressed");
             await AppFixture.Shown<SubscriptionsGroup>();
 
-            await Tap(group, "List", i => ((ServiceInstance)i).entityName == "SC4-123456");
+            await TapRow(group, "List", i => ((ServiceInstance)i).entityName == "SC4-123456");
             details = await AppFixture.Shown<SubscriptionDetails>();
             Assert.True(((SubscriptionDetailsViewModel)details.BindingContext).IsDismissSubscriptionLayoutVisible);
-            await Click(details, "OnDismissSubscriptionButtonClicked");
+            await AppFixture.Tap(details, "OnDismissSubscriptionButtonClicked");
             await Until(() => Store.Find("serviceInstances", "ee000000-0000-4000-8000-000000123456")["plan"]!["status"]!.ToString() == "CANCELLED");
         });
 
         // J23
         [Fact]
-        public async Task CompanyAccountsAreAddedChangedAndDeleted() => await Keeping(new[] { Store.Users }, async () =>
+        public async Task CompanyAccountsAreAddedChangedAndDeleted() => await _app.Keeping(new[] { Store.Users }, async () =>
         {
             var list = await FromTheMenu<CompanyAccountsPage>("Company accounts");
             var users = list.ViewModel.UserList;
@@ -357,7 +331,7 @@ namespace Telneria.Tests
             var edit = await AppFixture.Shown<EditCompanyAccountsPage>();
             await Until(() => edit.ViewModel.AvailableRoles?.Count > 1);
             await AppFixture.OnMain(() => edit.ViewModel.AvailableRolesIndex = edit.ViewModel.AvailableRoles.FindIndex(r => r.code == "ROLE_ADMIN"));
-            await Click(edit, "OnChangeRoleClicked");
+            await AppFixture.Tap(edit, "OnChangeRoleClicked");
             await Until(() => Store.Find(Store.Users, Store.Key(anna))["roles"]![0]!.ToString() == "ROLE_ADMIN");
 
             await AppFixture.OnMain(() => edit.FindByName<Switch>("EnabledSwitch").IsToggled = false);
@@ -365,10 +339,10 @@ namespace Telneria.Tests
             await Until(() => !users[0].enabled);
 
             var password = Store.Find(Store.Users, Store.Key(anna))["_password"]?.ToString();
-            await Click(edit, "OnResetPasswordClicked");
+            await AppFixture.Tap(edit, "OnResetPasswordClicked");
             await Until(() => Store.Find(Store.Users, Store.Key(anna))["_password"]?.ToString() != password);
 
-            await Click(edit, "OnDeleteClicked");
+            await AppFixture.Tap(edit, "OnDeleteClicked");
             await AppFixture.Shown<CompanyAccountsPage>();
             Assert.Null(Store.Find(Store.Users, Store.Key(anna)));
             Assert.DoesNotContain(users, u => u.guid == Store.Key(anna));

@@ -42,6 +42,11 @@ namespace Telneria.Models.Api.LocationsModels
         public string phoneNumber { get; set; }
 
         public string BaseDisplayName => !string.IsNullOrEmpty(name) ? name : code;
+
+        /// <summary>The same location, whichever answer it came from (lists hide a location by it).</summary>
+        public override bool Equals(object obj) => obj is LocationCore other && guid != null && guid == other.guid;
+
+        public override int GetHashCode() => guid?.GetHashCode() ?? 0;
     }
 
     [DataContract]
