@@ -1,5 +1,6 @@
 // Stand-in for Xamarin.Essentials' FileResult and MediaPicker (the served 1.8.1 throws off a phone):
-// "taking" or "picking" a photo returns the image file named by the ESSENTIALS_MEDIA_FILE variable
+// "taking" or "picking" a photo returns the image file named by the PLUGIN_MEDIA_IMAGE variable (the
+// phone's one picked photo, as Plugin.Media's stand-in gives it)
 // (or MediaPicker.NextFile, which a test may set); with neither, the user is taken to have cancelled.
 using System;
 using System.IO;
@@ -65,7 +66,7 @@ namespace Xamarin.Essentials
 
         private static FileResult Take()
         {
-            var path = NextFile ?? Environment.GetEnvironmentVariable("ESSENTIALS_MEDIA_FILE");
+            var path = NextFile ?? Environment.GetEnvironmentVariable("PLUGIN_MEDIA_IMAGE");
             NextFile = null;
             return string.IsNullOrEmpty(path) || !File.Exists(path) ? null : new FileResult(path);
         }

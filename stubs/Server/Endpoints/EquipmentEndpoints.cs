@@ -327,7 +327,8 @@ namespace Telneria.Server.Endpoints
                 var item = section["Content"].AsArray().FirstOrDefault(i => Store.Str(i.AsObject(), "Guid") == itemGuid);
                 if (item == null)
                     continue;
-                item["Data"]["Values"]["0"]["Value"]["Value"] = text;
+                // A single element keeps its value in Data.Value, the set point in Data.Values[0].
+                (item["Data"]["Value"] ?? item["Data"]["Values"]["0"]["Value"])["Value"] = text;
                 found = true;
                 store.Replace(Store.Sections, s => Store.Str(s, "equipmentGuid") == equipmentGuid && Store.Str(s, "sectionGuid") == Store.Str(section, "sectionGuid"), section);
             }

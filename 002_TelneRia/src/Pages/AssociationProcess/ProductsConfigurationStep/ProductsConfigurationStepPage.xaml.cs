@@ -49,11 +49,12 @@ namespace Telneria.Pages.AssociationProcess.ProductsConfigurationStep
 
                 foreach (var dispenser in ViewModel.Planogram.dispensers)
                 {
-                    // prodWidget is reassigned on each pass, so after the loop it refers to the
-                    // widget of the last dispenser; the picker taps and Save act through that
-                    // widget. The callback only opens the picker strip.
-                    ProductsContainer.Children.Add(prodWidget = new ProductsWidgetTmp(ViewModel.Planogram, dispenser, () =>
+                    // A tap on a selection opens the picker strip for that dispenser's widget, which
+                    // the picker taps then act through (Save sends the planogram all widgets share).
+                    ProductsWidgetTmp widget = null;
+                    ProductsContainer.Children.Add(prodWidget = widget = new ProductsWidgetTmp(ViewModel.Planogram, dispenser, () =>
                     {
+                        prodWidget = widget;
                         RecipesScroll.IsVisible = true;
                     }));
                 }

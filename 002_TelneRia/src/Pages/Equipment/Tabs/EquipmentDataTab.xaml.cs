@@ -52,7 +52,8 @@ namespace Telneria.Pages.Equipment.Tabs
         {
             _viewModel = viewModel;
             _cloudViewModel = viewModel.EquipmentCloudViewModel;
-            _photosViewModel = new EquipmentPhotosViewModel(viewModel.Equipment);
+            // Kept across reloads: a reload's RenderPhotos may still be fetching into it.
+            _photosViewModel ??= new EquipmentPhotosViewModel(viewModel.Equipment);
 
             CloudView.BindingContext = _cloudViewModel;
             // On a reload the page's view model has already run Initialize with this builder, so

@@ -101,8 +101,10 @@ namespace Telneria.Pages.Equipment.Widget
         {
             var quantity = Quantity;
             _confirm.IsEnabled = quantity != null && Capacity > 0;
+            // A typed number out of 0 - capacity is refused with the highest quantity allowed.
+            _percent.TextColor = quantity == null ? Color.Red : Color.Default;
             _percent.Text = quantity == null || Capacity <= 0
-                ? string.Empty
+                ? (string.IsNullOrEmpty(_quantity.Text) ? string.Empty : string.Format(TranslationHelper.Translate("parametrized_max"), Capacity))
                 : Math.Round(quantity.Value * 100 / Capacity).ToString(CultureInfo.InvariantCulture) + "%";
         }
     }

@@ -87,8 +87,8 @@ namespace Telneria.Services.Data.RestApi
 
         #endregion
 
-        /// <summary>A date as the query sends it: ISO 8601 with its offset, escaped ('+' would read as ' ').</summary>
+        /// <summary>A date as the query sends it: ISO 8601 with its offset, escaped once by ToSendIso8601Zoned ('+' would read as ' ').</summary>
         private static string QueryDate(DateTime? date) =>
-            date == null ? null : Uri.EscapeDataString(((DateTime)date).ToSendIso8601Zoned());
+            date == null ? null : ((DateTime)date).ToSendIso8601Zoned();
     }
 }

@@ -336,9 +336,8 @@ namespace Telneria.ViewModels.EquipmentPageVM.Widgets
             // The invariant format keeps the decimal point stable; ChangeAsync later parses this
             // string with short.Parse.
             StockLevelRequest = d2.ToString(CultureInfo.InvariantCulture);
-            // The quantity multiplies capacity by d2 directly, while the patch divides d2 by 100.
-            // The two scales must agree for the label to match the stored value.
-            _quantityPercentLabelUpload = " / ~" + ((int) (_stockLevelData.capacity * d2)) +
+            // d2 is a whole percent, as the patch sends it (d2 / 100).
+            _quantityPercentLabelUpload = " / ~" + ((int) (_stockLevelData.capacity * d2 / 100)) +
                                           "#";
             // The popup is closed only after the confirmation dialog returns, whatever the answer.
             await PushPopupAsync(d1, d2);
