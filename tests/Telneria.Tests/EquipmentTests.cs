@@ -422,6 +422,16 @@ namespace Telneria.Tests
             await Run(() => Find<Button>(detail).Single(b => b.Text == "Certify test").SendClicked());
             await Until(() => installation.Data.Certified && installation.Certification != null);
             Assert.NotNull(Store.Find(Store.DeviceTests, InstallationTest123456)["_certification"]);
+
+            // Back on the list, the reading test's detail.
+            await Run(() => App.NavigationService.GoBack(1));
+            await AppFixture.Shown<DeviceTestsPage>();
+            await Until(() => tests.IsSuccess && tests.TestToShow.Count == 3);
+            await Task.Delay(600); // a tap within half a second of the one before is taken as a double tap
+            await Run(() => list.NotifyRowTapped(1, null));
+            var reading = (DeviceTestReadingViewModel)(await AppFixture.Shown<DeviceReadingTestDetailPage>()).BindingContext;
+            await Until(() => reading.IsSuccess);
+            Assert.Contains("Cabinet temperature: 4.2 °C", reading.Readings);
         });
 
         // J54
