@@ -481,14 +481,16 @@ namespace Telneria.Tests
                 var page = await Open();
                 var data = Tab<EquipmentDataTab>(page, "DataPage");
 
-                await data.AddPhoto();
-                var media = Store.Where(Store.Media, m => Store.Str(m, "_equipmentGuid") == BeerTap).Single();
-                Assert.Equal(45.4642, (double)media["GeoPosition"]!["latitude"]!, 3);
+                await Run(() => Find<Button>(data).Single(b => b.Text == "+").SendClicked());
+                JsonObject Media() => Store.FindBy(Store.Media, m => Store.Str(m, "_equipmentGuid") == BeerTap);
+                await Until(() => Media()?["GeoPosition"] != null);
+                Assert.Equal(45.4642, (double)Media()["GeoPosition"]!["latitude"]!, 3);
                 await Until(() => data.FindByName<StackLayout>("PhotosStack").Children.Count == 1);
 
                 await Run(() => ((EquipmentPhotoItem)data.FindByName<StackLayout>("PhotosStack").Children[0]).OnTapK(null, null));
                 var gallery = await AppFixture.Shown<EquipmentPhotoDisplayer>();
-                Assert.NotNull(gallery);
+                await Until(() => gallery.CurrentPhotoCoordinates?.StartsWith("45.4642, 9.19") == true);
+                Assert.Equal("Demo User", gallery.CurrentPhotoOwner);
             }
             finally
             {
