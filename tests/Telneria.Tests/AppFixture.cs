@@ -6,6 +6,8 @@ using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.Runtime;
+using Bluetooth;
+using Rg.Plugins.Popup.Services;
 using Telneria.Droid;
 using Telneria.Pages;
 using Telneria.Pages.Main;
@@ -50,6 +52,12 @@ namespace Telneria.Tests
         /// <summary>A fresh start of the app, with what the phone kept from earlier runs.</summary>
         public async Task<MainActivity> Start(Intent intent = null)
         {
+            // As after the app's process ended: no popup left, no board still linked (the
+            // equipment's operations keep the link when its page closes).
+            if (PopupNavigation.Instance.PopupStack.Any())
+                await PopupNavigation.Instance.PopAllAsync();
+            if (BleManager.Instance.ConnectedDevice is { } linked)
+                await linked.Disconnect();
             await AndroidHost.InvokeAsync(() =>
                 new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer).OnCreate());
             return await AndroidHost.LaunchAsync<MainActivity>(intent);
@@ -123,7 +131,7 @@ namespace Telneria.Tests
                 foreach (var (collection, records) in saved)
                 {
                     Server.Store.RemoveWhere(collection, _ => true);
-                    records.ForEach(r => Server.Store.Add(collection, r));
+                    records.ForEach(r => Server.Store.Replace(collection, _ => false, r));
                 }
             }
         }

@@ -52,43 +52,16 @@ namespace Telneria.Tests
 
         private Store Store => _app.Server.Store;
 
-        /// <summary>Runs test, then puts the collections back as they were.</summary>
-        private async Task Keeping(string[] collections, Func<Task> test)
-        {
-            var before = collections.ToDictionary(c => c, c => Store.All(c));
-            try
-            {
-                await test();
-            }
-            finally
-            {
-                foreach (var (collection, records) in before)
-                {
-                    Store.RemoveWhere(collection, _ => true);
-                    foreach (var record in records)
-                        Store.Replace(collection, _ => false, record);
-                }
-            }
-        }
-
-        private static async Task Until(Func<bool> condition, int tries = 200)
-        {
-            for (var i = 0; i < tries && !condition(); i++)
-                await Task.Delay(50);
-            Assert.True(condition());
-        }
+        private static Task Until(Func<bool> condition) => AppFixture.Until(condition);
 
         private static Task Run(Action action) => AppFixture.OnMain(action);
 
         /// <summary>Logs in and taps the board found nearby on the radar (the menu's first page).</summary>
         private async Task<EquipmentTabbedPage> Open(uint board = 123456)
         {
-            // As after the app's process ended: no popup left, no board still linked (the
-            // operations keep the link when the page closes).
-            if (PopupNavigation.Instance.PopupStack.Any())
-                await PopupNavigation.Instance.PopAllAsync();
             await AppFixture.TypeCredentials(await _app.LoginPage(), "demo.user", "Demo#2026");
             await AppFixture.InTheMenu();
+            // A link the last run was still making has ended with it.
             if (BleManager.Instance.ConnectedDevice is { } linked)
                 await linked.Disconnect();
             var radar = (DiscoveryPageViewModel)(await AppFixture.Shown<DiscoveryPage>()).BindingContext;
@@ -156,7 +129,7 @@ namespace Telneria.Tests
 
         // J37
         [Fact]
-        public async Task ANameEditedInTheInfoTabIsSavedAndShownAfterReopening() => await Keeping(new[] { Store.Equipment }, async () =>
+        public async Task ANameEditedInTheInfoTabIsSavedAndShownAfterReopening() => await _app.Keeping(new[] { Store.Equipment }, async () =>
         {
             var name = await NameOnTheInfoTab(await Open(), "Beer tap Duomo");
 
@@ -168,7 +141,7 @@ namespace Telneria.Tests
 
         // J37: an emptied name is not sent; with nothing else changed the page is left.
         [Fact]
-        public async Task AnEmptiedNameIsNotSent() => await Keeping(new[] { Store.Equipment }, async () =>
+        public async Task AnEmptiedNameIsNotSent() => await _app.Keeping(new[] { Store.Equipment }, async () =>
         {
             var name = await NameOnTheInfoTab(await Open(), "Beer tap Duomo");
 
@@ -264,7 +237,7 @@ namespace Telneria.Tests
 
         // J44
         [Fact]
-        public async Task TheStockLevelSetInThePopupIsSavedAndShown() => await Keeping(new[] { Store.StockLevels }, async () =>
+        public async Task TheStockLevelSetInThePopupIsSavedAndShown() => await _app.Keeping(new[] { Store.StockLevels }, async () =>
         {
             var page = await Open();
             var widget = await Widget<EquipmentStockLevelWidget>(Tab<EquipmentToolsTab>(page, "ToolsPage"));
@@ -300,7 +273,7 @@ namespace Telneria.Tests
 
         // J45
         [Fact]
-        public async Task TheEquipmentIsLockedForTheChosenReasonAndUnlocked() => await Keeping(new[] { Store.Equipment }, async () =>
+        public async Task TheEquipmentIsLockedForTheChosenReasonAndUnlocked() => await _app.Keeping(new[] { Store.Equipment }, async () =>
         {
             var page = await Open();
             var widget = await Widget<EquipmentLockWidget>(Tab<EquipmentToolsTab>(page, "ToolsPage"));
@@ -321,7 +294,7 @@ namespace Telneria.Tests
 
         // J46
         [Fact]
-        public async Task ASetPointInRangeIsSentAndOneOutOfRangeIsNot() => await Keeping(new[] { Store.Sections }, async () =>
+        public async Task ASetPointInRangeIsSentAndOneOutOfRangeIsNot() => await _app.Keeping(new[] { Store.Sections }, async () =>
         {
             var page = await Open();
             var widget = await Widget<EquipmentSetPointWidget>(Tab<EquipmentToolsTab>(page, "ToolsPage"));
@@ -345,7 +318,7 @@ namespace Telneria.Tests
 
         // J47
         [Fact]
-        public async Task AnAlarmParameterOfTheServerSectionIsSaved() => await Keeping(new[] { Store.Sections }, async () =>
+        public async Task AnAlarmParameterOfTheServerSectionIsSaved() => await _app.Keeping(new[] { Store.Sections }, async () =>
         {
             var page = await Open();
             var item = await Widget<DefaultSingleElement>(Tab<EquipmentToolsTab>(page, "ToolsPage"));
@@ -360,7 +333,7 @@ namespace Telneria.Tests
 
         // J48
         [Fact]
-        public async Task AProductChosenForASelectionIsSavedInThePlanogram() => await Keeping(new[] { Store.Planograms }, async () =>
+        public async Task AProductChosenForASelectionIsSavedInThePlanogram() => await _app.Keeping(new[] { Store.Planograms }, async () =>
         {
             var page = await Open();
             var products = await Widget<ProductsWidget>(Tab<EquipmentToolsTab>(page, "ToolsPage"));
@@ -401,7 +374,7 @@ namespace Telneria.Tests
 
         // J51
         [Fact]
-        public async Task TheDeviceTestsAreListedAndAnInstallationTestIsCertified() => await Keeping(new[] { Store.DeviceTests }, async () =>
+        public async Task TheDeviceTestsAreListedAndAnInstallationTestIsCertified() => await _app.Keeping(new[] { Store.DeviceTests }, async () =>
         {
             var page = await Open();
             var operations = await Widget<DeviceOperationsWidget>(Tab<EquipmentDeviceTab>(page, "DevicePage"));
@@ -436,7 +409,7 @@ namespace Telneria.Tests
 
         // J54
         [Fact]
-        public async Task DisassociatingTheDeviceLeavesTheEquipmentWithoutIt() => await Keeping(new[] { Store.DeviceInstallations }, async () =>
+        public async Task DisassociatingTheDeviceLeavesTheEquipmentWithoutIt() => await _app.Keeping(new[] { Store.DeviceInstallations }, async () =>
         {
             var page = await Open();
             await Widget<EquipmentOperationsWidget>(Tab<EquipmentToolsTab>(page, "ToolsPage"));
@@ -446,14 +419,14 @@ namespace Telneria.Tests
             await Run(() => confirm.OnLeftButtonTapped(null, EventArgs.Empty));
             await Popup<UninstallDeviceDialog>();
             await Until(() => Store.Str(Store.Find(Store.DeviceInstallations, Installation123456), "removalDate") != null);
-            await Until(() => !PopupNavigation.Instance.PopupStack.Any() && page._viewModel.TelemetryDevice == null, 200);
+            await Until(() => !PopupNavigation.Instance.PopupStack.Any() && page._viewModel.TelemetryDevice == null);
             Assert.False(page._viewModel.HasTelemetryDevice);
         });
 
         // J55
         [Fact]
         public async Task DeletingTheEquipmentRemovesItAndLeavesThePage() =>
-            await Keeping(new[] { Store.Equipment, Store.EquipmentInstallations, Store.DeviceInstallations }, async () =>
+            await _app.Keeping(new[] { Store.Equipment, Store.EquipmentInstallations, Store.DeviceInstallations }, async () =>
             {
                 var page = await Open();
                 await Widget<EquipmentOperationsWidget>(Tab<EquipmentToolsTab>(page, "ToolsPage"));
@@ -469,7 +442,7 @@ namespace Telneria.Tests
 
         // J56
         [Fact]
-        public async Task APhotoTakenOnTheDataTabIsUploadedWithThePhonesPosition() => await Keeping(new[] { Store.Media }, async () =>
+        public async Task APhotoTakenOnTheDataTabIsUploadedWithThePhonesPosition() => await _app.Keeping(new[] { Store.Media }, async () =>
         {
             var photo = Path.Combine(Path.GetTempPath(), "telneria-photo-" + Guid.NewGuid().ToString("N") + ".png");
             using (var bitmap = new SKBitmap(8, 8))
