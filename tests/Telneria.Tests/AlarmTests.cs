@@ -85,10 +85,6 @@ namespace Telneria.Tests
             await AppFixture.Until(() => Screen.Lines.Skip(before).Any(l => l.StartsWith("[screen] alert: \"Success\"")));
         });
 
-        /// <summary>Every element below root, the root first.</summary>
-        private static System.Collections.Generic.IEnumerable<Element> Tree(Element root) =>
-            new[] { root }.Concat(((IElementController)root).LogicalChildren.SelectMany(Tree));
-
         /// <summary>The equipment's alarms list, from its page's alarm widget.</summary>
         private async Task<Pages.Equipment.AlarmsList.AlarmsListPage> AlarmsList()
         {
@@ -96,7 +92,7 @@ namespace Telneria.Tests
             await AppFixture.Tap(notice.FindByName<StackLayout>("EquipmentContainer").Children.Single(), "OnCardTapped");
             var equipment = await AppFixture.Shown<EquipmentTabbedPage>();
             Pages.Equipment.Widget.EquipmentAlarmWidget widget = null;
-            await AppFixture.Until(() => (widget = Tree(equipment).OfType<Pages.Equipment.Widget.EquipmentAlarmWidget>().FirstOrDefault()) != null);
+            await AppFixture.Until(() => (widget = AppFixture.All(equipment).OfType<Pages.Equipment.Widget.EquipmentAlarmWidget>().FirstOrDefault()) != null);
             await Task.Delay(600);
             await AppFixture.OnMain(() => ((AlarmsWidgetViewModel)widget.BindingContext).AlarmsEquipmentTappedCommand.Execute(null));
             return await AppFixture.Shown<Pages.Equipment.AlarmsList.AlarmsListPage>();
@@ -143,7 +139,7 @@ namespace Telneria.Tests
             await AppFixture.Tap(notice.FindByName<StackLayout>("EquipmentContainer").Children.Single(), "OnCardTapped");
             var equipment = await AppFixture.Shown<EquipmentTabbedPage>();
             Pages.Equipment.Widget.OperationsWidget.SingleOperationWidget move = null;
-            await AppFixture.Until(() => (move = Tree(equipment).OfType<Pages.Equipment.Widget.OperationsWidget.SingleOperationWidget>()
+            await AppFixture.Until(() => (move = AppFixture.All(equipment).OfType<Pages.Equipment.Widget.OperationsWidget.SingleOperationWidget>()
                 .FirstOrDefault(o => o.Option == "Movement")) != null);
             await AppFixture.OnMain(move.Select);
 

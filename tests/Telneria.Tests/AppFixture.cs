@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -10,6 +11,8 @@ using Bluetooth;
 using Rg.Plugins.Popup.Services;
 using Telneria.Droid;
 using Telneria.Pages;
+using Telneria.Pages.Discovery;
+using Telneria.Pages.Equipment;
 using Telneria.Pages.Main;
 using Telneria.Server;
 using Telneria.ViewModels;
@@ -116,6 +119,37 @@ namespace Telneria.Tests
             intent.PutExtra("LocationGuid", location);
             intent.PutExtra("EquipmentGuid", equipment);
             return AndroidHost.DeliverNewIntentAsync((Activity)Screen.Activity, intent);
+        }
+
+        /// <summary>demo.user logged in taps this board found nearby on the radar (the menu's first page): its equipment's page.</summary>
+        public async Task<EquipmentTabbedPage> OpenEquipment(uint board = 123456)
+        {
+            await TypeCredentials(await LoginPage(), "demo.user", "Demo#2026");
+            await InTheMenu();
+            // A link the last run was still making has ended with it.
+            if (BleManager.Instance.ConnectedDevice is { } linked)
+                await linked.Disconnect();
+            var radar = (DiscoveryPageViewModel)(await Shown<DiscoveryPage>()).BindingContext;
+            DiscoveryPageViewModel.TelemetryDeviceAndTelemetryDeviceInstallation Found() =>
+                radar.TelemetryDeviceAndTelemetryDeviceInstallationList.FirstOrDefault(d => d.TelemetryDeviceField.Core.idDevice == board);
+            await Until(() => Found() != null);
+            await OnMain(() => radar.OnDeviceTapped(Found()));
+            var page = await Shown<EquipmentTabbedPage>();
+            await Until(() => page._viewModel.EquipmentLoaded);
+            return page;
+        }
+
+        /// <summary>The views under element, itself first.</summary>
+        public static IEnumerable<Element> All(Element element) =>
+            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(All));
+
+        public static List<T> Find<T>(Element element) => All(element).OfType<T>().ToList();
+
+        /// <summary>The widget of type T once its tab has built it.</summary>
+        public static async Task<T> Widget<T>(Element tab) where T : Element
+        {
+            await Until(() => Find<T>(tab).Any());
+            return Find<T>(tab).First();
         }
 
         /// <summary>Runs test, then puts the server's collections back as they were.</summary>

@@ -57,37 +57,13 @@ namespace Telneria.Tests
         private static Task Run(Action action) => AppFixture.OnMain(action);
 
         /// <summary>Logs in and taps the board found nearby on the radar (the menu's first page).</summary>
-        private async Task<EquipmentTabbedPage> Open(uint board = 123456)
-        {
-            await AppFixture.TypeCredentials(await _app.LoginPage(), "demo.user", "Demo#2026");
-            await AppFixture.InTheMenu();
-            // A link the last run was still making has ended with it.
-            if (BleManager.Instance.ConnectedDevice is { } linked)
-                await linked.Disconnect();
-            var radar = (DiscoveryPageViewModel)(await AppFixture.Shown<DiscoveryPage>()).BindingContext;
-            DiscoveryPageViewModel.TelemetryDeviceAndTelemetryDeviceInstallation Found() =>
-                radar.TelemetryDeviceAndTelemetryDeviceInstallationList.FirstOrDefault(d => d.TelemetryDeviceField.Core.idDevice == board);
-            await Until(() => Found() != null);
-            await Run(() => radar.OnDeviceTapped(Found()));
-            var page = await AppFixture.Shown<EquipmentTabbedPage>();
-            await Until(() => page._viewModel.EquipmentLoaded);
-            return page;
-        }
+        private Task<EquipmentTabbedPage> Open(uint board = 123456) => _app.OpenEquipment(board);
 
-        /// <summary>The views under element, itself first.</summary>
-        private static IEnumerable<Element> All(Element element) =>
-            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(All));
-
-        private static List<T> Find<T>(Element element) => All(element).OfType<T>().ToList();
+        private static List<T> Find<T>(Element element) => AppFixture.Find<T>(element);
 
         private static List<string> Texts(Element element) => Find<Label>(element).Select(l => l.Text).ToList();
 
-        /// <summary>The widget of type T once its tab has built it.</summary>
-        private static async Task<T> Widget<T>(Element tab) where T : Element
-        {
-            await Until(() => Find<T>(tab).Any());
-            return Find<T>(tab).First();
-        }
+        private static Task<T> Widget<T>(Element tab) where T : Element => AppFixture.Widget<T>(tab);
 
         private static T Tab<T>(EquipmentTabbedPage page, string name) where T : Element => page.FindByName<T>(name);
 
