@@ -166,13 +166,16 @@ namespace Android.App
             return tcs.Task;
         }
 
-        /// <summary>Creates the activity on the main loop, gives it the intent (default: MAIN) and runs OnCreate, OnStart, OnResume as Android does.</summary>
+        /// <summary>Creates the activity on the main loop, gives it the intent (default: MAIN) and the orientation its
+        /// [Activity] declares, and runs OnCreate, OnStart, OnResume as Android does.</summary>
         public static Task<TActivity> LaunchAsync<TActivity>(Content.Intent intent = null, OS.Bundle savedInstanceState = null)
             where TActivity : Activity, new()
         {
             return InvokeAsync(() =>
             {
                 var activity = new TActivity { Intent = intent ?? new Content.Intent(Content.Intent.ActionMain) };
+                if (System.Reflection.CustomAttributeExtensions.GetCustomAttribute<ActivityAttribute>(typeof(TActivity)) is { } declared)
+                    activity.RequestedOrientation = declared.ScreenOrientation;
                 activity.PerformCreate(savedInstanceState);
                 activity.PerformStart();
                 activity.PerformResume();

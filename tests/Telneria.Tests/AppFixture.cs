@@ -49,6 +49,12 @@ namespace Telneria.Tests
 
         public async Task DisposeAsync()
         {
+            // The app's process ends: its pages go (the radar stops scanning) and its link drops,
+            // so the BLE tests find the boards as they are.
+            if (Screen.Application != null)
+                await OnMain(() => Screen.Application.MainPage = new ContentPage());
+            if (BleManager.Instance.ConnectedDevice is { } linked)
+                await linked.Disconnect();
             await Server.DisposeAsync();
         }
 
@@ -105,7 +111,8 @@ namespace Telneria.Tests
             }
             catch (TimeoutException e) when (Screen.CurrentPage?.BindingContext is UserViewModel form)
             {
-                throw new TimeoutException($"{e.Message} (it says: {form.Info})", e);
+                throw new TimeoutException($"{e.Message} (it says: {form.Info}; can submit: {form.CanSubmit}; last lines: "
+                    + string.Join(" | ", Screen.Lines.TakeLast(6)) + "; errors: " + string.Join(" | ", AndroidHost.UnhandledExceptions.TakeLast(2)) + ")", e);
             }
             return App.FlyoutMenuPage;
         }

@@ -134,5 +134,32 @@ namespace Telneria.Tests
                 Status("ACTIVE");
             }
         }
+
+        // J92
+        [Fact]
+        public async Task FullScreenPagesHideTheBarAndTheBigChartTurnsThePhone()
+        {
+            var page = await _app.OpenEquipment();
+            var activity = (Android.App.Activity)Screen.Activity;
+            Assert.Equal(Android.Content.PM.ScreenOrientation.Portrait, activity.RequestedOrientation);
+
+            Frame chart = null;
+            await AppFixture.Until(() => (chart = AppFixture.Find<Frame>(page.FindByName<Pages.Equipment.Tabs.EquipmentDataTab>("DataPage"))
+                .FirstOrDefault(f => f.GestureRecognizers.OfType<TapGestureRecognizer>().Any())) != null);
+            await AppFixture.OnMain(() => ((TapGestureRecognizer)chart.GestureRecognizers[0]).SendTapped(chart));
+            await AppFixture.Shown<Pages.Equipment.BigChart.BigChartPage>();
+            Assert.Equal(Android.Content.PM.ScreenOrientation.Landscape, activity.RequestedOrientation);
+
+            await Task.Delay(600);
+            await Screen.PressBackAsync();
+            await AppFixture.Shown<Pages.Equipment.EquipmentTabbedPage>();
+            Assert.Equal(Android.Content.PM.ScreenOrientation.Portrait, activity.RequestedOrientation);
+
+            await AppFixture.OnMain(() => AppFixture.Find<Pages.Equipment.Widget.OperationsWidget.SingleOperationWidget>(page)
+                .First(o => o.Option == "Haccp configuration title").Select());
+            var recap = await AppFixture.Shown<Pages.Equipment.Settings.Haccp.HaccpConfigurationRecapPage>();
+            Assert.False(NavigationPage.GetHasNavigationBar(recap));
+            Assert.Equal(new Telneria.Droid.StatusBar().GetHeight() / 2, recap.Padding.Top);
+        }
     }
 }
