@@ -112,10 +112,8 @@ namespace Telneria.ViewModels
                 }
             }
 
-            if (TelemetryDeviceAndTelemetryDeviceInstallationList.Count > 0)
-            {
-                IsRefreshing = false;
-            }
+            // With nothing (left) in view, the page shows again that it is searching.
+            IsRefreshing = TelemetryDeviceAndTelemetryDeviceInstallationList.Count == 0;
         }
 
         /// <summary>Asks the back-end for the device whose board id is idDevice.</summary>

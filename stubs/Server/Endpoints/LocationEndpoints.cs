@@ -191,20 +191,22 @@ namespace Telneria.Server.Endpoints
 
         /// <summary>
         /// "sales" of each location: the units its equipment (of the rank's category) sold in the
-        /// rank's period (default the last 30 days), and rank 0..1 among the listed locations
-        /// (-1: no sales).
+        /// rank's period (default the last 30 days) or, ranked by EMPTY_SPEED, the units a day
+        /// (how fast they are emptied), and rank 0..1 among the listed locations (-1: no sales).
         /// </summary>
         private static void AddSales(Store store, List<JsonObject> views, JsonObject rank)
         {
             var end = Api.Date(Store.Str(rank, "endPeriod")) ?? DateTimeOffset.Now;
             var start = Api.Date(Store.Str(rank, "startPeriod")) ?? end.AddDays(-30);
             var category = Store.Str(rank, "equipmentCategoryGuid");
+            var days = Store.Str(rank, "rankType") == "EMPTY_SPEED"
+                ? Math.Max(1, ((end < DateTimeOffset.Now ? end : DateTimeOffset.Now) - start).TotalDays) : 1;
             foreach (var view in views)
                 view["sales"] = new JsonObject
                 {
                     ["total"] = Math.Round(Views.EquipmentAt(store, Store.Str(view["core"] as JsonObject, "guid"))
                         .Where(e => category == null || Store.Str(Views.EquipmentCore(store, e)?["model"] as JsonObject, "categoryGuid") == category)
-                        .Sum(e => Sales.Total(store, e, start, end)), 1)
+                        .Sum(e => Sales.Total(store, e, start, end)) / days, 1)
                 };
             var ranked = views.Where(v => (double)v["sales"]["total"] > 0).OrderByDescending(v => (double)v["sales"]["total"]).ToList();
             foreach (var view in views)

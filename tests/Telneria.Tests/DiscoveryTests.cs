@@ -1,0 +1,628 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Plugin.BLE;
+using SkiaSharp;
+using Telneria.GraphicElements;
+using Telneria.Pages.AssociationProcess.DeviceStep.ConnectionStep;
+using Telneria.Helpers;
+using Telneria.Pages.Discovery;
+using Telneria.Pages.Equipment;
+using Telneria.Pages.Equipment.Tabs;
+using Telneria.Pages.Equipment.Widget.EquipmentPhoto;
+using Telneria.Pages.Locations;
+using Telneria.Pages.Main.Flyout;
+using Telneria.Pages.Productivity;
+using Telneria.Pages.Productivity.Widgets;
+using Telneria.Server;
+using Telneria.Templates;
+using Telneria.ViewModels;
+using Telneria.ViewModels.Productivity;
+using TelneRia.Pages.Locations.LocationMap;
+using Xamarin.Forms;
+using Xamarin.Forms.GoogleMaps;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace Telneria.Tests
+{
+    /// <summary>Area F: discovery, search, QR scan, nearest equipment, locations, map and productivity.</summary>
+    [Collection("App")]
+    public class DiscoveryTests
+    {
+        private const string BarDuomo = "10000000-0000-4000-8000-000000000001",
+            Brera = "10000000-0000-4000-8000-000000000002";
+
+        private readonly AppFixture _app;
+
+        public DiscoveryTests(AppFixture app)
+        {
+            _app = app;
+        }
+
+        private Store Store => _app.Server.Store;
+
+        /// <summary>Logs in as demo.user and opens the menu entry titled title.</summary>
+        private async Task<Page> Open(string title)
+        {
+            await AppFixture.TypeCredentials(await _app.LoginPage(), "demo.user", "Demo#2026");
+            var menuPage = await AppFixture.InTheMenu();
+            var menu = (FlyoutMenuViewModel)menuPage.Flyout.BindingContext;
+            await AppFixture.OnMain(() => menu.Select(menu.MenuItems.Select(i => i.Title).ToList().IndexOf(title)));
+            return ((NavigationPage)menuPage.Detail).CurrentPage;
+        }
+
+        private static async Task Until(Func<bool> condition, int seconds = 10)
+        {
+            for (var i = 0; i < seconds * 20 && !condition(); i++)
+                await Task.Delay(50);
+            Assert.True(condition());
+        }
+
+        private static T Named<T>(Element parent, string name) => parent.FindByName<T>(name);
+
+        /// <summary>
+        /// Runs a tap as a user makes it: not within half a second of the last one, which the app
+        /// takes for a double tap and ignores.
+        /// </summary>
+        private static async Task UserTap(Action tap)
+        {
+            await Task.Delay(600);
+            await AppFixture.OnMain(tap);
+        }
+
+        private static Task Click(Button button) => UserTap(button.SendClicked);
+
+        private static async Task Back()
+        {
+            await Task.Delay(600);
+            await Screen.PressBackAsync();
+        }
+
+        /// <summary>Taps the first view under root (root too) that has a tap recognizer.</summary>
+        private static Task Tap(View root) => UserTap(() =>
+        {
+            var view = Below<View>(root).First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+            view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view);
+        });
+
+        /// <summary>root and every element below it of type T.</summary>
+        private static IEnumerable<T> Below<T>(Element root)
+        {
+            if (root is T t)
+                yield return t;
+            foreach (var child in ((IElementController)root).LogicalChildren)
+                foreach (var below in Below<T>(child))
+                    yield return below;
+        }
+
+        /// <summary>
+        /// The equipment page is shown; the user looks at it and goes back, which ends what it
+        /// started (its link to the board, its loads).
+        /// </summary>
+        private static async Task OpensEquipment()
+        {
+            var page = await AppFixture.Shown<EquipmentTabbedPage>();
+            await Until(() => page.GetEquipment() != null);
+            if (page.GetTelemetryDevice() != null)
+                await Until(() => Bluetooth.BleManager.Instance.ConnectedDevice != null, 20);
+            await Back();
+            await Until(() => Bluetooth.BleManager.Instance.ConnectedDevice == null, 20);
+        }
+
+        private static Task Select(ListView list, object item) => UserTap(() => list.SelectedItem = item);
+
+        // J24
+        [Fact]
+        public async Task TheRadarListsTheBoardsAroundWithTheirEquipmentAndOpensOne()
+        {
+            var page = (DiscoveryPage)await Open("Equipment discovery");
+            var radar = (DiscoveryPageViewModel)page.BindingContext;
+            await Until(() => radar.TelemetryDeviceAndTelemetryDeviceInstallationList.Count == 3, 20);
+
+            Assert.False(radar.IsRefreshing);
+            var found = radar.TelemetryDeviceAndTelemetryDeviceInstallationList.ToList();
+            var duomo = found.Single(i => i.TelemetryDeviceField.Core.code == "SC4-123456");
+            Assert.Equal("Beer tap Duomo", duomo.TelemetryDeviceInstallationField.equipment.name);
+            Assert.Equal("Near you", duomo.TelemetryDeviceField.HaversineDistance);
+            // Bar Centrale is registered 2.2 km from the phone.
+            var centrale = found.Single(i => i.TelemetryDeviceField.Core.code == "SC2-123458");
+            Assert.Equal("2 km", centrale.TelemetryDeviceField.HaversineDistance);
+            Assert.True(centrale.TelemetryDeviceField.IsWrongPosition);
+
+            await UserTap(() => page.DevicesListView.NotifyRowTapped(found.IndexOf(duomo), null));
+            await OpensEquipment();
+        }
+
+        [Fact]
+        public async Task ABoardOnNoEquipmentIsOfferedForAssociation() => await Restoring(async () =>
+        {
+            Store.Update(Store.DeviceInstallations, "90000000-0000-4000-8000-000000000001", i => i["removalDate"] = "2026-01-02T10:00:00+01:00");
+            var page = await Radar();
+            var radar = (DiscoveryPageViewModel)page.BindingContext;
+            await Until(() => radar.TelemetryDeviceAndTelemetryDeviceInstallationList.Count == 3, 20);
+            Assert.True(radar.TelemetryDeviceAndTelemetryDeviceInstallationList.Single(i => i.TelemetryDeviceField.Core.code == "SC4-123456").IsDeviceInstallationsEmpty);
+
+            // The search lists it first, as a device.
+            await PanelButton(page, 0);
+            var search = await AppFixture.Shown<AllEquipmentPage>();
+            var found = (AllEquipmentViewModel)search.BindingContext;
+            await Until(() => !found.IsRefreshing && found.EquipmentsAndDevicesList.Count == 6);
+            Assert.Equal("SC4-123456", found.EquipmentsAndDevicesList[0].Device.Core.code);
+
+            await Select(Named<ListView>(search, "EquipmentsAndDevicesListView"), found.EquipmentsAndDevicesList[0]);
+            await AppFixture.Shown<ConnectionStepPage>();
+            // The association (another job) connects to the board; the user leaves it.
+            await Back();
+            await AppFixture.Shown<AllEquipmentPage>();
+        }, Store.DeviceInstallations);
+
+        [Fact]
+        public async Task WithNoBoardInRangeTheRadarKeepsSearching()
+        {
+            foreach (var p in CrossBluetoothLE.Simulated.Peripherals)
+                p.InRange = false;
+            try
+            {
+                var page = (DiscoveryPage)await Open("Equipment discovery");
+                var radar = (DiscoveryPageViewModel)page.BindingContext;
+                // What an earlier scan saw is listed until the first pass of this one ends.
+                await Until(() => radar.TelemetryDeviceAndTelemetryDeviceInstallationList.Count == 0, 15);
+                Assert.True(radar.IsRefreshing);
+            }
+            finally
+            {
+                foreach (var p in CrossBluetoothLE.Simulated.Peripherals)
+                    p.InRange = true;
+            }
+        }
+
+        private async Task<DiscoveryPage> Radar() => (DiscoveryPage)await Open("Equipment discovery");
+
+        private static Task PanelButton(DiscoveryPage radar, int index) => AppFixture.OnMain(() =>
+        {
+            var button = Named<ExpandableBottomPanel>(radar, "BottomPanel").Buttons[index].Button;
+            button.OnTap(button, EventArgs.Empty);
+        });
+
+        // J25
+        [Fact]
+        public async Task TheSearchListsEquipmentByCodeOrNameAndOpensOne()
+        {
+            await PanelButton(await Radar(), 0);
+            var page = await AppFixture.Shown<AllEquipmentPage>();
+            var search = (AllEquipmentViewModel)page.BindingContext;
+            await Until(() => !search.IsRefreshing && search.EquipmentsAndDevicesList.Count == 5);
+
+            await AppFixture.OnMain(() => Named<SearchBar>(page, "SearchBar").Text = "fridge");
+            await Until(() => !search.IsRefreshing && search.EquipmentsAndDevicesList.Count == 2);
+            Assert.Equal(new[] { "Fridge Duomo 2", "Fridge Brera" }, search.EquipmentsAndDevicesList.Select(i => i.Equipment.core.name));
+
+            await AppFixture.OnMain(() => Named<SearchBar>(page, "SearchBar").Text = "nothing like this");
+            await Until(() => !search.IsRefreshing && search.HasError);
+            Assert.Equal("No equipment", search.Error);
+
+            await AppFixture.OnMain(() => Named<SearchBar>(page, "SearchBar").Text = "C-1004");
+            await Until(() => !search.IsRefreshing && search.EquipmentsAndDevicesList.Count == 1);
+            await Select(Named<ListView>(page, "EquipmentsAndDevicesListView"), search.EquipmentsAndDevicesList[0]);
+            await OpensEquipment();
+        }
+
+        // J26
+        [Fact]
+        public async Task TheNearestEquipmentAreThoseWithinTwoKilometres()
+        {
+            await PanelButton(await Radar(), 1);
+            var page = await AppFixture.Shown<NearbyEquipmentPage>();
+            var nearby = (NearbyEquipmentViewModel)page.BindingContext;
+            await Until(() => !nearby.IsRefreshing && nearby.EquipmentsAndDevicesList.Count > 0);
+
+            // Bar Centrale lies 2.2 km from the centre.
+            Assert.Equal(new[] { "Beer tap Duomo", "Fridge Duomo 2", "Fridge Brera", "Freezer Navigli" },
+                nearby.EquipmentsAndDevicesList.Select(i => i.Equipment.core.name));
+
+            await AppFixture.OnMain(() => Named<SearchBar>(page, "SearchBar").Text = "centrale");
+            await Until(() => !nearby.IsRefreshing && nearby.HasError);
+            Assert.Equal("No equipment", nearby.Error);
+        }
+
+        // J27
+        [Fact]
+        public async Task AScannedCodeIsSearched()
+        {
+            var image = Path.Combine(Path.GetTempPath(), "telneria-qr-" + Guid.NewGuid().ToString("N") + ".png");
+            WriteQrCode(image, "FV600-004561");
+            ZXing.Mobile.ScanSource.ImagePath = image;
+            try
+            {
+                await PanelButton(await Radar(), 0);
+                var page = await AppFixture.Shown<AllEquipmentPage>();
+                var search = (AllEquipmentViewModel)page.BindingContext;
+
+                await Tap(Named<Image>(page, "BarcodeImage"));
+                await AppFixture.Shown<QRCordeScanPage>();
+                await AppFixture.Shown<AllEquipmentPage>();
+
+                Assert.Equal("FV600-004561", Named<SearchBar>(page, "SearchBar").Text);
+                await Until(() => !search.IsRefreshing && search.EquipmentsAndDevicesList.Count == 1);
+                Assert.Equal("Fridge Brera", search.EquipmentsAndDevicesList[0].Equipment.core.name);
+            }
+            finally
+            {
+                ZXing.Mobile.ScanSource.ImagePath = null;
+                File.Delete(image);
+            }
+        }
+
+        private static void WriteQrCode(string path, string text)
+        {
+            var pixels = new ZXing.BarcodeWriterPixelData
+            {
+                Format = ZXing.BarcodeFormat.QR_CODE,
+                Options = new ZXing.Common.EncodingOptions { Width = 300, Height = 300, Margin = 2 }
+            }.Write(text);
+            using var bitmap = new SKBitmap(new SKImageInfo(pixels.Width, pixels.Height, SKColorType.Bgra8888, SKAlphaType.Unpremul));
+            System.Runtime.InteropServices.Marshal.Copy(pixels.Pixels, 0, bitmap.GetPixels(), pixels.Pixels.Length);
+            using var data = bitmap.Encode(SKEncodedImageFormat.Png, 100);
+            File.WriteAllBytes(path, data.ToArray());
+        }
+
+        private async Task<LocationsPage> Locations() => (LocationsPage)await Open("Locations");
+
+        private static async Task<LocationViewModel> Listed(LocationsPage page)
+        {
+            var list = page.ViewModel;
+            await Until(() => !list.IsRefreshing && (list.LocationList.Count > 0 || list.HasError));
+            return list;
+        }
+
+        // J28
+        [Fact]
+        public async Task TheLocationsListShowsTheLocationsWithADeviceAndOpensOne()
+        {
+            var page = await Locations();
+            var list = await Listed(page);
+
+            Assert.Equal(new[] { "Bar Duomo", "Minimarket Brera", "Bar Centrale" }, list.LocationList.Select(l => l.core.name));
+            Assert.Equal(3, list.LocationsNumber);
+
+            await Select(Named<ListView>(page, "LocationsListView"), list.LocationList[1]);
+            var detail = await AppFixture.Shown<LocationsDetailPage>();
+            Assert.Equal("Minimarket Brera", detail.ViewModel.Location.core.name);
+        }
+
+        /// <summary>Opens the filters of the list once their choices are loaded.</summary>
+        private static async Task<LocationsFiltersViewModel> Filters(LocationsPage page)
+        {
+            await Click(Named<Button>(page, "FiltersButton"));
+            var filters = await AppFixture.Shown<LocationsFiltersPage>();
+            return (LocationsFiltersViewModel)filters.BindingContext;
+        }
+
+        // J29
+        [Fact]
+        public async Task FiltersNarrowTheLocationsList()
+        {
+            var page = await Locations();
+            var list = await Listed(page);
+            await Until(() => ((LocationsFiltersViewModel)typeof(LocationsPage).GetField("_filtersViewModel",
+                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(page)).Loading);
+
+            var filters = await Filters(page);
+            var filtersPage = (LocationsFiltersPage)Screen.CurrentPage;
+            await UserTap(() =>
+            {
+                Named<CheckBox>(filtersPage, "DevFilterCheckBox").IsChecked = false;
+                // The HoReCa category: bars, restaurants and hotels.
+                Below<CheckBox>(Named<StackLayout>(filtersPage, "LocationsTypeLayout")).First().IsChecked = true;
+                filtersPage.OnApplyButtonClicked(null, EventArgs.Empty);
+            });
+            await AppFixture.Shown<LocationsPage>();
+            await Until(() => !list.IsRefreshing && list.LocationsNumber == 3 && list.LocationList.Count == 3);
+            Assert.Equal(new[] { "Bar Duomo", "Bar Centrale", "Hotel Navigli" }, list.LocationList.Select(l => l.core.name));
+            Assert.True(Named<Label>(page, "FiltersAppliedLabel").IsVisible);
+
+            // "≠" is sent as "!=": HoReCa locations without exactly one equipment.
+            filters = await Filters(page);
+            filtersPage = (LocationsFiltersPage)Screen.CurrentPage;
+            await UserTap(() =>
+            {
+                Named<CheckBox>(filtersPage, "EquipFilterCheckBox").IsChecked = true;
+                Named<Picker>(filtersPage, "EquipFilterPicker").SelectedItem = "≠";
+                filters.InstallationsNumber = 1;
+                filtersPage.OnApplyButtonClicked(null, EventArgs.Empty);
+            });
+            await AppFixture.Shown<LocationsPage>();
+            await Until(() => !list.IsRefreshing && list.LocationsNumber == 1);
+            Assert.Equal("Bar Duomo", list.LocationList.Single().core.name);
+
+            await Filters(page);
+            filtersPage = (LocationsFiltersPage)Screen.CurrentPage;
+            await UserTap(() =>
+            {
+                Named<SearchBar>(filtersPage, "SearchBarF").Text = "nowhere";
+                filtersPage.OnApplyButtonClicked(null, EventArgs.Empty);
+            });
+            await AppFixture.Shown<LocationsPage>();
+            await Until(() => !list.IsRefreshing && list.HasError);
+            Assert.Empty(list.LocationList);
+            Assert.Equal("No locations", list.Error);
+        }
+
+        // J30
+        [Fact]
+        public async Task TheMapPinsTheLocationsAroundAndOpensThem()
+        {
+            var page = await Locations();
+            await Click(Named<Button>(page, "MapButton"));
+            var map = (LocationMap)Named<ContentView>(page, "MapContainer").Content;
+            var gmap = Named<Map>(map, "GMap");
+            await Until(() => gmap.Pins.Count > 0);
+
+            Assert.Equal(3, gmap.Pins.Count);
+            Assert.Equal(2, gmap.Circles.Count);
+
+            // The small circle: the locations within half the radius (5 km).
+            await UserTap(() => gmap.Circles[1].SendTap());
+            var near = await AppFixture.Shown<LocationInColoredAreaPage>();
+            Assert.Equal(LocationInColoredAreaPageType.SMALL_RADIUS, near.Type);
+            Assert.Equal(3, ((IEnumerable<Models.Api.LocationsModels.Location>)Named<ListView>(near, "LocationsListView").ItemsSource).Count());
+            await Back();
+            await AppFixture.Shown<LocationsPage>();
+
+            await UserTap(() => gmap.SendPinClicked(gmap.Pins.Single(p => p.Position.Latitude == 45.4642)));
+            var detail = await AppFixture.Shown<LocationsDetailPage>();
+            Assert.Equal("Bar Duomo", detail.ViewModel.Location.core.name);
+        }
+
+        private static async Task<LocationsDetailPage> Detail(LocationsPage page, string name)
+        {
+            var list = await Listed(page);
+            await Select(Named<ListView>(page, "LocationsListView"), list.LocationList.Single(l => l.core.name == name));
+            return await AppFixture.Shown<LocationsDetailPage>();
+        }
+
+        // J31
+        [Fact]
+        public async Task ALocationShowsItsContactsMapAndEquipment()
+        {
+            var detail = await Detail(await Locations(), "Bar Duomo");
+
+            Assert.Equal("Piazza del Duomo 1, 20122 Milano MI, Italy", Named<Label>(detail, "AddressLabel").Text);
+            Assert.Contains("center=45.4642,9.19", detail.ViewModel.MapSource);
+            var equipment = (EquipmentWithNewsByLocation)Named<ContentView>(detail, "EquipmentContainer").Content;
+            var cards = Named<StackLayout>(equipment, "EquipmentsContainer");
+            await Until(() => cards.Children.Count == 2);
+        }
+
+        // J91
+        [Fact]
+        public async Task TheEquipmentOfALocationShowTheirNewsAndOpen()
+        {
+            var detail = await Detail(await Locations(), "Bar Duomo");
+            var equipment = (EquipmentWithNewsByLocation)Named<ContentView>(detail, "EquipmentContainer").Content;
+            var cards = Named<StackLayout>(equipment, "EquipmentsContainer");
+            await Until(() => cards.Children.Count == 2);
+
+            var news = cards.Children.Cast<EquipmentWithNewsTmp>().Select(c => (Models.Api.EquipmentModels.EquipmentWithNews)c.BindingContext).ToList();
+            Assert.Equal(2, news.Single(n => n.equipment.core.name == "Beer tap Duomo").equipmentNews.alarms.Count);
+            Assert.Empty(news.Single(n => n.equipment.core.name == "Fridge Duomo 2").equipmentNews.alarms);
+
+            await Tap(cards.Children.Single(c => ((Models.Api.EquipmentModels.EquipmentWithNews)c.BindingContext).equipment.core.name == "Fridge Duomo 2"));
+            await OpensEquipment();
+        }
+
+        /// <summary>Runs test, then puts the collections back as they were, in their order.</summary>
+        private async Task Restoring(Func<Task> test, params string[] collections)
+        {
+            var before = collections.ToDictionary(c => c, c => Store.All(c));
+            try
+            {
+                await test();
+            }
+            finally
+            {
+                foreach (var (collection, records) in before)
+                {
+                    Store.RemoveWhere(collection, _ => true);
+                    foreach (var record in records)
+                        Store.Add(collection, record);
+                }
+            }
+        }
+
+        /// <summary>Opens the contacts form of the location named name, from the list.</summary>
+        private async Task<(LocationViewModel Form, LocationsDetailPage Detail, Button Save)> Contacts(string name)
+        {
+            var detail = await Detail(await Locations(), name);
+            await Click(Named<Button>(detail, "EditButton"));
+            var contacts = await AppFixture.Shown<LocationContactsPage>();
+            return (detail.ViewModel, detail, Named<Button>(contacts, "SaveButton"));
+        }
+
+        /// <summary>Edits the form as change says and taps Save.</summary>
+        private static Task Save(Button save, LocationViewModel form, Action change) => UserTap(() =>
+        {
+            form.ClearErrors();
+            change();
+            save.SendClicked();
+        });
+
+        // J32
+        [Fact]
+        public async Task EditedContactsAreKeptOnTheServer() => await Restoring(async () =>
+        {
+            var (form, detail, save) = await Contacts("Minimarket Brera");
+            Assert.Equal("028800102", form.LocationPhone);
+
+            await Save(save, form, () =>
+            {
+                form.LocationEmail = "orders@brera.example";
+                form.LocationPhone = "028800999";
+            });
+            await AppFixture.Shown<LocationsDetailPage>();
+
+            var core = Store.Find(Store.Locations, Brera)["core"];
+            Assert.Equal("orders@brera.example", (string)core["email"]);
+            Assert.Equal("+39028800999", (string)core["phoneNumber"]);
+            Assert.Equal("orders@brera.example", Named<Label>(detail, "EmailLabel").Text);
+        }, Store.Locations);
+
+        [Fact]
+        public async Task ContactsThatCannotBeSavedSayWhy() => await Restoring(async () =>
+        {
+            var (form, _, save) = await Contacts("Minimarket Brera");
+
+            await Save(save, form, () => form.LocationEmail = "not an e-mail");
+            Assert.Equal("Example mail pattern", form.LocationEmailError);
+
+            await Save(save, form, () =>
+            {
+                form.LocationEmail = "shop@brera.example";
+                form.LocationPhone = "02 880";
+            });
+            Assert.Equal("Error must contain only digits", form.LocationPhoneError);
+
+            // The back-end cannot place this address.
+            await Save(save, form, () =>
+            {
+                form.LocationPhone = "028800102";
+                form.LocationAddress.fullAddress = "?";
+            });
+            await Until(() => form.HasLocationAddressError);
+            Assert.Equal("Unable to find the address", form.LocationAddressError);
+            Assert.IsType<LocationContactsPage>(Screen.CurrentPage);
+            Assert.Equal("Via Brera 12, 20121 Milano MI, Italy", (string)Store.Find(Store.Locations, Brera)["core"]["address"]["fullAddress"]);
+        }, Store.Locations);
+
+        // J34
+        [Fact]
+        public async Task APhotoTakenFarFromTheLocationCanMoveItHere() => await Restoring(async () =>
+        {
+            // 1.5 km from Bar Duomo, where Fridge Duomo 2 (no device) stands.
+            Environment.SetEnvironmentVariable("ESSENTIALS_POSITION", "45.4750,9.2000");
+            var photo = Path.Combine(Path.GetTempPath(), "telneria-photo-" + Guid.NewGuid().ToString("N") + ".png");
+            WriteQrCode(photo, "photo");
+            try
+            {
+                var equipment = await Searched("C-1004");
+                Xamarin.Essentials.MediaPicker.NextFile = photo;
+                await Click(Named<Button>(Named<EquipmentDataTab>(equipment, "DataPage"), "AddPhotoButton"));
+                await Until(() => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.LastOrDefault() is AnomalousLocationDialog);
+                var dialog = (AnomalousLocationDialog)Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Last();
+                await UserTap(() => dialog.EventHandler1(null, EventArgs.Empty));
+
+                await Until(() => (double)Store.Find(Store.Locations, BarDuomo)["core"]["geoPosition"]["latitude"] == 45.475);
+                Assert.Equal(9.2, (double)Store.Find(Store.Locations, BarDuomo)["core"]["geoPosition"]["longitude"]);
+                await Until(() => Store.All(Store.Media).Count == 1);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ESSENTIALS_POSITION", null);
+                File.Delete(photo);
+            }
+        }, Store.Locations, Store.Media);
+
+        /// <summary>Opens from the search the equipment whose code is code.</summary>
+        private async Task<EquipmentTabbedPage> Searched(string code)
+        {
+            await PanelButton(await Radar(), 0);
+            var search = await AppFixture.Shown<AllEquipmentPage>();
+            var found = (AllEquipmentViewModel)search.BindingContext;
+            await AppFixture.OnMain(() => Named<SearchBar>(search, "SearchBar").Text = code);
+            await Until(() => !found.IsRefreshing && found.EquipmentsAndDevicesList.Count == 1);
+            await Select(Named<ListView>(search, "EquipmentsAndDevicesListView"), found.EquipmentsAndDevicesList[0]);
+            var equipment = await AppFixture.Shown<EquipmentTabbedPage>();
+            await Until(() => equipment.GetEquipment() != null);
+            return equipment;
+        }
+
+        // J33
+        [Fact]
+        public async Task ADeletedLocationLeavesTheServerAndTheList() => await Restoring(async () =>
+        {
+            var page = await Locations();
+            var detail = await Detail(page, "Minimarket Brera");
+
+            Screen.NextAnswers.Enqueue(false);
+            await Click(Named<Button>(detail, "DeleteButton"));
+            Assert.NotNull(Store.Find(Store.Locations, Brera));
+
+            await Click(Named<Button>(detail, "DeleteButton"));
+            await AppFixture.Shown<LocationsPage>();
+            Assert.Null(Store.Find(Store.Locations, Brera));
+            Assert.DoesNotContain(page.ViewModel.LocationList, l => l.core.name == "Minimarket Brera");
+        }, Store.Locations, Store.Plants, Store.EquipmentInstallations);
+
+        /// <summary>The productivity page from the menu, once its filters have their choices.</summary>
+        private async Task<(ProductivityPage, ProductivityViewModel, ProductivityFilters, ProductivityFilterViewModel)> Productivity()
+        {
+            var page = (ProductivityPage)await Open("Productivity");
+            var panel = Named<ProductivityFilters>(page, "FilterPanel");
+            var form = (ProductivityFilterViewModel)panel.BindingContext;
+            await Until(() => form.EquipmentModels.Count > 0);
+            return (page, (ProductivityViewModel)page.BindingContext, panel, form);
+        }
+
+        /// <summary>
+        /// Fills the productivity filters (refrigerators, sold by the piece, within 4 km), changes
+        /// what change says and taps Search.
+        /// </summary>
+        private static async Task Search(ProductivityFilters panel, ProductivityFilterViewModel form, Action change)
+        {
+            await UserTap(() =>
+            {
+                form.EquipmentModelIndex = form.EquipmentModels.FindIndex(m => m.saleUnitOfMeasure == "PIECE");
+                form.RadiusValue = 2 / 48.0;
+                change();
+                Below<Button>(panel).Last().SendClicked();
+            });
+        }
+
+        // J35
+        [Fact]
+        public async Task ProductivityRanksTheLocationsAroundBySales()
+        {
+            var (page, model, panel, form) = await Productivity();
+
+            await Search(panel, form, () => { });
+            await Until(() => model.IsSuccess);
+
+            Assert.True(model.HasLocations);
+            Assert.Equal(new[] { "Minimarket Brera", "Bar Duomo" }, model.ListItems.Select(i => i.Location.core.name));
+            Assert.Equal(2, Named<Map>(page, "GMap").Pins.Count);
+
+            var item = (ProductivityListItem)((ViewCell)((ITemplatedItemsView<Cell>)Below<ListView>(page).Single()).TemplatedItems[0]).View;
+            await UserTap(() => Named<MR.Gestures.StackLayout>(item, "AnimatedLayout").RaiseTapped());
+            var detail = await AppFixture.Shown<LocationsDetailPage>();
+            Assert.Equal("Minimarket Brera", detail.ViewModel.Location.core.name);
+            await Back();
+            await AppFixture.Shown<ProductivityPage>();
+
+            // Only the locations ranked above 5 of 5: none.
+            await Search(panel, form, () => form.LimitPickerSelectedIndex = 5);
+            await Until(() => model.IsSuccess);
+            Assert.False(model.HasLocations);
+            Assert.Empty(model.ListItems);
+        }
+
+        [Fact]
+        public async Task ProductivityRanksByHowFastTheEquipmentIsEmptied()
+        {
+            var (_, model, panel, form) = await Productivity();
+
+            await Search(panel, form, () =>
+            {
+                form.SalesRadioChecked = false;
+                form.SelectedPeriodsChip = form.PeriodsChips.Single(c => c.Period == ProductivityFilterEventArgs.Periods.LAST_30_DAYS);
+            });
+            await Until(() => model.IsSuccess);
+
+            // Units a day: Minimarket Brera's fridge sells about 25.
+            Assert.Equal(new[] { "Minimarket Brera", "Bar Duomo" }, model.ListItems.Select(i => i.Location.core.name));
+            Assert.InRange(model.ListItems[0].Location.sales.total, 15, 45);
+        }
+    }
+}
