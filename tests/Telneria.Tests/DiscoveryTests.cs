@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Plugin.BLE;
 using SkiaSharp;
@@ -228,6 +229,21 @@ namespace Telneria.Tests
             Assert.Equal("No equipment", nearby.Error);
         }
 
+        [Fact]
+        public async Task DummyEquipmentWithABoardIsListedAsItsBoard() => await Restoring(async () =>
+        {
+            // Fridge Brera on the generic (dummy) model.
+            Store.Update(Store.Equipment, "40000000-0000-4000-8000-000000000002", e => e["model"] = "30000000-0000-4000-8000-000000000004");
+            await PanelButton(await Radar(), 1);
+            var nearby = (NearbyEquipmentViewModel)(await AppFixture.Shown<NearbyEquipmentPage>()).BindingContext;
+            await Until(() => !nearby.IsRefreshing && nearby.EquipmentsAndDevicesList.Count == 4);
+
+            var board = nearby.EquipmentsAndDevicesList.Single(i => i.isDevice);
+            Assert.Equal("SC4-123457", board.Device.Core.code);
+            Assert.Equal("Minimarket Brera", board.Device.Location.name);
+            Assert.Equal(3, nearby.EquipmentsAndDevicesList.Count(i => i.isEquipment));
+        }, Store.Equipment);
+
         // J27
         [Fact]
         public async Task AScannedCodeIsSearched()
@@ -292,6 +308,39 @@ namespace Telneria.Tests
             var detail = await AppFixture.Shown<LocationsDetailPage>();
             Assert.Equal("Minimarket Brera", detail.ViewModel.Location.core.name);
         }
+
+        [Fact]
+        public async Task TheLocationsListLoadsItsNextPageAtItsEnd() => await Restoring(async () =>
+        {
+            // 40 more locations with Beer tap Duomo (and its device) installed: 43 in all.
+            for (var i = 0; i < 40; i++)
+            {
+                var guid = Guid.NewGuid().ToString();
+                Store.Add(Store.Locations, new JsonObject
+                {
+                    ["core"] = new JsonObject
+                    {
+                        ["guid"] = guid, ["code"] = $"KSK-{i:00}", ["name"] = $"Kiosk {i:00}", ["type"] = "70000000-0000-4000-8000-000000000001",
+                        ["address"] = new JsonObject { ["fullAddress"] = $"Via Torino {i + 1}, Milano" },
+                        ["geoPosition"] = new JsonObject { ["latitude"] = 45.46, ["longitude"] = 9.18 },
+                        ["dataOwnerGuid"] = "c0000000-0000-4000-8000-000000000001", ["dataOwnerName"] = "Telneria Demo Service"
+                    }
+                });
+                var plant = Store.Add(Store.Plants, new JsonObject { ["location"] = guid });
+                Store.Add(Store.EquipmentInstallations, new JsonObject { ["core"] = "40000000-0000-4000-8000-000000000001", ["plant"] = Store.Key(plant), ["removalDate"] = null });
+            }
+            var page = await Locations();
+            var list = await Listed(page);
+            Assert.Equal(40, list.LocationList.Count);
+            Assert.Equal(43, list.LocationsNumber);
+            Assert.True(list.CanLoadMore);
+
+            // Scrolled to the last one.
+            await AppFixture.OnMain(() => Named<ListView>(page, "LocationsListView").SendCellAppearing(new ViewCell { BindingContext = list.LocationList.Last() }));
+            await Until(() => !list.IsRefreshing && list.LocationList.Count == 43);
+            Assert.False(list.CanLoadMore);
+            Assert.Equal(43, list.LocationList.Select(l => l.core.guid).Distinct().Count());
+        }, Store.Locations, Store.Plants, Store.EquipmentInstallations);
 
         /// <summary>Opens the filters of the list once their choices are loaded.</summary>
         private static async Task<LocationsFiltersViewModel> Filters(LocationsPage page)
@@ -377,6 +426,31 @@ namespace Telneria.Tests
             Assert.Equal("Bar Duomo", detail.ViewModel.Location.core.name);
         }
 
+        [Fact]
+        public async Task WithoutLocationsTheMapShowsTheAlarmsOnly()
+        {
+            var page = await Locations();
+            await Click(Named<Button>(page, "MapButton"));
+            var map = (LocationMap)Named<ContentView>(page, "MapContainer").Content;
+            var gmap = Named<Map>(map, "GMap");
+            await Until(() => gmap.Pins.Count == 3);
+
+            await UserTap(() => Named<Switch>(map, "ShowLocationSwitch").IsToggled = false);
+            // One circle, the pins of Bar Duomo and Bar Centrale, which have open alarms.
+            await Until(() => gmap.Circles.Count == 1 && gmap.Pins.Count == 2);
+            Assert.Equal(new[] { 45.4642, 45.4781 }, gmap.Pins.Select(p => p.Position.Latitude).OrderBy(l => l));
+
+            // The alarms cannot be switched off too: the locations come back, alarms or not.
+            await UserTap(() => Named<Switch>(map, "ShowAlarmSwitch").IsToggled = false);
+            Assert.True(Named<Switch>(map, "ShowLocationSwitch").IsToggled);
+            await Until(() => gmap.Circles.Count >= 2 && gmap.Pins.Count == 3);
+
+            await UserTap(() => gmap.Circles[0].SendTap());
+            var far = await AppFixture.Shown<LocationInColoredAreaPage>();
+            Assert.Equal(LocationInColoredAreaPageType.BIG_RADIUS, far.Type);
+            Assert.True(Named<Label>(far, "EmptyLabel").IsVisible);
+        }
+
         private static async Task<LocationsDetailPage> Detail(LocationsPage page, string name)
         {
             var list = await Listed(page);
@@ -395,6 +469,10 @@ namespace Telneria.Tests
             var equipment = (EquipmentWithNewsByLocation)Named<ContentView>(detail, "EquipmentContainer").Content;
             var cards = Named<StackLayout>(equipment, "EquipmentsContainer");
             await Until(() => cards.Children.Count == 2);
+
+            await Click(Named<Button>(detail, "NavigateButton"));
+            await Until(() => Xamarin.Essentials.Map.LastRequest?.Location.Latitude == 45.4642);
+            Assert.Equal(9.19, Xamarin.Essentials.Map.LastRequest.Location.Longitude);
         }
 
         // J91
@@ -413,6 +491,30 @@ namespace Telneria.Tests
             await Tap(cards.Children.Single(c => ((Models.Api.EquipmentModels.EquipmentWithNews)c.BindingContext).equipment.core.name == "Fridge Duomo 2"));
             await OpensEquipment();
         }
+
+        [Fact]
+        public async Task ALocationWithoutEquipmentSaysSo() => await Restoring(async () =>
+        {
+            // Freezer Navigli taken away from Hotel Navigli.
+            Store.Update(Store.EquipmentInstallations, "50000000-0000-4000-8000-000000000005", i => i["removalDate"] = "2026-01-02T10:00:00+01:00");
+            var page = await Locations();
+            await Listed(page);
+            await Filters(page);
+            var filtersPage = (LocationsFiltersPage)Screen.CurrentPage;
+            await UserTap(() =>
+            {
+                Named<CheckBox>(filtersPage, "DevFilterCheckBox").IsChecked = false;
+                Named<SearchBar>(filtersPage, "SearchBarF").Text = "navigli";
+                filtersPage.OnApplyButtonClicked(null, EventArgs.Empty);
+            });
+            await AppFixture.Shown<LocationsPage>();
+            await Until(() => !page.ViewModel.IsRefreshing && page.ViewModel.LocationsNumber == 1);
+
+            var detail = await Detail(page, "Hotel Navigli");
+            var equipment = (EquipmentViewModel)Named<ContentView>(detail, "EquipmentContainer").Content.BindingContext;
+            await Until(() => equipment.NoEquipment);
+            Assert.Equal("No equipment", equipment.Error);
+        }, Store.EquipmentInstallations);
 
         /// <summary>Runs test, then puts the collections back as they were, in their order.</summary>
         private async Task Restoring(Func<Task> test, params string[] collections)
@@ -434,30 +536,31 @@ namespace Telneria.Tests
         }
 
         /// <summary>Opens the contacts form of the location named name, from the list.</summary>
-        private async Task<(LocationViewModel Form, LocationsDetailPage Detail, Button Save)> Contacts(string name)
+        private async Task<(LocationViewModel Form, LocationsDetailPage Detail, LocationContactsPage Page)> Contacts(string name)
         {
             var detail = await Detail(await Locations(), name);
             await Click(Named<Button>(detail, "EditButton"));
-            var contacts = await AppFixture.Shown<LocationContactsPage>();
-            return (detail.ViewModel, detail, Named<Button>(contacts, "SaveButton"));
+            return (detail.ViewModel, detail, await AppFixture.Shown<LocationContactsPage>());
         }
 
         /// <summary>Edits the form as change says and taps Save.</summary>
-        private static Task Save(Button save, LocationViewModel form, Action change) => UserTap(() =>
+        private static Task Save(LocationContactsPage page, LocationViewModel form, Action change) => UserTap(() =>
         {
             form.ClearErrors();
             change();
-            save.SendClicked();
+            Named<Button>(page, "SaveButton").SendClicked();
         });
 
         // J32
         [Fact]
         public async Task EditedContactsAreKeptOnTheServer() => await Restoring(async () =>
         {
-            var (form, detail, save) = await Contacts("Minimarket Brera");
+            var (form, detail, contacts) = await Contacts("Minimarket Brera");
             Assert.Equal("028800102", form.LocationPhone);
 
-            await Save(save, form, () =>
+            // The registered position becomes the phone's (Milan's centre).
+            await Click(Named<Button>(contacts, "MyPositionButton"));
+            await Save(contacts, form, () =>
             {
                 form.LocationEmail = "orders@brera.example";
                 form.LocationPhone = "028800999";
@@ -467,18 +570,19 @@ namespace Telneria.Tests
             var core = Store.Find(Store.Locations, Brera)["core"];
             Assert.Equal("orders@brera.example", (string)core["email"]);
             Assert.Equal("+39028800999", (string)core["phoneNumber"]);
+            Assert.Equal(45.4642, (double)core["geoPosition"]["latitude"]);
             Assert.Equal("orders@brera.example", Named<Label>(detail, "EmailLabel").Text);
         }, Store.Locations);
 
         [Fact]
         public async Task ContactsThatCannotBeSavedSayWhy() => await Restoring(async () =>
         {
-            var (form, _, save) = await Contacts("Minimarket Brera");
+            var (form, _, contacts) = await Contacts("Minimarket Brera");
 
-            await Save(save, form, () => form.LocationEmail = "not an e-mail");
+            await Save(contacts, form, () => form.LocationEmail = "not an e-mail");
             Assert.Equal("Example mail pattern", form.LocationEmailError);
 
-            await Save(save, form, () =>
+            await Save(contacts, form, () =>
             {
                 form.LocationEmail = "shop@brera.example";
                 form.LocationPhone = "02 880";
@@ -486,7 +590,7 @@ namespace Telneria.Tests
             Assert.Equal("Error must contain only digits", form.LocationPhoneError);
 
             // The back-end cannot place this address.
-            await Save(save, form, () =>
+            await Save(contacts, form, () =>
             {
                 form.LocationPhone = "028800102";
                 form.LocationAddress.fullAddress = "?";
@@ -594,18 +698,21 @@ namespace Telneria.Tests
             Assert.Equal(new[] { "Minimarket Brera", "Bar Duomo" }, model.ListItems.Select(i => i.Location.core.name));
             Assert.Equal(2, Named<Map>(page, "GMap").Pins.Count);
 
+            Assert.Equal("Within 4 km of you", Named<Label>(page, "NearbyLabel").Text);
             var item = (ProductivityListItem)((ViewCell)((ITemplatedItemsView<Cell>)Below<ListView>(page).Single()).TemplatedItems[0]).View;
+            Assert.Equal("1 equipment here now", Named<Label>(item, "EquipmentNumberLabel").Text);
             await UserTap(() => Named<MR.Gestures.StackLayout>(item, "AnimatedLayout").RaiseTapped());
             var detail = await AppFixture.Shown<LocationsDetailPage>();
             Assert.Equal("Minimarket Brera", detail.ViewModel.Location.core.name);
             await Back();
             await AppFixture.Shown<ProductivityPage>();
 
-            // Only the locations ranked above 5 of 5: none.
+            // Only the locations ranked above 5 of 5: none; the rows shown before are let go of.
             await Search(panel, form, () => form.LimitPickerSelectedIndex = 5);
             await Until(() => model.IsSuccess);
             Assert.False(model.HasLocations);
             Assert.Empty(model.ListItems);
+            Assert.DoesNotContain(Android.App.AndroidHost.UnhandledExceptions.ToList(), e => e.StackTrace?.Contains(nameof(ProductivityListItem)) == true);
         }
 
         [Fact]

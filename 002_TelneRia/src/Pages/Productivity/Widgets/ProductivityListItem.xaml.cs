@@ -135,6 +135,9 @@ namespace Telneria.Pages.Productivity.Widgets
         private static void OnLocationPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var item = ((ProductivityListItem)bindable);
+            // A cell the list lets go of (a new search clears it) is unbound: nothing to show.
+            if (newValue == null)
+                return;
             // Sends every binding change through the setter so the labels refresh.
             item.Location = (Location)newValue;
         }
