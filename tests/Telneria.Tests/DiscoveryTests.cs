@@ -484,11 +484,18 @@ namespace Telneria.Tests
             var cards = Named<StackLayout>(equipment, "EquipmentsContainer");
             await Until(() => cards.Children.Count == 2);
 
-            var news = cards.Children.Cast<EquipmentWithNewsTmp>().Select(c => (Models.Api.EquipmentModels.EquipmentWithNews)c.BindingContext).ToList();
-            Assert.Equal(2, news.Single(n => n.equipment.core.name == "Beer tap Duomo").equipmentNews.alarms.Count);
-            Assert.Empty(news.Single(n => n.equipment.core.name == "Fridge Duomo 2").equipmentNews.alarms);
+            EquipmentWithNewsTmp Card(string name) => cards.Children.Cast<EquipmentWithNewsTmp>()
+                .Single(c => ((Models.Api.EquipmentModels.EquipmentWithNews)c.BindingContext).equipment.core.name == name);
+            Models.Api.EquipmentModels.EquipmentNews News(string name) => ((Models.Api.EquipmentModels.EquipmentWithNews)Card(name).BindingContext).equipmentNews;
+            // Its open alarms and the temperatures its device last sent.
+            Assert.Equal(2, News("Beer tap Duomo").alarms.Count);
+            var temperatures = Named<StackLayout>(Card("Beer tap Duomo"), "DiagnosticsContainer");
+            Assert.Equal(2, temperatures.Children.Count);
+            Assert.DoesNotContain(Below<Label>(temperatures), l => l.Text == "NA");
+            Assert.Empty(News("Fridge Duomo 2").alarms);
+            Assert.False(Named<ScrollView>(Card("Fridge Duomo 2"), "TempsScrollView").IsVisible);
 
-            await Tap(cards.Children.Single(c => ((Models.Api.EquipmentModels.EquipmentWithNews)c.BindingContext).equipment.core.name == "Fridge Duomo 2"));
+            await Tap(Card("Fridge Duomo 2"));
             await OpensEquipment();
         }
 

@@ -55,7 +55,9 @@ namespace Telneria.ViewModels
                     beginDate = Diagnostic.values[0].beginDate;
                 }
 
-                var beginDateLocal = DateUtils.ParseIso8601(beginDate);
+                // The wall-clock time as written (no kind): ConvertTimeToUtc takes it as plant time,
+                // where a phone-local time would be refused for another zone.
+                var beginDateLocal = DateUtils.ParseWithoutLosingTimeZone(beginDate);
 
                 // Converting to UTC and back yields a time in the plant zone, comparable with the
                 // cutoff.

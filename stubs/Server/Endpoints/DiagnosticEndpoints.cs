@@ -193,6 +193,18 @@ namespace Telneria.Server.Endpoints
             node is JsonValue v && v.TryGetValue(out double d) ? d : node is JsonValue s && s.TryGetValue(out string text)
                 && double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var parsed) ? parsed : null;
 
+        /// <summary>The app's Diagnostics of the equipment's last readings, one a type (its news).</summary>
+        public static IEnumerable<JsonNode> Latest(Store store, JsonObject equipment)
+        {
+            var now = DateTimeOffset.Now;
+            return Types(equipment).Select(t => (JsonNode)new JsonObject
+            {
+                ["beginDate"] = Api.Iso(now), ["endDate"] = Api.Iso(now),
+                ["type"] = Views.DiagnosticType(store, t),
+                ["values"] = new JsonArray(new JsonObject { ["beginDate"] = Api.Iso(now), ["duration"] = 0, ["param1"] = Reading(Store.Key(equipment), t, now) })
+            }).Where(d => d["type"] != null);
+        }
+
         private static List<string> Types(JsonObject equipment) =>
             (equipment["_diagnosticTypes"] as JsonArray)?.Select(t => (string)t).ToList() ?? new List<string>();
 

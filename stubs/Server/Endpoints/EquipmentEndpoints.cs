@@ -112,10 +112,12 @@ namespace Telneria.Server.Endpoints
                 return Api.Ok();
             });
 
-            // Open alarms, and when its device was last heard from (a few minutes ago).
+            // Open alarms, its last readings, and when its device was last heard from (a few
+            // minutes ago).
             app.MapGet(Paths.EQUIPMENT_NEWS, (string guid) =>
             {
-                if (store.Find(Store.Equipment, guid) == null)
+                var equipment = store.Find(Store.Equipment, guid);
+                if (equipment == null)
                     return Api.NotFound("Equipment");
                 var device = Views.Current(store, Store.DeviceInstallations, "equipment", guid);
                 var minutes = 2 + (int)(Access.Noise(guid) * 10);
@@ -123,7 +125,7 @@ namespace Telneria.Server.Endpoints
                 {
                     ["alarms"] = new JsonArray(store.Where(Store.Alarms, a => Store.Str(a, "equipmentGuid") == guid && Store.Str(a, "closureDate") == null)
                         .Select(a => (JsonNode)Views.Alarm(store, a)).ToArray()),
-                    ["diagnostics"] = new JsonArray(),
+                    ["diagnostics"] = new JsonArray(DiagnosticEndpoints.Latest(store, equipment).ToArray()),
                     ["lastSignOfLife"] = device == null ? null : new JsonObject { ["date"] = Api.Iso(DateTimeOffset.Now.AddMinutes(-minutes)) }
                 });
             });
