@@ -20,6 +20,7 @@ using Telneria.Pages.Productivity.Widgets;
 using Telneria.Server;
 using Telneria.Templates;
 using Telneria.ViewModels;
+using Telneria.ViewModels.AssociationProcess;
 using Telneria.ViewModels.Productivity;
 using TelneRia.Pages.Locations.LocationMap;
 using Xamarin.Forms;
@@ -154,10 +155,13 @@ namespace Telneria.Tests
             Assert.Equal("SC4-123456", found.EquipmentsAndDevicesList[0].Device.Core.code);
 
             await Select(Named<ListView>(search, "EquipmentsAndDevicesListView"), found.EquipmentsAndDevicesList[0]);
-            await AppFixture.Shown<ConnectionStepPage>();
-            // The association (another job) connects to the board; the user leaves it.
+            var connection = (ConnectionStepViewModel)(await AppFixture.Shown<ConnectionStepPage>()).BindingContext;
+            // The association (another job) connects to the board and checks its firmware; then
+            // the user leaves it.
+            await Until(() => connection.ShowNextButton, 30);
             await Back();
             await AppFixture.Shown<AllEquipmentPage>();
+            await Until(() => Bluetooth.BleManager.Instance.ConnectedDevice == null, 20);
         }, Store.DeviceInstallations);
 
         [Fact]
@@ -666,6 +670,19 @@ namespace Telneria.Tests
             Assert.Null(Store.Find(Store.Locations, Brera));
             Assert.DoesNotContain(page.ViewModel.LocationList, l => l.core.name == "Minimarket Brera");
         }, Store.Locations, Store.Plants, Store.EquipmentInstallations);
+
+        [Fact]
+        public async Task ALocationTheServerCannotDeleteStaysShownWithAnError() => await Restoring(async () =>
+        {
+            var detail = await Detail(await Locations(), "Minimarket Brera");
+            // Someone else deleted it meanwhile.
+            Store.Remove(Store.Locations, Brera);
+
+            await Click(Named<Button>(detail, "DeleteButton"));
+            await Until(() => detail.ViewModel.HasError);
+            Assert.Equal("Error", Named<Label>(detail, "ErrorLabel").Text);
+            Assert.IsType<LocationsDetailPage>(Screen.CurrentPage);
+        }, Store.Locations);
 
         /// <summary>The productivity page from the menu, once its filters have their choices.</summary>
         private async Task<(ProductivityPage, ProductivityViewModel, ProductivityFilters, ProductivityFilterViewModel)> Productivity()
