@@ -404,17 +404,22 @@ namespace Telneria.Tests
             Assert.Equal("No locations", list.Error);
         }
 
-        // J30
-        [Fact]
-        public async Task TheMapPinsTheLocationsAroundAndOpensThem()
+        /// <summary>The map of the locations page, once it pins the three locations around.</summary>
+        private async Task<(LocationMap, Map)> LocationsMap()
         {
             var page = await Locations();
             await Click(Named<Button>(page, "MapButton"));
             var map = (LocationMap)Named<ContentView>(page, "MapContainer").Content;
             var gmap = Named<Map>(map, "GMap");
-            await Until(() => gmap.Pins.Count > 0);
+            await Until(() => gmap.Pins.Count == 3);
+            return (map, gmap);
+        }
 
-            Assert.Equal(3, gmap.Pins.Count);
+        // J30
+        [Fact]
+        public async Task TheMapPinsTheLocationsAroundAndOpensThem()
+        {
+            var (map, gmap) = await LocationsMap();
             Assert.Equal(2, gmap.Circles.Count);
 
             // The small circle: the locations within half the radius (5 km).
@@ -425,6 +430,16 @@ namespace Telneria.Tests
             await Back();
             await AppFixture.Shown<LocationsPage>();
 
+            // The radius down to 2 km: Bar Centrale (2.2 km) leaves the map.
+            await UserTap(() =>
+            {
+                var slider = Named<Slider>(map, "Slider");
+                slider.Value = 0;
+                ((ISliderController)slider).SendDragCompleted();
+            });
+            await Until(() => gmap.Pins.Count == 2);
+            Assert.DoesNotContain(gmap.Pins, p => p.Position.Latitude == 45.4781);
+
             await UserTap(() => gmap.SendPinClicked(gmap.Pins.Single(p => p.Position.Latitude == 45.4642)));
             var detail = await AppFixture.Shown<LocationsDetailPage>();
             Assert.Equal("Bar Duomo", detail.ViewModel.Location.core.name);
@@ -433,11 +448,7 @@ namespace Telneria.Tests
         [Fact]
         public async Task WithoutLocationsTheMapShowsTheAlarmsOnly()
         {
-            var page = await Locations();
-            await Click(Named<Button>(page, "MapButton"));
-            var map = (LocationMap)Named<ContentView>(page, "MapContainer").Content;
-            var gmap = Named<Map>(map, "GMap");
-            await Until(() => gmap.Pins.Count == 3);
+            var (map, gmap) = await LocationsMap();
 
             await UserTap(() => Named<Switch>(map, "ShowLocationSwitch").IsToggled = false);
             // One circle, the pins of Bar Duomo and Bar Centrale, which have open alarms.
