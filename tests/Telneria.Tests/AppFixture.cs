@@ -185,10 +185,10 @@ namespace Telneria.Tests
                 .Invoke(owner, new object[] { null, EventArgs.Empty }));
         }
 
-        /// <summary>Waits up to ten seconds for the condition, then asserts it.</summary>
-        public static async Task Until(Func<bool> condition)
+        /// <summary>Waits for the condition (ten seconds unless told), then asserts it.</summary>
+        public static async Task Until(Func<bool> condition, int seconds = 10)
         {
-            for (var i = 0; i < 200 && !condition(); i++)
+            for (var i = 0; i < seconds * 20 && !condition(); i++)
                 await Task.Delay(50);
             Assert.True(condition());
         }

@@ -15,12 +15,25 @@ using Bluetooth.utils;
 using Plugin.BLE;
 using Plugin.BLE.Simulation;
 using Xunit;
+using Xunit.Abstractions;
+
+[assembly: TestCollectionOrderer("Telneria.Tests.BleFirst", "Telneria.Tests")]
 
 namespace Telneria.Tests
 {
     [CollectionDefinition("Ble", DisableParallelization = true)]
     public class BleCollection
     {
+    }
+
+    /// <summary>
+    /// The BLE tests run before the app's: the app is one process with the tests here, and what its
+    /// pages start over BLE (polls, reconnections) would still be running after its tests.
+    /// </summary>
+    public class BleFirst : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections) =>
+            collections.OrderBy(c => c.DisplayName == "Ble" ? 0 : c.DisplayName == "App" ? 2 : 1);
     }
 
     /// <summary>

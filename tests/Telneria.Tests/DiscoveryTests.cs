@@ -56,12 +56,7 @@ namespace Telneria.Tests
             return ((NavigationPage)menuPage.Detail).CurrentPage;
         }
 
-        private static async Task Until(Func<bool> condition, int seconds = 10)
-        {
-            for (var i = 0; i < seconds * 20 && !condition(); i++)
-                await Task.Delay(50);
-            Assert.True(condition());
-        }
+        private static Task Until(Func<bool> condition, int seconds = 10) => AppFixture.Until(condition, seconds);
 
         private static T Named<T>(Element parent, string name) => parent.FindByName<T>(name);
 
@@ -86,19 +81,9 @@ namespace Telneria.Tests
         /// <summary>Taps the first view under root (root too) that has a tap recognizer.</summary>
         private static Task Tap(View root) => UserTap(() =>
         {
-            var view = Below<View>(root).First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+            var view = AppFixture.Find<View>(root).First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
             view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view);
         });
-
-        /// <summary>root and every element below it of type T.</summary>
-        private static IEnumerable<T> Below<T>(Element root)
-        {
-            if (root is T t)
-                yield return t;
-            foreach (var child in ((IElementController)root).LogicalChildren)
-                foreach (var below in Below<T>(child))
-                    yield return below;
-        }
 
         /// <summary>
         /// The equipment page is shown; the user looks at it and goes back, which ends what it
@@ -369,7 +354,7 @@ namespace Telneria.Tests
             {
                 Named<CheckBox>(filtersPage, "DevFilterCheckBox").IsChecked = false;
                 // The HoReCa category: bars, restaurants and hotels.
-                Below<CheckBox>(Named<StackLayout>(filtersPage, "LocationsTypeLayout")).First().IsChecked = true;
+                AppFixture.Find<CheckBox>(Named<StackLayout>(filtersPage, "LocationsTypeLayout")).First().IsChecked = true;
                 filtersPage.OnApplyButtonClicked(null, EventArgs.Empty);
             });
             await AppFixture.Shown<LocationsPage>();
@@ -506,7 +491,7 @@ namespace Telneria.Tests
             Assert.Equal(2, News("Beer tap Duomo").alarms.Count);
             var temperatures = Named<StackLayout>(Card("Beer tap Duomo"), "DiagnosticsContainer");
             Assert.Equal(2, temperatures.Children.Count);
-            Assert.DoesNotContain(Below<Label>(temperatures), l => l.Text == "NA");
+            Assert.DoesNotContain(AppFixture.Find<Label>(temperatures), l => l.Text == "NA");
             Assert.Empty(News("Fridge Duomo 2").alarms);
             Assert.False(Named<ScrollView>(Card("Fridge Duomo 2"), "TempsScrollView").IsVisible);
 
@@ -538,24 +523,7 @@ namespace Telneria.Tests
             Assert.Equal("No equipment", equipment.Error);
         }, Store.EquipmentInstallations);
 
-        /// <summary>Runs test, then puts the collections back as they were, in their order.</summary>
-        private async Task Restoring(Func<Task> test, params string[] collections)
-        {
-            var before = collections.ToDictionary(c => c, c => Store.All(c));
-            try
-            {
-                await test();
-            }
-            finally
-            {
-                foreach (var (collection, records) in before)
-                {
-                    Store.RemoveWhere(collection, _ => true);
-                    foreach (var record in records)
-                        Store.Add(collection, record);
-                }
-            }
-        }
+        private Task Restoring(Func<Task> test, params string[] collections) => _app.Keeping(collections, test);
 
         /// <summary>Opens the contacts form of the location named name, from the list.</summary>
         private async Task<(LocationViewModel Form, LocationsDetailPage Detail, LocationContactsPage Page)> Contacts(string name)
@@ -716,7 +684,7 @@ namespace Telneria.Tests
                 form.EquipmentModelIndex = form.EquipmentModels.FindIndex(m => m.saleUnitOfMeasure == "PIECE");
                 form.RadiusValue = 2 / 48.0;
                 change();
-                Below<Button>(panel).Last().SendClicked();
+                AppFixture.Find<Button>(panel).Last().SendClicked();
             });
         }
 
@@ -734,7 +702,7 @@ namespace Telneria.Tests
             Assert.Equal(2, Named<Map>(page, "GMap").Pins.Count);
 
             Assert.Equal("Within 4 km of you", Named<Label>(page, "NearbyLabel").Text);
-            var item = (ProductivityListItem)((ViewCell)((ITemplatedItemsView<Cell>)Below<ListView>(page).Single()).TemplatedItems[0]).View;
+            var item = (ProductivityListItem)((ViewCell)((ITemplatedItemsView<Cell>)AppFixture.Find<ListView>(page).Single()).TemplatedItems[0]).View;
             Assert.Equal("1 equipment here now", Named<Label>(item, "EquipmentNumberLabel").Text);
             await UserTap(() => Named<MR.Gestures.StackLayout>(item, "AnimatedLayout").RaiseTapped());
             var detail = await AppFixture.Shown<LocationsDetailPage>();
