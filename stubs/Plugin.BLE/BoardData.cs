@@ -46,6 +46,9 @@ namespace Plugin.BLE.Simulation
         /// <summary>Public key (SubjectPublicKeyInfo, base64) that uploaded files must be signed with.</summary>
         public string SigningPublicKey { get; set; }
 
+        /// <summary>False for a board not yet powered near the phone: it is found once brought in range.</summary>
+        public bool InRange { get; set; } = true;
+
         /// <summary>Seconds a transmission test, a network scan or a Wi-Fi test takes.</summary>
         public int TestSeconds { get; set; } = 3;
 

@@ -166,6 +166,65 @@ namespace Telneria.Server.Endpoints
                 return Api.Json(Views.WithDiagnosticTypes(store, Store.Public(entry)));
             });
 
+            // NewConfiguration of one input (sourceGuid, acquisitionGuid, targetEquipmentGuid,
+            // diagnosticTypeGuid or diagnosticTypeCustomName): what the input measures and on which
+            // equipment, which then counts that diagnostic and has the device installed.
+            app.MapPut(Paths.DEVICES_CONFIGURATION_SOURCEGUID, async (string guid, string sourceGuid, HttpRequest request) =>
+            {
+                var body = (await Api.Body(request))?.AsObject() ?? new JsonObject();
+                var device = store.Find(Store.Devices, guid);
+                var backbone = store.FindBy(Store.Backbones, b => Store.Str(b, "deviceModelGuid") == Store.Str(device, "model"));
+                var source = backbone?["dataSources"]?.AsArray().FirstOrDefault(s => Store.Str(s.AsObject(), "guid") == sourceGuid)?.AsObject();
+                var equipment = Store.Str(body, "targetEquipmentGuid");
+                if (source == null || store.Find(Store.Equipment, equipment) == null)
+                    return Api.NotFound(source == null ? "Input of the device" : "Equipment");
+                var acquisition = backbone["dataAcquisitions"]?.AsArray()
+                    .FirstOrDefault(a => Store.Str(a.AsObject(), "guid") == (Store.Str(body, "acquisitionGuid") ?? Store.Str(source, "defaultDataAcquisitionGuid")));
+                var diagnostic = Store.Str(body, "diagnosticTypeGuid") is { } type
+                    ? (JsonNode)type
+                    : new JsonObject { ["guid"] = Guid.NewGuid().ToString(), ["name"] = Store.Str(body, "diagnosticTypeCustomName") };
+                var configuration = store.FindBy(Store.Configurations, c => Store.Str(c, "deviceGuid") == guid)
+                                    ?? new JsonObject { ["deviceGuid"] = guid, ["code"] = 200, ["from"] = "SERVER", ["dataConfiguration"] = new JsonArray() };
+                var entries = configuration["dataConfiguration"].AsArray();
+                var entry = entries.FirstOrDefault(d => Store.Str(d["dataSource"] as JsonObject, "guid") == sourceGuid)?.AsObject();
+                if (entry == null)
+                    entries.Add(entry = new JsonObject { ["alarms"] = new JsonObject { ["active"] = new JsonArray(), ["params"] = new JsonArray() } });
+                entry["bleDiagnosticPosition"] = (int)source["position"] - 1;
+                entry["bleDiagnosticType"] = diagnostic.DeepClone();
+                entry["dataAcquisitions"] = acquisition?.DeepClone();
+                entry["dataSource"] = source.DeepClone();
+                entry["diagnosticType"] = diagnostic.DeepClone();
+                entry["targetEquipmentGuid"] = equipment;
+                store.Replace(Store.Configurations, c => Store.Str(c, "deviceGuid") == guid, configuration);
+                if (Store.Str(body, "diagnosticTypeGuid") is { } measured)
+                    store.Update(Store.Equipment, equipment, e =>
+                    {
+                        var types = e["_diagnosticTypes"] as JsonArray ?? (JsonArray)(e["_diagnosticTypes"] = new JsonArray());
+                        if (types.All(t => (string)t != measured))
+                            types.Add(measured);
+                    });
+                if (store.FindBy(Store.DeviceInstallations, i => Store.Str(i, "device") == guid && Store.Str(i, "equipment") == equipment && Store.Str(i, "removalDate") == null) == null)
+                    store.Add(Store.DeviceInstallations, new JsonObject { ["device"] = guid, ["equipment"] = equipment, ["installationDate"] = Api.Iso(DateTimeOffset.Now), ["removalDate"] = null });
+                return Api.Json(Views.WithDiagnosticTypes(store, Store.Public(entry)));
+            });
+
+            // Disconnects the input; an equipment no input measures any more loses the device.
+            app.MapDelete(Paths.DEVICES_CONFIGURATION_SOURCEGUID, (string guid, string sourceGuid) =>
+            {
+                var configuration = store.FindBy(Store.Configurations, c => Store.Str(c, "deviceGuid") == guid);
+                var entries = configuration?["dataConfiguration"]?.AsArray();
+                var entry = entries?.FirstOrDefault(d => Store.Str(d["dataSource"] as JsonObject, "guid") == sourceGuid);
+                if (entry == null)
+                    return Api.NotFound("Configuration of the input");
+                var equipment = Store.Str(entry.AsObject(), "targetEquipmentGuid");
+                entries.Remove(entry);
+                store.Replace(Store.Configurations, c => Store.Str(c, "deviceGuid") == guid, configuration);
+                if (entries.All(d => Store.Str(d.AsObject(), "targetEquipmentGuid") != equipment))
+                    foreach (var i in store.Where(Store.DeviceInstallations, i => Store.Str(i, "device") == guid && Store.Str(i, "equipment") == equipment && Store.Str(i, "removalDate") == null))
+                        store.Update(Store.DeviceInstallations, Store.Key(i), r => r["removalDate"] = Api.Iso(DateTimeOffset.Now));
+                return Api.Ok();
+            });
+
             // The alarms the device can raise: its model's configurable alarms, or the list kept for the model.
             app.MapGet(Paths.DEVICES_ALARM_TYPES, (string guid) =>
             {

@@ -72,6 +72,39 @@ namespace Telneria.Server.Endpoints
                 return Api.Page(q, sorted.Cast<JsonNode>().ToList());
             });
 
+            // LocationCreation: name, code, typeGuid, address, lat/lon, email, number (phone). The
+            // caller's company owns it; a service company is its technician. An address that names
+            // no place cannot be placed: "geolocalization_failed".
+            app.MapPost(Paths.LOCATIONS, async (HttpContext context) =>
+            {
+                var body = (await Api.Body(context.Request))?.AsObject() ?? new JsonObject();
+                if (string.IsNullOrWhiteSpace(Store.Str(body, "name")))
+                    return Api.BadRequest("A location needs a name");
+                if (store.Find(Store.LocationTypes, Store.Str(body, "typeGuid")) == null)
+                    return Api.BadRequest("Unknown location type: " + Store.Str(body, "typeGuid"));
+                if (string.IsNullOrWhiteSpace(Store.Str(body, "address")?.Trim('?')) || body["lat"] == null || body["lon"] == null)
+                    return Api.Error(StatusCodes.Status422UnprocessableEntity, "geolocalization_failed", "The address could not be placed on the map");
+                var company = Access.Company(store, context);
+                var customer = company?["customerOriented"]?.GetValue<bool>() == true;
+                var location = store.Add(Store.Locations, new JsonObject
+                {
+                    ["core"] = new JsonObject
+                    {
+                        ["guid"] = Guid.NewGuid().ToString(), ["code"] = Store.Str(body, "code"), ["name"] = Store.Str(body, "name"),
+                        ["address"] = new JsonObject { ["fullAddress"] = Store.Str(body, "address") },
+                        ["geoPosition"] = new JsonObject { ["latitude"] = (double)body["lat"], ["longitude"] = (double)body["lon"] },
+                        ["timezoneName"] = "Europe/Rome", ["type"] = Store.Str(body, "typeGuid"),
+                        ["dataOwnerGuid"] = Store.Key(company), ["dataOwnerName"] = Store.Str(company, "name"),
+                        ["email"] = Store.Str(body, "email"), ["phoneNumber"] = Store.Str(body, "number")
+                    },
+                    ["hierarchies"] = new JsonObject
+                    {
+                        ["technician"] = customer ? null : new JsonObject { ["guid"] = Store.Key(company), ["name"] = Store.Str(company, "name") }
+                    }
+                });
+                return Api.Json(Views.Location(store, location));
+            });
+
             app.MapGet(Paths.LOCATIONS_TYPE, () => Api.List(store.All(Store.LocationTypes).Select(Store.Public)));
 
             // The app's PlantCore: its guid and the location it is at.

@@ -168,7 +168,7 @@ namespace Telneria.ViewModels.AssociationProcess
 
                     // The wording depends on whether the device belongs to the logged-in user or
                     // to someone else.
-                    if (this.Device.dataOwnerGuid.Equals(Authenticator.Get().LoggedUser.guid))
+                    if (this.Device.dataOwnerGuid.Equals(Authenticator.Get().LoggedUser.company.guid))
                     {
                         message = string.Format("association_process_location_assign_to_warning".Translate(), selectedLocation.core.BaseDisplayName, this.Device.dataOwnerName);
                     }

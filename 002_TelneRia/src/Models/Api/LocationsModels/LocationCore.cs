@@ -42,6 +42,12 @@ namespace Telneria.Models.Api.LocationsModels
         public string phoneNumber { get; set; }
 
         public string BaseDisplayName => !string.IsNullOrEmpty(name) ? name : code;
+
+        /// <summary>Whose location it is, for a location of another company.</summary>
+        public string LocationOwnerText => string.Format(Telneria.Helpers.TranslationHelper.Translate("generic_location_belong_to"), dataOwnerName);
+
+        public bool IsLocationOfLoggedUser =>
+            dataOwnerGuid != null && dataOwnerGuid.Equals(Telneria.Services.Data.RestApi.network.Authenticator.Get().LoggedUser?.company?.guid);
     }
 
     [DataContract]

@@ -1,0 +1,258 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using System.Threading.Tasks;
+using Bluetooth;
+using Plugin.BLE;
+using Plugin.BLE.Simulation;
+using Telneria.Models.Api.DeviceModels;
+using Telneria.Models.Api.EquipmentModels;
+using Telneria.Models.Api.LocationsModels;
+using Telneria.Pages.AssociationProcess.ChangeOwnerStep;
+using Telneria.Pages.AssociationProcess.DeviceStep;
+using Telneria.Pages.AssociationProcess.DeviceStep.ConnectionStep;
+using Telneria.Pages.AssociationProcess.DeviceStep.Reclaim;
+using Telneria.Pages.AssociationProcess.DeviceStep.SC4.InputConfiguration;
+using Telneria.Pages.AssociationProcess.DeviceStep.SC4.SideSelection;
+using Telneria.Pages.AssociationProcess.EquipmentStep;
+using Telneria.Pages.AssociationProcess.LocationStep;
+using Telneria.Pages.AssociationProcess.NetworkStatusStep;
+using Telneria.Pages.AssociationProcess.ProductsConfigurationStep;
+using Telneria.Pages.AssociationProcess.RecapStep;
+using Telneria.Pages.AssociationProcess.TestStep;
+using Telneria.Pages.AssociationProcess.ThermostatStep;
+using Telneria.Pages.Locations;
+using Telneria.Pages.Main.Flyout;
+using Telneria.Pages.Settings.User.SubscriptionsTrial;
+using Telneria.Server;
+using Telneria.Services.Data.RestApi.network;
+using Rg.Plugins.Popup.Services;
+using Telneria.Templates;
+using Telneria.Templates.ValbeVan;
+using Telneria.ViewModels.AssociationProcess;
+using Telneria.ViewModels.AssociationProcess.SC4Direct;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace Telneria.Tests
+{
+    /// <summary>Area K: the device association wizard, on the simulated boards.</summary>
+    [Collection("App")]
+    public class AssociationTests
+    {
+        private const string Device56 = "d0000000-0000-4000-8000-000000123456",
+            Device57 = "d0000000-0000-4000-8000-000000123457",
+            Device59 = "d0000000-0000-4000-8000-000000123459",
+            DemoCompany = "c0000000-0000-4000-8000-000000000001";
+
+        /// <summary>What a run of the wizard may change on the server.</summary>
+        private static readonly string[] Changed =
+        {
+            Store.Companies, Store.Devices, Store.DeviceInstallations, Store.DeviceTests, Store.Equipment, Store.EquipmentInstallations,
+            Store.Locations, Store.Plants, Store.Configurations, Store.HaccpConfigurations, Store.Planograms, Store.ServiceInstances
+        };
+
+        private readonly AppFixture _app;
+
+        public AssociationTests(AppFixture app)
+        {
+            _app = app;
+        }
+
+        private Store Store => _app.Server.Store;
+
+        /// <summary>Runs test with board 123459 powered near the phone, then puts the server's data back.</summary>
+        private async Task Restoring(Func<Task> test)
+        {
+            var saved = Changed.ToDictionary(c => c, c => Store.All(c));
+            var board = CrossBluetoothLE.Simulated.Peripherals.Single(p => p.Board.BoardId == 123459);
+            board.InRange = true;
+            try
+            {
+                await test();
+            }
+            finally
+            {
+                board.InRange = false;
+                if (BleManager.Instance.ConnectedDevice != null)
+                    await BleManager.Instance.ConnectedDevice.Disconnect();
+                await BleManager.Instance.StopScan();
+                foreach (var (collection, records) in saved)
+                {
+                    Store.RemoveWhere(collection, _ => true);
+                    records.ForEach(r => Store.Add(collection, r));
+                }
+            }
+        }
+
+        // J68
+        [Fact]
+        public async Task TheNearbyDevicesTheServerKnowsAreListedAndOneIsChosen() => await Restoring(async () =>
+        {
+            var page = await DeviceStep();
+            var step = Model<DeviceStepViewModel>(page);
+            await Until(() => step.DevicesList.Count == 4);
+            Assert.Equal("Device unassociated", step.DevicesList.Single(d => d.Core.code == "SC4-123459").InstalledIn);
+
+            await AppFixture.OnMain(() => step.ShowUninstalledDevices = true);
+            Assert.Equal(new[] { "SC4-123459" }, step.DevicesList.Select(d => d.Core.code));
+            await AppFixture.OnMain(() => step.ShowUninstalledDevices = false);
+
+            await Choose(page, "SC2-123458");
+            Assert.NotNull(Alert("The device belongs to Bar Centrale Srl"));
+            Assert.Equal("SC2-123458", Model<ConnectionStepViewModel>(await Shown<ConnectionStepPage>()).Process.DeviceStepViewModel.Device.Core.code);
+        });
+
+        // J69
+        [Fact]
+        public async Task ADeviceIsSearchedByItsCodeAndChosen() => await Restoring(async () =>
+        {
+            var step = Model<DeviceStepViewModel>(await DeviceStep());
+            await AppFixture.OnMain(step.SearchDevice);
+            var page = await Shown<SearchDeviceStepPage>();
+            var search = Model<SearchDeviceStepViewModel>(page);
+
+            await AppFixture.OnMain(() => page.FindByName<SearchBar>("SearchBar").Text = "123457");
+            await Until(() => search.DevicesList.Count == 1 && !search.IsRefreshing);
+            await Tap(page, "DevicesListView", o => ((TelemetryDevice)o).Core.code == "SC4-123457");
+
+            await Shown<ConnectionStepPage>();
+            Assert.Equal(Device57, step.GetResult().Core.guid);
+        });
+
+        // J70: reclaiming is offered to the users of a customer company
+        [Fact]
+        public async Task ADeviceIsReclaimedWithItsCodeAndPin() => await Restoring(async () =>
+        {
+            await FromTheMenu("Reclaim device", "customer.user", "Customer#1");
+            var reclaim = Model<ReclaimStepViewModel>(await Shown<ReclaimStepPage>());
+
+            await AppFixture.OnMain(() =>
+            {
+                reclaim.DeviceCode = "SC4-123459";
+                reclaim.DevicePin = "3917";
+                reclaim.OnReclaimDeviceCommand.Execute(null);
+            });
+
+            await Shown<TestStepPage>();
+            Assert.Equal(Device59, reclaim.DeviceViewModel.GetResult().Core.guid);
+            Assert.Equal("c0000000-0000-4000-8000-000000000002", Store.Str(Store.Find(Store.Devices, Device59), "dataOwnerGuid"));
+        });
+
+        // J70: what the code checks before and after asking the server
+        [Fact]
+        public async Task AReclaimTellsAWrongPinAnInvalidCodeAndAnUnknownDevice() => await Restoring(async () =>
+        {
+            await FromTheMenu("Reclaim device", "customer.user", "Customer#1");
+            var reclaim = Model<ReclaimStepViewModel>(await Shown<ReclaimStepPage>());
+            async Task<string> Reclaim(string code, string pin)
+            {
+                await AppFixture.OnMain(() =>
+                {
+                    reclaim.DeviceCode = code;
+                    reclaim.DevicePin = pin;
+                    reclaim.OnReclaimDeviceCommand.Execute(null);
+                });
+                await Until(() => reclaim.HasError);
+                return reclaim.Error;
+            }
+
+            Assert.Equal("The PIN must be made of 4 to 10 digits", await Reclaim("SC4-123459", "39a7"));
+            Assert.Equal("Invalid code", await Reclaim("SC4 123459!", "3917"));
+            Assert.Equal("Invalid device challenge", await Reclaim("SC4-123459", "1111"));
+            Assert.Equal("Device not found", await Reclaim("SC4-999999", "3917"));
+            Assert.IsType<ReclaimStepPage>(Screen.CurrentPage);
+        });
+
+        /// <summary>demo.user (or the user given) logged in, the menu entry with this title chosen.</summary>
+        private async Task FromTheMenu(string title, string username = "demo.user", string password = "Demo#2026")
+        {
+            await AppFixture.TypeCredentials(await _app.LoginPage(), username, password);
+            if (username == "customer.user")
+            {
+                // The trial the customer's device offers after login is left for later.
+                await Handler(await Shown<SubscriptionTrialPage>(), "OnLaterClicked");
+                await Until(() => PopupNavigation.Instance.PopupStack.Count == 1);
+                await AppFixture.OnMain(() => ((FancyAlertDialog)PopupNavigation.Instance.PopupStack[0]).OnLeftButtonTapped(null, EventArgs.Empty));
+            }
+            var menu = (FlyoutMenuViewModel)(await AppFixture.InTheMenu()).Flyout.BindingContext;
+            await AppFixture.OnMain(() => menu.Select(menu.MenuItems.ToList().FindIndex(i => i.Title == title)));
+        }
+
+        private async Task<DeviceStepPage> DeviceStep()
+        {
+            await FromTheMenu("Associate device");
+            return await Shown<DeviceStepPage>();
+        }
+
+        /// <summary>A tap on the device of the first step's list.</summary>
+        private static async Task Choose(DeviceStepPage page, string code)
+        {
+            var list = ((DeviceStepViewModel)page.BindingContext).DevicesList;
+            await Until(() => list.Any(d => d.Core.code == code));
+            await Handler(page, "OnDeviceTapped", new ItemTappedEventArgs(null, list.First(d => d.Core.code == code), 0));
+        }
+
+        /// <summary>The connection step, once the device is connected and its firmware checked.</summary>
+        private static async Task<ConnectionStepViewModel> Connected()
+        {
+            var connection = Model<ConnectionStepViewModel>(await Shown<ConnectionStepPage>());
+            await Until(() => connection.ShowNextButton);
+            return connection;
+        }
+
+        /// <summary>From the device to the location step: connected, network status seen.</summary>
+        private static async Task<LocationStepPage> ToTheLocationStep(DeviceStepPage page, string code)
+        {
+            await Choose(page, code);
+            await Run((await Connected()).NextCommand);
+            await Run(Model<NetworkStatusStepViewModel>(await Shown<NetworkStatusStep>()).NextCommand);
+            return await Shown<LocationStepPage>();
+        }
+
+        private static Task ChooseLocation(LocationStepPage page, string name) =>
+            Tap(page, "LocationListView", o => ((Location)o).core.name == name);
+
+        private static Task ChooseEquipment(EquipmentStepPage page, string name) =>
+            Tap(page, "EquipmentListView", o => ((EquipmentWithNews)o).equipment.core.name == name);
+
+        /// <summary>Board 123459 reports the installation test it passed once powered.</summary>
+        private void InstallationTestPassed() => Store.Add(Store.DeviceTests, new JsonObject
+        {
+            ["deviceGuid"] = Device59, ["componentGuid"] = null, ["componentCode"] = null, ["componentDummy"] = true,
+            ["testType"] = "INSTALLATION_TEST", ["passed"] = true, ["executionDate"] = "2026-02-02T10:15:00+01:00",
+            ["executionDateFormatted"] = "2026-02-02 10:15", ["diagnostics"] = new JsonArray()
+        });
+
+        /// <summary>A tap on a row of the page's list (after the app's double-tap guard).</summary>
+        private static async Task Tap(Page page, string list, Func<object, bool> row)
+        {
+            var view = page.FindByName<ListView>(list);
+            await Until(() => view.ItemsSource?.Cast<object>().Any(row) == true);
+            await Task.Delay(600);
+            await AppFixture.OnMain(() => view.SelectedItem = view.ItemsSource.Cast<object>().First(row));
+        }
+
+        /// <summary>What a tap runs: the page's handler (after the app's double-tap guard).</summary>
+        private static async Task Handler(object target, string name, EventArgs args = null)
+        {
+            await Task.Delay(600);
+            await AppFixture.OnMain(() => target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic, null,
+                    new[] { typeof(object), args?.GetType() ?? typeof(EventArgs) }, null)!
+                .Invoke(target, new object[] { null, args ?? EventArgs.Empty }));
+        }
+
+        private static Task Run(System.Windows.Input.ICommand command) => AppFixture.OnMain(() => command.Execute(null));
+
+        private static T Model<T>(Page page) => (T)page.BindingContext;
+
+        private static Task<T> Shown<T>() where T : Page => AppFixture.Shown<T>();
+
+        private static Task Until(Func<bool> condition) => AppFixture.Until(condition);
+
+        private static string Alert(string text) => Screen.Lines.LastOrDefault(l => l.Contains("alert:") && l.Contains(text));
+    }
+}
