@@ -167,6 +167,141 @@ namespace Telneria.Tests
             Assert.IsType<ReclaimStepPage>(Screen.CurrentPage);
         });
 
+        // J71
+        [Fact]
+        public async Task TheTestStepWaitsUntilTheDevicePassesItsInstallationTest() => await Restoring(async () =>
+        {
+            await Choose(await DeviceStep(), "SC4-123459");
+            var page = await Shown<TestStepPage>();
+            var test = Model<TestStepViewModel>(page);
+            await Task.Delay(1500);
+            Assert.Null(test.PassedTestDate);
+
+            InstallationTestPassed();
+            await Until(() => test.PassedTestDate != null);
+            Assert.Contains("10:15", test.PassedTestDate);
+
+            await Handler(page, "OnNext");
+            Assert.Equal("SC4-123459", Model<ConnectionStepViewModel>(await Shown<ConnectionStepPage>()).Process.DeviceStepViewModel.Device.Core.code);
+        });
+
+        // J72
+        [Fact]
+        public async Task TheChosenDeviceIsConnectedOverBluetoothAndItsFirmwareChecked() => await Restoring(async () =>
+        {
+            await Choose(await DeviceStep(), "SC2-123458");
+            var connection = await Connected();
+
+            Assert.Equal(123458u, BleManager.Instance.ConnectedDevice.IdDevice);
+            Assert.Equal("Connected with SC2 SC2-123458", connection.ConnectionText);
+            Assert.Equal("Firmware up to date", connection.FirmwareUploadText);
+            Assert.Contains(Board.Code.READ_INFO_REQ, CrossBluetoothLE.Simulated.Peripherals.Single(p => p.Board.BoardId == 123458).Board.Received);
+        });
+
+        // J73
+        [Fact]
+        public async Task TheNetworkStatusOfTheDeviceIsReadOverBluetooth() => await Restoring(async () =>
+        {
+            await Choose(await DeviceStep(), "SC4-123456");
+            await Run((await Connected()).NextCommand);
+            var status = Model<NetworkStatusStepViewModel>(await Shown<NetworkStatusStep>());
+
+            await Until(() => status.SignalPower != null && !status.IsRefreshing);
+            Assert.True(status.SignalPower.RegisteredToNetwork);
+            Assert.False(status.SignalPower.WifiConnection);
+            Assert.Equal("4G", status.SignalPower.NetworkType);
+            Assert.Equal(-71, status.SignalPower.SignalStrenght);
+            Assert.True(status.SignalPower.ConnectedToVebox);
+
+            await Run(status.NextCommand);
+            await Shown<LocationStepPage>();
+        });
+
+        // J74
+        [Fact]
+        public async Task TheLocationIsChosenAfterAWarningWhenItsOwnerIsNotTheDevices() => await Restoring(async () =>
+        {
+            var page = await ToTheLocationStep(await DeviceStep(), "SC2-123458");
+            var locations = Model<LocationStepViewModel>(page);
+            await Until(() => locations.LocationList.Count == 4);
+            Assert.Equal("The location belongs to Bar Centrale Srl", locations.LocationList.Single(l => l.core.name == "Bar Centrale").core.LocationOwnerText);
+
+            await ChooseLocation(page, "Hotel Navigli");
+
+            Assert.NotNull(Alert("The equipment will be installed at a location of Telneria Demo Service. Continue?"));
+            var equipment = Model<EquipmentStepViewModel>(await Shown<EquipmentStepPage>());
+            Assert.Equal("Hotel Navigli", equipment.LocationCore.name);
+        });
+
+        // J75
+        [Fact]
+        public async Task ANewLocationIsPlacedOnTheMapAndCreated() => await Restoring(async () =>
+        {
+            var page = await ToTheLocationStep(await DeviceStep(), "SC4-123456");
+            await Handler(page, "OnCreateButtonClicked");
+            var formPage = await Shown<CreateLocationStepPage>();
+            var form = Model<CreateLocationStepViewModel>(formPage);
+            var geocode = Xamarin.Forms.GoogleMaps.Geocoder.GeocodeAddress;
+            Xamarin.Forms.GoogleMaps.Geocoder.GeocodeAddress = address =>
+                Task.FromResult<IEnumerable<Xamarin.Forms.GoogleMaps.Position>>(new[] { new Xamarin.Forms.GoogleMaps.Position(45.4668, 9.1839) });
+            try
+            {
+                await Handler(formPage, "OnMapTapped");
+                var picker = await Shown<LocationMapPicker>();
+                await AppFixture.OnMain(() => picker.FindByName<SearchBar>("AddressSearchBar").Text = "Via Dante 5, 20121 Milano MI, Italy");
+                await Handler(picker, "OnSearchButtonPressed");
+                await Handler(picker, "OnConfirmClicked");
+                await Shown<CreateLocationStepPage>();
+            }
+            finally
+            {
+                Xamarin.Forms.GoogleMaps.Geocoder.GeocodeAddress = geocode;
+            }
+
+            await Run(form.CreateLocationCommand);
+            Assert.Equal("This field is required", form.LocationNameError);
+
+            await AppFixture.OnMain(() =>
+            {
+                form.LocationName = "Bar Dante";
+                form.LocationPhone = "0288001234";
+                form.CreateLocationCommand.Execute(null);
+            });
+            await Shown<LocationStepPage>();
+
+            var created = Store.FindBy(Store.Locations, l => Store.Str(l["core"] as JsonObject, "name") == "Bar Dante")["core"];
+            Assert.Equal(("Via Dante 5, 20121 Milano MI, Italy", 45.4668, 9.1839, DemoCompany),
+                ((string)created["address"]["fullAddress"], (double)created["geoPosition"]["latitude"], (double)created["geoPosition"]["longitude"], (string)created["dataOwnerGuid"]));
+            Assert.Equal("Bar Dante", Model<LocationStepViewModel>(page).LocationList[0].core.name);
+        });
+
+        // J76
+        [Fact]
+        public async Task EquipmentIsCreatedByItsCodeAndTheDeviceInstalledInIt() => await Restoring(async () =>
+        {
+            var locations = await ToTheLocationStep(await DeviceStep(), "SC2-123458");
+            await ChooseLocation(locations, "Hotel Navigli");
+            var page = await Shown<EquipmentStepPage>();
+            await Until(() => Model<EquipmentStepViewModel>(page).CanCreateEquipment);
+            await Handler(page, "OnCreateButtonClicked");
+            var form = await Shown<CreateEquipmentStepPage>();
+
+            await AppFixture.OnMain(() => form.FindByName<Entry>("SearchBar").Text = "C-2001");
+            await Handler(form, "OnSearchButtonPressed");
+            await Until(() => form.FindByName<StackLayout>("SpinnersLayout").IsVisible);
+            var types = form.FindByName<Picker>("TypeList");
+            await AppFixture.OnMain(() => types.SelectedIndex = types.ItemsSource.Cast<EquipmentModel>().ToList().FindIndex(t => t.type == "Glass door fridge"));
+            await Run(form.FindByName<Button>("btnConfirm").Command);
+            await Shown<RecapStepPage>();
+
+            var equipment = Store.FindBy(Store.Equipment, e => Store.Str(e["customerCode"] as JsonObject, "code") == "C-2001");
+            Assert.Equal("30000000-0000-4000-8000-000000000002", Store.Str(equipment, "model"));
+            Assert.NotNull(Store.FindBy(Store.DeviceInstallations, i => Store.Str(i, "equipment") == Store.Key(equipment)
+                                                                    && Store.Str(i, "device") == "d0000000-0000-4000-8000-000000123458" && Store.Str(i, "removalDate") == null));
+            Assert.Contains(Store.Key(equipment), Store.All(Store.EquipmentInstallations).Where(i => Store.Str(i, "removalDate") == null
+                && Store.Str(Store.Find(Store.Plants, Store.Str(i, "plant")), "location") == "10000000-0000-4000-8000-000000000004").Select(i => Store.Str(i, "core")));
+        });
+
         /// <summary>demo.user (or the user given) logged in, the menu entry with this title chosen.</summary>
         private async Task FromTheMenu(string title, string username = "demo.user", string password = "Demo#2026")
         {
