@@ -302,6 +302,83 @@ namespace Telneria.Tests
                 && Store.Str(Store.Find(Store.Plants, Store.Str(i, "plant")), "location") == "10000000-0000-4000-8000-000000000004").Select(i => Store.Str(i, "core")));
         });
 
+        // J77 (the board's last firmware update is marked KO: it is not updated again on connection)
+        [Fact]
+        public async Task AnInputOfAnSc4DirectIsConfiguredWithItsHaccpLimits() => await Restoring(async () =>
+        {
+            Store.Update(Store.Devices, Device57, d => d["cfStatus"] = "KO");
+            await Choose(await DeviceStep(), "SC4-123457");
+            await Run((await Connected()).NextCommand);
+            await Run(Model<NetworkStatusStepViewModel>(await Shown<NetworkStatusStep>()).NextCommand);
+            var sidePage = await Shown<SideSelectionStepPage>();
+            var side = Model<SideSelectionStepViewModel>(sidePage);
+            await Until(() => side.ConfiguredInputText != null && !side.IsRefreshing);
+            Assert.Equal("Side Front: 2 of 4 inputs configured", side.ConfiguredInputText);
+
+            await Run(side.OnTapSideACommand);
+            var inputs = await Shown<InputSelectionStepPage>();
+            await Until(() => !Model<InputSelectionStepViewModel>(inputs).IsRefreshing);
+            var probe2 = inputs.FindByName<StackLayout>("NotConfiguredLayout").Children.Cast<DeviceInputTmp>().Single(i => i.Name == "Probe 2");
+            await Handler(probe2, "OnConfigureButtonClicked");
+            var input = Model<InputConfigurationStepViewModel>(await Shown<InputConfigurationStepPage>());
+            await Until(() => input.DiagnosticsCollection.Count > 1 && !input.IsRefreshing);
+            Assert.Equal("Fridge Brera", input.SelectedEquipment.core.name);
+
+            await AppFixture.OnMain(() => input.DiagnosticsCollectionSelectedIndex = input.DiagnosticsCollection.ToList().FindIndex(d => d.Key == "Cabinet temperature"));
+            await Until(() => input.IsHaccpVisible && !input.IsRefreshing);
+            await AppFixture.OnMain(() =>
+            {
+                input.HaccpStepViewModel.IsSwitchEnabled = true;
+                input.HaccpStepViewModel.MinTemp = 1;
+                input.HaccpStepViewModel.MaxTemp = 5;
+                input.CreateConfigurationCommand.Execute(null);
+            });
+            await Shown<InputSelectionStepPage>();
+            await Until(() => !Model<InputSelectionStepViewModel>(inputs).IsRefreshing);
+            Assert.Equal(new[] { "Probe 3" }, inputs.FindByName<StackLayout>("NotConfiguredLayout").Children.Cast<DeviceInputTmp>().Select(i => i.Name));
+
+            var entry = Store.FindBy(Store.Configurations, c => Store.Str(c, "deviceGuid") == Device57)["dataConfiguration"].AsArray()
+                .Single(d => (string)d["dataSource"]["name"] == "Probe 2");
+            Assert.Equal(("e0000000-0000-4000-8000-000000000001", "40000000-0000-4000-8000-000000000002"), ((string)entry["diagnosticType"], (string)entry["targetEquipmentGuid"]));
+            var haccp = Store.FindBy(Store.HaccpConfigurations, h => Store.Str(h, "equipmentGuid") == "40000000-0000-4000-8000-000000000002");
+            Assert.Equal((1.0, 5.0), ((double)haccp["minTemperature"], (double)haccp["maxTemperature"]));
+
+            await Handler(inputs, "OnBackButtonPressed");
+            await Shown<SideSelectionStepPage>();
+            await Handler(sidePage, "OnNextClicked");
+            Assert.Equal("SC4-123457", (await Shown<RecapStepPage>()).ViewModel.DeviceName);
+        });
+
+        // J78
+        [Fact]
+        public async Task TheProductsOfAnSc4BeerAreConfiguredInTheWizard() => await Restoring(async () =>
+        {
+            var locations = await ToTheLocationStep(await DeviceStep(), "SC4-123456");
+            await ChooseLocation(locations, "Bar Duomo");
+            var current = (await Shown<EquipmentStepPage>()).FindByName<StackLayout>("EquipmentsContainer").Children;
+            await Until(() => current.Count == 1);
+            await Handler(current[0], "OnCardTapped");
+            var page = await Shown<ProductsConfigurationStepPage>();
+            var widgets = page.FindByName<StackLayout>("ProductsContainer").Children;
+            await Until(() => widgets.Count == 2);
+
+            SelectionTmp Tile(int dispenser, int column) => widgets[dispenser].Descendants().OfType<SelectionTmp>().Single(s => s.Selection.column == column);
+            async Task Put(int dispenser, int column, string recipe)
+            {
+                await Tapped(Tile(dispenser, column).FindByName<Image>("ImageProduct"));
+                var recipes = Model<ProductsConfigurationViewModel>(page).Recipes;
+                await Tapped(page.FindByName<StackLayout>("RecipesSelector").Children[recipes.FindIndex(r => r.name == recipe) + 1]);
+            }
+            await Put(0, 2, "Weiss");
+            await Put(1, 0, null);
+            await Handler(page, "OnSaveClicked");
+            await Shown<RecapStepPage>();
+
+            var planogram = Store.FindBy(Store.Planograms, p => Store.Str(p, "equipmentGuid") == "40000000-0000-4000-8000-000000000001")["dispensers"];
+            Assert.Equal("Weiss", Store.Str(Store.Find(Store.Recipes, (string)planogram[0]["selections"][2]["recipe"]["guid"]), "name"));
+            Assert.Null(planogram[1]["selections"][0]["recipe"]);
+        });
+
         /// <summary>demo.user (or the user given) logged in, the menu entry with this title chosen.</summary>
         private async Task FromTheMenu(string title, string username = "demo.user", string password = "Demo#2026")
         {
@@ -378,6 +455,18 @@ namespace Telneria.Tests
             await AppFixture.OnMain(() => target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic, null,
                     new[] { typeof(object), args?.GetType() ?? typeof(EventArgs) }, null)!
                 .Invoke(target, new object[] { null, args ?? EventArgs.Empty }));
+        }
+
+        /// <summary>A tap on a view that a TapGestureRecognizer watches.</summary>
+        private static async Task Tapped(View view)
+        {
+            await Task.Delay(600);
+            var send = typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)!;
+            await AppFixture.OnMain(() =>
+            {
+                foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
+                    send.Invoke(tap, new object[] { view });
+            });
         }
 
         private static Task Run(System.Windows.Input.ICommand command) => AppFixture.OnMain(() => command.Execute(null));

@@ -49,11 +49,12 @@ namespace Telneria.Pages.AssociationProcess.ProductsConfigurationStep
 
                 foreach (var dispenser in ViewModel.Planogram.dispensers)
                 {
-                    // prodWidget is reassigned on each pass, so after the loop it refers to the
-                    // widget of the last dispenser; the picker taps and Save act through that
-                    // widget. The callback only opens the picker strip.
-                    ProductsContainer.Children.Add(prodWidget = new ProductsWidgetTmp(ViewModel.Planogram, dispenser, () =>
+                    // The picker taps and Save act through prodWidget: the widget whose tile was
+                    // tapped last (every widget holds the same planogram).
+                    ProductsWidgetTmp widget = null;
+                    ProductsContainer.Children.Add(prodWidget = widget = new ProductsWidgetTmp(ViewModel.Planogram, dispenser, () =>
                     {
+                        prodWidget = widget;
                         RecipesScroll.IsVisible = true;
                     }));
                 }
