@@ -46,6 +46,8 @@ namespace Telneria.Tests
         private const string Device56 = "d0000000-0000-4000-8000-000000123456",
             Device57 = "d0000000-0000-4000-8000-000000123457",
             Device59 = "d0000000-0000-4000-8000-000000123459",
+            Service59 = "ee000000-0000-4000-8000-000000123459",
+            HotelNavigli = "10000000-0000-4000-8000-000000000004",
             DemoCompany = "c0000000-0000-4000-8000-000000000001";
 
         /// <summary>What a run of the wizard may change on the server.</summary>
@@ -378,6 +380,209 @@ namespace Telneria.Tests
             Assert.Equal("Weiss", Store.Str(Store.Find(Store.Recipes, (string)planogram[0]["selections"][2]["recipe"]["guid"]), "name"));
             Assert.Null(planogram[1]["selections"][0]["recipe"]);
         });
+
+        // J79
+        [Fact]
+        public async Task TheThermostatChosenGetsItsConfigurationUploadedOverBluetooth() => await Restoring(async () =>
+        {
+            InstallationTestPassed();
+            await Choose(await DeviceStep(), "SC4-123459");
+            var test = await Shown<TestStepPage>();
+            await Until(() => Model<TestStepViewModel>(test).PassedTestDate != null);
+            await Handler(test, "OnNext");
+            await Run((await Connected()).NextCommand);
+            await Run(Model<NetworkStatusStepViewModel>(await Shown<NetworkStatusStep>()).NextCommand);
+            await ChooseLocation(await Shown<LocationStepPage>(), "Hotel Navigli");
+            await ChooseEquipment(await Shown<EquipmentStepPage>(), "Freezer Navigli");
+            var thermostat = Model<ThermostatStepViewModel>(await Shown<ThermostatStepPage>());
+            await Until(() => thermostat.Thermostats.Count == 2 && thermostat.IsSaveButtonVisible);
+            Assert.Equal(new[] { "Dixell XR06CX", "Eliwell ID974" }, thermostat.Thermostats.Select(t => t.name));
+
+            await AppFixture.OnMain(() => thermostat.ThermostatModel = thermostat.Thermostats[0]);
+            await Run(thermostat.SaveCommand);
+            await Shown<RecapStepPage>();
+
+            var board = CrossBluetoothLE.Simulated.Peripherals.Single(p => p.Board.BoardId == 123459).Board;
+            Assert.StartsWith("THERMOSTAT 3 12", System.Text.Encoding.ASCII.GetString(board.Uploaded(1)));
+            Assert.Equal("e8000000-0000-4000-8000-000000000001", (string)Store.Find(Store.Equipment, "40000000-0000-4000-8000-000000000005")["_thermostat"]["modelGuid"]);
+        });
+
+        // J80 (demo.user's company serves its own customers here: it may hand a location over)
+        [Fact]
+        public async Task TheLocationIsTransferredToAnotherCustomersEmailWhenSaved() => await Restoring(async () =>
+        {
+            var page = await ToTheChangeOwnerStep();
+            var owner = Model<ChangeOwnerViewModel>(page);
+            await AppFixture.OnMain(() => owner.ShowOtherForm = true);
+            async Task<string> Next(string email)
+            {
+                await AppFixture.OnMain(() => owner.Email = email);
+                await Handler(page, "OnNextClicked");
+                return owner.EmailError;
+            }
+
+            Assert.Equal("The e-mail address is not valid", await Next("carla.rossi"));
+            Assert.Equal("Location detail unable send email", await Next("demo.user@telneria.example"));
+            Assert.Null(await Next("carla.rossi@barcentrale.example"));
+            var recap = (await Shown<RecapStepPage>()).ViewModel;
+            Assert.Equal("carla.rossi@barcentrale.example", recap.OwnerEmail);
+
+            await Run(recap.OnSaveCommand);
+            await AppFixture.InTheMenu();
+            Assert.Equal("c0000000-0000-4000-8000-000000000002", (string)Store.Find(Store.Locations, HotelNavigli)["core"]["dataOwnerGuid"]);
+            Assert.Equal("c0000000-0000-4000-8000-000000000002", Store.Str(Store.Find(Store.Devices, Device59), "dataOwnerGuid"));
+        });
+
+        // J81
+        [Fact]
+        public async Task TheTrialOfferedDuringTheAssociationIsActivatedWhenAccepted() => await Restoring(async () =>
+        {
+            var page = await ToTheChangeOwnerStep(withService: true);
+            await Handler(page, "OnNextClicked");
+            var trialPage = await Shown<SubscriptionTrialPage>();
+            var trials = Model<SubscriptionTrialViewModel>(trialPage);
+            await Until(() => trials.PlanInfos.Count == 1);
+            Assert.Null(Store.Find(Store.ServiceInstances, Service59)["plan"]);
+
+            await AppFixture.OnMain(() => trialPage.FindByName<PanCardView.CoverFlowView>("CoverFlowView").SelectedItem = trials.PlanInfos[0]);
+            await Handler(trialPage, "OnStartTrialTapped");
+            var recap = (await Shown<RecapStepPage>()).ViewModel;
+
+            Assert.Equal(("TRIAL", "ACTIVE"), ((string)Store.Find(Store.ServiceInstances, Service59)["plan"]["plan"], (string)Store.Find(Store.ServiceInstances, Service59)["plan"]["status"]));
+            await Until(() => recap.HasSubscriptions);
+            Assert.Equal("Free trial", recap.ActivePlan.planDefinition.title);
+        });
+
+        // J81: a trial left for later is not activated
+        [Fact]
+        public async Task ATrialLeftForLaterIsNotActivated() => await Restoring(async () =>
+        {
+            await Handler(await ToTheChangeOwnerStep(withService: true), "OnNextClicked");
+            await Handler(await Shown<SubscriptionTrialPage>(), "OnLaterClicked");
+            await Until(() => PopupNavigation.Instance.PopupStack.Count == 1);
+            await AppFixture.OnMain(() => ((FancyAlertDialog)PopupNavigation.Instance.PopupStack[0]).OnLeftButtonTapped(null, EventArgs.Empty));
+
+            var recap = (await Shown<RecapStepPage>()).ViewModel;
+            await Task.Delay(1000);
+            Assert.False(recap.HasSubscriptions);
+            Assert.Null(Store.Find(Store.ServiceInstances, Service59)["plan"]);
+        });
+
+        // J82
+        [Fact]
+        public async Task TheRecapShowsWhatIsAssociatedAndSavingClosesTheWizard() => await Restoring(async () =>
+        {
+            var locations = await ToTheLocationStep(await DeviceStep(), "SC4-123456");
+            await ChooseLocation(locations, "Bar Duomo");
+            var current = (await Shown<EquipmentStepPage>()).FindByName<StackLayout>("EquipmentsContainer").Children;
+            await Until(() => current.Count == 1);
+            await Handler(current[0], "OnCardTapped");
+            var products = await Shown<ProductsConfigurationStepPage>();
+            await Until(() => products.FindByName<StackLayout>("ProductsContainer").Children.Count == 2);
+            await Handler(products, "OnSaveClicked");
+            var page = await Shown<RecapStepPage>();
+            var recap = page.ViewModel;
+
+            await Until(() => recap.HasSubscriptions);
+            Assert.Equal(("SC4-123456", "Bar Duomo", "Piazza del Duomo 1, 20122 Milano MI, Italy", "Yearly"),
+                (recap.DeviceName, recap.LocationName, recap.LocationAddress, recap.ActivePlan.planDefinition.title));
+            Assert.Equal("Beer dispenser: Beer tap Duomo", page.FindByName<StackLayout>("EquipmentContainer").Descendants().OfType<Label>().Single().Text);
+            Assert.Equal(2, page.FindByName<StackLayout>("ProductsContainer").Children.Count);
+
+            await Run(recap.OnSaveCommand);
+            await AppFixture.InTheMenu();
+            Assert.Empty(Screen.ModalStack);
+        });
+
+        // J68-J82: a new board associated from the first step to the recap
+        [Fact]
+        public async Task ANewBoardIsAssociatedToNewEquipmentAtANewLocation() => await Restoring(async () =>
+        {
+            await Choose(await DeviceStep(), "SC4-123459");
+            var test = await Shown<TestStepPage>();
+            InstallationTestPassed();
+            await Until(() => Model<TestStepViewModel>(test).PassedTestDate != null);
+            await Handler(test, "OnNext");
+            await Run((await Connected()).NextCommand);
+            await Run(Model<NetworkStatusStepViewModel>(await Shown<NetworkStatusStep>()).NextCommand);
+
+            var locations = await Shown<LocationStepPage>();
+            await Handler(locations, "OnCreateButtonClicked");
+            var location = Model<CreateLocationStepViewModel>(await Shown<CreateLocationStepPage>());
+            await AppFixture.OnMain(() =>
+            {
+                location.LocationStepViewModel.LocationAddress = new Address { fullAddress = "Corso Como 10, 20154 Milano MI, Italy" };
+                location.LocationName = "Bar Como";
+                location.CreateLocationCommand.Execute(null);
+            });
+            await ChooseLocation(await Shown<LocationStepPage>(), "Bar Como");
+
+            var equipment = await Shown<EquipmentStepPage>();
+            await Until(() => Model<EquipmentStepViewModel>(equipment).CanCreateEquipment);
+            await Handler(equipment, "OnCreateButtonClicked");
+            var form = await Shown<CreateEquipmentStepPage>();
+            await AppFixture.OnMain(() => form.FindByName<Entry>("SearchBar").Text = "C-3001");
+            await Handler(form, "OnSearchButtonPressed");
+            await Until(() => form.FindByName<StackLayout>("SpinnersLayout").IsVisible);
+            await Run(form.FindByName<Button>("btnConfirm").Command);
+
+            var thermostat = Model<ThermostatStepViewModel>(await Shown<ThermostatStepPage>());
+            await Until(() => thermostat.IsSaveButtonVisible);
+            await Run(thermostat.SaveCommand);
+            var recap = (await Shown<RecapStepPage>()).ViewModel;
+            Assert.Equal(("SC4-123459", "Bar Como"), (recap.DeviceName, recap.LocationName));
+            await Run(recap.OnSaveCommand);
+            await AppFixture.InTheMenu();
+
+            var barComo = Store.Key(Store.FindBy(Store.Locations, l => Store.Str(l["core"] as JsonObject, "name") == "Bar Como"));
+            var installed = Store.FindBy(Store.DeviceInstallations, i => Store.Str(i, "device") == Device59 && Store.Str(i, "removalDate") == null);
+            Assert.Equal("C-3001", (string)Views.EquipmentCore(Store, Store.Str(installed, "equipment"))["customerCode"]["code"]);
+            Assert.Equal(new[] { Store.Str(installed, "equipment") }, Views.EquipmentAt(Store, barComo));
+            Assert.Equal("Bar Como", (string)Views.TelemetryDevice(Store, Device59)["location"]["name"]);
+        });
+
+        // J70, J10: a device reclaimed at login, installed nowhere yet, is taken into the wizard
+        [Fact]
+        public async Task ANewDeviceReclaimedAtLoginIsTakenIntoTheWizard() => await Restoring(async () =>
+        {
+            var login = await _app.LoginPage();
+            Authenticator.Get().SetReclaimedDevice(new Models.Api.DeviceReclaim("3917", "SC4-123459"));
+            await AppFixture.TypeCredentials(login, "customer.user", "Customer#1");
+
+            await Shown<TestStepPage>();
+            Assert.NotNull(App.FlyoutMenuPage);
+            Assert.Equal("c0000000-0000-4000-8000-000000000002", Store.Str(Store.Find(Store.Devices, Device59), "dataOwnerGuid"));
+            Assert.Null(Authenticator.Get().GetReclaimedDevice());
+        });
+
+        /// <summary>
+        /// demo.user's company as a service company for its own customers, then board 123459 through
+        /// its test, connection, Hotel Navigli, Freezer Navigli and thermostat to the change of owner.
+        /// withService: the device's telemetry service exists, not yet subscribed.
+        /// </summary>
+        private async Task<ChangeOwnerStepPage> ToTheChangeOwnerStep(bool withService = false)
+        {
+            Store.Update(Store.Companies, DemoCompany, c => c["customerOriented"] = true);
+            InstallationTestPassed();
+            await Choose(await DeviceStep(), "SC4-123459");
+            if (withService)
+                Store.Add(Store.ServiceInstances, new JsonObject
+                {
+                    ["guid"] = Service59, ["_device"] = Device59, ["entityName"] = "SC4-123459", ["entityType"] = "DEVICE", ["logo"] = "",
+                    ["nextPlan"] = null, ["plan"] = null, ["planOptions"] = null, ["productCode"] = "TELEMETRY", ["productName"] = "Telemetry service"
+                });
+            var test = await Shown<TestStepPage>();
+            await Until(() => Model<TestStepViewModel>(test).PassedTestDate != null);
+            await Handler(test, "OnNext");
+            await Run((await Connected()).NextCommand);
+            await Run(Model<NetworkStatusStepViewModel>(await Shown<NetworkStatusStep>()).NextCommand);
+            await ChooseLocation(await Shown<LocationStepPage>(), "Hotel Navigli");
+            await ChooseEquipment(await Shown<EquipmentStepPage>(), "Freezer Navigli");
+            var thermostat = Model<ThermostatStepViewModel>(await Shown<ThermostatStepPage>());
+            await Until(() => thermostat.IsSaveButtonVisible);
+            await Run(thermostat.SaveCommand);
+            return await Shown<ChangeOwnerStepPage>();
+        }
 
         /// <summary>demo.user (or the user given) logged in, the menu entry with this title chosen.</summary>
         private async Task FromTheMenu(string title, string username = "demo.user", string password = "Demo#2026")
