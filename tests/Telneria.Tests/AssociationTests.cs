@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Bluetooth;
 using Plugin.BLE;
 using Plugin.BLE.Simulation;
+using Rg.Plugins.Popup.Services;
 using Telneria.Models.Api.DeviceModels;
 using Telneria.Models.Api.EquipmentModels;
 using Telneria.Models.Api.LocationsModels;
@@ -28,7 +29,6 @@ using Telneria.Pages.Main.Flyout;
 using Telneria.Pages.Settings.User.SubscriptionsTrial;
 using Telneria.Server;
 using Telneria.Services.Data.RestApi.network;
-using Rg.Plugins.Popup.Services;
 using Telneria.Templates;
 using Telneria.Templates.ValbeVan;
 using Telneria.ViewModels.AssociationProcess;
@@ -43,8 +43,7 @@ namespace Telneria.Tests
     [Collection("App")]
     public class AssociationTests
     {
-        private const string Device56 = "d0000000-0000-4000-8000-000000123456",
-            Device57 = "d0000000-0000-4000-8000-000000123457",
+        private const string Device57 = "d0000000-0000-4000-8000-000000123457",
             Device59 = "d0000000-0000-4000-8000-000000123459",
             Service59 = "ee000000-0000-4000-8000-000000123459",
             HotelNavigli = "10000000-0000-4000-8000-000000000004",
@@ -54,7 +53,8 @@ namespace Telneria.Tests
         private static readonly string[] Changed =
         {
             Store.Companies, Store.Devices, Store.DeviceInstallations, Store.DeviceTests, Store.Equipment, Store.EquipmentInstallations,
-            Store.Locations, Store.Plants, Store.Configurations, Store.HaccpConfigurations, Store.Planograms, Store.ServiceInstances
+            Store.Locations, Store.Plants, Store.Configurations, Store.HaccpConfigurations, Store.Planograms, Store.ServiceInstances,
+            Store.DeviceLogs
         };
 
         private readonly AppFixture _app;
@@ -74,13 +74,13 @@ namespace Telneria.Tests
             board.InRange = true;
             try
             {
+                await Disconnected();
                 await test();
             }
             finally
             {
                 board.InRange = false;
-                if (BleManager.Instance.ConnectedDevice != null)
-                    await BleManager.Instance.ConnectedDevice.Disconnect();
+                await Disconnected();
                 await BleManager.Instance.StopScan();
                 foreach (var (collection, records) in saved)
                 {
@@ -105,7 +105,7 @@ namespace Telneria.Tests
 
             await Choose(page, "SC2-123458");
             Assert.NotNull(Alert("The device belongs to Bar Centrale Srl"));
-            Assert.Equal("SC2-123458", Model<ConnectionStepViewModel>(await Shown<ConnectionStepPage>()).Process.DeviceStepViewModel.Device.Core.code);
+            Assert.Equal("SC2-123458", (await Connected()).Process.DeviceStepViewModel.Device.Core.code);
         });
 
         // J69
@@ -117,12 +117,26 @@ namespace Telneria.Tests
             var page = await Shown<SearchDeviceStepPage>();
             var search = Model<SearchDeviceStepViewModel>(page);
 
-            await AppFixture.OnMain(() => page.FindByName<SearchBar>("SearchBar").Text = "123457");
+            await AppFixture.OnMain(() => page.FindByName<SearchBar>("SearchBar").Text = "123458");
             await Until(() => search.DevicesList.Count == 1 && !search.IsRefreshing);
-            await Tap(page, "DevicesListView", o => ((TelemetryDevice)o).Core.code == "SC4-123457");
+            await Tap(page, "DevicesListView", o => ((TelemetryDevice)o).Core.code == "SC2-123458");
 
-            await Shown<ConnectionStepPage>();
-            Assert.Equal(Device57, step.GetResult().Core.guid);
+            await Connected();
+            Assert.Equal("d0000000-0000-4000-8000-000000123458", step.GetResult().Core.guid);
+        });
+
+        // J69: a partner of the manufacturer starts the wizard from the search
+        [Fact]
+        public async Task APartnerOfTheManufacturerStartsBySearchingTheDevice() => await Restoring(async () =>
+        {
+            Store.Update(Store.Companies, DemoCompany, c => c["parentGuid"] = "18668c2e-978c-11e7-952d-525400c5f801");
+            await FromTheMenu("Associate device");
+            var page = await Shown<SearchDeviceStepPage>();
+            Assert.Single(Screen.ModalStack);
+
+            await AppFixture.OnMain(() => page.FindByName<SearchBar>("SearchBar").Text = "SC2");
+            await Tap(page, "DevicesListView", o => ((TelemetryDevice)o).Core.code == "SC2-123458");
+            await Connected();
         });
 
         // J70: reclaiming is offered to the users of a customer company
@@ -184,7 +198,7 @@ namespace Telneria.Tests
             Assert.Contains("10:15", test.PassedTestDate);
 
             await Handler(page, "OnNext");
-            Assert.Equal("SC4-123459", Model<ConnectionStepViewModel>(await Shown<ConnectionStepPage>()).Process.DeviceStepViewModel.Device.Core.code);
+            Assert.Equal("SC4-123459", (await Connected()).Process.DeviceStepViewModel.Device.Core.code);
         });
 
         // J72
@@ -582,6 +596,13 @@ namespace Telneria.Tests
             await Until(() => thermostat.IsSaveButtonVisible);
             await Run(thermostat.SaveCommand);
             return await Shown<ChangeOwnerStepPage>();
+        }
+
+        /// <summary>No board left connected (the phone scans only while none is).</summary>
+        private static async Task Disconnected()
+        {
+            if (BleManager.Instance.ConnectedDevice is { } device)
+                await device.Disconnect();
         }
 
         /// <summary>demo.user (or the user given) logged in, the menu entry with this title chosen.</summary>

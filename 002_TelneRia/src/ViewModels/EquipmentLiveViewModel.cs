@@ -321,6 +321,8 @@ namespace Telneria.ViewModels
 
         private async void LoadTelemetryDevice()
         {
+            // Taken now: a Destroy while the device is still loading cancels this load.
+            var token = DataUpdateTimerCancellation.Token;
             var response = await ApiRepository.GetEquipment(EquipmentGuid);
 
             if (response.Response != null)
@@ -340,7 +342,7 @@ namespace Telneria.ViewModels
 
                         await LoadAlarmTypes();
 
-                        await LoadLiveData();
+                        await LoadLiveData(token);
 
                     }
                 }
@@ -379,7 +381,7 @@ namespace Telneria.ViewModels
             }
         }
 
-        private async Task LoadLiveData()
+        private async Task LoadLiveData(CancellationToken token)
         {
             if (_telemetryDeviceCore.model.configurable)
             {
@@ -421,8 +423,10 @@ namespace Telneria.ViewModels
                     {
                         // The scan uses the timer token, so Destroy can cancel it. The
                         // OperationCanceledException below then ends loading without an error.
-                        this.bleDevice = await BleManager.Instance.ScanForDevice((uint)device.idDevice, DataUpdateTimerCancellation.Token);
+                        this.bleDevice = await BleManager.Instance.ScanForDevice((uint)device.idDevice, token);
                     }
+
+                    token.ThrowIfCancellationRequested();
 
                     // Each connect (re)starts the update check unless KeepConnection was
                     // requested. Polling is started from the update's onEnd, not from here. A
@@ -505,6 +509,7 @@ namespace Telneria.ViewModels
                             bleDevice.Disconnect();
                         }
 
+                        DataUpdateTimerCancellation.Cancel();
                         destroyer.Dispose();
 
                         destroyer = new CompositeDisposable();
