@@ -1,4 +1,4 @@
-// Stand-in for the app's back-end: locations (v7/locations/...), their types, equipment,
+// Stand-in for the app's back-end: locations (v7/locations/...), their creation, types, equipment,
 // transfer to another customer, and stored location searches (v7/filters/locations).
 using System;
 using System.Collections.Generic;
