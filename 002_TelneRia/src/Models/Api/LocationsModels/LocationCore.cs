@@ -47,6 +47,12 @@ namespace Telneria.Models.Api.LocationsModels
         public override bool Equals(object obj) => obj is LocationCore other && guid != null && guid == other.guid;
 
         public override int GetHashCode() => guid?.GetHashCode() ?? 0;
+
+        /// <summary>Whose location it is, for a location of another company.</summary>
+        public string LocationOwnerText => string.Format(Telneria.Helpers.TranslationHelper.Translate("generic_location_belong_to"), dataOwnerName);
+
+        public bool IsLocationOfLoggedUser =>
+            dataOwnerGuid != null && dataOwnerGuid.Equals(Telneria.Services.Data.RestApi.network.Authenticator.Get().LoggedUser?.company?.guid);
     }
 
     [DataContract]
