@@ -239,8 +239,10 @@ namespace Telneria.Tests
         {
             var page = await ToTheLocationStep(await DeviceStep(), "SC2-123458");
             var locations = Model<LocationStepViewModel>(page);
-            await Until(() => locations.LocationList.Count == 4);
-            Assert.Equal("The location belongs to Bar Centrale Srl", locations.LocationList.Single(l => l.core.name == "Bar Centrale").core.LocationOwnerText);
+            await Until(() => locations.LocationList.Count == 3);
+            // The device's own location is offered apart from the list.
+            Assert.Equal("The location belongs to Bar Centrale Srl", locations.Location.LocationOwnerText);
+            Assert.DoesNotContain(locations.LocationList, l => l.core.name == "Bar Centrale");
 
             await ChooseLocation(page, "Hotel Navigli");
 
@@ -370,7 +372,7 @@ namespace Telneria.Tests
         public async Task TheProductsOfAnSc4BeerAreConfiguredInTheWizard() => await Restoring(async () =>
         {
             var locations = await ToTheLocationStep(await DeviceStep(), "SC4-123456");
-            await ChooseLocation(locations, "Bar Duomo");
+            await Handler(locations, "OnExistingLocationTapped");
             var current = (await Shown<EquipmentStepPage>()).FindByName<StackLayout>("EquipmentsContainer").Children;
             await Until(() => current.Count == 1);
             await Handler(current[0], "OnCardTapped");
@@ -487,7 +489,7 @@ namespace Telneria.Tests
         public async Task TheRecapShowsWhatIsAssociatedAndSavingClosesTheWizard() => await Restoring(async () =>
         {
             var locations = await ToTheLocationStep(await DeviceStep(), "SC4-123456");
-            await ChooseLocation(locations, "Bar Duomo");
+            await Handler(locations, "OnExistingLocationTapped");
             var current = (await Shown<EquipmentStepPage>()).FindByName<StackLayout>("EquipmentsContainer").Children;
             await Until(() => current.Count == 1);
             await Handler(current[0], "OnCardTapped");

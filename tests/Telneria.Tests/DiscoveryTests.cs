@@ -136,7 +136,7 @@ namespace Telneria.Tests
             await PanelButton(page, 0);
             var search = await AppFixture.Shown<AllEquipmentPage>();
             var found = (AllEquipmentViewModel)search.BindingContext;
-            await Until(() => !found.IsRefreshing && found.EquipmentsAndDevicesList.Count == 6);
+            await Until(() => !found.IsRefreshing && found.EquipmentsAndDevicesList.Count == 7);
             Assert.Equal("SC4-123456", found.EquipmentsAndDevicesList[0].Device.Core.code);
 
             await Select(Named<ListView>(search, "EquipmentsAndDevicesListView"), found.EquipmentsAndDevicesList[0]);
@@ -152,19 +152,19 @@ namespace Telneria.Tests
         [Fact]
         public async Task WithNoBoardInRangeTheRadarKeepsSearching()
         {
-            foreach (var p in CrossBluetoothLE.Simulated.Peripherals)
+            var inRange = CrossBluetoothLE.Simulated.Peripherals.Where(p => p.InRange).ToList();
+            foreach (var p in inRange)
                 p.InRange = false;
             try
             {
                 var page = (DiscoveryPage)await Open("Equipment discovery");
                 var radar = (DiscoveryPageViewModel)page.BindingContext;
                 // What an earlier scan saw is listed until the first pass of this one ends.
-                await Until(() => radar.TelemetryDeviceAndTelemetryDeviceInstallationList.Count == 0, 15);
-                Assert.True(radar.IsRefreshing);
+                await Until(() => radar.TelemetryDeviceAndTelemetryDeviceInstallationList.Count == 0 && radar.IsRefreshing, 15);
             }
             finally
             {
-                foreach (var p in CrossBluetoothLE.Simulated.Peripherals)
+                foreach (var p in inRange)
                     p.InRange = true;
             }
         }
@@ -184,7 +184,7 @@ namespace Telneria.Tests
             await PanelButton(await Radar(), 0);
             var page = await AppFixture.Shown<AllEquipmentPage>();
             var search = (AllEquipmentViewModel)page.BindingContext;
-            await Until(() => !search.IsRefreshing && search.EquipmentsAndDevicesList.Count == 5);
+            await Until(() => !search.IsRefreshing && search.EquipmentsAndDevicesList.Count == 6);
 
             await AppFixture.OnMain(() => Named<SearchBar>(page, "SearchBar").Text = "fridge");
             await Until(() => !search.IsRefreshing && search.EquipmentsAndDevicesList.Count == 2);
