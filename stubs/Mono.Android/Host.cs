@@ -102,9 +102,16 @@ namespace Android.App
             }
         }
 
+        /// <summary>
+        /// How many times faster than real time the delays of PostDelayed (Handler.PostDelayed,
+        /// Device.StartTimer) run out: 1, real time, unless a test lets a long countdown pass quickly.
+        /// </summary>
+        public static double TimerSpeed { get; set; } = 1;
+
         /// <summary>Runs the action on the main loop after the delay.</summary>
         public static void PostDelayed(Action action, TimeSpan delay)
         {
+            delay = TimeSpan.FromTicks((long)(delay.Ticks / TimerSpeed));
             if (delay <= TimeSpan.Zero) { Post(action); return; }
             Timer timer = null;
             timer = new Timer(_ =>

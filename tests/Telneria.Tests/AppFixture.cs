@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -10,6 +11,10 @@ using Bluetooth;
 using Rg.Plugins.Popup.Services;
 using Telneria.Droid;
 using Telneria.Pages;
+using Telneria.Pages.Discovery;
+using Telneria.Pages.Equipment;
+using Telneria.Pages.Equipment.Tabs;
+using Telneria.Pages.Equipment.Widget.OperationsWidget;
 using Telneria.Pages.Main;
 using Telneria.Server;
 using Telneria.ViewModels;
@@ -107,6 +112,49 @@ namespace Telneria.Tests
             return App.FlyoutMenuPage;
         }
 
+        /// <summary>Logs in and taps the board found nearby on the radar (the menu's first page).</summary>
+        public async Task<EquipmentTabbedPage> Open(uint board = 123456)
+        {
+            await TypeCredentials(await LoginPage(), "demo.user", "Demo#2026");
+            await InTheMenu();
+            // A link the last run was still making has ended with it.
+            if (BleManager.Instance.ConnectedDevice is { } linked)
+                await linked.Disconnect();
+            var radar = (DiscoveryPageViewModel)(await Shown<DiscoveryPage>()).BindingContext;
+            DiscoveryPageViewModel.TelemetryDeviceAndTelemetryDeviceInstallation Found() =>
+                radar.TelemetryDeviceAndTelemetryDeviceInstallationList.FirstOrDefault(d => d.TelemetryDeviceField.Core.idDevice == board);
+            await Until(() => Found() != null);
+            await OnMain(() => radar.OnDeviceTapped(Found()));
+            var page = await Shown<EquipmentTabbedPage>();
+            await Until(() => page._viewModel.EquipmentLoaded);
+            return page;
+        }
+
+        /// <summary>Taps an option of the equipment's operations menu (tools tab).</summary>
+        public static Task Choose(EquipmentTabbedPage page, string option) =>
+            OnMain(() => Find<SingleOperationWidget>(page.FindByName<EquipmentToolsTab>("ToolsPage")).First(o => o.Option == option).Select());
+
+        /// <summary>The views under element, itself first.</summary>
+        public static IEnumerable<Element> All(Element element) =>
+            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(All));
+
+        public static List<T> Find<T>(Element element) => All(element).OfType<T>().ToList();
+
+        public static List<string> Texts(Element element) => Find<Label>(element).Select(l => l.Text).ToList();
+
+        /// <summary>The widget of type T once its tab has built it.</summary>
+        public static async Task<T> Widget<T>(Element tab) where T : Element
+        {
+            await Until(() => Find<T>(tab).Any());
+            return Find<T>(tab).First();
+        }
+
+        public static async Task<T> Popup<T>() where T : Page
+        {
+            await Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is T);
+            return (T)(Page)PopupNavigation.Instance.PopupStack.Last();
+        }
+
         /// <summary>The user taps an alarm's notice while the app runs: MainActivity gets its intent.</summary>
         public static Task TapAlarmNotice(string alarm, string equipment, string location)
         {
@@ -144,10 +192,10 @@ namespace Telneria.Tests
                 .Invoke(owner, new object[] { null, EventArgs.Empty }));
         }
 
-        /// <summary>Waits up to ten seconds for the condition, then asserts it.</summary>
-        public static async Task Until(Func<bool> condition)
+        /// <summary>Waits up to ten seconds (or the timeout) for the condition, then asserts it.</summary>
+        public static async Task Until(Func<bool> condition, TimeSpan? timeout = null)
         {
-            for (var i = 0; i < 200 && !condition(); i++)
+            for (var i = 0; i < (timeout ?? TimeSpan.FromSeconds(10)).TotalMilliseconds / 50 && !condition(); i++)
                 await Task.Delay(50);
             Assert.True(condition());
         }

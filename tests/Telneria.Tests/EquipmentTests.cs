@@ -29,6 +29,7 @@ using Telneria.ViewModels.EquipmentPageVM.DeviceTests;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using static Telneria.Tests.AppFixture;
 
 namespace Telneria.Tests
 {
@@ -56,49 +57,7 @@ namespace Telneria.Tests
 
         private static Task Run(Action action) => AppFixture.OnMain(action);
 
-        /// <summary>Logs in and taps the board found nearby on the radar (the menu's first page).</summary>
-        private async Task<EquipmentTabbedPage> Open(uint board = 123456)
-        {
-            await AppFixture.TypeCredentials(await _app.LoginPage(), "demo.user", "Demo#2026");
-            await AppFixture.InTheMenu();
-            // A link the last run was still making has ended with it.
-            if (BleManager.Instance.ConnectedDevice is { } linked)
-                await linked.Disconnect();
-            var radar = (DiscoveryPageViewModel)(await AppFixture.Shown<DiscoveryPage>()).BindingContext;
-            DiscoveryPageViewModel.TelemetryDeviceAndTelemetryDeviceInstallation Found() =>
-                radar.TelemetryDeviceAndTelemetryDeviceInstallationList.FirstOrDefault(d => d.TelemetryDeviceField.Core.idDevice == board);
-            await Until(() => Found() != null);
-            await Run(() => radar.OnDeviceTapped(Found()));
-            var page = await AppFixture.Shown<EquipmentTabbedPage>();
-            await Until(() => page._viewModel.EquipmentLoaded);
-            return page;
-        }
-
-        /// <summary>The views under element, itself first.</summary>
-        private static IEnumerable<Element> All(Element element) =>
-            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(All));
-
-        private static List<T> Find<T>(Element element) => All(element).OfType<T>().ToList();
-
-        private static List<string> Texts(Element element) => Find<Label>(element).Select(l => l.Text).ToList();
-
-        /// <summary>The widget of type T once its tab has built it.</summary>
-        private static async Task<T> Widget<T>(Element tab) where T : Element
-        {
-            await Until(() => Find<T>(tab).Any());
-            return Find<T>(tab).First();
-        }
-
         private static T Tab<T>(EquipmentTabbedPage page, string name) where T : Element => page.FindByName<T>(name);
-
-        private static async Task<T> Popup<T>() where T : Page
-        {
-            await Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is T);
-            return (T)(Page)PopupNavigation.Instance.PopupStack.Last();
-        }
-
-        private static Task Choose(EquipmentTabbedPage page, string option) =>
-            Run(() => Find<SingleOperationWidget>(Tab<EquipmentToolsTab>(page, "ToolsPage")).First(o => o.Option == option).Select());
 
         private static string Value(JsonObject section, int item = 0) =>
             (string)(section["Content"]![item]!["Data"]!["Value"] ?? section["Content"]![item]!["Data"]!["Values"]!["0"]!["Value"])!["Value"];
@@ -110,7 +69,7 @@ namespace Telneria.Tests
         [Fact]
         public async Task AnEquipmentOpensOnItsDataTabWithItsFourTabs()
         {
-            var page = await Open();
+            var page = await _app.Open();
 
             Assert.Equal("Beer tap Duomo", page._viewModel.Equipment.core.name);
             Assert.Equal(4, Tab<SfTabView>(page, "EquipmentTabs").Items.Count);
@@ -131,19 +90,19 @@ namespace Telneria.Tests
         [Fact]
         public async Task ANameEditedInTheInfoTabIsSavedAndShownAfterReopening() => await _app.Keeping(new[] { Store.Equipment }, async () =>
         {
-            var name = await NameOnTheInfoTab(await Open(), "Beer tap Duomo");
+            var name = await NameOnTheInfoTab(await _app.Open(), "Beer tap Duomo");
 
             await Run(() => name.Edit("Beer tap Cathedral"));
             await Until(() => Store.Str(Store.Find(Store.Equipment, BeerTap), "name") == "Beer tap Cathedral");
 
-            await NameOnTheInfoTab(await Open(), "Beer tap Cathedral");
+            await NameOnTheInfoTab(await _app.Open(), "Beer tap Cathedral");
         });
 
         // J37: an emptied name is not sent; with nothing else changed the page is left.
         [Fact]
         public async Task AnEmptiedNameIsNotSent() => await _app.Keeping(new[] { Store.Equipment }, async () =>
         {
-            var name = await NameOnTheInfoTab(await Open(), "Beer tap Duomo");
+            var name = await NameOnTheInfoTab(await _app.Open(), "Beer tap Duomo");
 
             await Run(() => name.Edit(""));
             Assert.Contains("-", Texts(name));
@@ -155,7 +114,7 @@ namespace Telneria.Tests
         [Fact]
         public async Task TheDataTabShowsTemperaturesAlarmsHaccpAndLastSignOfLife()
         {
-            var page = await Open();
+            var page = await _app.Open();
             var cloud = page._viewModel.EquipmentCloudViewModel;
             var data = Tab<EquipmentDataTab>(page, "DataPage");
 
@@ -173,7 +132,7 @@ namespace Telneria.Tests
         [Fact]
         public async Task TheDataTabShowsTheSalesOfItsProductsAndItsRanks()
         {
-            var page = await Open();
+            var page = await _app.Open();
             var data = Tab<EquipmentDataTab>(page, "DataPage");
 
             var sales = Texts(await Widget<SalesWidget>(data));
@@ -188,7 +147,7 @@ namespace Telneria.Tests
         [Fact]
         public async Task TheIotTabShowsTheDeviceItsSetupAndItsSubscription()
         {
-            var page = await Open();
+            var page = await _app.Open();
             var tab = Tab<EquipmentDeviceTab>(page, "DevicePage");
 
             Assert.Contains("SC4-123456", Texts(await Widget<TelemetryDeviceWidget>(tab)));
@@ -201,7 +160,7 @@ namespace Telneria.Tests
         [Fact]
         public async Task ADeviceWithoutPlanMarksTheIotTab()
         {
-            var page = await Open(123458);
+            var page = await _app.Open(123458);
             Assert.Equal(FreezerCentrale, page._viewModel.Equipment.core.guid);
             await Until(() => Tab<DynamicTabHeaderItem>(page, "IotEnablerTabHeader").IsAlarmVisible);
             Assert.Contains("No plan activated", Texts(await Widget<SubscriptionStatusWidget>(Tab<EquipmentDeviceTab>(page, "DevicePage"))));
@@ -211,7 +170,7 @@ namespace Telneria.Tests
         [Fact]
         public async Task TappingTheDeviceCardShowsItsInputConfiguration()
         {
-            var page = await Open();
+            var page = await _app.Open();
             var card = await Widget<TelemetryDeviceWidget>(Tab<EquipmentDeviceTab>(page, "DevicePage"));
 
             await Run(card.Tap);
@@ -226,7 +185,7 @@ namespace Telneria.Tests
         [Fact]
         public async Task TheToolsTabHoldsItsWidgetsInOrder()
         {
-            var page = await Open();
+            var page = await _app.Open();
             var tab = Tab<EquipmentToolsTab>(page, "ToolsPage");
 
             await Widget<EquipmentOperationsWidget>(tab);
@@ -239,7 +198,7 @@ namespace Telneria.Tests
         [Fact]
         public async Task TheStockLevelSetInThePopupIsSavedAndShown() => await _app.Keeping(new[] { Store.StockLevels }, async () =>
         {
-            var page = await Open();
+            var page = await _app.Open();
             var widget = await Widget<EquipmentStockLevelWidget>(Tab<EquipmentToolsTab>(page, "ToolsPage"));
 
             await Run(() => widget.FindByName<Button>("ButtonChange").SendClicked());
@@ -249,7 +208,7 @@ namespace Telneria.Tests
             await Until(() => (int)Store.FindBy(Store.StockLevels, s => Store.Str(s, "equipmentGuid") == BeerTap)["stock"] == 60);
             await Until(() => Texts(widget).Contains(" / ~60#") && Texts(widget).Contains("50%"));
 
-            page = await Open();
+            page = await _app.Open();
             await Until(() => Texts(Find<EquipmentStockLevelWidget>(Tab<EquipmentToolsTab>(page, "ToolsPage")).FirstOrDefault() ?? new ContentView()).Contains(" / ~60#"));
         });
 
@@ -257,7 +216,7 @@ namespace Telneria.Tests
         [Fact]
         public async Task AStockAboveTheCapacityIsRefused()
         {
-            var page = await Open();
+            var page = await _app.Open();
             var widget = await Widget<EquipmentStockLevelWidget>(Tab<EquipmentToolsTab>(page, "ToolsPage"));
 
             await Run(() => widget.FindByName<Button>("ButtonChange").SendClicked());
@@ -275,7 +234,7 @@ namespace Telneria.Tests
         [Fact]
         public async Task TheEquipmentIsLockedForTheChosenReasonAndUnlocked() => await _app.Keeping(new[] { Store.Equipment }, async () =>
         {
-            var page = await Open();
+            var page = await _app.Open();
             var widget = await Widget<EquipmentLockWidget>(Tab<EquipmentToolsTab>(page, "ToolsPage"));
             Assert.Contains("Unlocked", Texts(widget));
 
@@ -284,7 +243,7 @@ namespace Telneria.Tests
             await Until(() => Texts(widget).Contains("Maintenance"));
             Assert.Equal("ba000000-0000-4000-8000-000000000002", Store.Str(Store.Find(Store.Equipment, BeerTap)["_lock"] as JsonObject, "reason"));
 
-            page = await Open();
+            page = await _app.Open();
             widget = await Widget<EquipmentLockWidget>(Tab<EquipmentToolsTab>(page, "ToolsPage"));
             Assert.Contains("Locked", Texts(widget));
             await Run(() => widget.ChangeButton.SendClicked());
@@ -296,7 +255,7 @@ namespace Telneria.Tests
         [Fact]
         public async Task ASetPointInRangeIsSentAndOneOutOfRangeIsNot() => await _app.Keeping(new[] { Store.Sections }, async () =>
         {
-            var page = await Open();
+            var page = await _app.Open();
             var widget = await Widget<EquipmentSetPointWidget>(Tab<EquipmentToolsTab>(page, "ToolsPage"));
             var setPoint = (Telneria.ViewModels.EquipmentPageVM.Widgets.EquipmentSettingsSection.EquipmentSetPointViewModel)widget.BindingContext;
             await Until(() => setPoint.UserValue == "4");
@@ -311,7 +270,7 @@ namespace Telneria.Tests
             await Run(() => { setPoint.UserValue = "6"; save.SendClicked(); });
             await Until(() => Value(Section(BeerTap, SetPointSection)) == "6");
 
-            page = await Open();
+            page = await _app.Open();
             widget = await Widget<EquipmentSetPointWidget>(Tab<EquipmentToolsTab>(page, "ToolsPage"));
             await Until(() => ((Telneria.ViewModels.EquipmentPageVM.Widgets.EquipmentSettingsSection.EquipmentSetPointViewModel)widget.BindingContext).UserValue == "6");
         });
@@ -320,7 +279,7 @@ namespace Telneria.Tests
         [Fact]
         public async Task AnAlarmParameterOfTheServerSectionIsSaved() => await _app.Keeping(new[] { Store.Sections }, async () =>
         {
-            var page = await Open();
+            var page = await _app.Open();
             var item = await Widget<DefaultSingleElement>(Tab<EquipmentToolsTab>(page, "ToolsPage"));
             var parameter = (DefaultSingleElementViewModel)item.BindingContext;
             await Until(() => parameter.Value == "15");
@@ -335,7 +294,7 @@ namespace Telneria.Tests
         [Fact]
         public async Task AProductChosenForASelectionIsSavedInThePlanogram() => await _app.Keeping(new[] { Store.Planograms }, async () =>
         {
-            var page = await Open();
+            var page = await _app.Open();
             var products = await Widget<ProductsWidget>(Tab<EquipmentToolsTab>(page, "ToolsPage"));
 
             await Run(() => Tap(products.FindByName<View>("WidgetContainer")));
@@ -363,7 +322,7 @@ namespace Telneria.Tests
         [Fact]
         public async Task TheOperationsMenuOffersWhatTheDeviceAndPermissionsAllow()
         {
-            var page = await Open();
+            var page = await _app.Open();
             var menu = await Widget<EquipmentOperationsWidget>(Tab<EquipmentToolsTab>(page, "ToolsPage"));
 
             Assert.Equal(new[] { "Probes calibration title", "Haccp configuration title", "Alarm configuration", "Device configuration", "Movement", "Disassociate", "Delete equipment" },
@@ -376,7 +335,7 @@ namespace Telneria.Tests
         [Fact]
         public async Task TheDeviceTestsAreListedAndAnInstallationTestIsCertified() => await _app.Keeping(new[] { Store.DeviceTests }, async () =>
         {
-            var page = await Open();
+            var page = await _app.Open();
             var operations = await Widget<DeviceOperationsWidget>(Tab<EquipmentDeviceTab>(page, "DevicePage"));
 
             await Run(() => operations.FindByName<ListView>("List").SelectedItem = "Device tests");
@@ -411,7 +370,7 @@ namespace Telneria.Tests
         [Fact]
         public async Task DisassociatingTheDeviceLeavesTheEquipmentWithoutIt() => await _app.Keeping(new[] { Store.DeviceInstallations }, async () =>
         {
-            var page = await Open();
+            var page = await _app.Open();
             await Widget<EquipmentOperationsWidget>(Tab<EquipmentToolsTab>(page, "ToolsPage"));
 
             await Choose(page, "Disassociate");
@@ -428,7 +387,7 @@ namespace Telneria.Tests
         public async Task DeletingTheEquipmentRemovesItAndLeavesThePage() =>
             await _app.Keeping(new[] { Store.Equipment, Store.EquipmentInstallations, Store.DeviceInstallations }, async () =>
             {
-                var page = await Open();
+                var page = await _app.Open();
                 await Widget<EquipmentOperationsWidget>(Tab<EquipmentToolsTab>(page, "ToolsPage"));
 
                 await Choose(page, "Delete equipment");
@@ -451,7 +410,7 @@ namespace Telneria.Tests
             Environment.SetEnvironmentVariable("PLUGIN_MEDIA_IMAGE", photo);
             try
             {
-                var page = await Open();
+                var page = await _app.Open();
                 var data = Tab<EquipmentDataTab>(page, "DataPage");
 
                 await Run(() => Find<Button>(data).Single(b => b.Text == "+").SendClicked());

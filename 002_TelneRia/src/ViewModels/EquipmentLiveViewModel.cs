@@ -619,8 +619,10 @@ namespace Telneria.ViewModels
                 Device.InvokeOnMainThreadAsync(() =>
                 {
                     PageBuilder.RenderAlarms();
+                    // The widget exists only now: the first read fills it here.
+                    this.AlarmsLiveViewModel.update(alarms);
                 });
-                    
+                return;
             }
             this.AlarmsLiveViewModel.update(alarms);
         }

@@ -29,7 +29,7 @@ namespace Telneria.ViewModels
         }
 
         /// <summary>
-        /// The signal strength in percent (0 to 100), or null when the device did not report it.
+        /// The signal strength the device reports (RSSI, in dBm), or null when it did not report it.
         /// </summary>
         public double? SignalStrenght
         {
@@ -63,11 +63,11 @@ namespace Telneria.ViewModels
 
         public string TransmissionText => TranslationHelper.Translate(ConnectedToVebox ? "network_last_transmission_ok" : "network_last_transmission_ko");
 
-        public string SignalText => SignalStrenght == null ? "-" : Math.Round(SignalStrenght.Value).ToString(CultureInfo.InvariantCulture) + "%";
+        public string SignalText => SignalStrenght == null ? "-" : Math.Round(SignalStrenght.Value).ToString(CultureInfo.InvariantCulture) + " dBm";
 
         /// <summary>
-        /// The signal as 0 to 4 bars.
+        /// The signal as 0 to 4 bars: none at -110 dBm or less, four from -60 dBm.
         /// </summary>
-        public int SignalBars => SignalStrenght == null ? 0 : (int)Math.Min(4, Math.Ceiling(Math.Max(0, SignalStrenght.Value) / 25));
+        public int SignalBars => SignalStrenght == null ? 0 : (int)Math.Clamp(Math.Ceiling((SignalStrenght.Value + 110) / 12.5), 0, 4);
     }
 }

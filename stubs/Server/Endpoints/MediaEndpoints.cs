@@ -54,14 +54,15 @@ namespace Telneria.Server.Endpoints
                 return media == null ? Api.NotFound("Media") : Api.Json(new JsonObject { ["geoPosition"] = media["GeoPosition"]?.DeepClone() });
             });
 
-            // The image: the line "<type> <build>" and filler, signed (signForDevice: for that device).
+            // The image: the line "<type> <build>" and filler, signed (signForDevice: for that device) unless the
+            // firmware holds its own "_signature" (one made with another key).
             app.MapGet(Paths.FIRMWARE_MEDIA, (string guid, HttpResponse response) =>
             {
                 var firmware = store.Find(Store.Firmwares, guid);
                 if (firmware == null)
                     return Api.NotFound("Firmware");
                 var image = Signer.File(Store.Str(firmware, "typeAppname") + " " + firmware["build"], 16 * 1024);
-                response.Headers[Signer.HEADER] = Signer.Sign(image);
+                response.Headers[Signer.HEADER] = Store.Str(firmware, "_signature") ?? Signer.Sign(image);
                 return Results.Bytes(image, "application/octet-stream", Store.Str(firmware, "version") + ".bin");
             });
         }
