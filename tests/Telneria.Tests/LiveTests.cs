@@ -1,17 +1,27 @@
 using System;
+using System.Buffers.Binary;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Android.App;
+using Bluetooth;
+using Bluetooth.utils;
 using Plugin.BLE;
 using Plugin.BLE.Simulation;
 using Rg.Plugins.Popup.Services;
 using Telneria.Pages.Equipment;
+using Telneria.Pages.Equipment.Settings;
+using Telneria.Pages.Equipment.Settings.Alarms;
 using Telneria.Pages.Equipment.Tabs;
 using Telneria.Pages.Equipment.Widget;
+using Telneria.Pages.Equipment.Widget.OperationsWidget;
+using Telneria.Templates.ValbeVan;
 using Telneria.Server;
 using Telneria.ViewModels;
+using Telneria.ViewModels.AlarmsConfiguration;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 using static Telneria.Tests.AppFixture;
 
@@ -49,6 +59,211 @@ namespace Telneria.Tests
             await Until(() => page._viewModel.EquipmentLiveViewModel.ShowLiveData, Long);
             return page;
         }
+
+        private string Text(string key) => Helpers.TranslationHelper.Translate(key);
+
+        /// <summary>A firmware of the board's type, newer than what it runs; signature: its own "_signature".</summary>
+        private JsonObject NewerFirmware(string signature = null)
+        {
+            var firmware = Store.Copy(Store.Find(Store.Firmwares, "f0000000-0000-4000-8000-000000000001"));
+            firmware["guid"] = "f0000000-0000-4000-8000-0000000000ff";
+            firmware["build"] = Peripheral().Board.FirmwareBuild + 1;
+            firmware["version"] = "1.2." + firmware["build"];
+            firmware["_signature"] = signature;
+            return Store.Add(Store.Firmwares, firmware);
+        }
+
+        // J52
+        [Fact]
+        public async Task ANewerFirmwareIsUploadedAndTheDeviceRunsItAfterItsReboot() =>
+            await _app.Keeping(new[] { Store.Firmwares, Store.Devices }, async () =>
+            {
+                var firmware = NewerFirmware();
+                var page = await _app.Open();
+                var live = page._viewModel.EquipmentLiveViewModel;
+
+                await Popup<FirmwareUpdateDialog>();
+                await Until(() => live.FirmwareUploadText?.StartsWith(Text("fragment_firmware_update_process_description_install_text")) == true, Long);
+                // The phone's clock runs fast through the reboot's countdown (four minutes for an SC4).
+                AndroidHost.TimerSpeed = 100;
+                try
+                {
+                    await Until(() => live.FirmwareUploadText == Text("fragment_firmware_update_success_title_text"), Long);
+                }
+                finally
+                {
+                    AndroidHost.TimerSpeed = 1;
+                }
+                Assert.Equal((int)firmware["build"], Peripheral().Board.FirmwareBuild);
+                Assert.Equal(Store.Key(firmware), Store.Str(Store.Find(Store.Devices, Device123456), "firmware"));
+                await Until(() => !PopupNavigation.Instance.PopupStack.Any() && live.ShowLiveData, Long);
+            });
+
+        // J52: a firmware the board does not trust is refused; after the retries the update is offered again.
+        [Fact]
+        public async Task AFirmwareWithABadSignatureIsRefusedAndTheUpdateOfferedAgain() =>
+            await _app.Keeping(new[] { Store.Firmwares, Store.Devices }, async () =>
+            {
+                var build = Peripheral().Board.FirmwareBuild;
+                NewerFirmware("SHA256 " + Convert.ToBase64String(new byte[64]));
+                var page = await _app.Open();
+                var live = page._viewModel.EquipmentLiveViewModel;
+
+                await Until(() => live.IsFirmwareUpdateWidgetVisible, Long);
+                Assert.Equal(Text("fragment_firmware_update_process_description_wait_connection_text"), live.FirmwareUploadText);
+                Assert.Equal(build, Peripheral().Board.FirmwareBuild);
+                Assert.Equal("f0000000-0000-4000-8000-000000000001", Store.Str(Store.Find(Store.Devices, Device123456), "firmware"));
+                await Until(() => !PopupNavigation.Instance.PopupStack.Any() && live.ShowLiveData);
+                Assert.Contains(Text("firmware_update_widget_description"), Texts(Live(page)));
+            });
+
+        private int Logs() => Store.Where(Store.DeviceLogs, l => Store.Str(l, "deviceGuid") == Device123456).Count;
+
+        /// <summary>
+        /// The live tab of an equipment whose device's log was sent within the hour (at the first
+        /// connection, if not before): it offers to send the log again.
+        /// </summary>
+        private async Task<EquipmentLiveViewModel> LogSentWithinTheHour()
+        {
+            await OpenLive();
+            var live = (await OpenLive())._viewModel.EquipmentLiveViewModel;
+            await Until(() => live.IsForceLogUpdateWidgetVisible);
+            return live;
+        }
+
+        // J53
+        [Fact]
+        public async Task TheDevicesLogIsDownloadedAndPostedAgainOnRequest() => await _app.Keeping(new[] { Store.DeviceLogs }, async () =>
+        {
+            var live = await LogSentWithinTheHour();
+            var sent = Logs();
+
+            await Tap(Find<LogDownloadForceWidget>(Live((EquipmentTabbedPage)Screen.CurrentPage)).Single(), "OnUpdateCommand");
+            await Until(() => Logs() == sent + 1 && !live.IsForceLogUpdateWidgetVisible && !live.IsIsForceLogUpdateLoading);
+            var log = Store.Where(Store.DeviceLogs, l => Store.Str(l, "deviceGuid") == Device123456).Last();
+            Assert.Equal(Peripheral().Board.Log, Convert.FromBase64String(Store.Str(log, "_data")));
+            Assert.StartsWith("SECP256R1_SHA256 ", Store.Str(log, "signature"));
+        });
+
+        // J53: a log whose hash does not match is not posted; the widget stays to try again.
+        [Fact]
+        public async Task ALogWithAWrongHashIsNotPosted() => await _app.Keeping(new[] { Store.DeviceLogs }, async () =>
+        {
+            var live = await LogSentWithinTheHour();
+            var sent = Logs();
+
+            Peripheral().Board.CorruptLogHash = true;
+            try
+            {
+                await Tap(Find<LogDownloadForceWidget>(Live((EquipmentTabbedPage)Screen.CurrentPage)).Single(), "OnUpdateCommand");
+                await Until(() => live.IsIsForceLogUpdateLoading);
+                await Until(() => !live.IsIsForceLogUpdateLoading);
+            }
+            finally
+            {
+                Peripheral().Board.CorruptLogHash = false;
+            }
+            Assert.True(live.IsForceLogUpdateWidgetVisible);
+            Assert.Equal(sent, Logs());
+        });
+
+        private JsonNode ParameterField(string source, string meaning, string field) =>
+            Store.FindBy(Store.Configurations, c => Store.Str(c, "deviceGuid") == Device123456)["dataConfiguration"]!.AsArray()
+                .Single(d => Store.Str(d!["dataSource"] as JsonObject, "guid") == source)!["alarms"]!["params"]!.AsArray()
+                .Single(p => Store.Str(p as JsonObject, "meaning") == meaning)![field];
+
+        private double Parameter(string source, string meaning) => (double)ParameterField(source, meaning, "value");
+
+        private static short Property(ushort id) => BinaryPrimitives.ReadInt16BigEndian(Peripheral().Board.Property(id));
+
+        /// <summary>The operations menu's alarm configuration.</summary>
+        private static async Task<AlarmSettings> AlarmConfiguration(EquipmentTabbedPage page)
+        {
+            await Widget<EquipmentOperationsWidget>(page.FindByName<EquipmentToolsTab>("ToolsPage"));
+            await Choose(page, "Alarm configuration");
+            return await Shown<AlarmSettings>();
+        }
+
+        /// <summary>The editor of the cabinet probe's thresholds.</summary>
+        private static async Task<(AlarmParameters, TemperatureProveAlarmParametersSettingsViewModel)> Cabinet(AlarmSettings settings)
+        {
+            await Until(() => Find<AlarmItem>(settings).Any(), Long);
+            await Tap(Find<AlarmItem>(settings).First(i => Texts(i).Contains("Probe 1: Cabinet temperature")), "Edit_Clicked");
+            var editor = await Shown<AlarmParameters>();
+            return (editor, (TemperatureProveAlarmParametersSettingsViewModel)editor.BindingContext);
+        }
+
+        private static async Task Save(AlarmParameters editor, TemperatureProveAlarmParametersSettingsViewModel probe, double min, double max)
+        {
+            await OnMain(() => { probe.MinTemp = min; probe.MaxTemp = max; });
+            await Tap(editor, "OnNextButtonClicked");
+        }
+
+        // J50
+        [Fact]
+        public async Task TemperatureThresholdsAreWrittenToTheDeviceAndSaved() => await _app.Keeping(new[] { Store.Configurations }, async () =>
+        {
+            var page = await OpenLive();
+            // Set on the device itself: 6.5 °C, where the server has 6.
+            await BleManager.Instance.ConnectedDevice.SetProperties(new Dictionary<int, KeyValuePair<StreamUtils.DataType, object>>
+            {
+                [301] = new KeyValuePair<StreamUtils.DataType, object>(StreamUtils.DataType.UINT16, 2795)
+            });
+            var (editor, probe) = await Cabinet(await AlarmConfiguration(page));
+            await Until(() => probe.MaxTemp == 6.5 && !probe.IsLoading);
+
+            await Save(editor, probe, 1, 7);
+            await Until(() => Parameter(Probe1, "HIGH_TEMP_LIMIT") == 7 && Parameter(Probe1, "LOW_TEMP_LIMIT") == 1);
+            // On the board in tenths of a kelvin: (7 + 273) * 10.
+            Assert.Equal(new short[] { 2740, 2800 }, new[] { Property(300), Property(301) });
+            Assert.Null(ParameterField(Probe1, "HIGH_TEMP_LIMIT", "updatingFrom"));
+            await Shown<AlarmSettings>();
+        });
+
+        // J50: a threshold beyond what the device model allows is refused with its range.
+        [Fact]
+        public async Task AThresholdOutOfItsRangeIsRefused() => await _app.Keeping(new[] { Store.Configurations }, async () =>
+        {
+            var (editor, probe) = await Cabinet(await AlarmConfiguration(await OpenLive()));
+            await Until(() => !probe.IsLoading);
+
+            await Save(editor, probe, 1, 70);
+            await Until(() => probe.IsError);
+            Assert.Equal("PRODUCT MAX must be between -40 CELSIUS and 60 CELSIUS", probe.Error);
+            Assert.Equal(6, Parameter(Probe1, "HIGH_TEMP_LIMIT"));
+            Assert.Same(editor, Screen.CurrentPage);
+        });
+
+        // J50: with the device out of reach the thresholds go to the cloud, for the device to take later.
+        [Fact]
+        public async Task OutOfReachTheThresholdsAreSavedOnTheCloudOnly() => await _app.Keeping(new[] { Store.Configurations }, async () =>
+        {
+            var page = await OpenLive();
+            var onTheBoard = Property(301);
+            Peripheral().InRange = false;
+            try
+            {
+                CrossBluetoothLE.Simulated.SimulatedAdapter.LoseLink(Peripheral());
+                var settings = await AlarmConfiguration(page);
+                // Its fifteen seconds of trying to connect pass quickly.
+                AndroidHost.TimerSpeed = 10;
+                var dialog = await Popup<FancyAlertDialog>();
+                AndroidHost.TimerSpeed = 1;
+                Assert.Equal(Text("device_connection_not_established"), dialog.Title);
+                await OnMain(() => dialog.OnLeftButtonTapped(null, EventArgs.Empty));
+
+                var (editor, probe) = await Cabinet(settings);
+                await Save(editor, probe, 1, 7);
+                await Until(() => Parameter(Probe1, "HIGH_TEMP_LIMIT") == 7);
+                Assert.NotNull(ParameterField(Probe1, "HIGH_TEMP_LIMIT", "updatingFrom"));
+                Assert.Equal(onTheBoard, Property(301));
+            }
+            finally
+            {
+                AndroidHost.TimerSpeed = 1;
+                Peripheral().InRange = true;
+            }
+        });
 
         // J39
         [Fact]

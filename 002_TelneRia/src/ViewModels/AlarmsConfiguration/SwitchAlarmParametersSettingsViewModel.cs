@@ -135,7 +135,7 @@ public class SwitchAlarmParametersSettingsViewModel : AlarmParametersSettingsVie
                         {
                             // The raw property value is cast to ushort before conversion by
                             // readBleValue.
-                            readBleValue(_bleParamsByCode[code], (ushort)properties.Properties[code].Value,
+                            readBleValue(_bleParamsByCode[code], (ushort)(int)properties.Properties[code].Value,
                                 out double? delta);
                             if (delta > 0)
                             {
@@ -146,7 +146,7 @@ public class SwitchAlarmParametersSettingsViewModel : AlarmParametersSettingsVie
                         break;
                     case "LOW_LOGIC_LEVEL_MONITORING_DELTA_TIME":
                         {
-                            readBleValue(_bleParamsByCode[code], (ushort)properties.Properties[code].Value,
+                            readBleValue(_bleParamsByCode[code], (ushort)(int)properties.Properties[code].Value,
                                 out double? delta);
                             if (delta > 0)
                             {
@@ -156,7 +156,7 @@ public class SwitchAlarmParametersSettingsViewModel : AlarmParametersSettingsVie
                         }
                         break;
                     case "TIME_TO_WAIT_BEFORE_START_MONITORING":
-                        readBleValue(_bleParamsByCode[code], (ushort)properties.Properties[code].Value,
+                        readBleValue(_bleParamsByCode[code], (ushort)(int)properties.Properties[code].Value,
                             out _startupTime);
                         OnPropertyChanged(nameof(StartupTime));
                         break;

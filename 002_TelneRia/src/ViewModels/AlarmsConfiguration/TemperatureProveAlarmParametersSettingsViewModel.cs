@@ -95,25 +95,25 @@ namespace Telneria.ViewModels.AlarmsConfiguration
                         case "HIGH_TEMP_LIMIT":
                             // Device values arrive as 16-bit unsigned raw numbers. readBleValue
                             // turns them into the parameter's value.
-                            readBleValue(param, (ushort) properties.Properties[code].Value, out _maxTemp);
+                            readBleValue(param, (ushort)(int) properties.Properties[code].Value, out _maxTemp);
                             OnPropertyChanged(nameof(MaxTemp));
                             break;
                         case "LOW_TEMP_LIMIT":
-                            readBleValue(param, (ushort) properties.Properties[code].Value, out _minTemp);
+                            readBleValue(param, (ushort)(int) properties.Properties[code].Value, out _minTemp);
                             OnPropertyChanged(nameof(MinTemp));
                             break;
                         case "HIGH_TEMP_MONITORING_DELTA_TIME":
-                            readBleValue(param, (ushort) properties.Properties[code].Value,
+                            readBleValue(param, (ushort)(int) properties.Properties[code].Value,
                                 out _maxTempMonitoringTime);
                             OnPropertyChanged(nameof(MaxTempMonitoringTime));
                             break;
                         case "LOW_TEMP_MONITORING_DELTA_TIME":
-                            readBleValue(param, (ushort) properties.Properties[code].Value,
+                            readBleValue(param, (ushort)(int) properties.Properties[code].Value,
                                 out _minTempMonitoringTime);
                             OnPropertyChanged(nameof(MinTempMonitoringTime));
                             break;
                         case "TIME_TO_WAIT_BEFORE_START_MONITORING":
-                            readBleValue(param, (ushort) properties.Properties[code].Value, out _startupTime);
+                            readBleValue(param, (ushort)(int) properties.Properties[code].Value, out _startupTime);
                             // Same snapshot rule as the server path: a fresh device read resets
                             // the stored start-up delay.
                             _currentStartupTime = _startupTime;
