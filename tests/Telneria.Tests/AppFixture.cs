@@ -21,12 +21,26 @@ using Telneria.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using Xunit.Abstractions;
+
+[assembly: TestCollectionOrderer("Telneria.Tests.AppCollectionLast", "Telneria.Tests")]
 
 namespace Telneria.Tests
 {
     [CollectionDefinition("App", DisableParallelization = true)]
     public class AppCollection : ICollectionFixture<AppFixture>
     {
+    }
+
+    /// <summary>
+    /// The app's tests run last: each app started stays in this process with its pages, which go
+    /// on reacting to a board's link (an equipment's live data reconnects to its board), where on
+    /// a phone their process would have ended.
+    /// </summary>
+    public class AppCollectionLast : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections) =>
+            collections.OrderBy(c => c.DisplayName == "App");
     }
 
     /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Android.App;
@@ -11,15 +12,22 @@ using Plugin.BLE;
 using Plugin.BLE.Simulation;
 using Rg.Plugins.Popup.Services;
 using Telneria.Pages.Equipment;
+using Telneria.Pages.Equipment.BigChart;
 using Telneria.Pages.Equipment.Settings;
 using Telneria.Pages.Equipment.Settings.Alarms;
+using Telneria.Pages.Equipment.Settings.Calibration;
 using Telneria.Pages.Equipment.Tabs;
 using Telneria.Pages.Equipment.Widget;
 using Telneria.Pages.Equipment.Widget.OperationsWidget;
+using Syncfusion.SfChart.XForms;
+using Telneria.Templates;
+using Telneria.Templates.Chart;
 using Telneria.Templates.ValbeVan;
 using Telneria.Server;
 using Telneria.ViewModels;
 using Telneria.ViewModels.AlarmsConfiguration;
+using Telneria.ViewModels.EquipmentPageVM.BigChart;
+using Telneria.ViewModels.EquipmentPageVM.Calibration;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -53,119 +61,81 @@ namespace Telneria.Tests
             page.FindByName<EquipmentDataTab>("DataPage").FindByName<LiveData>("LivePage");
 
         /// <summary>The equipment's page once its live tab shows what the board read.</summary>
-        private async Task<EquipmentTabbedPage> OpenLive(uint board = 123456)
+        private async Task<EquipmentTabbedPage> OpenLive()
         {
-            var page = await _app.Open(board);
+            var page = await _app.Open();
             await Until(() => page._viewModel.EquipmentLiveViewModel.ShowLiveData, Long);
             return page;
         }
 
         private string Text(string key) => Helpers.TranslationHelper.Translate(key);
 
-        /// <summary>A firmware of the board's type, newer than what it runs; signature: its own "_signature".</summary>
-        private JsonObject NewerFirmware(string signature = null)
+        // J39
+        [Fact]
+        public async Task TheLiveTabShowsTheTemperaturesAndTheNetworkTheDeviceReads()
         {
-            var firmware = Store.Copy(Store.Find(Store.Firmwares, "f0000000-0000-4000-8000-000000000001"));
-            firmware["guid"] = "f0000000-0000-4000-8000-0000000000ff";
-            firmware["build"] = Peripheral().Board.FirmwareBuild + 1;
-            firmware["version"] = "1.2." + firmware["build"];
-            firmware["_signature"] = signature;
-            return Store.Add(Store.Firmwares, firmware);
+            var page = await OpenLive();
+            var live = page._viewModel.EquipmentLiveViewModel;
+
+            Assert.Equal(EquipmentDataTab.LiveTab, page.FindByName<EquipmentDataTab>("DataPage").SelectedTab);
+            await Until(() => live.Temperatures.All(t => t.Value != null) && Texts(Live(page)).Contains("-71 dBm"));
+            // The board reads tenths of a kelvin: 2781 ± 4 is about 5 °C.
+            Assert.Equal(new[] { "CABINET TEMPERATURE", "EVAPORATOR TEMPERATURE" }, live.Temperatures.Select(t => t.WidgetTitle));
+            Assert.InRange(live.Temperatures[0].Value.Value, 4.5, 5.6);
+            Assert.Contains(((TemperatureRealTimeViewModel)live.Temperatures[0]).TemperatureText, Texts(Live(page)));
+            Assert.Contains("4G", Texts(Live(page)));
         }
 
-        // J52
+        // J39: a lost link hides the live data until the board is back in range.
         [Fact]
-        public async Task ANewerFirmwareIsUploadedAndTheDeviceRunsItAfterItsReboot() =>
-            await _app.Keeping(new[] { Store.Firmwares, Store.Devices }, async () =>
-            {
-                var firmware = NewerFirmware();
-                var page = await _app.Open();
-                var live = page._viewModel.EquipmentLiveViewModel;
-
-                await Popup<FirmwareUpdateDialog>();
-                await Until(() => live.FirmwareUploadText?.StartsWith(Text("fragment_firmware_update_process_description_install_text")) == true, Long);
-                // The phone's clock runs fast through the reboot's countdown (four minutes for an SC4).
-                AndroidHost.TimerSpeed = 100;
-                try
-                {
-                    await Until(() => live.FirmwareUploadText == Text("fragment_firmware_update_success_title_text"), Long);
-                }
-                finally
-                {
-                    AndroidHost.TimerSpeed = 1;
-                }
-                Assert.Equal((int)firmware["build"], Peripheral().Board.FirmwareBuild);
-                Assert.Equal(Store.Key(firmware), Store.Str(Store.Find(Store.Devices, Device123456), "firmware"));
-                await Until(() => !PopupNavigation.Instance.PopupStack.Any() && live.ShowLiveData, Long);
-            });
-
-        // J52: a firmware the board does not trust is refused; after the retries the update is offered again.
-        [Fact]
-        public async Task AFirmwareWithABadSignatureIsRefusedAndTheUpdateOfferedAgain() =>
-            await _app.Keeping(new[] { Store.Firmwares, Store.Devices }, async () =>
-            {
-                var build = Peripheral().Board.FirmwareBuild;
-                NewerFirmware("SHA256 " + Convert.ToBase64String(new byte[64]));
-                var page = await _app.Open();
-                var live = page._viewModel.EquipmentLiveViewModel;
-
-                await Until(() => live.IsFirmwareUpdateWidgetVisible, Long);
-                Assert.Equal(Text("fragment_firmware_update_process_description_wait_connection_text"), live.FirmwareUploadText);
-                Assert.Equal(build, Peripheral().Board.FirmwareBuild);
-                Assert.Equal("f0000000-0000-4000-8000-000000000001", Store.Str(Store.Find(Store.Devices, Device123456), "firmware"));
-                await Until(() => !PopupNavigation.Instance.PopupStack.Any() && live.ShowLiveData);
-                Assert.Contains(Text("firmware_update_widget_description"), Texts(Live(page)));
-            });
-
-        private int Logs() => Store.Where(Store.DeviceLogs, l => Store.Str(l, "deviceGuid") == Device123456).Count;
-
-        /// <summary>
-        /// The live tab of an equipment whose device's log was sent within the hour (at the first
-        /// connection, if not before): it offers to send the log again.
-        /// </summary>
-        private async Task<EquipmentLiveViewModel> LogSentWithinTheHour()
+        public async Task ALostLinkHidesTheLiveDataUntilTheDeviceIsBackInRange()
         {
-            await OpenLive();
-            var live = (await OpenLive())._viewModel.EquipmentLiveViewModel;
-            await Until(() => live.IsForceLogUpdateWidgetVisible);
-            return live;
-        }
+            var page = await OpenLive();
+            var live = page._viewModel.EquipmentLiveViewModel;
 
-        // J53
-        [Fact]
-        public async Task TheDevicesLogIsDownloadedAndPostedAgainOnRequest() => await _app.Keeping(new[] { Store.DeviceLogs }, async () =>
-        {
-            var live = await LogSentWithinTheHour();
-            var sent = Logs();
-
-            await Tap(Find<LogDownloadForceWidget>(Live((EquipmentTabbedPage)Screen.CurrentPage)).Single(), "OnUpdateCommand");
-            await Until(() => Logs() == sent + 1 && !live.IsForceLogUpdateWidgetVisible && !live.IsIsForceLogUpdateLoading);
-            var log = Store.Where(Store.DeviceLogs, l => Store.Str(l, "deviceGuid") == Device123456).Last();
-            Assert.Equal(Peripheral().Board.Log, Convert.FromBase64String(Store.Str(log, "_data")));
-            Assert.StartsWith("SECP256R1_SHA256 ", Store.Str(log, "signature"));
-        });
-
-        // J53: a log whose hash does not match is not posted; the widget stays to try again.
-        [Fact]
-        public async Task ALogWithAWrongHashIsNotPosted() => await _app.Keeping(new[] { Store.DeviceLogs }, async () =>
-        {
-            var live = await LogSentWithinTheHour();
-            var sent = Logs();
-
-            Peripheral().Board.CorruptLogHash = true;
+            Peripheral().InRange = false;
             try
             {
-                await Tap(Find<LogDownloadForceWidget>(Live((EquipmentTabbedPage)Screen.CurrentPage)).Single(), "OnUpdateCommand");
-                await Until(() => live.IsIsForceLogUpdateLoading);
-                await Until(() => !live.IsIsForceLogUpdateLoading);
+                CrossBluetoothLE.Simulated.SimulatedAdapter.LoseLink(Peripheral());
+                await Until(() => !live.ShowLiveData);
+                Assert.Equal("Searching for Beer tap Duomo...", live.GenericSearchingForText);
             }
             finally
             {
-                Peripheral().Board.CorruptLogHash = false;
+                Peripheral().InRange = true;
             }
-            Assert.True(live.IsForceLogUpdateWidgetVisible);
-            Assert.Equal(sent, Logs());
-        });
+            await Until(() => live.ShowLiveData, Long);
+        }
+
+        // J40
+        [Fact]
+        public async Task TheBigChartOfATemperatureShowsTheAlarmsOfTheHoursChosen()
+        {
+            var page = await _app.Open();
+            var cloud = page._viewModel.EquipmentCloudViewModel;
+            await Until(() => cloud.Temperatures.Count == 2);
+            var card = Find<Frame>(page.FindByName<EquipmentDataTab>("DataPage")).Single(f => f.BindingContext == cloud.Temperatures[0] && f.GestureRecognizers.Any());
+            await OnMain(() => ((TapGestureRecognizer)card.GestureRecognizers[0]).SendTapped(card));
+            var chart = await Shown<BigChartPage>();
+            var model = (BigChartViewModel)chart.BindingContext;
+            await Until(() => model.IsSuccess && model.Data.Count > 0);
+            Assert.Equal("Cabinet temperature", model.SelectedDiagnosticType.DiagnosticType.name);
+
+            // The alarms on, 12 January 2026, then the twelve hours before its noon.
+            await OnMain(() => Find<GalmevexSwitch>(chart).Single().IsToggled = true);
+            await OnMain(() => Find<DatePicker>(chart).Single().Date = new DateTime(2026, 1, 12));
+            await Until(() => model.CurrentDate == new DateTime(2026, 1, 12, 23, 59, 59) && !model.IsLoading);
+            await Tap(chart, "OnLeftClicked");
+            var annotations = chart.FindByName<GalmevexChart>("Chart").ChartAnnotations;
+            await Until(() => model.CurrentDate == new DateTime(2026, 1, 12, 11, 59, 59) && annotations.OfType<AlarmAnnotationBackground>().Count() == 2);
+            Assert.Equal(new[] { "Switch open for a long time", "Temperature out of range" }, annotations.OfType<AlarmAnnotationBackground>().Select(a => a.Text));
+
+            // A tap on an alarm shows it.
+            var alarm = annotations.OfType<AlarmAnnotationBackground>().Last();
+            await OnMain(() => typeof(BigChartPage).GetMethod("Chart_OnAnnotationClicked", BindingFlags.Instance | BindingFlags.NonPublic)!
+                .Invoke(chart, new object[] { null, new ChartAnnotationClickedEventArgs(alarm) }));
+            Assert.Same(alarm.Alarm, (await Popup<AlarmInformationsPopup>()).Alarm);
+        }
 
         private JsonNode ParameterField(string source, string meaning, string field) =>
             Store.FindBy(Store.Configurations, c => Store.Str(c, "deviceGuid") == Device123456)["dataConfiguration"]!.AsArray()
@@ -265,53 +235,129 @@ namespace Telneria.Tests
             }
         });
 
-        // J39
-        [Fact]
-        public async Task TheLiveTabShowsTheTemperaturesAndTheNetworkTheDeviceReads()
+        /// <summary>A firmware of the board's type, newer than what it runs; signature: its own "_signature".</summary>
+        private JsonObject NewerFirmware(string signature = null)
         {
-            var page = await OpenLive();
-            var live = page._viewModel.EquipmentLiveViewModel;
-
-            Assert.Equal(EquipmentDataTab.LiveTab, page.FindByName<EquipmentDataTab>("DataPage").SelectedTab);
-            await Until(() => live.Temperatures.All(t => t.Value != null) && Texts(Live(page)).Contains("-71 dBm"));
-            // The board reads tenths of a kelvin: 2781 ± 4 is about 5 °C.
-            Assert.Equal(new[] { "CABINET TEMPERATURE", "EVAPORATOR TEMPERATURE" }, live.Temperatures.Select(t => t.WidgetTitle));
-            Assert.InRange(live.Temperatures[0].Value.Value, 4.5, 5.6);
-            Assert.Contains(((TemperatureRealTimeViewModel)live.Temperatures[0]).TemperatureText, Texts(Live(page)));
-            Assert.Contains("4G", Texts(Live(page)));
+            var firmware = Store.Copy(Store.Find(Store.Firmwares, "f0000000-0000-4000-8000-000000000001"));
+            firmware["guid"] = "f0000000-0000-4000-8000-0000000000ff";
+            firmware["build"] = Peripheral().Board.FirmwareBuild + 1;
+            firmware["version"] = "1.2." + firmware["build"];
+            firmware["_signature"] = signature;
+            return Store.Add(Store.Firmwares, firmware);
         }
 
-        // J39: a lost link hides the live data until the board is back in range.
+        // J52
         [Fact]
-        public async Task ALostLinkHidesTheLiveDataUntilTheDeviceIsBackInRange()
-        {
-            var page = await OpenLive();
-            var live = page._viewModel.EquipmentLiveViewModel;
+        public async Task TheUpdateOfferedForAFailedFirmwareInstallsANewerOne() =>
+            await _app.Keeping(new[] { Store.Firmwares, Store.Devices }, async () =>
+            {
+                // The last installation failed: the update is offered instead of being run on connection.
+                Store.Update(Store.Devices, Device123456, d => d["cfStatus"] = "KO");
+                var page = await OpenLive();
+                var live = page._viewModel.EquipmentLiveViewModel;
+                await Until(() => live.IsFirmwareUpdateWidgetVisible);
+                Assert.Contains(Text("firmware_update_widget_description"), Texts(Live(page)));
 
-            Peripheral().InRange = false;
+                var firmware = NewerFirmware();
+                await OnMain(() => Find<Button>(Find<FirmwareUpdateWidget>(Live(page)).Single()).Single().SendClicked());
+                await Popup<FirmwareUpdateDialog>();
+                await Until(() => live.FirmwareUploadText?.StartsWith(Text("fragment_firmware_update_process_description_install_text")) == true, Long);
+                // The phone's clock runs fast through the reboot's countdown (four minutes for an SC4).
+                AndroidHost.TimerSpeed = 100;
+                try
+                {
+                    await Until(() => live.FirmwareUploadText == Text("fragment_firmware_update_success_title_text"), Long);
+                }
+                finally
+                {
+                    AndroidHost.TimerSpeed = 1;
+                }
+                Assert.Equal((int)firmware["build"], Peripheral().Board.FirmwareBuild);
+                var device = Store.Find(Store.Devices, Device123456);
+                Assert.Equal(new[] { Store.Key(firmware), "OK" }, new[] { Store.Str(device, "firmware"), Store.Str(device, "cfStatus") });
+                await Until(() => !PopupNavigation.Instance.PopupStack.Any() && !live.IsFirmwareUpdateWidgetVisible);
+            });
+
+        // J52: a firmware the board does not trust is refused; after the retries the update is offered again.
+        [Fact]
+        public async Task AFirmwareWithABadSignatureIsRefusedAndTheUpdateOfferedAgain() =>
+            await _app.Keeping(new[] { Store.Firmwares, Store.Devices }, async () =>
+            {
+                var build = Peripheral().Board.FirmwareBuild;
+                NewerFirmware("SHA256 " + Convert.ToBase64String(new byte[64]));
+                var page = await _app.Open();
+                var live = page._viewModel.EquipmentLiveViewModel;
+
+                await Until(() => live.IsFirmwareUpdateWidgetVisible, Long);
+                Assert.Equal(Text("fragment_firmware_update_process_description_wait_connection_text"), live.FirmwareUploadText);
+                Assert.Equal(build, Peripheral().Board.FirmwareBuild);
+                Assert.Equal("f0000000-0000-4000-8000-000000000001", Store.Str(Store.Find(Store.Devices, Device123456), "firmware"));
+                await Until(() => !PopupNavigation.Instance.PopupStack.Any() && live.ShowLiveData);
+                Assert.Contains(Text("firmware_update_widget_description"), Texts(Live(page)));
+            });
+
+        private int Logs() => Store.Where(Store.DeviceLogs, l => Store.Str(l, "deviceGuid") == Device123456).Count;
+
+        /// <summary>
+        /// The live tab of an equipment whose device's log was sent within the hour (at the first
+        /// connection, if not before): it offers to send the log again.
+        /// </summary>
+        private async Task<EquipmentTabbedPage> LogSentWithinTheHour()
+        {
+            await OpenLive();
+            var page = await OpenLive();
+            await Until(() => page._viewModel.EquipmentLiveViewModel.IsForceLogUpdateWidgetVisible);
+            return page;
+        }
+
+        // J53
+        [Fact]
+        public async Task TheDevicesLogIsDownloadedAndPostedAgainOnRequest() => await _app.Keeping(new[] { Store.DeviceLogs }, async () =>
+        {
+            var page = await LogSentWithinTheHour();
+            var live = page._viewModel.EquipmentLiveViewModel;
+            var sent = Logs();
+
+            await Tap(Find<LogDownloadForceWidget>(Live(page)).Single(), "OnUpdateCommand");
+            await Until(() => Logs() == sent + 1 && !live.IsForceLogUpdateWidgetVisible && !live.IsIsForceLogUpdateLoading);
+            var log = Store.Where(Store.DeviceLogs, l => Store.Str(l, "deviceGuid") == Device123456).Last();
+            Assert.Equal(Peripheral().Board.Log, Convert.FromBase64String(Store.Str(log, "_data")));
+            Assert.StartsWith("SECP256R1_SHA256 ", Store.Str(log, "signature"));
+        });
+
+        // J53: a log whose hash does not match is not posted; the widget stays to try again.
+        [Fact]
+        public async Task ALogWithAWrongHashIsNotPosted() => await _app.Keeping(new[] { Store.DeviceLogs }, async () =>
+        {
+            var page = await LogSentWithinTheHour();
+            var live = page._viewModel.EquipmentLiveViewModel;
+            var sent = Logs();
+
+            Peripheral().Board.CorruptLogHash = true;
             try
             {
-                CrossBluetoothLE.Simulated.SimulatedAdapter.LoseLink(Peripheral());
-                await Until(() => !live.ShowLiveData);
-                Assert.Equal("Searching for Beer tap Duomo...", live.GenericSearchingForText);
+                await Tap(Find<LogDownloadForceWidget>(Live(page)).Single(), "OnUpdateCommand");
+                await Until(() => live.IsIsForceLogUpdateLoading);
+                await Until(() => !live.IsIsForceLogUpdateLoading);
             }
             finally
             {
-                Peripheral().InRange = true;
+                Peripheral().Board.CorruptLogHash = false;
             }
-            await Until(() => live.ShowLiveData, Long);
-        }
+            Assert.True(live.IsForceLogUpdateWidgetVisible);
+            Assert.Equal(sent, Logs());
+        });
 
         // J60
         [Fact]
         public async Task TheAlarmsTheDeviceRaisesAreListedNewestFirst()
         {
             var page = await OpenLive();
-            var alarms = page._viewModel.EquipmentLiveViewModel.AlarmsLiveViewModel;
+            var live = page._viewModel.EquipmentLiveViewModel;
 
-            await Until(() => alarms?.HasAlarm == true);
+            await Until(() => live.AlarmsLiveViewModel?.HasAlarm == true);
             var texts = Texts(Find<AlarmsLiveWidget>(Live(page)).Single());
-            Assert.Equal("2", alarms.StatusLabel);
+            Assert.Equal("2", live.AlarmsLiveViewModel.StatusLabel);
             Assert.True(texts.IndexOf("Door status open for a long time") < texts.IndexOf("Cabinet temperature out of range"));
         }
 
@@ -332,5 +378,57 @@ namespace Telneria.Tests
             Assert.Equal("1", live.AlarmsLiveViewModel.StatusLabel);
             Assert.DoesNotContain("Door status open for a long time", Texts(Find<AlarmsLiveWidget>(Live(page)).Single()));
         });
+
+        /// <summary>The calibration the operations menu starts, once it has read the probes.</summary>
+        private static async Task<CalibrationConfigurationPage> Calibration(EquipmentTabbedPage page)
+        {
+            await Widget<EquipmentOperationsWidget>(page.FindByName<EquipmentToolsTab>("ToolsPage"));
+            await Choose(page, "Probes calibration title");
+            await Tap(await Shown<CalibrationIntroductionPage>(), "OnStartTapped");
+            var calibration = await Shown<CalibrationConfigurationPage>();
+            await Until(() => ((CalibrationConfigurationViewModel)calibration.BindingContext).IsSuccess, Long);
+            return calibration;
+        }
+
+        private static Task TypeOffset(CalibrationConfigurationPage calibration, int probe, double offset) => OnMain(() =>
+            ((ProbesCalibrationListItem)Find<ListView>(calibration).Single().TemplatedItems[probe]).FindByName<CustomSfNumericTextBox>("OffsetTextBox").Value = offset);
+
+        // J67
+        [Fact]
+        public async Task AProbesOffsetIsWrittenToTheDeviceAndSaved() => await _app.Keeping(new[] { Store.Configurations }, async () =>
+        {
+            var calibration = await Calibration(await OpenLive());
+            var probes = ((CalibrationConfigurationViewModel)calibration.BindingContext).CalibrationInfos;
+            Assert.Equal(new[] { "Probe 1", "Probe 2" }, probes.Select(p => p.InputName));
+            Assert.InRange(probes[0].Temperature, 4.5, 5.6);
+
+            await TypeOffset(calibration, 0, 1.5);
+            Assert.Equal($"{probes[0].Temperature + 1.5} °C", probes[0].TemperatureWithOffsetWithUm);
+            await Tap(calibration, "OnEndTapped");
+            await Until(() => Parameter(Probe1, "CALIBRATION_VALUE") == 15, Long);
+            // Tenths of a degree, on each probe's own property.
+            Assert.Equal(new short[] { 15, 0 }, new[] { Property(302), Property(312) });
+            Assert.Equal(0, Parameter(Probe2, "CALIBRATION_VALUE"));
+            await Shown<EquipmentTabbedPage>();
+        });
+
+        // J67: an offset beyond the model's limits cannot be saved.
+        [Fact]
+        public async Task AnOffsetBeyondItsLimitsCannotBeSaved()
+        {
+            var calibration = await Calibration(await OpenLive());
+            var model = (CalibrationConfigurationViewModel)calibration.BindingContext;
+
+            await TypeOffset(calibration, 1, 12);
+            Assert.False(model.AllValid);
+            Assert.False(model.CalibrationInfos[1].ValidOffset);
+            // Done gives way to its inactive twin.
+            Assert.Equal(new[] { false, true }, Find<Button>(calibration).Where(b => b.Text == Text("keyboard_done_label")).Select(b => b.IsVisible));
+
+            await Tap(calibration, "OnCloseTapped");
+            var sure = await Popup<FancyAlertDialog>();
+            await OnMain(() => sure.OnLeftButtonTapped(null, EventArgs.Empty));
+            await Shown<EquipmentTabbedPage>();
+        }
     }
 }
