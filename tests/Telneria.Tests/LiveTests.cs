@@ -107,9 +107,11 @@ namespace Telneria.Tests
             await Until(() => live.ShowLiveData, Long);
         }
 
-        // J40
-        [Fact]
-        public async Task TheBigChartOfATemperatureShowsTheAlarmsOfTheHoursChosen()
+        /// <summary>
+        /// The big chart of the cabinet's temperature (a tap on its card on the data tab) with the
+        /// alarms on, on the twelve hours before noon of 12 January 2026.
+        /// </summary>
+        private async Task<BigChartPage> CabinetChartOfTheTwelfthMorning()
         {
             var page = await _app.Open();
             var cloud = page._viewModel.EquipmentCloudViewModel;
@@ -121,20 +123,44 @@ namespace Telneria.Tests
             await Until(() => model.IsSuccess && model.Data.Count > 0);
             Assert.Equal("Cabinet temperature", model.SelectedDiagnosticType.DiagnosticType.name);
 
-            // The alarms on, 12 January 2026, then the twelve hours before its noon.
             await OnMain(() => Find<GalmevexSwitch>(chart).Single().IsToggled = true);
             await OnMain(() => Find<DatePicker>(chart).Single().Date = new DateTime(2026, 1, 12));
             await Until(() => model.CurrentDate == new DateTime(2026, 1, 12, 23, 59, 59) && !model.IsLoading);
             await Tap(chart, "OnLeftClicked");
-            var annotations = chart.FindByName<GalmevexChart>("Chart").ChartAnnotations;
-            await Until(() => model.CurrentDate == new DateTime(2026, 1, 12, 11, 59, 59) && annotations.OfType<AlarmAnnotationBackground>().Count() == 2);
-            Assert.Equal(new[] { "Switch open for a long time", "Temperature out of range" }, annotations.OfType<AlarmAnnotationBackground>().Select(a => a.Text));
+            await Until(() => model.CurrentDate == new DateTime(2026, 1, 12, 11, 59, 59) && Alarms(chart).Count() == 2);
+            return chart;
+        }
+
+        private static IEnumerable<AlarmAnnotationBackground> Alarms(BigChartPage chart) =>
+            chart.FindByName<GalmevexChart>("Chart").ChartAnnotations.OfType<AlarmAnnotationBackground>();
+
+        // J40
+        [Fact]
+        public async Task TheBigChartOfATemperatureShowsTheAlarmsOfTheHoursChosen()
+        {
+            var chart = await CabinetChartOfTheTwelfthMorning();
+            Assert.Equal(new[] { "Switch open for a long time", "Temperature out of range" }, Alarms(chart).Select(a => a.Text));
 
             // A tap on an alarm shows it.
-            var alarm = annotations.OfType<AlarmAnnotationBackground>().Last();
+            var alarm = Alarms(chart).Last();
             await OnMain(() => typeof(BigChartPage).GetMethod("Chart_OnAnnotationClicked", BindingFlags.Instance | BindingFlags.NonPublic)!
                 .Invoke(chart, new object[] { null, new ChartAnnotationClickedEventArgs(alarm) }));
             Assert.Same(alarm.Alarm, (await Popup<AlarmInformationsPopup>()).Alarm);
+        }
+
+        // J40: the filter keeps the alarm types chosen.
+        [Fact]
+        public async Task TheBigChartDrawsOnlyTheAlarmTypesChosen()
+        {
+            var chart = await CabinetChartOfTheTwelfthMorning();
+
+            await Tap(chart, "OnFilterTapped");
+            var filter = await Popup<AlarmTypesFilterPopUp>();
+            Assert.All(filter.AlarmTypesFilters, f => Assert.True(f.Checked));
+            await OnMain(() => filter.AlarmTypesFilters.Single(f => f.Alarm.type.name == "Switch open for a long time").Checked = false);
+            await Tap(filter, "OnApply");
+            await Until(() => Alarms(chart).Select(a => a.Text).SequenceEqual(new[] { "Temperature out of range" }));
+            Assert.Equal("ic_filter_selected", ((BigChartViewModel)chart.BindingContext).AlarmTypesFiltersIconSource);
         }
 
         private JsonNode ParameterField(string source, string meaning, string field) =>
