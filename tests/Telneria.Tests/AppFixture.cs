@@ -13,18 +13,34 @@ using Telneria.Droid;
 using Telneria.Pages;
 using Telneria.Pages.Discovery;
 using Telneria.Pages.Equipment;
+using Telneria.Pages.Equipment.Tabs;
+using Telneria.Pages.Equipment.Widget.OperationsWidget;
 using Telneria.Pages.Main;
 using Telneria.Server;
 using Telneria.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using Xunit.Abstractions;
+
+[assembly: TestCollectionOrderer("Telneria.Tests.AppCollectionLast", "Telneria.Tests")]
 
 namespace Telneria.Tests
 {
     [CollectionDefinition("App", DisableParallelization = true)]
     public class AppCollection : ICollectionFixture<AppFixture>
     {
+    }
+
+    /// <summary>
+    /// The app's tests run last: each app started stays in this process with its pages, which go
+    /// on reacting to a board's link (an equipment's live data reconnects to its board), where on
+    /// a phone their process would have ended.
+    /// </summary>
+    public class AppCollectionLast : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections) =>
+            collections.OrderBy(c => c.DisplayName == "App");
     }
 
     /// <summary>
@@ -117,19 +133,8 @@ namespace Telneria.Tests
             return App.FlyoutMenuPage;
         }
 
-        /// <summary>The user taps an alarm's notice while the app runs: MainActivity gets its intent.</summary>
-        public static Task TapAlarmNotice(string alarm, string equipment, string location)
-        {
-            var intent = new Intent(Intent.ActionMain);
-            intent.PutExtra("AlarmGuid", alarm);
-            intent.PutExtra("Username", "demo.user");
-            intent.PutExtra("LocationGuid", location);
-            intent.PutExtra("EquipmentGuid", equipment);
-            return AndroidHost.DeliverNewIntentAsync((Activity)Screen.Activity, intent);
-        }
-
-        /// <summary>demo.user logged in taps this board found nearby on the radar (the menu's first page): its equipment's page.</summary>
-        public async Task<EquipmentTabbedPage> OpenEquipment(uint board = 123456)
+        /// <summary>Logs in and taps the board found nearby on the radar (the menu's first page).</summary>
+        public async Task<EquipmentTabbedPage> Open(uint board = 123456)
         {
             await TypeCredentials(await LoginPage(), "demo.user", "Demo#2026");
             await InTheMenu();
@@ -146,17 +151,40 @@ namespace Telneria.Tests
             return page;
         }
 
+        /// <summary>Taps an option of the equipment's operations menu (tools tab).</summary>
+        public static Task Choose(EquipmentTabbedPage page, string option) =>
+            OnMain(() => Find<SingleOperationWidget>(page.FindByName<EquipmentToolsTab>("ToolsPage")).First(o => o.Option == option).Select());
+
         /// <summary>The views under element, itself first.</summary>
         public static IEnumerable<Element> All(Element element) =>
             new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(All));
 
         public static List<T> Find<T>(Element element) => All(element).OfType<T>().ToList();
 
+        public static List<string> Texts(Element element) => Find<Label>(element).Select(l => l.Text).ToList();
+
         /// <summary>The widget of type T once its tab has built it.</summary>
         public static async Task<T> Widget<T>(Element tab) where T : Element
         {
             await Until(() => Find<T>(tab).Any());
             return Find<T>(tab).First();
+        }
+
+        public static async Task<T> Popup<T>() where T : Page
+        {
+            await Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is T);
+            return (T)(Page)PopupNavigation.Instance.PopupStack.Last();
+        }
+
+        /// <summary>The user taps an alarm's notice while the app runs: MainActivity gets its intent.</summary>
+        public static Task TapAlarmNotice(string alarm, string equipment, string location)
+        {
+            var intent = new Intent(Intent.ActionMain);
+            intent.PutExtra("AlarmGuid", alarm);
+            intent.PutExtra("Username", "demo.user");
+            intent.PutExtra("LocationGuid", location);
+            intent.PutExtra("EquipmentGuid", equipment);
+            return AndroidHost.DeliverNewIntentAsync((Activity)Screen.Activity, intent);
         }
 
         /// <summary>Runs test, then puts the server's collections back as they were.</summary>

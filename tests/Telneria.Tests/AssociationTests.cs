@@ -210,7 +210,7 @@ namespace Telneria.Tests
 
             Assert.Equal(123458u, BleManager.Instance.ConnectedDevice.IdDevice);
             Assert.Equal("Connected with SC2 SC2-123458", connection.ConnectionText);
-            Assert.Equal("Firmware up to date", connection.FirmwareUploadText);
+            Assert.Equal("The device's firmware is up to date", connection.FirmwareUploadText);
             Assert.Contains(Board.Code.READ_INFO_REQ, CrossBluetoothLE.Simulated.Peripherals.Single(p => p.Board.BoardId == 123458).Board.Received);
         });
 

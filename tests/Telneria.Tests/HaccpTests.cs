@@ -41,7 +41,7 @@ namespace Telneria.Tests
         /// <summary>The recap of the beer tap's probes, from the operations of its Tools tab.</summary>
         private async Task<HaccpRecapPageViewModel> Recap()
         {
-            var page = await _app.OpenEquipment();
+            var page = await _app.Open();
             await AppFixture.Widget<EquipmentOperationsWidget>(page.FindByName<EquipmentToolsTab>("ToolsPage"));
             await AppFixture.OnMain(() => AppFixture.Find<SingleOperationWidget>(page).First(o => o.Option == "Haccp configuration title").Select());
             var recap = (HaccpRecapPageViewModel)(await AppFixture.Shown<HaccpConfigurationRecapPage>()).BindingContext;
@@ -101,7 +101,7 @@ namespace Telneria.Tests
         /// <summary>The cabinet probe's HACCP widget on the beer tap's data tab.</summary>
         private async Task<HaccpWidgetViewModel> Widget()
         {
-            var page = await _app.OpenEquipment();
+            var page = await _app.Open();
             var widget = (HaccpWidgetViewModel)(await AppFixture.Widget<HaccpWidget>(page.FindByName<EquipmentDataTab>("DataPage"))).BindingContext;
             await AppFixture.Until(() => widget.HasHaccpData);
             return widget;

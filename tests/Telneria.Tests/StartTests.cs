@@ -139,7 +139,7 @@ namespace Telneria.Tests
         [Fact]
         public async Task FullScreenPagesHideTheBarAndTheBigChartTurnsThePhone()
         {
-            var page = await _app.OpenEquipment();
+            var page = await _app.Open();
             var activity = (Android.App.Activity)Screen.Activity;
             Assert.Equal(Android.Content.PM.ScreenOrientation.Portrait, activity.RequestedOrientation);
 
