@@ -65,24 +65,29 @@ namespace Telneria.Tests
 
         public async Task DisposeAsync()
         {
-            // The app's process ends: its pages go (the radar stops scanning) and its link drops,
-            // so the BLE tests find the boards as they are.
+            await EndTheApp();
+            await Server.DisposeAsync();
+        }
+
+        /// <summary>
+        /// As when the app's process ends: its pages go (their polls and the radar stop, as they do
+        /// when a page disappears), no popup is left and no board stays linked (the equipment's
+        /// operations keep the link when its page closes).
+        /// </summary>
+        private static async Task EndTheApp()
+        {
             if (Screen.Application != null)
                 await OnMain(() => Screen.Application.MainPage = new ContentPage());
+            if (PopupNavigation.Instance.PopupStack.Any())
+                await PopupNavigation.Instance.PopAllAsync();
             if (BleManager.Instance.ConnectedDevice is { } linked)
                 await linked.Disconnect();
-            await Server.DisposeAsync();
         }
 
         /// <summary>A fresh start of the app, with what the phone kept from earlier runs.</summary>
         public async Task<MainActivity> Start(Intent intent = null)
         {
-            // As after the app's process ended: no popup left, no board still linked (the
-            // equipment's operations keep the link when its page closes).
-            if (PopupNavigation.Instance.PopupStack.Any())
-                await PopupNavigation.Instance.PopAllAsync();
-            if (BleManager.Instance.ConnectedDevice is { } linked)
-                await linked.Disconnect();
+            await EndTheApp();
             await AndroidHost.InvokeAsync(() =>
                 new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer).OnCreate());
             return await AndroidHost.LaunchAsync<MainActivity>(intent);
@@ -104,6 +109,7 @@ namespace Telneria.Tests
         /// <summary>A new install started: its login page's form.</summary>
         public async Task<UserViewModel> LoginPage()
         {
+            await EndTheApp();
             ClearPhone();
             await Start();
             return (UserViewModel)(await Shown<LoginPage>()).BindingContext;
