@@ -212,11 +212,21 @@ namespace Telneria.Tests
         }
 
         /// <summary>A tap on the element whose Tapped/Clicked handler is this one (after the app's double-tap guard).</summary>
-        public static async Task Tap(object owner, string handler)
+        public static async Task Tap(object owner, string handler, EventArgs args = null)
         {
             await Task.Delay(600);
-            await OnMain(() => owner.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic, new[] { typeof(object), typeof(EventArgs) })!
-                .Invoke(owner, new object[] { null, EventArgs.Empty }));
+            await OnMain(() => owner.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic,
+                    new[] { typeof(object), args?.GetType() ?? typeof(EventArgs) })!
+                .Invoke(owner, new object[] { null, args ?? EventArgs.Empty }));
+        }
+
+        /// <summary>A tap on a row of the page's list, once it is listed (after the app's double-tap guard).</summary>
+        public static async Task TapRow(Page page, string list, Func<object, bool> row)
+        {
+            var view = page.FindByName<ListView>(list);
+            await Until(() => view.ItemsSource?.Cast<object>().Any(row) == true);
+            await Task.Delay(600);
+            await OnMain(() => view.SelectedItem = view.ItemsSource.Cast<object>().First(row));
         }
 
         /// <summary>Waits for the condition (ten seconds unless told), then asserts it.</summary>

@@ -371,12 +371,7 @@ namespace Telneria.Tests
         [Fact]
         public async Task TheProductsOfAnSc4BeerAreConfiguredInTheWizard() => await Restoring(async () =>
         {
-            var locations = await ToTheLocationStep(await DeviceStep(), "SC4-123456");
-            await Handler(locations, "OnExistingLocationTapped");
-            var current = (await Shown<EquipmentStepPage>()).FindByName<StackLayout>("EquipmentsContainer").Children;
-            await Until(() => current.Count == 1);
-            await Handler(current[0], "OnCardTapped");
-            var page = await Shown<ProductsConfigurationStepPage>();
+            var page = await ToTheProductsStep();
             var widgets = page.FindByName<StackLayout>("ProductsContainer").Children;
             await Until(() => widgets.Count == 2);
 
@@ -488,12 +483,7 @@ namespace Telneria.Tests
         [Fact]
         public async Task TheRecapShowsWhatIsAssociatedAndSavingClosesTheWizard() => await Restoring(async () =>
         {
-            var locations = await ToTheLocationStep(await DeviceStep(), "SC4-123456");
-            await Handler(locations, "OnExistingLocationTapped");
-            var current = (await Shown<EquipmentStepPage>()).FindByName<StackLayout>("EquipmentsContainer").Children;
-            await Until(() => current.Count == 1);
-            await Handler(current[0], "OnCardTapped");
-            var products = await Shown<ProductsConfigurationStepPage>();
+            var products = await ToTheProductsStep();
             await Until(() => products.FindByName<StackLayout>("ProductsContainer").Children.Count == 2);
             await Handler(products, "OnSaveClicked");
             var page = await Shown<RecapStepPage>();
@@ -653,6 +643,17 @@ namespace Telneria.Tests
             return await Shown<LocationStepPage>();
         }
 
+        /// <summary>Board 123456 kept at its location and on its beer tap: the products step.</summary>
+        private async Task<ProductsConfigurationStepPage> ToTheProductsStep()
+        {
+            var locations = await ToTheLocationStep(await DeviceStep(), "SC4-123456");
+            await Handler(locations, "OnExistingLocationTapped");
+            var current = (await Shown<EquipmentStepPage>()).FindByName<StackLayout>("EquipmentsContainer").Children;
+            await Until(() => current.Count == 1);
+            await Handler(current[0], "OnCardTapped");
+            return await Shown<ProductsConfigurationStepPage>();
+        }
+
         private static Task ChooseLocation(LocationStepPage page, string name) =>
             Tap(page, "LocationListView", o => ((Location)o).core.name == name);
 
@@ -667,23 +668,9 @@ namespace Telneria.Tests
             ["executionDateFormatted"] = "2026-02-02 10:15", ["diagnostics"] = new JsonArray()
         });
 
-        /// <summary>A tap on a row of the page's list (after the app's double-tap guard).</summary>
-        private static async Task Tap(Page page, string list, Func<object, bool> row)
-        {
-            var view = page.FindByName<ListView>(list);
-            await Until(() => view.ItemsSource?.Cast<object>().Any(row) == true);
-            await Task.Delay(600);
-            await AppFixture.OnMain(() => view.SelectedItem = view.ItemsSource.Cast<object>().First(row));
-        }
+        private static Task Tap(Page page, string list, Func<object, bool> row) => AppFixture.TapRow(page, list, row);
 
-        /// <summary>What a tap runs: the page's handler (after the app's double-tap guard).</summary>
-        private static async Task Handler(object target, string name, EventArgs args = null)
-        {
-            await Task.Delay(600);
-            await AppFixture.OnMain(() => target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic, null,
-                    new[] { typeof(object), args?.GetType() ?? typeof(EventArgs) }, null)!
-                .Invoke(target, new object[] { null, args ?? EventArgs.Empty }));
-        }
+        private static Task Handler(object target, string name, EventArgs args = null) => AppFixture.Tap(target, name, args);
 
         /// <summary>A tap on a view that a TapGestureRecognizer watches.</summary>
         private static async Task Tapped(View view)

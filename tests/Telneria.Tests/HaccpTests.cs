@@ -49,13 +49,8 @@ namespace Telneria.Tests
             return recap;
         }
 
-        private static async Task RecapTap(string handler, HaccpRecapInfo info)
-        {
-            await Task.Delay(600);
-            var page = Screen.CurrentPage;
-            await AppFixture.OnMain(() => page.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic)!
-                .Invoke(page, new object[] { null, new HaccpRecapEventArgs { Info = info } }));
-        }
+        private static Task RecapTap(string handler, HaccpRecapInfo info) =>
+            AppFixture.Tap(Screen.CurrentPage, handler, new HaccpRecapEventArgs { Info = info });
 
         private static T Field<T>(Page page, string name) =>
             (T)page.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(page);

@@ -51,17 +51,8 @@ namespace Telneria.Tests
         private Task<UserSettingsPage> AccountSettings(string username = "demo.user", string password = "Demo#2026") =>
             FromTheMenu<UserSettingsPage>("Account settings", username, password);
 
-        /// <summary>A tap on a row of the page's list (after the app's double-tap guard).</summary>
-        private static async Task TapRow(Page page, string list, Func<object, bool> row)
-        {
-            await Task.Delay(600);
-            var view = page.FindByName<ListView>(list);
-            await Until(() => view.ItemsSource?.Cast<object>().Any(row) == true);
-            await AppFixture.OnMain(() => view.SelectedItem = view.ItemsSource.Cast<object>().First(row));
-        }
-
         private static Task TapSetting(UserSettingsPage page, string list, string name) =>
-            TapRow(page, list, o => ((SettingsListOption)o).OptionName == name);
+            AppFixture.TapRow(page, list, o => ((SettingsListOption)o).OptionName == name);
 
         private static Task Until(Func<bool> condition) => AppFixture.Until(condition);
 
@@ -201,7 +192,7 @@ namespace Telneria.Tests
                     page.FindByName<RadioButton>("FahrenheitRadio").IsChecked = true;
                     page.FindByName<RadioButton>("MilesRadio").IsChecked = true;
                 });
-                await TapRow(page, "LanguagesList", l => ((LanguageOption)l).Locale == "it-IT");
+                await AppFixture.TapRow(page, "LanguagesList", l => ((LanguageOption)l).Locale == "it-IT");
                 Assert.Equal("it-IT", Telneria.Resources.Strings.AppResources.Culture?.Name);
                 await AppFixture.OnMain(() => page.FindByName<Button>("btnConfirm").Command.Execute(null));
                 await AppFixture.InTheMenu();
@@ -227,7 +218,7 @@ namespace Telneria.Tests
         private async Task<SubscriptionsGroup> TelemetryGroup()
         {
             var subscriptions = await Subscriptions();
-            await TapRow(subscriptions, "List", s => ((Subscription)s).productCode == "TELEMETRY");
+            await AppFixture.TapRow(subscriptions, "List", s => ((Subscription)s).productCode == "TELEMETRY");
             var group = await AppFixture.Shown<SubscriptionsGroup>();
             await Until(() => Instances(group).Count == 2);
             return group;
@@ -278,7 +269,7 @@ namespace Telneria.Tests
         {
             Store.Update("serviceInstances", "ee000000-0000-4000-8000-000000123457", i => i["plan"]!["status"] = "EXPIRED");
             var group = await TelemetryGroup();
-            await TapRow(group, "List", i => ((ServiceInstance)i).entityName == "SC4-123457");
+            await AppFixture.TapRow(group, "List", i => ((ServiceInstance)i).entityName == "SC4-123457");
             var details = await AppFixture.Shown<SubscriptionDetails>();
             var plan = (SubscriptionDetailsViewModel)details.BindingContext;
             Assert.True(plan.IsPlanOptionsLayoutVisible);
@@ -293,7 +284,7 @@ namespace Telneria.Tests
             await AppFixture.Tap(details, "OnBackButtonPressed");
             await AppFixture.Shown<SubscriptionsGroup>();
 
-            await TapRow(group, "List", i => ((ServiceInstance)i).entityName == "SC4-123456");
+            await AppFixture.TapRow(group, "List", i => ((ServiceInstance)i).entityName == "SC4-123456");
             details = await AppFixture.Shown<SubscriptionDetails>();
             Assert.True(((SubscriptionDetailsViewModel)details.BindingContext).IsDismissSubscriptionLayoutVisible);
             await AppFixture.Tap(details, "OnDismissSubscriptionButtonClicked");
