@@ -62,9 +62,9 @@ namespace Telneria.Tests
         private static Task LogIn(UserViewModel login, string username, string password) =>
             AppFixture.TypeCredentials(login, username, password);
 
-        private static async Task<T> Shown<T>() where T : Page => await Screen.WaitForPageAsync<T>(TimeSpan.FromSeconds(10));
+        private static Task<T> Shown<T>() where T : Page => AppFixture.Shown<T>();
 
-        private static Task InTheMenu() => AppFixture.InTheMenu(TimeSpan.FromSeconds(10));
+        private static Task InTheMenu() => AppFixture.InTheMenu();
 
         private static Task Until(Func<bool> condition) => AppFixture.Until(condition);
 

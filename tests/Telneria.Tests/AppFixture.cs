@@ -104,7 +104,13 @@ namespace Telneria.Tests
             }
         }
 
-        public static Task<T> Shown<T>() where T : Page => Screen.WaitForPageAsync<T>(TimeSpan.FromSeconds(30));
+        /// <summary>
+        /// How long a wait for the app lasts before it fails: well above the app's own time-outs (a
+        /// server's answer may take 60 s), so that a slower machine only makes the run longer.
+        /// </summary>
+        public static readonly TimeSpan Limit = TimeSpan.FromMinutes(3);
+
+        public static Task<T> Shown<T>() where T : Page => Screen.WaitForPageAsync<T>(Limit);
 
         /// <summary>A new install started: its login page's form.</summary>
         public async Task<UserViewModel> LoginPage()
@@ -124,12 +130,12 @@ namespace Telneria.Tests
         });
 
         /// <summary>The main menu is up once the page it opens first is shown in it.</summary>
-        public static async Task<FlyoutMenuPage> InTheMenu(TimeSpan? timeout = null)
+        public static async Task<FlyoutMenuPage> InTheMenu()
         {
             try
             {
                 await Screen.WaitForPageAsync(p => App.FlyoutMenuPage?.Detail is NavigationPage detail && detail.CurrentPage == p,
-                    timeout ?? TimeSpan.FromSeconds(30), "the main menu's first page");
+                    Limit, "the main menu's first page");
             }
             catch (TimeoutException e) when (Screen.CurrentPage?.BindingContext is UserViewModel form)
             {
@@ -148,10 +154,9 @@ namespace Telneria.Tests
             if (BleManager.Instance.ConnectedDevice is { } linked)
                 await linked.Disconnect();
             var radar = (DiscoveryPageViewModel)(await Shown<DiscoveryPage>()).BindingContext;
-            DiscoveryPageViewModel.TelemetryDeviceAndTelemetryDeviceInstallation Found() =>
-                radar.TelemetryDeviceAndTelemetryDeviceInstallationList.FirstOrDefault(d => d.TelemetryDeviceField.Core.idDevice == board);
-            await Until(() => Found() != null);
-            await OnMain(() => radar.OnDeviceTapped(Found()));
+            DiscoveryPageViewModel.TelemetryDeviceAndTelemetryDeviceInstallation found = null;
+            await Until(() => (found = radar.TelemetryDeviceAndTelemetryDeviceInstallationList.FirstOrDefault(d => d.TelemetryDeviceField.Core.idDevice == board)) != null);
+            await OnMain(() => radar.OnDeviceTapped(found));
             var page = await Shown<EquipmentTabbedPage>();
             await Until(() => page._viewModel.EquipmentLoaded);
             return page;
@@ -161,25 +166,33 @@ namespace Telneria.Tests
         public static Task Choose(EquipmentTabbedPage page, string option) =>
             OnMain(() => Find<SingleOperationWidget>(page.FindByName<EquipmentToolsTab>("ToolsPage")).First(o => o.Option == option).Select());
 
-        /// <summary>The views under element, itself first.</summary>
-        public static IEnumerable<Element> All(Element element) =>
-            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(All));
+        /// <summary>The views under element, itself first, read on the main thread as the app builds them.</summary>
+        public static List<Element> All(Element element) => Look(() => Under(element).ToList());
+
+        private static IEnumerable<Element> Under(Element element) =>
+            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Under));
 
         public static List<T> Find<T>(Element element) => All(element).OfType<T>().ToList();
 
-        public static List<string> Texts(Element element) => Find<Label>(element).Select(l => l.Text).ToList();
+        public static List<string> Texts(Element element) => Look(() => Find<Label>(element).Select(l => l.Text).ToList());
+
+        /// <summary>What the screen shows, read as a user's eye does: on the main thread, between the app's own steps.</summary>
+        public static T Look<T>(Func<T> read) =>
+            AndroidHost.IsMainThread ? read() : AndroidHost.InvokeAsync(read).GetAwaiter().GetResult();
 
         /// <summary>The widget of type T once its tab has built it.</summary>
         public static async Task<T> Widget<T>(Element tab) where T : Element
         {
-            await Until(() => Find<T>(tab).Any());
-            return Find<T>(tab).First();
+            T widget = null;
+            await Until(() => (widget = Find<T>(tab).FirstOrDefault()) != null);
+            return widget;
         }
 
         public static async Task<T> Popup<T>() where T : Page
         {
-            await Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is T);
-            return (T)(Page)PopupNavigation.Instance.PopupStack.Last();
+            T popup = null;
+            await Until(() => (popup = PopupNavigation.Instance.PopupStack.LastOrDefault() as T) != null);
+            return popup;
         }
 
         /// <summary>The user taps an alarm's notice while the app runs: MainActivity gets its intent.</summary>
@@ -220,21 +233,28 @@ namespace Telneria.Tests
                 .Invoke(owner, new object[] { null, args ?? EventArgs.Empty }));
         }
 
-        /// <summary>A tap on a row of the page's list, once it is listed (after the app's double-tap guard).</summary>
+        /// <summary>A tap on a row of the page's list as soon as it is listed (after the app's double-tap guard).</summary>
         public static async Task TapRow(Page page, string list, Func<object, bool> row)
         {
             var view = page.FindByName<ListView>(list);
-            await Until(() => view.ItemsSource?.Cast<object>().Any(row) == true);
             await Task.Delay(600);
-            await OnMain(() => view.SelectedItem = view.ItemsSource.Cast<object>().First(row));
+            await Until(() =>
+            {
+                var shown = view.ItemsSource?.Cast<object>().FirstOrDefault(row);
+                if (shown != null)
+                    view.SelectedItem = shown;
+                return shown != null;
+            });
         }
 
-        /// <summary>Waits for the condition (ten seconds unless told), then asserts it.</summary>
-        public static async Task Until(Func<bool> condition, int seconds = 10)
+        /// <summary>Waits for the condition, read on the main thread, for up to Limit; then asserts it.</summary>
+        public static async Task Until(Func<bool> condition)
         {
-            for (var i = 0; i < seconds * 20 && !condition(); i++)
+            var end = DateTime.UtcNow + Limit;
+            bool met;
+            while (!(met = await AndroidHost.InvokeAsync(condition)) && DateTime.UtcNow < end)
                 await Task.Delay(50);
-            Assert.True(condition());
+            Assert.True(met);
         }
 
         /// <summary>Runs on the main thread, as a tap does.</summary>

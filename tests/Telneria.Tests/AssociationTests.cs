@@ -406,7 +406,7 @@ namespace Telneria.Tests
             await ChooseLocation(await Shown<LocationStepPage>(), "Hotel Navigli");
             await ChooseEquipment(await Shown<EquipmentStepPage>(), "Freezer Navigli");
             var thermostat = Model<ThermostatStepViewModel>(await Shown<ThermostatStepPage>());
-            await Until(() => thermostat.Thermostats.Count == 2 && thermostat.IsSaveButtonVisible, 30);
+            await Until(() => thermostat.Thermostats.Count == 2 && thermostat.IsSaveButtonVisible);
             Assert.Equal(new[] { "Dixell XR06CX", "Eliwell ID974" }, thermostat.Thermostats.Select(t => t.name));
 
             await AppFixture.OnMain(() => thermostat.ThermostatModel = thermostat.Thermostats[0]);
@@ -533,7 +533,7 @@ namespace Telneria.Tests
             await Run(form.FindByName<Button>("btnConfirm").Command);
 
             var thermostat = Model<ThermostatStepViewModel>(await Shown<ThermostatStepPage>());
-            await Until(() => thermostat.IsSaveButtonVisible, 30);
+            await Until(() => thermostat.IsSaveButtonVisible);
             await Run(thermostat.SaveCommand);
             var recap = (await Shown<RecapStepPage>()).ViewModel;
             Assert.Equal(("SC4-123459", "Bar Como"), (recap.DeviceName, recap.LocationName));
@@ -585,7 +585,7 @@ namespace Telneria.Tests
             await ChooseLocation(await Shown<LocationStepPage>(), "Hotel Navigli");
             await ChooseEquipment(await Shown<EquipmentStepPage>(), "Freezer Navigli");
             var thermostat = Model<ThermostatStepViewModel>(await Shown<ThermostatStepPage>());
-            await Until(() => thermostat.IsSaveButtonVisible, 30);
+            await Until(() => thermostat.IsSaveButtonVisible);
             await Run(thermostat.SaveCommand);
             return await Shown<ChangeOwnerStepPage>();
         }
@@ -690,7 +690,7 @@ namespace Telneria.Tests
 
         private static Task<T> Shown<T>() where T : Page => AppFixture.Shown<T>();
 
-        private static Task Until(Func<bool> condition, int seconds = 10) => AppFixture.Until(condition, seconds);
+        private static Task Until(Func<bool> condition) => AppFixture.Until(condition);
 
         private static string Alert(string text) => Screen.Lines.LastOrDefault(l => l.Contains("alert:") && l.Contains(text));
     }

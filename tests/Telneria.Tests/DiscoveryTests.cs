@@ -56,7 +56,7 @@ namespace Telneria.Tests
             return ((NavigationPage)menuPage.Detail).CurrentPage;
         }
 
-        private static Task Until(Func<bool> condition, int seconds = 10) => AppFixture.Until(condition, seconds);
+        private static Task Until(Func<bool> condition) => AppFixture.Until(condition);
 
         private static T Named<T>(Element parent, string name) => parent.FindByName<T>(name);
 
@@ -94,9 +94,9 @@ namespace Telneria.Tests
             var page = await AppFixture.Shown<EquipmentTabbedPage>();
             await Until(() => page.GetEquipment() != null);
             if (page.GetTelemetryDevice() != null)
-                await Until(() => Bluetooth.BleManager.Instance.ConnectedDevice != null, 20);
+                await Until(() => Bluetooth.BleManager.Instance.ConnectedDevice != null);
             await Back();
-            await Until(() => Bluetooth.BleManager.Instance.ConnectedDevice == null, 20);
+            await Until(() => Bluetooth.BleManager.Instance.ConnectedDevice == null);
         }
 
         private static Task Select(ListView list, object item) => UserTap(() => list.SelectedItem = item);
@@ -107,7 +107,7 @@ namespace Telneria.Tests
         {
             var page = (DiscoveryPage)await Open("Equipment discovery");
             var radar = (DiscoveryPageViewModel)page.BindingContext;
-            await Until(() => radar.TelemetryDeviceAndTelemetryDeviceInstallationList.Count == 3, 20);
+            await Until(() => radar.TelemetryDeviceAndTelemetryDeviceInstallationList.Count == 3);
 
             Assert.False(radar.IsRefreshing);
             var found = radar.TelemetryDeviceAndTelemetryDeviceInstallationList.ToList();
@@ -129,7 +129,7 @@ namespace Telneria.Tests
             Store.Update(Store.DeviceInstallations, "90000000-0000-4000-8000-000000000001", i => i["removalDate"] = "2026-01-02T10:00:00+01:00");
             var page = await Radar();
             var radar = (DiscoveryPageViewModel)page.BindingContext;
-            await Until(() => radar.TelemetryDeviceAndTelemetryDeviceInstallationList.Count == 3, 20);
+            await Until(() => radar.TelemetryDeviceAndTelemetryDeviceInstallationList.Count == 3);
             Assert.True(radar.TelemetryDeviceAndTelemetryDeviceInstallationList.Single(i => i.TelemetryDeviceField.Core.code == "SC4-123456").IsDeviceInstallationsEmpty);
 
             // The search lists it first, as a device.
@@ -143,10 +143,10 @@ namespace Telneria.Tests
             var connection = (ConnectionStepViewModel)(await AppFixture.Shown<ConnectionStepPage>()).BindingContext;
             // The association (another job) connects to the board and checks its firmware; then
             // the user leaves it.
-            await Until(() => connection.ShowNextButton, 30);
+            await Until(() => connection.ShowNextButton);
             await Back();
             await AppFixture.Shown<AllEquipmentPage>();
-            await Until(() => Bluetooth.BleManager.Instance.ConnectedDevice == null, 20);
+            await Until(() => Bluetooth.BleManager.Instance.ConnectedDevice == null);
         }, Store.DeviceInstallations);
 
         [Fact]
@@ -160,7 +160,7 @@ namespace Telneria.Tests
                 var page = (DiscoveryPage)await Open("Equipment discovery");
                 var radar = (DiscoveryPageViewModel)page.BindingContext;
                 // What an earlier scan saw is listed until the first pass of this one ends.
-                await Until(() => radar.TelemetryDeviceAndTelemetryDeviceInstallationList.Count == 0 && radar.IsRefreshing, 15);
+                await Until(() => radar.TelemetryDeviceAndTelemetryDeviceInstallationList.Count == 0 && radar.IsRefreshing);
             }
             finally
             {

@@ -43,8 +43,6 @@ namespace Telneria.Tests
             Probe1 = "e2000000-0000-4000-8000-000000000001",
             Probe2 = "e2000000-0000-4000-8000-000000000002";
 
-        private const int Long = 30;
-
         private readonly AppFixture _app;
 
         public LiveTests(AppFixture app)
@@ -64,7 +62,7 @@ namespace Telneria.Tests
         private async Task<EquipmentTabbedPage> OpenLive()
         {
             var page = await _app.Open();
-            await Until(() => page._viewModel.EquipmentLiveViewModel.ShowLiveData, Long);
+            await Until(() => page._viewModel.EquipmentLiveViewModel.ShowLiveData);
             return page;
         }
 
@@ -104,7 +102,7 @@ namespace Telneria.Tests
             {
                 Peripheral().InRange = true;
             }
-            await Until(() => live.ShowLiveData, Long);
+            await Until(() => live.ShowLiveData);
         }
 
         /// <summary>
@@ -183,7 +181,7 @@ namespace Telneria.Tests
         /// <summary>The editor of the cabinet probe's thresholds.</summary>
         private static async Task<(AlarmParameters, TemperatureProveAlarmParametersSettingsViewModel)> Cabinet(AlarmSettings settings)
         {
-            await Until(() => Find<AlarmItem>(settings).Any(), Long);
+            await Until(() => Find<AlarmItem>(settings).Any());
             await Tap(Find<AlarmItem>(settings).First(i => Texts(i).Contains("Probe 1: Cabinet temperature")), "Edit_Clicked");
             var editor = await Shown<AlarmParameters>();
             return (editor, (TemperatureProveAlarmParametersSettingsViewModel)editor.BindingContext);
@@ -287,12 +285,12 @@ namespace Telneria.Tests
                 var firmware = NewerFirmware();
                 await OnMain(() => Find<Button>(Find<FirmwareUpdateWidget>(Live(page)).Single()).Single().SendClicked());
                 await Popup<FirmwareUpdateDialog>();
-                await Until(() => live.FirmwareUploadText?.StartsWith(Text("fragment_firmware_update_process_description_install_text")) == true, Long);
+                await Until(() => live.FirmwareUploadText?.StartsWith(Text("fragment_firmware_update_process_description_install_text")) == true);
                 // The phone's clock runs fast through the reboot's countdown (four minutes for an SC4).
                 AndroidHost.TimerSpeed = 100;
                 try
                 {
-                    await Until(() => live.FirmwareUploadText == Text("fragment_firmware_update_success_title_text"), Long);
+                    await Until(() => live.FirmwareUploadText == Text("fragment_firmware_update_success_title_text"));
                 }
                 finally
                 {
@@ -314,7 +312,7 @@ namespace Telneria.Tests
                 var page = await _app.Open();
                 var live = page._viewModel.EquipmentLiveViewModel;
 
-                await Until(() => live.IsFirmwareUpdateWidgetVisible, Long);
+                await Until(() => live.IsFirmwareUpdateWidgetVisible);
                 Assert.Equal(Text("fragment_firmware_update_process_description_wait_connection_text"), live.FirmwareUploadText);
                 Assert.Equal(build, Peripheral().Board.FirmwareBuild);
                 Assert.Equal("f0000000-0000-4000-8000-000000000001", Store.Str(Store.Find(Store.Devices, Device123456), "firmware"));
@@ -412,7 +410,7 @@ namespace Telneria.Tests
             await Choose(page, "Probes calibration title");
             await Tap(await Shown<CalibrationIntroductionPage>(), "OnStartTapped");
             var calibration = await Shown<CalibrationConfigurationPage>();
-            await Until(() => ((CalibrationConfigurationViewModel)calibration.BindingContext).IsSuccess, Long);
+            await Until(() => ((CalibrationConfigurationViewModel)calibration.BindingContext).IsSuccess);
             return calibration;
         }
 
@@ -431,7 +429,7 @@ namespace Telneria.Tests
             await TypeOffset(calibration, 0, 1.5);
             Assert.Equal($"{probes[0].Temperature + 1.5} °C", probes[0].TemperatureWithOffsetWithUm);
             await Tap(calibration, "OnEndTapped");
-            await Until(() => Parameter(Probe1, "CALIBRATION_VALUE") == 15, Long);
+            await Until(() => Parameter(Probe1, "CALIBRATION_VALUE") == 15);
             // Tenths of a degree, on each probe's own property.
             Assert.Equal(new short[] { 15, 0 }, new[] { Property(302), Property(312) });
             Assert.Equal(0, Parameter(Probe2, "CALIBRATION_VALUE"));

@@ -86,7 +86,7 @@ namespace Telneria.Tests
 
             // The notice is kept as it is posted; the centre is opened a moment later.
             var centre = new NotificationCenterViewModel();
-            for (var i = 0; i < 40 && !centre.Notifications.Any(n => n.AlarmGuid == ALARM); i++)
+            for (var end = DateTime.UtcNow + AppFixture.Limit; DateTime.UtcNow < end && !centre.Notifications.Any(n => n.AlarmGuid == ALARM);)
             {
                 await Task.Delay(50);
                 await centre.Load();
@@ -96,8 +96,7 @@ namespace Telneria.Tests
             await NotificationManager.Tap(posted.Key);
             var page = await AppFixture.Shown<NotificationPage>();
             var alarm = (AlarmNotificationViewModel)page.BindingContext;
-            for (var i = 0; i < 100 && !alarm.Loaded; i++)
-                await Task.Delay(50);
+            await AppFixture.Until(() => alarm.Loaded);
             Assert.True(alarm.HasAlarm);
             Assert.Equal(EQUIPMENT, alarm.Equipment.core.guid);
 

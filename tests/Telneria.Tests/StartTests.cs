@@ -67,9 +67,7 @@ namespace Telneria.Tests
                 login.Password = "wrong";
                 login.LoginCommand.Execute(null);
             });
-            for (var i = 0; i < 100 && (!login.CanSubmit || login.Info == null); i++)
-                await Task.Delay(50);
-
+            await AppFixture.Until(() => login.CanSubmit && login.Info != null);
             Assert.Equal("Wrong username or password", login.Info);
             Assert.IsType<LoginPage>(Screen.CurrentPage);
         }
@@ -122,10 +120,7 @@ namespace Telneria.Tests
             {
                 var menu = (FlyoutMenuViewModel)(await LogIn(await LoginPage(), "demo.user", "Demo#2026")).Flyout.BindingContext;
                 var settings = menu.MenuItems.Single(i => i.Title == "Account settings");
-                for (var i = 0; i < 100 && string.IsNullOrEmpty(settings.DotText); i++)
-                    await Task.Delay(50);
-
-                Assert.False(string.IsNullOrEmpty(settings.DotText));
+                await AppFixture.Until(() => !string.IsNullOrEmpty(settings.DotText));
                 Assert.Equal("baseline_drawer_notifications_24px", ((FileImageSource)menu.HamburgerIconSource).File);
                 Assert.True(AppAlertEngine.Get().HasAlerts);
             }
