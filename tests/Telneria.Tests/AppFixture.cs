@@ -150,6 +150,12 @@ namespace Telneria.Tests
         {
             await TypeCredentials(await LoginPage(), "demo.user", "Demo#2026");
             await InTheMenu();
+            return await TapOnTheRadar(board);
+        }
+
+        /// <summary>Taps the board found nearby on the radar: its equipment's page, once loaded.</summary>
+        public static async Task<EquipmentTabbedPage> TapOnTheRadar(uint board)
+        {
             // A link the last run was still making has ended with it.
             if (BleManager.Instance.ConnectedDevice is { } linked)
                 await linked.Disconnect();

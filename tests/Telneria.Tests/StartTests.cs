@@ -53,6 +53,17 @@ namespace Telneria.Tests
             Assert.Contains(menu, Screen.VisiblePages);
         }
 
+        // J02: the login's token expires while the equipment's widgets load together
+        [Fact]
+        public async Task AnExpiredLoginIsRenewedOnceForTheCallsItRefusedTogether()
+        {
+            await LogIn(await LoginPage(), "demo.user", "Demo#2026");
+            _app.Server.Tokens.ExpireAll();
+
+            await AppFixture.TapOnTheRadar(123456);
+            Assert.Equal("demo.user", Authenticator.Get().LoggedUser?.username);
+        }
+
         [Fact]
         public async Task LoginRefusesAWrongPasswordAndEmptyFields()
         {

@@ -57,8 +57,9 @@ namespace Telneria.Services.Data.RestApi.network
         internal static async Task<ApiResponse<T>> Send<T>(HttpMethod method, string url, HttpContent content,
             KeyValuePair<string, string>[] headers, Func<HttpResponseMessage, Task<T>> read, TimeSpan timeout)
         {
-            var response = await SendOnce(method, url, content, headers, read, timeout, Authenticator.Get().AccessToken);
-            if (response.Error != null && response.Error.IsAuthError() && await Authenticator.Get().RefreshToken())
+            var token = Authenticator.Get().AccessToken;
+            var response = await SendOnce(method, url, content, headers, read, timeout, token);
+            if (response.Error != null && response.Error.IsAuthError() && await Authenticator.Get().RefreshToken(token))
                 response = await SendOnce(method, url, content, headers, read, timeout, Authenticator.Get().AccessToken);
             return response;
         }

@@ -22,6 +22,9 @@ namespace Telneria.Services.Data.RestApi.network
 
         private Token _token;
 
+        /// <summary>The refresh under way, and the token it replaces.</summary>
+        private (string refused, Task<bool> refresh) _refreshing;
+
         public static Authenticator Get() => Instance;
 
         /// <summary>
@@ -74,6 +77,24 @@ namespace Telneria.Services.Data.RestApi.network
                 return false;
 
             return (await LoadUser()).Error == null;
+        }
+
+        /// <summary>
+        /// A token for a call the server refused with this one: the calls refused together share
+        /// one refresh (a refresh token serves once), and a token already replaced (refreshed, or
+        /// a new login) is not refreshed again.
+        /// </summary>
+        /// <returns>true when a newer token than the refused one is there</returns>
+        public Task<bool> RefreshToken(string refused)
+        {
+            lock (this)
+            {
+                if (_token == null || _token.token != refused)
+                    return Task.FromResult(_token != null);
+                if (_refreshing.refused != refused)
+                    _refreshing = (refused, RefreshToken());
+                return _refreshing.refresh;
+            }
         }
 
         /// <returns>true when a new token replaced the expired one</returns>
