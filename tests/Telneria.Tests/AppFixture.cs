@@ -78,11 +78,22 @@ namespace Telneria.Tests
         {
             if (Screen.Application != null)
                 await OnMain(() => Screen.Application.MainPage = new ContentPage());
-            if (PopupNavigation.Instance.PopupStack.Any())
-                await PopupNavigation.Instance.PopAllAsync();
+            await AndroidHost.InvokeAsync(async () =>
+            {
+                if (PopupNavigation.Instance.PopupStack.Any())
+                    await PopupNavigation.Instance.PopAllAsync();
+                return true;
+            });
+            await Unlinked();
+        }
+
+        /// <summary>No board left linked: the link is ended on the main thread, where the app ends it too.</summary>
+        public static Task Unlinked() => AndroidHost.InvokeAsync(async () =>
+        {
             if (BleManager.Instance.ConnectedDevice is { } linked)
                 await linked.Disconnect();
-        }
+            return true;
+        });
 
         /// <summary>A fresh start of the app, with what the phone kept from earlier runs.</summary>
         public async Task<MainActivity> Start(Intent intent = null)
@@ -157,8 +168,7 @@ namespace Telneria.Tests
         public static async Task<EquipmentTabbedPage> TapOnTheRadar(uint board)
         {
             // A link the last run was still making has ended with it.
-            if (BleManager.Instance.ConnectedDevice is { } linked)
-                await linked.Disconnect();
+            await Unlinked();
             var radar = (DiscoveryPageViewModel)(await Shown<DiscoveryPage>()).BindingContext;
             DiscoveryPageViewModel.TelemetryDeviceAndTelemetryDeviceInstallation found = null;
             await Until(() => (found = radar.TelemetryDeviceAndTelemetryDeviceInstallationList.FirstOrDefault(d => d.TelemetryDeviceField.Core.idDevice == board)) != null);

@@ -74,13 +74,13 @@ namespace Telneria.Tests
             board.InRange = true;
             try
             {
-                await Disconnected();
+                await AppFixture.Unlinked();
                 await test();
             }
             finally
             {
                 board.InRange = false;
-                await Disconnected();
+                await AppFixture.Unlinked();
                 await BleManager.Instance.StopScan();
                 foreach (var (collection, records) in saved)
                 {
@@ -588,13 +588,6 @@ namespace Telneria.Tests
             await Until(() => thermostat.IsSaveButtonVisible);
             await Run(thermostat.SaveCommand);
             return await Shown<ChangeOwnerStepPage>();
-        }
-
-        /// <summary>No board left connected (the phone scans only while none is).</summary>
-        private static async Task Disconnected()
-        {
-            if (BleManager.Instance.ConnectedDevice is { } device)
-                await device.Disconnect();
         }
 
         /// <summary>demo.user (or the user given) logged in, the menu entry with this title chosen.</summary>
