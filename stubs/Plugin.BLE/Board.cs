@@ -182,6 +182,9 @@ namespace Plugin.BLE.Simulation
                 return _uploaded.TryGetValue(uploadType, out var file) ? file : null;
         }
 
+        /// <summary>The board's switches, as it reads them now.</summary>
+        public IReadOnlyList<DigitalInputData> DigitalInputs => _data.DigitalInputs;
+
         public byte[] Property(ushort id)
         {
             lock (_state)
@@ -432,17 +435,26 @@ namespace Plugin.BLE.Simulation
                 : new byte[] { 1, thermostat.Manufacturer, thermostat.Model };
         }
 
-        /// <summary>Each probe drifts a few tenths of a degree around its value over a minute.</summary>
+        /// <summary>
+        /// Each probe drifts a few tenths of a degree around its value over a minute; each digital
+        /// input reads at its own position.
+        /// </summary>
         private byte[] DiagnosticsPayload()
         {
             var seconds = (DateTime.UtcNow - _started).TotalSeconds;
             var p = new PayloadWriter();
             p.Date(DateTime.UtcNow);
             p.U8((byte)_data.Battery);
-            p.U8((byte)(_data.Probes.Count + 1));
+            var values = _data.Probes.Select((probe, i) => probe + (int)Math.Round(4 * Math.Sin(seconds * Math.PI / 30 + i))).ToList();
+            foreach (var input in _data.DigitalInputs)
+            {
+                while (values.Count <= input.Position)
+                    values.Add(0);
+                values[input.Position] = input.Open ? 1 : 0;
+            }
+            p.U8((byte)(values.Count + 1));
             p.U32(_data.FreeHeap);
-            for (var i = 0; i < _data.Probes.Count; i++)
-                p.U16((ushort)(_data.Probes[i] + (int)Math.Round(4 * Math.Sin(seconds * Math.PI / 30 + i))));
+            values.ForEach(v => p.U16((ushort)v));
             return p.ToArray();
         }
 

@@ -30,6 +30,9 @@ namespace Plugin.BLE.Simulation
         /// <summary>Probe readings in tenths of a kelvin; they drift around these values.</summary>
         public List<int> Probes { get; set; } = new List<int>();
 
+        /// <summary>Its digital inputs (a door switch), read among its diagnostics after the probes.</summary>
+        public List<DigitalInputData> DigitalInputs { get; set; } = new List<DigitalInputData>();
+
         public List<AlarmData> Alarms { get; set; } = new List<AlarmData>();
         public ThermostatData Thermostat { get; set; }
         public CellData Cell { get; set; }
@@ -73,6 +76,15 @@ namespace Plugin.BLE.Simulation
         public int MinutesAgo { get; set; }
         public List<ushort> Channels { get; set; } = new List<ushort>();
         public List<ushort> Values { get; set; } = new List<ushort>();
+    }
+
+    public class DigitalInputData
+    {
+        /// <summary>Its place in the board's diagnostics; a place before it that no probe fills reads 0.</summary>
+        public int Position { get; set; }
+
+        /// <summary>Read as 1 when open, 0 when closed; a test may open or close it.</summary>
+        public bool Open { get; set; }
     }
 
     public class ThermostatData

@@ -143,7 +143,7 @@ namespace Telneria.Tests
             var diagnostics = await device.GetDiagnostics(_cts.Token);
 
             Assert.Equal(64, diagnostics.BatteryLevel);
-            Assert.Equal(2, diagnostics.DiagnosticList.Count);
+            Assert.Equal(4, diagnostics.DiagnosticList.Count);
             Assert.InRange(diagnostics.DiagnosticList[0], 2773 - 4, 2773 + 4);
             Assert.InRange(diagnostics.Timestamp, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
         }
@@ -341,7 +341,7 @@ namespace Telneria.Tests
             var device = await Connect(TIO_BOARD);
             BoardOf(TIO_BOARD).CorruptAnswers = 1;
 
-            Assert.Equal(3, (await device.GetDiagnostics(_cts.Token)).DiagnosticList.Count);
+            Assert.Equal(4, (await device.GetDiagnostics(_cts.Token)).DiagnosticList.Count);
             Assert.Equal(2, BoardOf(TIO_BOARD).Received.TakeLast(2).Count(c => c == Board.Code.READ_DIAGNOSTICS_REQ));
         }
 

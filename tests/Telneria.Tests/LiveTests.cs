@@ -105,6 +105,30 @@ namespace Telneria.Tests
             await Until(() => live.ShowLiveData);
         }
 
+        /// <summary>Runs test with the board's door closed, then opens it again.</summary>
+        private static async Task DoorClosed(Func<Task> test)
+        {
+            var door = Peripheral().Board.DigitalInputs.Single();
+            door.Open = false;
+            try
+            {
+                await test();
+            }
+            finally
+            {
+                door.Open = true;
+            }
+        }
+
+        // J39: the door as the board's switch reads it.
+        [Fact]
+        public async Task TheLiveTabShowsTheDoorAsTheDeviceReadsIt()
+        {
+            var page = await OpenLive();
+            await Until(() => Texts(Live(page)).Contains("OPEN"));
+            await DoorClosed(() => Until(() => Texts(Live(page)).Contains("CLOSED")));
+        }
+
         /// <summary>
         /// The big chart of the cabinet's temperature (a tap on its card on the data tab) with the
         /// alarms on, on the twelve hours before noon of 12 January 2026.
