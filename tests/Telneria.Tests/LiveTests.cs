@@ -129,6 +129,20 @@ namespace Telneria.Tests
             await DoorClosed(() => Until(() => Texts(Live(page)).Contains("CLOSED")));
         }
 
+        // J39: back from an operation of the tools tab, the live tab reads the device again.
+        [Fact]
+        public async Task BackFromAnOperationTheLiveTabReadsTheDeviceAgain()
+        {
+            var settings = await AlarmConfiguration(await OpenLive());
+            await Until(() => Find<AlarmItem>(settings).Any());
+            await DoorClosed(async () =>
+            {
+                await Tap(settings, "OnCloseProcess");
+                var page = await Shown<EquipmentTabbedPage>();
+                await Until(() => Texts(Live(page)).Contains("CLOSED"));
+            });
+        }
+
         /// <summary>
         /// The big chart of the cabinet's temperature (a tap on its card on the data tab) with the
         /// alarms on, on the twelve hours before noon of 12 January 2026.

@@ -321,8 +321,9 @@ namespace Telneria.ViewModels
 
         private async void LoadTelemetryDevice()
         {
-            // Taken now: a Destroy while the device is still loading cancels this load.
-            var token = DataUpdateTimerCancellation.Token;
+            // Taken on the main thread after the Destroy a reload posts before it: a Destroy while
+            // the device is still loading cancels this load.
+            var token = await Device.InvokeOnMainThreadAsync(() => DataUpdateTimerCancellation.Token);
             var response = await ApiRepository.GetEquipment(EquipmentGuid);
 
             if (response.Response != null)
@@ -483,7 +484,8 @@ namespace Telneria.ViewModels
         /// <summary>
         /// With KeepConnection set, only the polling token is cancelled, and the BLE connection and
         /// its subscriptions stay alive. Otherwise the device is disconnected, all subscriptions
-        /// are disposed, and a fresh destroyer and token are created so Initialize can run again.
+        /// are disposed, and a fresh destroyer is created. Either way a fresh token is created so
+        /// Initialize can run again.
         /// </summary>
         public void Destroy()
         {
@@ -513,10 +515,10 @@ namespace Telneria.ViewModels
                         destroyer.Dispose();
 
                         destroyer = new CompositeDisposable();
-                        DataUpdateTimerCancellation = new CancellationTokenSource();
-
-                        destroyer.Add(DataUpdateTimerCancellation);
                     }
+                    DataUpdateTimerCancellation = new CancellationTokenSource();
+
+                    destroyer.Add(DataUpdateTimerCancellation);
                 }
                 catch (Exception e) { };
             });
