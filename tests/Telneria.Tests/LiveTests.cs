@@ -184,6 +184,21 @@ namespace Telneria.Tests
             Assert.Same(alarm.Alarm, (await Popup<AlarmInformationsPopup>()).Alarm);
         }
 
+        // J40: the arrows move the window by its width, across midnight too.
+        [Fact]
+        public async Task TheBigChartsArrowsMoveItsWindowByTwelveHours()
+        {
+            var chart = await CabinetChartOfTheTwelfthMorning();
+            var model = (BigChartViewModel)chart.BindingContext;
+
+            await Tap(chart, "OnLeftClicked");
+            await Until(() => !model.IsLoading);
+            Assert.Equal((new DateTime(2026, 1, 11, 11, 59, 59), new DateTime(2026, 1, 11, 23, 59, 59)), (model.WindowStart, model.CurrentDate));
+            await Tap(chart, "OnRightClicked");
+            await Until(() => !model.IsLoading);
+            Assert.Equal(new DateTime(2026, 1, 12, 11, 59, 59), model.CurrentDate);
+        }
+
         // J40: the filter keeps the alarm types chosen.
         [Fact]
         public async Task TheBigChartDrawsOnlyTheAlarmTypesChosen()

@@ -77,6 +77,13 @@ namespace Telneria.ViewModels.EquipmentPageVM.BigChart
             get => _currentDate;
             set
             {
+                // The date picker shows the window's day only and writes that day back: the
+                // window stays where it is.
+                if (value == _currentDate.Date)
+                {
+                    return;
+                }
+
                 SetValue(ref _currentDate, value);
                 NextButtonVisible = value < DateTime.Now;
             }
