@@ -212,6 +212,15 @@ namespace Telneria.Tests
             await Tap(filter, "OnApply");
             await Until(() => Alarms(chart).Select(a => a.Text).SequenceEqual(new[] { "Temperature out of range" }));
             Assert.Equal("ic_filter_selected", ((BigChartViewModel)chart.BindingContext).AlarmTypesFiltersIconSource);
+
+            // With none chosen, none is drawn.
+            await Tap(chart, "OnFilterTapped");
+            filter = await Popup<AlarmTypesFilterPopUp>();
+            await OnMain(() => filter.AlarmTypesFilters.Single(f => f.Checked).Checked = false);
+            await Tap(filter, "OnApply");
+            await Until(() => chart.FindByName<GalmevexChart>("Chart").ChartAnnotations.OfType<VerticalLineAnnotation>().Any(a => a.Text != null));
+            Assert.Empty(Look(() => Alarms(chart).ToList()));
+            Assert.Equal("ic_filter_selected", ((BigChartViewModel)chart.BindingContext).AlarmTypesFiltersIconSource);
         }
 
         private JsonNode ParameterField(string source, string meaning, string field) =>

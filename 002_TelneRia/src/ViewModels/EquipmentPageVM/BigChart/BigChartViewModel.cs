@@ -44,7 +44,7 @@ namespace Telneria.ViewModels.EquipmentPageVM.BigChart
         private bool _alarmsOn;
         private bool _nextButtonVisible;
         private List<Alarm> _windowAlarms = new List<Alarm>();
-        private List<Alarm> _allowedAlarms = new List<Alarm>();
+        private List<Alarm> _allowedAlarms;
 
         public BigChartViewModel(string equipmentGuid, TimeZoneInfo timeZone)
         {
@@ -160,7 +160,7 @@ namespace Telneria.ViewModels.EquipmentPageVM.BigChart
 
         public string AlarmIconSource => AlarmsOn ? "ic_alarm_on" : "ic_alarm_off";
 
-        public string AlarmTypesFiltersIconSource => AllowedAlarms.Any() ? "ic_filter_selected" : "ic_filter";
+        public string AlarmTypesFiltersIconSource => AllowedAlarms != null ? "ic_filter_selected" : "ic_filter";
 
         /// <summary>
         /// One alarm of each type raised in the window, to choose which types are drawn.
@@ -172,7 +172,7 @@ namespace Telneria.ViewModels.EquipmentPageVM.BigChart
             .ToList();
 
         /// <summary>
-        /// The alarms whose types are drawn; empty means every type.
+        /// The alarms whose types are drawn; null means every type.
         /// </summary>
         public List<Alarm> AllowedAlarms
         {
@@ -341,11 +341,11 @@ namespace Telneria.ViewModels.EquipmentPageVM.BigChart
 
             _windowAlarms = alarms.Response.list ?? new List<Alarm>();
 
-            var allowedTypes = AllowedAlarms.Select(a => a.type?.guid).ToList();
+            var allowedTypes = AllowedAlarms?.Select(a => a.type?.guid).ToList();
             var annotations = new List<ChartAnnotation>();
             foreach (var alarm in _windowAlarms)
             {
-                if (allowedTypes.Any() && !allowedTypes.Contains(alarm.type?.guid))
+                if (allowedTypes != null && !allowedTypes.Contains(alarm.type?.guid))
                 {
                     continue;
                 }
@@ -405,12 +405,12 @@ namespace Telneria.ViewModels.EquipmentPageVM.BigChart
         /// </summary>
         public void SetAlarmTypeFilters(List<Alarm> alarms, bool all)
         {
-            AllowedAlarms = all || alarms == null ? new List<Alarm>() : alarms;
+            AllowedAlarms = all ? null : alarms;
         }
 
         public void DisableAlarmTypeFilters()
         {
-            AllowedAlarms = new List<Alarm>();
+            AllowedAlarms = null;
         }
     }
 }
