@@ -105,6 +105,44 @@ namespace Telneria.Tests
             await Until(() => live.ShowLiveData);
         }
 
+        /// <summary>Runs test with the board's door closed, then opens it again.</summary>
+        private static async Task DoorClosed(Func<Task> test)
+        {
+            var door = Peripheral().Board.DigitalInputs.Single();
+            door.Open = false;
+            try
+            {
+                await test();
+            }
+            finally
+            {
+                door.Open = true;
+            }
+        }
+
+        // J39: the door as the board's switch reads it.
+        [Fact]
+        public async Task TheLiveTabShowsTheDoorAsTheDeviceReadsIt()
+        {
+            var page = await OpenLive();
+            await Until(() => Texts(Live(page)).Contains("OPEN"));
+            await DoorClosed(() => Until(() => Texts(Live(page)).Contains("CLOSED")));
+        }
+
+        // J39: back from an operation of the tools tab, the live tab reads the device again.
+        [Fact]
+        public async Task BackFromAnOperationTheLiveTabReadsTheDeviceAgain()
+        {
+            var settings = await AlarmConfiguration(await OpenLive());
+            await Until(() => Find<AlarmItem>(settings).Any());
+            await DoorClosed(async () =>
+            {
+                await Tap(settings, "OnCloseProcess");
+                var page = await Shown<EquipmentTabbedPage>();
+                await Until(() => Texts(Live(page)).Contains("CLOSED"));
+            });
+        }
+
         /// <summary>
         /// The big chart of the cabinet's temperature (a tap on its card on the data tab) with the
         /// alarms on, on the twelve hours before noon of 12 January 2026.
@@ -146,6 +184,21 @@ namespace Telneria.Tests
             Assert.Same(alarm.Alarm, (await Popup<AlarmInformationsPopup>()).Alarm);
         }
 
+        // J40: the arrows move the window by its width, across midnight too.
+        [Fact]
+        public async Task TheBigChartsArrowsMoveItsWindowByTwelveHours()
+        {
+            var chart = await CabinetChartOfTheTwelfthMorning();
+            var model = (BigChartViewModel)chart.BindingContext;
+
+            await Tap(chart, "OnLeftClicked");
+            await Until(() => !model.IsLoading);
+            Assert.Equal((new DateTime(2026, 1, 11, 11, 59, 59), new DateTime(2026, 1, 11, 23, 59, 59)), (model.WindowStart, model.CurrentDate));
+            await Tap(chart, "OnRightClicked");
+            await Until(() => !model.IsLoading);
+            Assert.Equal(new DateTime(2026, 1, 12, 11, 59, 59), model.CurrentDate);
+        }
+
         // J40: the filter keeps the alarm types chosen.
         [Fact]
         public async Task TheBigChartDrawsOnlyTheAlarmTypesChosen()
@@ -158,6 +211,15 @@ namespace Telneria.Tests
             await OnMain(() => filter.AlarmTypesFilters.Single(f => f.Alarm.type.name == "Switch open for a long time").Checked = false);
             await Tap(filter, "OnApply");
             await Until(() => Alarms(chart).Select(a => a.Text).SequenceEqual(new[] { "Temperature out of range" }));
+            Assert.Equal("ic_filter_selected", ((BigChartViewModel)chart.BindingContext).AlarmTypesFiltersIconSource);
+
+            // With none chosen, none is drawn.
+            await Tap(chart, "OnFilterTapped");
+            filter = await Popup<AlarmTypesFilterPopUp>();
+            await OnMain(() => filter.AlarmTypesFilters.Single(f => f.Checked).Checked = false);
+            await Tap(filter, "OnApply");
+            await Until(() => chart.FindByName<GalmevexChart>("Chart").ChartAnnotations.OfType<VerticalLineAnnotation>().Any(a => a.Text != null));
+            Assert.Empty(Look(() => Alarms(chart).ToList()));
             Assert.Equal("ic_filter_selected", ((BigChartViewModel)chart.BindingContext).AlarmTypesFiltersIconSource);
         }
 
