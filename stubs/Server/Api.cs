@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
@@ -24,6 +25,11 @@ namespace Telneria.Server
 
         public static JsonObject ErrorBody(string code, string message) =>
             new JsonObject { ["error"] = code, ["message"] = message };
+
+        /// <summary>A short HTML document: its title as heading, then each paragraph.</summary>
+        public static IResult Html(string title, params string[] paragraphs) =>
+            Results.Content($"<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>{WebUtility.HtmlEncode(title)}</title></head><body><h1>{WebUtility.HtmlEncode(title)}</h1>"
+                            + string.Concat(paragraphs.Select(p => "<p>" + WebUtility.HtmlEncode(p) + "</p>")) + "</body></html>", "text/html", Encoding.UTF8);
 
         public static IResult NotFound(string what) => Error(StatusCodes.Status404NotFound, "not_found", what + " not found");
 

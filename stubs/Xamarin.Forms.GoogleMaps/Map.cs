@@ -1,11 +1,13 @@
 // Stand-in for Xamarin.Forms.GoogleMaps (not served here): the map view draws nothing and keeps
 // what the app gives it (pins, circles, UI settings, the region it moved to, the camera it
 // animated to) for the app and tests to read back. SendPinClicked, SendInfoWindowClicked and
-// Circle.SendTap raise the events a tap on the map would.
+// Circle.SendTap raise the events a tap on the map would. Its Geocoder places the addresses of
+// addresses.json (no geocoding service is reached here).
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Text.Json;
 using System.Threading.Tasks;
 
 namespace Xamarin.Forms.GoogleMaps
@@ -184,11 +186,21 @@ namespace Xamarin.Forms.GoogleMaps
 
     public sealed class Geocoder
     {
-        /// <summary>Test hook: answers address look-ups. No geocoding service is reached here, so by
-        /// default an address resolves to no position.</summary>
-        public static Func<string, Task<IEnumerable<Position>>> GeocodeAddress { get; set; } =
-            address => Task.FromResult(Enumerable.Empty<Position>());
+        /// <summary>The addresses of addresses.json with their positions.</summary>
+        private static readonly Lazy<List<(string Address, Position Position)>> Known = new Lazy<List<(string, Position)>>(Load);
 
-        public Task<IEnumerable<Position>> GetPositionsForAddressAsync(string address) => GeocodeAddress(address);
+        /// <summary>The position of the known address the text names, case and spacing aside; none for any other.</summary>
+        public Task<IEnumerable<Position>> GetPositionsForAddressAsync(string address) =>
+            Task.FromResult<IEnumerable<Position>>(Known.Value.Where(k => Key(k.Address) == Key(address)).Select(k => k.Position).ToList());
+
+        private static string Key(string address) => string.Concat((address ?? "").Where(c => !char.IsWhiteSpace(c))).ToLowerInvariant();
+
+        private static List<(string, Position)> Load()
+        {
+            using var stream = typeof(Geocoder).Assembly.GetManifestResourceStream("Xamarin.Forms.GoogleMaps.addresses.json");
+            using var addresses = JsonDocument.Parse(stream!, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip });
+            return addresses.RootElement.EnumerateArray().Select(a => (a.GetProperty("address").GetString(),
+                new Position(a.GetProperty("latitude").GetDouble(), a.GetProperty("longitude").GetDouble()))).ToList();
+        }
     }
 }

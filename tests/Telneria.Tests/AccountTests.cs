@@ -72,6 +72,49 @@ namespace Telneria.Tests
 
         private static Task Run(System.Windows.Input.ICommand command) => AppFixture.OnMain(() => command.Execute(null));
 
+        /// <summary>The document the page's web view loads from its address.</summary>
+        private static Task<string> Loaded(Page page) =>
+            new System.Net.Http.HttpClient().GetStringAsync(((UrlWebViewSource)AppFixture.Look(() => page.FindByName<WebView>("Webview").Source)).Url);
+
+        /// <summary>
+        /// Fills in the sign-up page for a new bar with the device's code and PIN and taps Sign up; then check
+        /// runs, and the account the sign-up may have made goes.
+        /// </summary>
+        private async Task SigningUp(string device, string pin, Func<UserViewModel, Task> check)
+        {
+            var login = await LoginPage();
+            await Task.Delay(600); // the app's double-tap guard
+            await Run(login.SignUpCommand);
+            var form = (await Shown<SignUpPage>()).viewModel;
+            try
+            {
+                await AppFixture.OnMain(() =>
+                {
+                    form.Email = "signup.user@newbar.example";
+                    form.Name = "Sara";
+                    form.Surname = "Neri";
+                    form.CompanyName = "New Bar";
+                    form.Username = "signup.user";
+                    form.Password = "Signup#2026";
+                    form.SerialNumberDevice = device;
+                    form.PinUnlock = pin;
+                    form.PrivacyPolicy = form.TermsOfUse = true;
+                    form.SignUpUser.Execute(null);
+                });
+                await Until(() => form.CanSubmit);
+                await check(form);
+            }
+            finally
+            {
+                var user = Store.FindBy(Store.Users, u => Store.Str(u, "username") == "signup.user");
+                if (user != null)
+                {
+                    Store.Remove(Store.Users, Store.Key(user));
+                    Store.Remove(Store.Companies, Store.Str(user, "company"));
+                }
+            }
+        }
+
         // J03
         [Fact]
         public async Task ANewUserGoesThroughPolicyTermsAndCredentialsToTheMenu() => await Restoring(Store.Users, new[] { NewUser }, async () =>
@@ -101,7 +144,7 @@ namespace Telneria.Tests
         {
             await LogIn(await LoginPage(), "new.user", "Welcome#1");
             var policy = await Shown<PrivacyPolicyPage>();
-            Assert.Contains("media/docs/privacyPolicy", ((UrlWebViewSource)Form(policy).PrivacyPolicySource).Url);
+            Assert.Contains("<h1>Privacy policy</h1>", await Loaded(policy));
 
             await Run(Form(policy).AcceptPrivacyPolicyCommand);
             await Shown<TermsOfServicePage>();
@@ -117,7 +160,9 @@ namespace Telneria.Tests
             Store.Update(Store.Users, NewUser, u => u["privacyPolicyOK"] = true);
             await LogIn(await LoginPage(), "new.user", "Welcome#1");
 
-            await Run(Form(await Shown<TermsOfServicePage>()).AcceptTermsOfServiceCommand);
+            var terms = await Shown<TermsOfServicePage>();
+            Assert.Contains("<h1>Terms of service</h1>", await Loaded(terms));
+            await Run(Form(terms).AcceptTermsOfServiceCommand);
             await Shown<ChangeUsernameAndPasswordPage>();
 
             Assert.True(Store.Find(Store.Users, NewUser)["termsOfServiceOK"]!.GetValue<bool>());
@@ -217,27 +262,9 @@ namespace Telneria.Tests
 
         // J09
         [Fact]
-        public async Task SigningUpWithADeviceAndItsPinCreatesTheAccount() => await Restoring(Store.Devices, new[] { Device123457 }, async () =>
-        {
-            var login = await LoginPage();
-            await Run(login.SignUpCommand);
-            var form = (await Shown<SignUpPage>()).viewModel;
-            try
+        public async Task SigningUpWithADeviceAndItsPinCreatesTheAccount() => await Restoring(Store.Devices, new[] { Device123457 },
+            () => SigningUp("SC4-123457", "7315", async form =>
             {
-                await AppFixture.OnMain(() =>
-                {
-                    form.Email = "signup.user@newbar.example";
-                    form.Name = "Sara";
-                    form.Surname = "Neri";
-                    form.CompanyName = "New Bar";
-                    form.Username = "signup.user";
-                    form.Password = "Signup#2026";
-                    form.SerialNumberDevice = "SC4-123457";
-                    form.PinUnlock = "7315";
-                    form.PrivacyPolicy = form.TermsOfUse = true;
-                    form.SignUpUser.Execute(null);
-                });
-                await Until(() => form.CanSubmit);
                 Assert.Null(form.Info ?? form.EmailError ?? form.UsernameError ?? form.PasswordError ?? form.SerialNumberError ?? form.PinUnlockError);
                 await InTheMenu();
 
@@ -246,16 +273,16 @@ namespace Telneria.Tests
                 Assert.Equal("signup.user", Authenticator.Get().LoggedUser.username);
                 Assert.Equal(Store.Str(user, "company"), Store.Str(Store.Find(Store.Devices, Device123457), "dataOwnerGuid"));
                 Assert.Null(Authenticator.Get().GetReclaimedDevice());
-            }
-            finally
-            {
-                var user = Store.FindBy(Store.Users, u => Store.Str(u, "username") == "signup.user");
-                if (user != null)
-                {
-                    Store.Remove(Store.Users, Store.Key(user));
-                    Store.Remove(Store.Companies, Store.Str(user, "company"));
-                }
-            }
+            }));
+
+        // J09, J10: a customer's device, which its claim after the first login would refuse, is refused at sign-up
+        [Fact]
+        public async Task ADeviceItsClaimWouldRefuseIsRefusedAtSignUp() => await SigningUp("SC2-123458", "2604", form =>
+        {
+            Assert.Equal("Invalid device challenge", form.PinUnlockError);
+            Assert.IsType<SignUpPage>(Screen.CurrentPage);
+            Assert.Null(Store.FindBy(Store.Users, u => Store.Str(u, "username") == "signup.user"));
+            return Task.CompletedTask;
         });
 
         // J10

@@ -259,22 +259,12 @@ namespace Telneria.Tests
             await Handler(page, "OnCreateButtonClicked");
             var formPage = await Shown<CreateLocationStepPage>();
             var form = Model<CreateLocationStepViewModel>(formPage);
-            var geocode = Xamarin.Forms.GoogleMaps.Geocoder.GeocodeAddress;
-            Xamarin.Forms.GoogleMaps.Geocoder.GeocodeAddress = address =>
-                Task.FromResult<IEnumerable<Xamarin.Forms.GoogleMaps.Position>>(new[] { new Xamarin.Forms.GoogleMaps.Position(45.4668, 9.1839) });
-            try
-            {
-                await Handler(formPage, "OnMapTapped");
-                var picker = await Shown<LocationMapPicker>();
-                await AppFixture.OnMain(() => picker.FindByName<SearchBar>("AddressSearchBar").Text = "Via Dante 5, 20121 Milano MI, Italy");
-                await Handler(picker, "OnSearchButtonPressed");
-                await Handler(picker, "OnConfirmClicked");
-                await Shown<CreateLocationStepPage>();
-            }
-            finally
-            {
-                Xamarin.Forms.GoogleMaps.Geocoder.GeocodeAddress = geocode;
-            }
+            await Handler(formPage, "OnMapTapped");
+            var picker = await Shown<LocationMapPicker>();
+            await AppFixture.OnMain(() => picker.FindByName<SearchBar>("AddressSearchBar").Text = "Via Dante 5, 20121 Milano MI, Italy");
+            await Handler(picker, "OnSearchButtonPressed");
+            await Handler(picker, "OnConfirmClicked");
+            await Shown<CreateLocationStepPage>();
 
             await Run(form.CreateLocationCommand);
             Assert.Equal("This field is required", form.LocationNameError);
@@ -314,8 +304,9 @@ namespace Telneria.Tests
 
             var equipment = Store.FindBy(Store.Equipment, e => Store.Str(e["customerCode"] as JsonObject, "code") == "C-2001");
             Assert.Equal("30000000-0000-4000-8000-000000000002", Store.Str(equipment, "model"));
-            Assert.NotNull(Store.FindBy(Store.DeviceInstallations, i => Store.Str(i, "equipment") == Store.Key(equipment)
-                                                                    && Store.Str(i, "device") == "d0000000-0000-4000-8000-000000123458" && Store.Str(i, "removalDate") == null));
+            // The board is installed in the new equipment only: its installation in Freezer Centrale has ended.
+            Assert.Equal(new[] { Store.Key(equipment) }, Store.Where(Store.DeviceInstallations, i => Store.Str(i, "device") == "d0000000-0000-4000-8000-000000123458"
+                                                                                                && Store.Str(i, "removalDate") == null).Select(i => Store.Str(i, "equipment")));
             Assert.Contains(Store.Key(equipment), Store.All(Store.EquipmentInstallations).Where(i => Store.Str(i, "removalDate") == null
                 && Store.Str(Store.Find(Store.Plants, Store.Str(i, "plant")), "location") == "10000000-0000-4000-8000-000000000004").Select(i => Store.Str(i, "core")));
         });

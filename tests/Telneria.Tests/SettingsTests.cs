@@ -287,6 +287,12 @@ namespace Telneria.Tests
             await AppFixture.TapRow(group, "List", i => ((ServiceInstance)i).entityName == "SC4-123456");
             details = await AppFixture.Shown<SubscriptionDetails>();
             Assert.True(((SubscriptionDetailsViewModel)details.BindingContext).IsDismissSubscriptionLayoutVisible);
+            // The paid plan's invoice opens in the browser.
+            await Until(() => AppFixture.Find<Button>(details).Any(b => b.Text == "Invoice" && b.IsVisible));
+            await AppFixture.Tap(details, "OnCurrentPlanInvoiceIconClicked");
+            string invoice = null;
+            await Until(() => (invoice = Screen.Lines.LastOrDefault(l => l.StartsWith("[screen] open: ") && l.Contains("/invoices/"))) != null);
+            Assert.Contains("SC4-123456", await new System.Net.Http.HttpClient().GetStringAsync(invoice.Substring("[screen] open: ".Length)));
             await AppFixture.Tap(details, "OnDismissSubscriptionButtonClicked");
             await Until(() => Store.Find("serviceInstances", "ee000000-0000-4000-8000-000000123456")["plan"]!["status"]!.ToString() == "CANCELLED");
         });

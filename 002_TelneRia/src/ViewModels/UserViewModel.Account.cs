@@ -339,7 +339,7 @@ namespace Telneria.ViewModels
             {
                 UsernameError = TranslationHelper.Translate("generic_username_not_available");
             }
-            else if (error.StatusCode == System.Net.HttpStatusCode.Conflict)
+            else if (error.StatusCode == System.Net.HttpStatusCode.Conflict && !error.isDeviceNotReclaimableError())
             {
                 App.NavigationService.PushPopup(new DoubleUserPopup());
                 EmailError = TranslationHelper.Translate("generic_double_user_description");

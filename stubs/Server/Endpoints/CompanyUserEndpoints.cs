@@ -156,6 +156,9 @@ namespace Telneria.Server.Endpoints
                 return Api.Error(StatusCodes.Status404NotFound, "not_found", "No such device");
             if (challenge.Length != 2 || Store.Str(device, "_pin") != challenge[1].Trim())
                 return Api.Error(StatusCodes.Status403Forbidden, "invalid_challenge", "Wrong PIN");
+            // The new company claims the device after its first login: what the claim refuses is refused here.
+            if (DeviceEndpoints.NotReclaimable(store, device) is { } refused)
+                return refused;
             var email = Store.Str(body, "email");
             if (string.IsNullOrWhiteSpace(email) || !email.Contains('@'))
                 return Api.Error(StatusCodes.Status400BadRequest, "invalid_email", "An e-mail address is required");

@@ -49,8 +49,8 @@ namespace Telneria.Server.Endpoints
                 return Api.Json(Views.TelemetryDevice(store, guid));
             });
 
-            // Installs the device on the equipment (forceReplacement: in place of its device); the
-            // board's installation test then counts as passed.
+            // Installs the device on the equipment (forceReplacement: in place of its device), ending
+            // the device's installation elsewhere; the board's installation test then counts as passed.
             app.MapPut(Paths.DEVICES_INSTALLATIONS_CURRENT, async (string guid, HttpRequest request) =>
             {
                 var body = (await Api.Body(request))?.AsObject();
@@ -64,6 +64,8 @@ namespace Telneria.Server.Endpoints
                         return Api.Error(StatusCodes.Status409Conflict, "equipment_has_device", "The equipment has another device");
                     store.Update(Store.DeviceInstallations, Store.Key(other), i => i["removalDate"] = date);
                 }
+                if (Views.Current(store, Store.DeviceInstallations, "device", guid) is { } own && Store.Str(own, "equipment") != equipment)
+                    store.Update(Store.DeviceInstallations, Store.Key(own), i => i["removalDate"] = date);
                 var installation = store.FindBy(Store.DeviceInstallations, i => Store.Str(i, "device") == guid && Store.Str(i, "equipment") == equipment && Store.Str(i, "removalDate") == null)
                     ?? store.Add(Store.DeviceInstallations, new JsonObject { ["device"] = guid, ["equipment"] = equipment, ["installationDate"] = date, ["removalDate"] = null });
                 var core = Views.EquipmentCore(store, equipment);
@@ -311,12 +313,21 @@ namespace Telneria.Server.Endpoints
                 var owner = store.Find(Store.Companies, Store.Str(device, "dataOwnerGuid"));
                 if (Store.Key(owner) != Store.Key(company))
                 {
-                    if (device["transferable"]?.GetValue<bool>() != true || owner?["customerOriented"]?.GetValue<bool>() == true)
-                        return Api.Error(StatusCodes.Status409Conflict, "device_not_reclaimable", "The device cannot change owner");
+                    if (NotReclaimable(store, device) is { } refused)
+                        return refused;
                     store.Update(Store.Devices, Store.Key(device), d => { d["dataOwnerGuid"] = Store.Key(company); d["dataOwnerName"] = Store.Str(company, "name"); });
                 }
                 return Api.Json(Views.TelemetryDevice(store, Store.Key(device)));
             });
         }
+
+        /// <summary>
+        /// The refusal of a device that cannot pass to another company (not transferable, or owned
+        /// by a customer company), or null.
+        /// </summary>
+        public static IResult NotReclaimable(Store store, JsonObject device) =>
+            device["transferable"]?.GetValue<bool>() != true || store.Find(Store.Companies, Store.Str(device, "dataOwnerGuid"))?["customerOriented"]?.GetValue<bool>() == true
+                ? Api.Error(StatusCodes.Status409Conflict, "device_not_reclaimable", "The device cannot change owner")
+                : null;
     }
 }

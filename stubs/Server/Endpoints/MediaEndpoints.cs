@@ -1,5 +1,5 @@
 // Stand-in for the app's back-end: media files (v7/media/...): equipment photos, their place,
-// and firmware images made and signed here.
+// firmware images made and signed here, and the privacy policy and terms of service.
 using System;
 using System.IO;
 using System.Linq;
@@ -53,6 +53,14 @@ namespace Telneria.Server.Endpoints
                 var media = store.Update(Store.Media, guid, m => m["GeoPosition"] = body?["geoPosition"]?.DeepClone());
                 return media == null ? Api.NotFound("Media") : Api.Json(new JsonObject { ["geoPosition"] = media["GeoPosition"]?.DeepClone() });
             });
+
+            // The documents the app shows in its web view, loaded with the token in their address.
+            app.MapGet(Paths.PRIVACY_POLICY, () => Api.Html("Privacy policy",
+                "Telneria keeps your account, your company's equipment and locations, the data its devices send and the positions your phone reports, to run the service.",
+                "Your data is not sold; you may ask for it or for its deletion at any time."));
+            app.MapGet(Paths.TERMS_OF_SERVICE, () => Api.Html("Terms of service",
+                "Telneria is provided to monitor and manage the equipment of your company and of its customers.",
+                "Devices may be claimed only with their PIN; a subscription's plan is paid as its order says."));
 
             // The image: the line "<type> <build>" and filler, signed (signForDevice: for that device) unless the
             // firmware holds its own "_signature" (one made with another key).

@@ -1,6 +1,6 @@
 // Stand-in for the app's back-end: subscriptions to its services (v7/services/...) and each
-// device's service instance with its plan. Trials start when asked; a paid plan stays REQUESTED
-// (nothing is paid here) unless a test changes the store.
+// device's service instance with its plan, and the invoice of a plan's last billing. Trials start
+// when asked; a paid plan stays REQUESTED (nothing is paid here) unless a test changes the store.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -30,7 +30,7 @@ namespace Telneria.Server.Endpoints
                 var trial = Api.Query(q, "trialState");
                 var code = Api.Query(q, "partialDeviceCode")?.ToLowerInvariant();
                 var expiring = Api.Date(Api.Query(q, "expiringBy"));
-                var instances = Instances(store, context, productCode).Select(i => Instance(store, i)).Where(i =>
+                var instances = Instances(store, context, productCode).Select(i => Instance(store, i, q)).Where(i =>
                 {
                     var status = Store.Str(i["plan"] as JsonObject, "status");
                     var isTrial = i["plan"]?["planDefinition"]?["trial"]?.GetValue<bool>() == true;
@@ -91,9 +91,21 @@ namespace Telneria.Server.Endpoints
             });
 
             foreach (var path in new[] { Paths.SUBSCRIPTIONS_DEVICES_PLANS, Paths.SUBSCRIPTIONS_SERVICE_PLANS })
-                app.MapGet(path, (string guid) =>
-                    store.FindBy(Store.ServiceInstances, i => Store.Str(i, "_device") == guid) is { } i ? Api.Json(Instance(store, i)) : Api.NotFound("Service of the device"));
+                app.MapGet(path, (string guid, HttpRequest request) =>
+                    store.FindBy(Store.ServiceInstances, i => Store.Str(i, "_device") == guid) is { } i ? Api.Json(Instance(store, i, request)) : Api.NotFound("Service of the device"));
+
+            // The invoice of a plan's last billing, opened in the phone's browser (no token).
+            app.MapGet(INVOICE, (string guid) =>
+            {
+                var instance = store.Find(Store.ServiceInstances, guid);
+                if (instance?["plan"]?["billingLast"] is not JsonObject billing)
+                    return Api.NotFound("Invoice");
+                return Api.Html("Invoice", $"{Store.Str(instance, "productName")} of {Store.Str(instance, "entityName")}, plan {Store.Str(instance["plan"].AsObject(), "plan")}",
+                    $"Billed on {Store.Str(billing, "date")}: {Store.Str(billing, "priceDisplay")}");
+            });
         }
+
+        private const string INVOICE = "/invoices/{guid}";
 
         private static string[] Guids(JsonObject body) => (body?["serviceInstanceGuids"] as JsonArray)?.Select(g => (string)g).ToArray() ?? Array.Empty<string>();
 
@@ -107,13 +119,18 @@ namespace Telneria.Server.Endpoints
 
         /// <summary>
         /// The app's ServiceInstance: the plan's definition put in; planOptions the plans it may
-        /// take (the trial only while it never had a plan).
+        /// take (the trial only while it never had a plan). A plan billed has the invoice of its last
+        /// billing (manage.invoiceUrl).
         /// </summary>
-        private static JsonObject Instance(Store store, JsonObject instance)
+        private static JsonObject Instance(Store store, JsonObject instance, HttpRequest request)
         {
             var view = Store.Public(instance);
             if (view["plan"] is JsonObject plan)
+            {
                 plan["planDefinition"] = Store.Public(store.FindBy(Store.Plans, p => Store.Str(p, "name") == Store.Str(plan, "planDefinition")));
+                if (plan["billingLast"] != null)
+                    ((JsonObject)(plan["manage"] ??= new JsonObject()))["invoiceUrl"] = $"{request.Scheme}://{request.Host}" + INVOICE.Replace("{guid}", Store.Key(instance));
+            }
             view["planOptions"] = new JsonArray(store.All(Store.Plans).Where(p => view["plan"] == null || p["trial"]?.GetValue<bool>() != true)
                 .Select(p => (JsonNode)Store.Public(p)).ToArray());
             // A trial offered now ends 30 days from now.
