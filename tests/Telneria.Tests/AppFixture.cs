@@ -196,14 +196,18 @@ namespace Telneria.Tests
         }
 
         /// <summary>The user taps an alarm's notice while the app runs: MainActivity gets its intent.</summary>
-        public static Task TapAlarmNotice(string alarm, string equipment, string location)
+        public static Task TapAlarmNotice(string alarm, string equipment, string location) =>
+            AndroidHost.DeliverNewIntentAsync((Activity)Screen.Activity, AlarmNotice(alarm, equipment, location));
+
+        /// <summary>The intent of demo.user's notice of an alarm.</summary>
+        public static Intent AlarmNotice(string alarm, string equipment, string location)
         {
             var intent = new Intent(Intent.ActionMain);
             intent.PutExtra("AlarmGuid", alarm);
             intent.PutExtra("Username", "demo.user");
             intent.PutExtra("LocationGuid", location);
             intent.PutExtra("EquipmentGuid", equipment);
-            return AndroidHost.DeliverNewIntentAsync((Activity)Screen.Activity, intent);
+            return intent;
         }
 
         /// <summary>Runs test, then puts the server's collections back as they were.</summary>

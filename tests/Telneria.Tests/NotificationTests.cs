@@ -12,6 +12,7 @@ using Telneria.Pages.Equipment.AlarmDetails;
 using Telneria.Pages.Locations;
 using Telneria.Pages.Main.Flyout;
 using Telneria.Pages.NotificationsCenter;
+using Telneria.Services.Data.RestApi.network;
 using Telneria.ViewModels;
 using Telneria.ViewModels.Notifications;
 using Xamarin.Forms;
@@ -103,6 +104,21 @@ namespace Telneria.Tests
             // Seen, the alarm's notification leaves the centre.
             await centre.Load();
             Assert.DoesNotContain(centre.Notifications, n => n.AlarmGuid == ALARM);
+        }
+
+        // J84: the notice is tapped while the app is not running.
+        [Fact]
+        public async Task ANoticeTappedWhileTheAppIsClosedOpensItsAlarmOnceInTheMenu()
+        {
+            await LoggedIn();
+            // A new process holds no user in memory: only what the phone kept.
+            typeof(Authenticator).GetProperty(nameof(Authenticator.LoggedUser))!.SetValue(Authenticator.UnsafeGet(), null);
+
+            await _app.Start(AppFixture.AlarmNotice(ALARM, EQUIPMENT, LOCATION));
+            await AppFixture.InTheMenu();
+            var alarm = (AlarmNotificationViewModel)(await AppFixture.Shown<NotificationPage>()).BindingContext;
+            await AppFixture.Until(() => alarm.Loaded);
+            Assert.Equal(EQUIPMENT, alarm.Equipment.core.guid);
         }
 
         // J86

@@ -17,12 +17,19 @@ namespace Telneria.Services.Data.RestApi.network
     {
         private const string TOKEN_KEY = "auth_token";
         private const string RECLAIMED_DEVICE_KEY = "reclaimed_device";
+        private const string USER_KEY = "logged_user";
 
         private static readonly Authenticator Instance = new Authenticator();
 
         private Token _token;
 
-        public static Authenticator Get() => Instance;
+        /// <summary>The instance, with the user of the kept login from the app's start until logout.</summary>
+        public static Authenticator Get()
+        {
+            if (Instance.LoggedUser == null && Preferences.Get(USER_KEY, null) is string stored)
+                Instance.LoggedUser = JsonConvert.DeserializeObject<User>(stored);
+            return Instance;
+        }
 
         /// <summary>
         /// The same instance, for code that runs outside the app's own flow (a push message
@@ -30,7 +37,7 @@ namespace Telneria.Services.Data.RestApi.network
         /// </summary>
         public static Authenticator UnsafeGet() => Instance;
 
-        /// <summary>Null until a login succeeds, and again after logout.</summary>
+        /// <summary>Null until a login succeeds (it is kept for the next starts), and again after logout.</summary>
         public User LoggedUser { get; private set; }
 
         internal string AccessToken => _token?.token;
@@ -103,6 +110,7 @@ namespace Telneria.Services.Data.RestApi.network
             if (user.Error == null)
             {
                 LoggedUser = user.Response;
+                Preferences.Set(USER_KEY, JsonConvert.SerializeObject(LoggedUser));
                 // Alarm notifications for this user reach the phone through the user's topic.
                 var notifications = AppNotificationManager.GetInstance();
                 notifications.SubscribeToTopic(notifications.GetTopicFromUser(LoggedUser.guid));
@@ -122,6 +130,7 @@ namespace Telneria.Services.Data.RestApi.network
             _token = null;
             LoggedUser = null;
             SecureStorage.Remove(TOKEN_KEY);
+            Preferences.Remove(USER_KEY);
             return Task.CompletedTask;
         }
 
