@@ -133,6 +133,8 @@ namespace Telneria.Tests
             await AppFixture.Until(() => alarm.Loaded);
             var view = (AlarmNotificationView)page.FindByName<StackLayout>("NotificationContent").Children.Single();
             Assert.Equal(LOCATION, alarm.Location.core.guid);
+            // The location's card tells its type.
+            Assert.Contains("Bar", AppFixture.Texts(view));
 
             await AppFixture.Tap(view, "AlarmDetails");
             await AppFixture.Shown<AlarmDetailsPage>();

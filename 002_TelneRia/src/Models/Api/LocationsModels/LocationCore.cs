@@ -43,6 +43,9 @@ namespace Telneria.Models.Api.LocationsModels
 
         public string BaseDisplayName => !string.IsNullOrEmpty(name) ? name : code;
 
+        /// <summary>The name of the location's type, e.g. "Bar".</summary>
+        public string LocationType => type?.name;
+
         /// <summary>The same location, whichever answer it came from (lists hide a location by it).</summary>
         public override bool Equals(object obj) => obj is LocationCore other && guid != null && guid == other.guid;
 
