@@ -1,6 +1,6 @@
 // Stand-in for the Syncfusion.Xamarin.Buttons package (not served here): SfChipGroup, a group of chips
 // made from ItemsSource. It keeps the selection (SelectedItem, and SelectedItems for a Filter group)
-// and raises SelectionChanged when it changes; it draws nothing.
+// and raises SelectionChanged when it changes; it draws nothing, and a test taps a chip by its item.
 using System;
 using System.Collections;
 using System.Collections.ObjectModel;
@@ -71,6 +71,18 @@ namespace Syncfusion.XForms.Buttons
         public Layout<View> ChipLayout { get => (Layout<View>)GetValue(ChipLayoutProperty); set => SetValue(ChipLayoutProperty, value); }
 
         public event EventHandler<ChipSelectionChangedEventArgs> SelectionChanged;
+
+        /// <summary>A tap on the chip of item: a Choice group chooses it, a Filter group adds it to
+        /// or removes it from SelectedItems.</summary>
+        public void TapChip(object item)
+        {
+            if (Type == SfChipsType.Choice)
+                SelectedItem = item;
+            else if (Type == SfChipsType.Filter && SelectedItems.Contains(item))
+                SelectedItems.Remove(item);
+            else if (Type == SfChipsType.Filter)
+                SelectedItems.Add(item);
+        }
 
         public void Dispose()
         {

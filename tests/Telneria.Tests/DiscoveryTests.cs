@@ -6,6 +6,7 @@ using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Plugin.BLE;
 using SkiaSharp;
+using Syncfusion.XForms.Buttons;
 using Telneria.GraphicElements;
 using Telneria.Pages.AssociationProcess.DeviceStep.ConnectionStep;
 using Telneria.Helpers;
@@ -726,9 +727,14 @@ namespace Telneria.Tests
             await Search(panel, form, () =>
             {
                 form.SalesRadioChecked = false;
-                form.SelectedPeriodsChip = form.PeriodsChips.Single(c => c.Period == ProductivityFilterEventArgs.Periods.LAST_30_DAYS);
+                Named<SfChipGroup>(panel, "ChipGroup").TapChip(form.PeriodsChips.Single(c => c.Period == ProductivityFilterEventArgs.Periods.LAST_30_DAYS));
             });
             await Until(() => model.IsSuccess);
+
+            // The period tapped is shown and searched.
+            var from = DateTime.Today.AddDays(-30).ToString("yyyy-MM-dd");
+            Assert.Contains($"{from} - {DateTime.Today:yyyy-MM-dd}", AppFixture.Texts(panel));
+            Assert.Equal(from, Store.Where(Store.Filters, f => Store.Str(f, "_kind") == "locations").Last()["rank"]!["startPeriod"]!.ToString());
 
             // Units a day: Minimarket Brera's fridge sells about 25.
             Assert.Equal(new[] { "Minimarket Brera", "Bar Duomo" }, model.ListItems.Select(i => i.Location.core.name));
