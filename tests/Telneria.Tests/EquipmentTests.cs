@@ -135,12 +135,23 @@ namespace Telneria.Tests
             var page = await _app.Open();
             var data = Tab<EquipmentDataTab>(page, "DataPage");
 
-            var sales = Texts(await Widget<SalesWidget>(data));
+            var widget = await Widget<SalesWidget>(data);
+            var sales = Texts(widget);
             Assert.Contains(sales, t => t.StartsWith("Total: ") && t.EndsWith(" L"));
             Assert.True(sales.IndexOf("Lager Chiara") < sales.IndexOf("Rossa Doppio Malto"));
             Assert.Contains("Among Bar", sales);
+            // The best product in its recipe's colour, with its logo.
+            Assert.Equal(("#F2C14E", "recipe_lager.png"), Look(() => (Find<ProductStats>(widget)[0].Color, Find<ProductStats>(widget)[0].Image)));
             await Widget<SalesByWeeksWidget>(data);
-            await Widget<SalesIndexesWidget>(data);
+
+            // Last week's sales on the same weekdays as this week's so far (up to yesterday).
+            var today = TimeZoneInfo.ConvertTime(DateTime.Now, TimeZoneInfo.FindSystemTimeZoneById("Europe/Rome")).Date;
+            var monday = today.AddDays(-7 - ((int)today.DayOfWeek + 6) % 7);
+            var days = ((int)today.AddDays(-1).DayOfWeek + 6) % 7 + 1;
+            var lastWeek = Sales.Products(Store, BeerTap).Sum(p => Enumerable.Range(0, days)
+                .Sum(d => Sales.Units(BeerTap, p.Key, p.Value, monday.AddDays(d), monday.AddDays(d + 1))));
+            var week = Find<IndexCard>(await Widget<SalesIndexesWidget>(data))[0];
+            Assert.Equal(lastWeek, Look(() => week.PastPeriodValue), 0.01);
         }
 
         // J41

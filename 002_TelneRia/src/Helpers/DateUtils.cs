@@ -127,7 +127,8 @@ namespace Telneria.Helpers
             return date.Date.AddDays(-diff);
         }
 
-        public static DateTime TwoWeeksAgo(TimeZoneInfo zone) => Now(zone).Date.AddDays(-14);
+        /// <summary>The start of last week (its Monday, as ISO weeks start): for comparing this week with last.</summary>
+        public static DateTime TwoWeeksAgo(TimeZoneInfo zone) => StartOfWeek(Now(zone), DayOfWeek.Monday).AddDays(-7);
 
         public static DateTime TwoMonthsAgo(TimeZoneInfo zone) => StartOfMonth(zone).AddMonths(-1);
 

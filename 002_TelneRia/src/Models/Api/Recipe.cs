@@ -27,6 +27,6 @@ namespace Telneria.Models.Api
         [DataMember]
         public string logo { get; set; }
 
-        public Product toProduct() => new Product(firstColor, secondColor, name) { productGuid = productGuid };
+        public Product toProduct() => new Product(firstColor, secondColor, name) { productGuid = productGuid, logo = logo };
     }
 }
