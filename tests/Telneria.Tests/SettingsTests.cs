@@ -281,6 +281,8 @@ namespace Telneria.Tests
             var ordered = Store.Find("serviceInstances", "ee000000-0000-4000-8000-000000123457")["plan"]!;
             Assert.Equal(("YEARLY", "REQUESTED"), (ordered["plan"]!.ToString(), ordered["status"]!.ToString()));
             Assert.Contains(Screen.Lines, l => l.Contains("open: https://shop.example/cart/"));
+            // A requested plan has no billing date yet: it is not offered to be dismissed.
+            Assert.False(AppFixture.Look(() => AppFixture.Find<Button>(details).Any(b => b.IsVisible && b.Text == "Dismiss subscription")));
             await AppFixture.Tap(details, "OnBackButtonPressed");
             await AppFixture.Shown<SubscriptionsGroup>();
 

@@ -159,7 +159,8 @@ namespace Telneria.Pages.Settings.User.SubscriptionsDetails
             var hasNoRunningPlan = plan == null || plan.IsExpired || plan.IsCancelled;
             IsPlanOptionsLayoutVisible = CanEdit && hasNoRunningPlan && !IsPlanRequested && PlanOptions.Count > 0;
             IsPlanRequestedPickerLayoutVisible = IsPlanOptionsLayoutVisible && PlanOptions.Count > 1;
-            IsDismissSubscriptionLayoutVisible = CanEdit && plan != null && plan.cancelable && !plan.IsCancelled && !plan.IsExpired;
+            // The dismissal asks the user to confirm with the plan's next billing date.
+            IsDismissSubscriptionLayoutVisible = CanEdit && plan != null && plan.cancelable && !plan.IsCancelled && !plan.IsExpired && plan.nextBilling != null;
 
             OnPropertyChanged(nameof(Instance));
             OnPropertyChanged(nameof(EntityName));
