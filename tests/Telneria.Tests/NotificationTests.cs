@@ -12,6 +12,7 @@ using Telneria.Pages.Equipment.AlarmDetails;
 using Telneria.Pages.Locations;
 using Telneria.Pages.Main.Flyout;
 using Telneria.Pages.NotificationsCenter;
+using Telneria.Services.Data.RestApi.network;
 using Telneria.ViewModels;
 using Telneria.ViewModels.Notifications;
 using Xamarin.Forms;
@@ -105,6 +106,21 @@ namespace Telneria.Tests
             Assert.DoesNotContain(centre.Notifications, n => n.AlarmGuid == ALARM);
         }
 
+        // J84: the notice is tapped while the app is not running.
+        [Fact]
+        public async Task ANoticeTappedWhileTheAppIsClosedOpensItsAlarmOnceInTheMenu()
+        {
+            await LoggedIn();
+            // A new process holds no user in memory: only what the phone kept.
+            typeof(Authenticator).GetProperty(nameof(Authenticator.LoggedUser))!.SetValue(Authenticator.UnsafeGet(), null);
+
+            await _app.Start(AppFixture.AlarmNotice(ALARM, EQUIPMENT, LOCATION));
+            await AppFixture.InTheMenu();
+            var alarm = (AlarmNotificationViewModel)(await AppFixture.Shown<NotificationPage>()).BindingContext;
+            await AppFixture.Until(() => alarm.Loaded);
+            Assert.Equal(EQUIPMENT, alarm.Equipment.core.guid);
+        }
+
         // J86
         [Fact]
         public async Task TheAlarmNotificationsCardsOpenTheAlarmTheLocationAndTheEquipment()
@@ -117,6 +133,8 @@ namespace Telneria.Tests
             await AppFixture.Until(() => alarm.Loaded);
             var view = (AlarmNotificationView)page.FindByName<StackLayout>("NotificationContent").Children.Single();
             Assert.Equal(LOCATION, alarm.Location.core.guid);
+            // The location's card tells its type.
+            Assert.Contains("Bar", AppFixture.Texts(view));
 
             await AppFixture.Tap(view, "AlarmDetails");
             await AppFixture.Shown<AlarmDetailsPage>();
