@@ -234,6 +234,7 @@ namespace Telneria.Tests
             await Run(login.ForgotUsernamePasswordCommand);
             var page = await Shown<ForgotUsernamePasswordPage>();
             var form = page.viewModel;
+            Assert.Contains("Enter the e-mail address of your account: we will send you a code to choose a new username and password.", AppFixture.Texts(page));
 
             await AppFixture.OnMain(() =>
             {
@@ -244,13 +245,16 @@ namespace Telneria.Tests
             var otp = Store.Str(Store.Find(Store.Users, DemoUser), "_otp");
             Assert.NotNull(otp);
 
-            await AppFixture.OnMain(() =>
+            Task Submit(string code) => AppFixture.OnMain(() =>
             {
-                form.OtpCode = otp;
+                form.OtpCode = code;
                 form.Username = "demo.user";
                 form.Password = form.PasswordRepeat = "Recovered#1";
                 form.NextForgotUsernamePasswordCommand.Execute(null);
             });
+            await Submit("000000");
+            await Until(() => form.OtpCodeError == "The code is wrong or has expired");
+            await Submit(otp);
             await Shown<LoginPage>();
             await Until(() => login.Password == "Recovered#1");
             Assert.Equal("demo.user", login.Username);

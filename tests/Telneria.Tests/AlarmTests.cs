@@ -71,6 +71,7 @@ namespace Telneria.Tests
             await AppFixture.OnMain(() => details.ToggleCloseAlarm.Execute(null));
             await AppFixture.Tap(page, "OnCloseAlarmClicked");
             await AppFixture.Until(() => Stored()["closureDate"] != null && details.IsClosedAlarm);
+            await AppFixture.Until(() => Screen.Lines.Any(l => l.StartsWith("[screen] alert: \"Success\" \"The alarm has been closed.\"")));
         });
 
         // J59: ignoring an alarm closes it as a false alarm, and says so
@@ -82,7 +83,8 @@ namespace Telneria.Tests
 
             await AppFixture.Tap(Screen.CurrentPage, "onIgnoreAlarmClicked");
             await AppFixture.Until(() => Stored("aa000000-0000-4000-8000-000000000002")["closureDate"] != null);
-            await AppFixture.Until(() => Screen.Lines.Skip(before).Any(l => l.StartsWith("[screen] alert: \"Success\"")));
+            await AppFixture.Until(() => Screen.Lines.Skip(before).Any(l => l.StartsWith("[screen] alert: \"Success\" \"The alarm has been ignored and closed.\"")));
+            Assert.Contains(Screen.Lines.Skip(before), l => l.StartsWith("[screen] alert: \"Warning\" \"Ignore this alarm? It will be closed as a false alarm.\""));
         });
 
         /// <summary>The equipment's alarms list, from its page's alarm widget.</summary>

@@ -192,6 +192,20 @@ namespace Telneria.Tests
 
         public static List<string> Texts(Element element) => Look(() => Find<Label>(element).Select(l => l.Text).ToList());
 
+        /// <summary>The images named that the Android start does not ship in its Resources/drawable.</summary>
+        public static List<string> Unshipped(IEnumerable<ImageSource> images)
+        {
+            var root = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(root.FullName, "Telneria.sln")))
+                root = root.Parent;
+            return images.OfType<FileImageSource>().Select(i => i.File)
+                .Where(f => !string.IsNullOrEmpty(f) && !File.Exists(Path.Combine(root.FullName, "003_TelneriaDroid", "Resources", "drawable", Path.ChangeExtension(f, ".png")))).ToList();
+        }
+
+        /// <summary>The images the views under element show that the Android start does not ship.</summary>
+        public static List<string> Unshipped(Element element) => Unshipped(Look(() => Under(element).SelectMany(e => new[]
+            { (e as Image)?.Source, (e as ImageButton)?.Source, (e as Button)?.ImageSource, (e as Page)?.BackgroundImageSource }).ToList()));
+
         /// <summary>What the screen shows, read as a user's eye does: on the main thread, between the app's own steps.</summary>
         public static T Look<T>(Func<T> read) =>
             AndroidHost.IsMainThread ? read() : AndroidHost.InvokeAsync(read).GetAwaiter().GetResult();

@@ -196,6 +196,8 @@ namespace Telneria.Tests
             InstallationTestPassed();
             await Until(() => test.PassedTestDate != null);
             Assert.Contains("10:15", test.PassedTestDate);
+            Assert.Superset(new HashSet<string> { "Installation test", "The device passed its installation test", "Tested on " + test.PassedTestDate },
+                AppFixture.Texts(page).ToHashSet());
 
             await Handler(page, "OnNext");
             Assert.Equal("SC4-123459", (await Connected()).Process.DeviceStepViewModel.Device.Core.code);
@@ -323,10 +325,14 @@ namespace Telneria.Tests
             var side = Model<SideSelectionStepViewModel>(sidePage);
             await Until(() => side.ConfiguredInputText != null && !side.IsRefreshing);
             Assert.Equal("Side Front: 2 of 4 inputs configured", side.ConfiguredInputText);
+            await Run(side.OnTapSideBCommand);
+            await Until(() => Alert("\"Side B has no inputs or outputs\" \"There is nothing to configure on Side B.\"") != null);
 
             await Run(side.OnTapSideACommand);
             var inputs = await Shown<InputSelectionStepPage>();
             await Until(() => !Model<InputSelectionStepViewModel>(inputs).IsRefreshing);
+            Assert.Superset(new HashSet<string> { "The inputs of side Front", "2 inputs configured (at most 10)", "SC4 Direct measures Cabinet temperature" },
+                AppFixture.Texts(inputs).ToHashSet());
             var probe2 = inputs.FindByName<StackLayout>("NotConfiguredLayout").Children.Cast<DeviceInputTmp>().Single(i => i.Name == "Probe 2");
             await Handler(probe2, "OnConfigureButtonClicked");
             var input = Model<InputConfigurationStepViewModel>(await Shown<InputConfigurationStepPage>());
@@ -401,6 +407,7 @@ namespace Telneria.Tests
             Assert.Equal(new[] { "Dixell XR06CX", "Eliwell ID974" }, thermostat.Thermostats.Select(t => t.name));
 
             await AppFixture.OnMain(() => thermostat.ThermostatModel = thermostat.Thermostats[0]);
+            Assert.Contains("Thermostat found", AppFixture.Texts(Screen.CurrentPage));
             await Run(thermostat.SaveCommand);
             await Shown<RecapStepPage>();
 
@@ -424,7 +431,7 @@ namespace Telneria.Tests
             }
 
             Assert.Equal("The e-mail address is not valid", await Next("carla.rossi"));
-            Assert.Equal("Location detail unable send email", await Next("demo.user@telneria.example"));
+            Assert.Equal("You cannot use your own e-mail address", await Next("demo.user@telneria.example"));
             Assert.Null(await Next("carla.rossi@barcentrale.example"));
             var recap = (await Shown<RecapStepPage>()).ViewModel;
             Assert.Equal("carla.rossi@barcentrale.example", recap.OwnerEmail);
@@ -462,6 +469,7 @@ namespace Telneria.Tests
             await Handler(await ToTheChangeOwnerStep(withService: true), "OnNextClicked");
             await Handler(await Shown<SubscriptionTrialPage>(), "OnLaterClicked");
             await Until(() => PopupNavigation.Instance.PopupStack.Count == 1);
+            Assert.Contains("The trial is not activated now: you can activate it later from your subscriptions.", AppFixture.Texts(PopupNavigation.Instance.PopupStack[0]));
             await AppFixture.OnMain(() => ((FancyAlertDialog)PopupNavigation.Instance.PopupStack[0]).OnLeftButtonTapped(null, EventArgs.Empty));
 
             var recap = (await Shown<RecapStepPage>()).ViewModel;

@@ -571,14 +571,14 @@ namespace Telneria.Tests
             var (form, _, contacts) = await Contacts("Minimarket Brera");
 
             await Save(contacts, form, () => form.LocationEmail = "not an e-mail");
-            Assert.Equal("Example mail pattern", form.LocationEmailError);
+            Assert.Equal("Enter an e-mail address like name@example.com", form.LocationEmailError);
 
             await Save(contacts, form, () =>
             {
                 form.LocationEmail = "shop@brera.example";
                 form.LocationPhone = "02 880";
             });
-            Assert.Equal("Error must contain only digits", form.LocationPhoneError);
+            Assert.Equal("It must contain only digits", form.LocationPhoneError);
 
             // The back-end cannot place this address.
             await Save(contacts, form, () =>

@@ -77,6 +77,8 @@ namespace Telneria.Tests
             Assert.True(page._viewModel.IsSuccess);
             Assert.Equal("SC4-123456", page._viewModel.TelemetryDevice.Core.code);
             await Until(() => Texts(Tab<EquipmentInfoTab>(page, "InfoPage")).Contains("Beer tap Duomo"));
+            // The recipes' logos are the server's.
+            Assert.Empty(Unshipped(page).Except(Store.All(Store.Recipes).Select(r => Store.Str(r, "logo"))));
         }
 
         private static async Task<EditableLabel> NameOnTheInfoTab(EquipmentTabbedPage page, string shown)
@@ -126,6 +128,8 @@ namespace Telneria.Tests
             Assert.Contains(Texts(data), t => t?.StartsWith("An alarm is raised when the temperature is above 6") == true);
             await Widget<Pages.Equipment.Widget.HaccpWidgets.HaccpWidget>(data);
             Assert.Single(Find<StatusWidget>(data));
+            await Until(() => new[] { "ALARMS", "CLOSED IN THE LAST 2 DAYS", "HACCP CABINET TEMPERATURE", "DOORS OPENINGS STATUS", "MINUTES OPEN IN TOTAL" }
+                .All(Texts(data).Contains));
         }
 
         // J88
@@ -271,6 +275,7 @@ namespace Telneria.Tests
             var setPoint = (Telneria.ViewModels.EquipmentPageVM.Widgets.EquipmentSettingsSection.EquipmentSetPointViewModel)widget.BindingContext;
             await Until(() => setPoint.UserValue == "4");
             Assert.Equal(new[] { "Min -2°C", "Max 8°C" }, new[] { setPoint.MinLabelText, setPoint.MaxLabelText });
+            Assert.Superset(new HashSet<string> { "Set point", "Current set point" }, Texts(widget).ToHashSet());
             var save = Find<Button>(widget).Single();
 
             await Run(() => { setPoint.UserValue = "12"; save.SendClicked(); });
@@ -336,9 +341,9 @@ namespace Telneria.Tests
             var page = await _app.Open();
             var menu = await Widget<EquipmentOperationsWidget>(Tab<EquipmentToolsTab>(page, "ToolsPage"));
 
-            Assert.Equal(new[] { "Probes calibration title", "Haccp configuration title", "Alarm configuration", "Device configuration", "Movement", "Disassociate", "Delete equipment" },
+            Assert.Equal(new[] { "Probes calibration", "HACCP configuration", "Alarm configuration", "Device configuration", "Movement", "Disassociate", "Delete equipment" },
                 Find<SingleOperationWidget>(menu).Select(o => o.Option));
-            await Choose(page, "Haccp configuration title");
+            await Choose(page, "HACCP configuration");
             await AppFixture.Shown<HaccpConfigurationRecapPage>();
         }
 
@@ -372,9 +377,11 @@ namespace Telneria.Tests
             await Until(() => tests.IsSuccess && tests.TestToShow.Count == 3);
             await Task.Delay(600); // a tap within half a second of the one before is taken as a double tap
             await Run(() => list.NotifyRowTapped(1, null));
-            var reading = (DeviceTestReadingViewModel)(await AppFixture.Shown<DeviceReadingTestDetailPage>()).BindingContext;
+            var readingPage = await AppFixture.Shown<DeviceReadingTestDetailPage>();
+            var reading = (DeviceTestReadingViewModel)readingPage.BindingContext;
             await Until(() => reading.IsSuccess);
             Assert.Contains("Cabinet temperature: 4.2 °C", reading.Readings);
+            Assert.Superset(new HashSet<string> { "Product", "Syrup" }, Texts(readingPage).ToHashSet());
         });
 
         // J54

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -13,6 +14,7 @@ using Telneria.Pages.Equipment.Widget.OperationsWidget;
 using Telneria.Helpers;
 using Telneria.Server;
 using Telneria.ViewModels.EquipmentPageVM.Haccp;
+using Syncfusion.XForms.TextInputLayout;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -43,7 +45,7 @@ namespace Telneria.Tests
         {
             var page = await _app.Open();
             await AppFixture.Widget<EquipmentOperationsWidget>(page.FindByName<EquipmentToolsTab>("ToolsPage"));
-            await AppFixture.OnMain(() => AppFixture.Find<SingleOperationWidget>(page).First(o => o.Option == "Haccp configuration title").Select());
+            await AppFixture.OnMain(() => AppFixture.Find<SingleOperationWidget>(page).First(o => o.Option == "HACCP configuration").Select());
             var recap = (HaccpRecapPageViewModel)(await AppFixture.Shown<HaccpConfigurationRecapPage>()).BindingContext;
             await AppFixture.Until(() => recap.Infos.Count == 1);
             return recap;
@@ -75,6 +77,9 @@ namespace Telneria.Tests
             var page = await AppFixture.Shown<HaccpConfigurationPage>();
             var form = (HaccpConfigurationViewModel)page.BindingContext;
             await AppFixture.Until(() => form.ContentTypes?.Count > 1 && !form.IsLoading);
+            Assert.Superset(new HashSet<string> { "Cabinet temperature of Beer tap Duomo", "STORAGE TEMPERATURE THRESHOLDS",
+                "The minimum temperature must be lower than the maximum" }, AppFixture.Texts(page).ToHashSet());
+            Assert.Equal(new[] { "Min (°C)", "Max (°C)" }, AppFixture.Look(() => AppFixture.Find<SfTextInputLayout>(page).Select(l => l.Hint).ToArray()));
 
             await AppFixture.OnMain(() => Field<Picker>(page, "ContentTypePicker").SelectedIndex = form.ContentTypes.FindIndex(c => c.name == "Beer"));
             Assert.Equal((2, 8), (form.MinTemp, form.MaxTemp));
@@ -133,6 +138,7 @@ namespace Telneria.Tests
             var report = (HaccpDetailsViewModel)page.BindingContext;
             Assert.Equal(DateUtils.TimeGranularity.HOURLY, report.SelectedTimeGranularity.Key);
             var hours = report.Records.Count;
+            Assert.Superset(new HashSet<string> { "Beverages thresholds", "Range: 0°C to 6°C", "Average", "Min", "Max", "Export to Excel" }, AppFixture.Texts(page).ToHashSet());
 
             await AppFixture.OnMain(() => page.FindByName<Picker>("TimePicker").SelectedItem =
                 report.TimeGranularities.Single(g => g.Key == DateUtils.TimeGranularity.DAILY));
@@ -152,7 +158,10 @@ namespace Telneria.Tests
 
             var excel = Path.ChangeExtension(pdf.FilePath, ".xlsx");
             using (var workbook = new ClosedXML.Excel.XLWorkbook(excel))
+            {
                 Assert.Equal("Beer tap Duomo", workbook.Worksheet(1).Cell(1, 1).GetString());
+                Assert.Equal("Beverages Range: 0°C to 6°C", workbook.Worksheet(1).Cell(3, 1).GetString());
+            }
             Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(pdf.FilePath), 0, 4));
         }
     }

@@ -170,10 +170,11 @@ namespace Telneria.Tests
         private static IEnumerable<AlarmAnnotationBackground> Alarms(BigChartPage chart) =>
             chart.FindByName<GalmevexChart>("Chart").ChartAnnotations.OfType<AlarmAnnotationBackground>();
 
-        // J40
+        // J40 (the temperature alarm closed at 11:20)
         [Fact]
-        public async Task TheBigChartOfATemperatureShowsTheAlarmsOfTheHoursChosen()
+        public async Task TheBigChartOfATemperatureShowsTheAlarmsOfTheHoursChosen() => await _app.Keeping(new[] { Store.Alarms }, async () =>
         {
+            Store.Update(Store.Alarms, "aa000000-0000-4000-8000-000000000001", a => a["closureDate"] = "2026-01-12T11:20:00+01:00");
             var chart = await CabinetChartOfTheTwelfthMorning();
             Assert.Equal(new[] { "Switch open for a long time", "Temperature out of range" }, Alarms(chart).Select(a => a.Text));
 
@@ -181,8 +182,11 @@ namespace Telneria.Tests
             var alarm = Alarms(chart).Last();
             await OnMain(() => typeof(BigChartPage).GetMethod("Chart_OnAnnotationClicked", BindingFlags.Instance | BindingFlags.NonPublic)!
                 .Invoke(chart, new object[] { null, new ChartAnnotationClickedEventArgs(alarm) }));
-            Assert.Same(alarm.Alarm, (await Popup<AlarmInformationsPopup>()).Alarm);
-        }
+            var popup = await Popup<AlarmInformationsPopup>();
+            Assert.Same(alarm.Alarm, popup.Alarm);
+            Assert.Contains("11:20", alarm.Alarm.FormattedClosureDate);
+            Assert.Superset(new HashSet<string> { "This alarm is closed", "Closed on " + alarm.Alarm.FormattedClosureDate }, Texts(popup).ToHashSet());
+        });
 
         // J40: the arrows move the window by its width, across midnight too.
         [Fact]
@@ -469,8 +473,12 @@ namespace Telneria.Tests
         private static async Task<CalibrationConfigurationPage> Calibration(EquipmentTabbedPage page)
         {
             await Widget<EquipmentOperationsWidget>(page.FindByName<EquipmentToolsTab>("ToolsPage"));
-            await Choose(page, "Probes calibration title");
-            await Tap(await Shown<CalibrationIntroductionPage>(), "OnStartTapped");
+            await Choose(page, "Probes calibration");
+            var introduction = await Shown<CalibrationIntroductionPage>();
+            Assert.Equal(new[] { "Probes calibration",
+                "For each probe, set the offset that brings the temperature it measures to the one of a reference thermometer.",
+                "The offsets you save are written to the device and change every temperature it reads." }, Texts(introduction));
+            await Tap(introduction, "OnStartTapped");
             var calibration = await Shown<CalibrationConfigurationPage>();
             await Until(() => ((CalibrationConfigurationViewModel)calibration.BindingContext).IsSuccess);
             return calibration;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -74,7 +75,11 @@ namespace Telneria.Tests
         [Fact]
         public async Task AnAlarmPushIsPostedOpensItsAlarmAndStaysInTheCentre()
         {
-            await LoggedIn();
+            var menu = await LoggedIn();
+            await AppFixture.OnMain(() => menu.Select(menu.MenuItems.IndexOf(menu.MenuItems.Single(i => i.Title == "Notifications"))));
+            var centrePage = await AppFixture.Shown<NotificationsCenterPage>();
+            Assert.Equal("Notifications", AppFixture.Look(() => ((Label)NavigationPage.GetTitleView(centrePage)).Text));
+            Assert.Contains("No notifications", AppFixture.Texts(centrePage));
             var before = NotificationManager.Posted.Count;
 
             await Push("someone.else");
@@ -121,10 +126,11 @@ namespace Telneria.Tests
             Assert.Equal(EQUIPMENT, alarm.Equipment.core.guid);
         }
 
-        // J86
+        // J86 (the alarm closed at 11:20)
         [Fact]
-        public async Task TheAlarmNotificationsCardsOpenTheAlarmTheLocationAndTheEquipment()
+        public async Task TheAlarmNotificationsCardsOpenTheAlarmTheLocationAndTheEquipment() => await _app.Keeping(new[] { "alarms" }, async () =>
         {
+            _app.Server.Store.Update("alarms", ALARM, a => a["closureDate"] = "2026-01-12T11:20:00+01:00");
             await LoggedIn();
             await Push("demo.user");
             await NotificationManager.Tap(NotificationManager.Posted.Last().Key);
@@ -135,6 +141,9 @@ namespace Telneria.Tests
             Assert.Equal(LOCATION, alarm.Location.core.guid);
             // The location's card tells its type.
             Assert.Contains("Bar", AppFixture.Texts(view));
+            Assert.Contains("11:20", alarm.Alarm.FormattedClosureDate);
+            Assert.Superset(new HashSet<string> { "Location time: " + alarm.Alarm.DateAlarm, "Closed on " + alarm.Alarm.FormattedClosureDate },
+                AppFixture.Texts(view).ToHashSet());
 
             await AppFixture.Tap(view, "AlarmDetails");
             await AppFixture.Shown<AlarmDetailsPage>();
@@ -150,6 +159,6 @@ namespace Telneria.Tests
 
             await AppFixture.Tap(view.FindByName<StackLayout>("EquipmentContainer").Children.Single(), "OnCardTapped");
             await AppFixture.Shown<EquipmentTabbedPage>();
-        }
+        });
     }
 }

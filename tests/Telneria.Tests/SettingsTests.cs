@@ -295,8 +295,11 @@ namespace Telneria.Tests
             string invoice = null;
             await Until(() => (invoice = Screen.Lines.LastOrDefault(l => l.StartsWith("[screen] open: ") && l.Contains("/invoices/"))) != null);
             Assert.Contains("SC4-123456", await new System.Net.Http.HttpClient().GetStringAsync(invoice.Substring("[screen] open: ".Length)));
+            var ends = ((SubscriptionDetailsViewModel)details.BindingContext).Instance.plan.nextBilling!.Value.ToShortDateString();
             await AppFixture.Tap(details, "OnDismissSubscriptionButtonClicked");
             await Until(() => Store.Find("serviceInstances", "ee000000-0000-4000-8000-000000123456")["plan"]!["status"]!.ToString() == "CANCELLED");
+            Assert.Contains(Screen.Lines, l => l.StartsWith(
+                $"[screen] alert: \"Active subscriptions of SC4-123456\" \"The subscription of SC4-123456 will end on {ends}. Dismiss it?\""));
         });
 
         // J23
@@ -318,7 +321,7 @@ namespace Telneria.Tests
                 add.FindByName<Picker>("RolePicker").SelectedIndex = form.AvailableRoles.FindIndex(r => r.code == "ROLE_TECHNICIAN");
                 confirm.Command.Execute(confirm.CommandParameter);
             });
-            Assert.Equal("Location detail unable send email", form.UserViewModel.EmailError);
+            Assert.Equal("You cannot use your own e-mail address", form.UserViewModel.EmailError);
             await AppFixture.OnMain(() => { form.UserViewModel.Email = "anna.bianchi@telneria.example"; confirm.Command.Execute(confirm.CommandParameter); });
             await AppFixture.Shown<CompanyAccountsPage>();
             Assert.Equal("Anna Bianchi", users[0].NameAndSurname);
@@ -329,6 +332,8 @@ namespace Telneria.Tests
             await AppFixture.OnMain(() => list.FindByName<ListView>("UsersList").NotifyRowTapped(0, null));
             var edit = await AppFixture.Shown<EditCompanyAccountsPage>();
             await Until(() => edit.ViewModel.AvailableRoles?.Count > 1);
+            Assert.Superset(new HashSet<string> { "The account of Anna Bianchi is enabled: it can log in", "A new password will be sent to anna.bianchi@telneria.example" },
+                AppFixture.Texts(edit).ToHashSet());
             await AppFixture.OnMain(() => edit.ViewModel.AvailableRolesIndex = edit.ViewModel.AvailableRoles.FindIndex(r => r.code == "ROLE_ADMIN"));
             await AppFixture.Tap(edit, "OnChangeRoleClicked");
             await Until(() => Store.Find(Store.Users, Store.Key(anna))["roles"]![0]!.ToString() == "ROLE_ADMIN");

@@ -41,6 +41,7 @@ namespace Telneria.Tests
             var pages = Screen.Lines.Where(l => l.StartsWith("[screen] page:")).ToList();
             var splash = pages.FindLastIndex(l => l.Contains("Telneria.SplashPage"));
             Assert.True(splash >= 0 && pages.FindLastIndex(l => l.Contains("Telneria.Pages.LoginPage")) > splash);
+            Assert.Empty(AppFixture.Unshipped(Screen.CurrentPage));
         }
 
         // J02
@@ -108,6 +109,7 @@ namespace Telneria.Tests
             var titles = menu.MenuItems.Select(i => i.Title).ToList();
             Assert.Contains("Locations", titles);
             Assert.Equal("Log out", titles.Last());
+            Assert.Empty(AppFixture.Unshipped(menu.MenuItems.Select(i => i.IconSource).Append(menu.HamburgerIconSource)));
 
             await AppFixture.OnMain(() => menu.Select(titles.IndexOf("Locations")));
             Assert.IsType<LocationsPage>(((NavigationPage)menuPage.Detail).CurrentPage);
@@ -162,7 +164,7 @@ namespace Telneria.Tests
             Assert.Equal(Android.Content.PM.ScreenOrientation.Portrait, activity.RequestedOrientation);
 
             await AppFixture.OnMain(() => AppFixture.Find<Pages.Equipment.Widget.OperationsWidget.SingleOperationWidget>(page)
-                .First(o => o.Option == "Haccp configuration title").Select());
+                .First(o => o.Option == "HACCP configuration").Select());
             var recap = await AppFixture.Shown<Pages.Equipment.Settings.Haccp.HaccpConfigurationRecapPage>();
             Assert.False(NavigationPage.GetHasNavigationBar(recap));
             Assert.Equal(new Telneria.Droid.StatusBar().GetHeight() / 2, recap.Padding.Top);

@@ -23,7 +23,7 @@ namespace Telneria.Pages.Main.Flyout
     /// </summary>
     public class FlyoutMenuViewModel : BaseViewModel
     {
-        private const string DRAWER_ICON = "baseline_drawer_24px";
+        private const string DRAWER_ICON = "baseline_drawer_base_24px";
         private const string DRAWER_ALERT_ICON = "baseline_drawer_notifications_24px";
         private static readonly TimeSpan ALERTS_POLLING = TimeSpan.FromMinutes(5);
 
