@@ -614,8 +614,9 @@ namespace Telneria.Tests
         private static async Task Choose(DeviceStepPage page, string code)
         {
             var list = ((DeviceStepViewModel)page.BindingContext).DevicesList;
-            await Until(() => list.Any(d => d.Core.code == code));
-            await Handler(page, "OnDeviceTapped", new ItemTappedEventArgs(null, list.First(d => d.Core.code == code), 0));
+            TelemetryDevice device = null;
+            await Until(() => (device = list.FirstOrDefault(d => d.Core.code == code)) != null);
+            await Handler(page, "OnDeviceTapped", new ItemTappedEventArgs(null, device, 0));
         }
 
         /// <summary>The connection step, once the device is connected and its firmware checked.</summary>
