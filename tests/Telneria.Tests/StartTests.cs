@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Telneria.Pages;
 using Telneria.Pages.Locations;
@@ -114,8 +115,13 @@ namespace Telneria.Tests
             await AppFixture.OnMain(() => menu.Select(titles.IndexOf("Locations")));
             Assert.IsType<LocationsPage>(((NavigationPage)menuPage.Detail).CurrentPage);
 
+            // The calls still under way read the login while it ends.
+            var reading = true;
+            var calls = Task.Run(() => { while (Volatile.Read(ref reading)) Authenticator.Get(); });
             await AppFixture.OnMain(() => menu.Select(titles.Count - 1));
             await AppFixture.Shown<LoginPage>();
+            Volatile.Write(ref reading, false);
+            await calls;
             Assert.Null(Authenticator.Get().LoggedUser);
             Assert.DoesNotContain("auth_token",
                 File.ReadAllText(Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "secure_storage.json")));

@@ -148,10 +148,11 @@ namespace Telneria.Services.Data.RestApi.network
                 notifications.UnsubscribeToTopic(notifications.GetTopicFromUser(LoggedUser.guid));
             }
 
+            // The kept user goes first: Get() reloads it while LoggedUser is null.
+            Preferences.Remove(USER_KEY);
             _token = null;
             LoggedUser = null;
             SecureStorage.Remove(TOKEN_KEY);
-            Preferences.Remove(USER_KEY);
             return Task.CompletedTask;
         }
 
