@@ -698,12 +698,15 @@ namespace Telneria.Tests
             await Search(panel, form, () => { });
             await Until(() => model.IsSuccess);
 
+            // The current week, today included (on a Monday, today alone): the most sold first.
             Assert.True(model.HasLocations);
-            Assert.Equal(new[] { "Minimarket Brera", "Bar Duomo" }, model.ListItems.Select(i => i.Location.core.name));
+            Assert.Equal(new[] { "Bar Duomo", "Minimarket Brera" }, model.ListItems.Select(i => i.Location.core.name).OrderBy(n => n));
+            Assert.Equal(model.ListItems.OrderByDescending(i => i.Location.sales.total), model.ListItems);
             Assert.Equal(2, Named<Map>(page, "GMap").Pins.Count);
 
             Assert.Equal("Within 4 km of you", Named<Label>(page, "NearbyLabel").Text);
-            var item = (ProductivityListItem)((ViewCell)((ITemplatedItemsView<Cell>)AppFixture.Find<ListView>(page).Single()).TemplatedItems[0]).View;
+            var brera = model.ListItems.ToList().FindIndex(i => i.Location.core.name == "Minimarket Brera");
+            var item = (ProductivityListItem)((ViewCell)((ITemplatedItemsView<Cell>)AppFixture.Find<ListView>(page).Single()).TemplatedItems[brera]).View;
             Assert.Equal("1 equipment here now", Named<Label>(item, "EquipmentNumberLabel").Text);
             await UserTap(() => Named<MR.Gestures.StackLayout>(item, "AnimatedLayout").RaiseTapped());
             var detail = await AppFixture.Shown<LocationsDetailPage>();

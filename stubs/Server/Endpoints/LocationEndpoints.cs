@@ -229,7 +229,8 @@ namespace Telneria.Server.Endpoints
         /// </summary>
         private static void AddSales(Store store, List<JsonObject> views, JsonObject rank)
         {
-            var end = Api.Date(Store.Str(rank, "endPeriod")) ?? DateTimeOffset.Now;
+            // The app sends the period's days: its last day counts whole (a week from Monday to Monday is that Monday).
+            var end = Api.Date(Store.Str(rank, "endPeriod"))?.AddDays(1) ?? DateTimeOffset.Now;
             var start = Api.Date(Store.Str(rank, "startPeriod")) ?? end.AddDays(-30);
             var category = Store.Str(rank, "equipmentCategoryGuid");
             var days = Store.Str(rank, "rankType") == "EMPTY_SPEED"
