@@ -45,7 +45,7 @@ namespace Telneria.Tests
         {
             var page = await _app.Open();
             await AppFixture.Widget<EquipmentOperationsWidget>(page.FindByName<EquipmentToolsTab>("ToolsPage"));
-            await AppFixture.OnMain(() => AppFixture.Find<SingleOperationWidget>(page).First(o => o.Option == "HACCP configuration").Select());
+            await AppFixture.Choose(page, "HACCP configuration");
             var recap = (HaccpRecapPageViewModel)(await AppFixture.Shown<HaccpConfigurationRecapPage>()).BindingContext;
             await AppFixture.Until(() => recap.Infos.Count == 1);
             return recap;

@@ -169,8 +169,7 @@ namespace Telneria.Tests
             await AppFixture.Shown<Pages.Equipment.EquipmentTabbedPage>();
             Assert.Equal(Android.Content.PM.ScreenOrientation.Portrait, activity.RequestedOrientation);
 
-            await AppFixture.OnMain(() => AppFixture.Find<Pages.Equipment.Widget.OperationsWidget.SingleOperationWidget>(page)
-                .First(o => o.Option == "HACCP configuration").Select());
+            await AppFixture.Choose(page, "HACCP configuration");
             var recap = await AppFixture.Shown<Pages.Equipment.Settings.Haccp.HaccpConfigurationRecapPage>();
             Assert.False(NavigationPage.GetHasNavigationBar(recap));
             Assert.Equal(new Telneria.Droid.StatusBar().GetHeight() / 2, recap.Padding.Top);
