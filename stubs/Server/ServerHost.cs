@@ -24,10 +24,10 @@ namespace Telneria.Server
         public const int DefaultPort = 5217;
 
         /// <summary>
-        /// Starts a server on 127.0.0.1:port (0: any free port) with a store fresh from seed.json.
-        /// Disposing the handle stops it.
+        /// Starts a server on 127.0.0.1:port (0: any free port) with a store fresh from seed.json,
+        /// or the store and tokens of a server that stopped (a restart). Disposing the handle stops it.
         /// </summary>
-        public static async Task<ServerHandle> StartAsync(int port = DefaultPort)
+        public static async Task<ServerHandle> StartAsync(int port = DefaultPort, Store store = null, Tokens tokens = null)
         {
             var builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions
             {
@@ -38,8 +38,8 @@ namespace Telneria.Server
             builder.WebHost.ConfigureKestrel(k => k.Listen(IPAddress.Loopback, port));
 
             var app = builder.Build();
-            var store = Store.FromSeed();
-            var tokens = new Tokens();
+            store ??= Store.FromSeed();
+            tokens ??= new Tokens();
 
             app.Use(CatchErrors);
             app.UseStatusCodePages(c => WriteStatusError(c.HttpContext));
@@ -84,8 +84,9 @@ namespace Telneria.Server
                 ? header.Substring(7).Trim()
                 : context.Request.Query["access_token"].FirstOrDefault();
 
-            // Sign-up (POST v7/users) and account recovery are made before any login.
+            // Sign-up (POST v7/users), its documents and account recovery are made before any login.
             if (string.IsNullOrEmpty(token) && (context.Request.Path.StartsWithSegments("/v7/support/recovery")
+                    || context.Request.Path.StartsWithSegments("/v7/media/docs")
                     || HttpMethods.IsPost(context.Request.Method) && context.Request.Path.Equals(Paths.USERS)))
                 return next();
 

@@ -169,6 +169,23 @@ namespace Telneria.Tests
             Assert.True(Authenticator.Get().LoggedUser.termsOfServiceOK);
         });
 
+        // J04, J05: read from the sign-up page, before any login
+        [Fact]
+        public async Task TheSignUpPageOpensThePrivacyPolicyAndTheTerms()
+        {
+            var login = await LoginPage();
+            await Task.Delay(600); // the app's double-tap guard
+            await Run(login.SignUpCommand);
+            var signUp = await Shown<SignUpPage>();
+
+            await AppFixture.Tap(signUp, "OnPrivacyPolicyTapped");
+            Assert.Contains("<h1>Privacy policy</h1>", await Loaded(await Shown<PrivacyPolicyPage>()));
+            await AppFixture.OnMain(() => App.NavigationService.GoBack(1));
+            await Shown<SignUpPage>();
+            await AppFixture.Tap(signUp, "OnTermsOfServiceTapped");
+            Assert.Contains("<h1>Terms of service</h1>", await Loaded(await Shown<TermsOfServicePage>()));
+        }
+
         // J06
         [Fact]
         public async Task AForcedCredentialsChangeLetsTheUserLogInWithTheNewPair() => await Restoring(Store.Users, new[] { NewUser }, async () =>
@@ -283,7 +300,7 @@ namespace Telneria.Tests
         [Fact]
         public async Task ADeviceItsClaimWouldRefuseIsRefusedAtSignUp() => await SigningUp("SC2-123458", "2604", form =>
         {
-            Assert.Equal("Invalid device challenge", form.PinUnlockError);
+            Assert.Equal("The device cannot change owner", form.PinUnlockError);
             Assert.IsType<SignUpPage>(Screen.CurrentPage);
             Assert.Null(Store.FindBy(Store.Users, u => Store.Str(u, "username") == "signup.user"));
             return Task.CompletedTask;

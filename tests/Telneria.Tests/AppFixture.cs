@@ -95,6 +95,23 @@ namespace Telneria.Tests
             return true;
         });
 
+        /// <summary>
+        /// The back-end stopped while the test runs, then started again with its data, and with the
+        /// tokens it had handed out unless they are lost (a restart forgets them).
+        /// </summary>
+        public async Task Offline(Func<Task> test, bool tokensLost = false)
+        {
+            await Server.DisposeAsync();
+            try
+            {
+                await test();
+            }
+            finally
+            {
+                Server = await ServerHost.StartAsync(5217, Server.Store, tokensLost ? null : Server.Tokens);
+            }
+        }
+
         /// <summary>A fresh start of the app, with what the phone kept from earlier runs.</summary>
         public async Task<MainActivity> Start(Intent intent = null)
         {

@@ -13,7 +13,9 @@ using Telneria.Pages.Equipment.AlarmDetails;
 using Telneria.Pages.Locations;
 using Telneria.Pages.Main.Flyout;
 using Telneria.Pages.NotificationsCenter;
+using Telneria.Pages.Settings.User.SubscriptionsTrial;
 using Telneria.Services.Data.RestApi.network;
+using Telneria.Templates.ValbeVan;
 using Telneria.ViewModels;
 using Telneria.ViewModels.Notifications;
 using Xamarin.Forms;
@@ -124,6 +126,27 @@ namespace Telneria.Tests
             var alarm = (AlarmNotificationViewModel)(await AppFixture.Shown<NotificationPage>()).BindingContext;
             await AppFixture.Until(() => alarm.Loaded);
             Assert.Equal(EQUIPMENT, alarm.Equipment.core.guid);
+        }
+
+        // J84: the stored login the notice was sent to is refused at the start (the back-end restarted)
+        [Fact]
+        public async Task ANoticeOfARefusedLoginIsNotOpenedForAnotherUser()
+        {
+            await LoggedIn();
+            typeof(Authenticator).GetProperty(nameof(Authenticator.LoggedUser))!.SetValue(Authenticator.UnsafeGet(), null);
+            await _app.Offline(() => Task.CompletedTask, tokensLost: true);
+
+            await _app.Start(AppFixture.AlarmNotice(ALARM, EQUIPMENT, LOCATION));
+            var login = (UserViewModel)(await AppFixture.Shown<LoginPage>()).BindingContext;
+            var before = Screen.Lines.Count;
+            await AppFixture.TypeCredentials(login, "customer.user", "Customer#1");
+            await AppFixture.Tap(await AppFixture.Shown<SubscriptionTrialPage>(), "OnLaterClicked");
+            var later = await AppFixture.Popup<FancyAlertDialog>();
+            await AppFixture.OnMain(() => later.OnLeftButtonTapped(null, EventArgs.Empty));
+            await AppFixture.InTheMenu();
+            await Task.Delay(1000);
+            await AppFixture.OnMain(() => { });
+            Assert.DoesNotContain(Screen.Lines.Skip(before), l => l.Contains("NotificationPage"));
         }
 
         // J86 (the alarm closed at 11:20)

@@ -85,11 +85,16 @@ namespace Telneria.Tests
             Assert.IsType<LoginPage>(Screen.CurrentPage);
         }
 
-        // J01: a stored login
+        // J01: a stored login, kept by a start without the back-end
         [Fact]
         public async Task AStartWithAStoredLoginLogsInByItself()
         {
             await LogIn(await LoginPage(), "demo.user", "Demo#2026");
+            await _app.Offline(async () =>
+            {
+                await _app.Start();
+                await AppFixture.Shown<LoginPage>();
+            });
 
             var before = Screen.Lines.Count;
             await _app.Start();

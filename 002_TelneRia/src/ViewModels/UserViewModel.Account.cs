@@ -344,7 +344,11 @@ namespace Telneria.ViewModels
                 App.NavigationService.PushPopup(new DoubleUserPopup());
                 EmailError = TranslationHelper.Translate("generic_double_user_description");
             }
-            else if (error.isForbidden() || error.isDeviceNotReclaimableError())
+            else if (error.isDeviceNotReclaimableError())
+            {
+                PinUnlockError = TranslationHelper.Translate("device_not_reclaimable_error");
+            }
+            else if (error.isForbidden())
             {
                 PinUnlockError = TranslationHelper.Translate("generic_invalid_device_challenge");
             }

@@ -80,7 +80,8 @@ namespace Telneria.Services.Data.RestApi.network
             var check = await ApiService.SendOnce<object>(HttpMethod.Get,
                 UriGenerator.GetCheckTokenUrl() + UriGenerator.Params.ParamToken + "=" + Uri.EscapeDataString(_token.token) + "&",
                 null, null);
-            if (check.Error != null && !await RefreshToken())
+            // A server that cannot be reached (status 0) keeps the login for the next start.
+            if (check.Error != null && (check.Error.StatusCode == 0 || !await RefreshToken()))
                 return false;
 
             return (await LoadUser()).Error == null;
@@ -116,7 +117,9 @@ namespace Telneria.Services.Data.RestApi.network
             var response = await ApiService.SendOnce<Token>(HttpMethod.Post, url, null, null);
             if (response.Error != null)
             {
-                await Logout();
+                // Only a refusal ends the login: an unreachable server keeps it.
+                if (response.Error.StatusCode != 0)
+                    await Logout();
                 return false;
             }
 
@@ -139,7 +142,7 @@ namespace Telneria.Services.Data.RestApi.network
             return user;
         }
 
-        /// <summary>Forgets the login: the token, its stored copy and the user.</summary>
+        /// <summary>Forgets the login: the token, its stored copy, the user and the notice kept for it.</summary>
         public Task Logout()
         {
             if (LoggedUser != null)
@@ -153,6 +156,7 @@ namespace Telneria.Services.Data.RestApi.network
             _token = null;
             LoggedUser = null;
             SecureStorage.Remove(TOKEN_KEY);
+            App.PendingNotification = null;
             return Task.CompletedTask;
         }
 
