@@ -203,29 +203,48 @@ namespace Telneria.Tests
             Assert.Equal(new DateTime(2026, 1, 12, 11, 59, 59), model.CurrentDate);
         }
 
-        // J40: the filter keeps the alarm types chosen.
+        // J40: the filter keeps the alarm types chosen as the window moves; none chosen draws every type.
         [Fact]
-        public async Task TheBigChartDrawsOnlyTheAlarmTypesChosen()
+        public async Task TheBigChartDrawsOnlyTheAlarmTypesChosen() => await _app.Keeping(new[] { Store.Alarms }, async () =>
         {
+            // The door was left open the evening before too.
+            var evening = Store.Find(Store.Alarms, "aa000000-0000-4000-8000-000000000002").DeepClone().AsObject();
+            evening["guid"] = "aa000000-0000-4000-8000-000000000009";
+            evening["firstSignalDate"] = "2026-01-11T20:00:00+01:00";
+            evening["lastSignalDate"] = "2026-01-11T20:00:00+01:00";
+            Store.Replace(Store.Alarms, _ => false, evening);
             var chart = await CabinetChartOfTheTwelfthMorning();
+            var model = (BigChartViewModel)chart.BindingContext;
 
-            await Tap(chart, "OnFilterTapped");
-            var filter = await Popup<AlarmTypesFilterPopUp>();
+            async Task<AlarmTypesFilterPopUp> Filter()
+            {
+                await Tap(chart, "OnFilterTapped");
+                return await Popup<AlarmTypesFilterPopUp>();
+            }
+            var filter = await Filter();
             Assert.All(filter.AlarmTypesFilters, f => Assert.True(f.Checked));
-            await OnMain(() => filter.AlarmTypesFilters.Single(f => f.Alarm.type.name == "Switch open for a long time").Checked = false);
+            await OnMain(() => filter.AlarmTypesFilters.Single(f => f.Alarm.type.name == "Temperature out of range").Checked = false);
             await Tap(filter, "OnApply");
-            await Until(() => Alarms(chart).Select(a => a.Text).SequenceEqual(new[] { "Temperature out of range" }));
-            Assert.Equal("ic_filter_selected", ((BigChartViewModel)chart.BindingContext).AlarmTypesFiltersIconSource);
+            await Until(() => Alarms(chart).Select(a => a.Text).SequenceEqual(new[] { "Switch open for a long time" }));
+            Assert.Equal("ic_filter_selected", model.AlarmTypesFiltersIconSource);
 
-            // With none chosen, none is drawn.
-            await Tap(chart, "OnFilterTapped");
-            filter = await Popup<AlarmTypesFilterPopUp>();
+            // The evening before, the door's type is still the one chosen.
+            await Tap(chart, "OnLeftClicked");
+            await Until(() => model.CurrentDate == new DateTime(2026, 1, 11, 23, 59, 59) && Alarms(chart).Count() == 1);
+            filter = await Filter();
+            Assert.True(Look(() => filter.AlarmTypesFilters.Single(f => f.Alarm.type.name == "Switch open for a long time").Checked));
+            await Tap(filter, "OnCloseTapped");
+
+            // With none chosen, every type is drawn and ticked again.
+            await Tap(chart, "OnRightClicked");
+            await Until(() => model.CurrentDate == new DateTime(2026, 1, 12, 11, 59, 59) && Alarms(chart).Count() == 1);
+            filter = await Filter();
             await OnMain(() => filter.AlarmTypesFilters.Single(f => f.Checked).Checked = false);
             await Tap(filter, "OnApply");
-            await Until(() => chart.FindByName<GalmevexChart>("Chart").ChartAnnotations.OfType<VerticalLineAnnotation>().Any(a => a.Text != null));
-            Assert.Empty(Look(() => Alarms(chart).ToList()));
-            Assert.Equal("ic_filter_selected", ((BigChartViewModel)chart.BindingContext).AlarmTypesFiltersIconSource);
-        }
+            await Until(() => Alarms(chart).Count() == 2);
+            Assert.Equal("ic_filter", model.AlarmTypesFiltersIconSource);
+            Assert.All((await Filter()).AlarmTypesFilters, f => Assert.True(f.Checked));
+        });
 
         private JsonNode ParameterField(string source, string meaning, string field) =>
             Store.FindBy(Store.Configurations, c => Store.Str(c, "deviceGuid") == Device123456)["dataConfiguration"]!.AsArray()
@@ -278,6 +297,25 @@ namespace Telneria.Tests
             Assert.Equal(new short[] { 2740, 2800 }, new[] { Property(300), Property(301) });
             Assert.Null(ParameterField(Probe1, "HIGH_TEMP_LIMIT", "updatingFrom"));
             await Shown<AlarmSettings>();
+        });
+
+        // J50: the door's alarm, on in the board's configuration, is shown on and saved once.
+        [Fact]
+        public async Task TheDoorsActiveAlarmIsShownOnAndSavedOnce() => await _app.Keeping(new[] { Store.Configurations }, async () =>
+        {
+            var settings = await AlarmConfiguration(await OpenLive());
+            await Until(() => Find<AlarmItem>(settings).Any());
+            await Tap(Find<AlarmItem>(settings).First(i => Texts(i).Any(t => t.StartsWith("Digital input 1"))), "Edit_Clicked");
+            var editor = await Shown<AlarmParameters>();
+            var door = (SwitchAlarmParametersSettingsViewModel)editor.BindingContext;
+            await Until(() => !door.IsLoading);
+            Assert.True(Look(() => Find<Switch>(editor).Single().IsToggled));
+
+            await Tap(editor, "OnNextButtonClicked");
+            await Shown<AlarmSettings>();
+            var active = Store.FindBy(Store.Configurations, c => Store.Str(c, "deviceGuid") == Device123456)["dataConfiguration"]!.AsArray()
+                .Single(d => Store.Str(d!["dataSource"] as JsonObject, "name") == "Digital input 1")!["alarms"]!["active"]!.AsArray();
+            Assert.Equal(new[] { "205" }, active.Select(a => Store.Str(a as JsonObject, "bleCode")));
         });
 
         // J50: a threshold beyond what the device model allows is refused with its range.

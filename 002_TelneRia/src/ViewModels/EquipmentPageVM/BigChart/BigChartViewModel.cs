@@ -163,12 +163,13 @@ namespace Telneria.ViewModels.EquipmentPageVM.BigChart
         public string AlarmTypesFiltersIconSource => AllowedAlarms != null ? "ic_filter_selected" : "ic_filter";
 
         /// <summary>
-        /// One alarm of each type raised in the window, to choose which types are drawn.
+        /// One alarm of each type raised in the window, to choose which types are drawn; a chosen
+        /// type is offered with the alarm it was chosen by, since the popup ticks it by the alarm's guid.
         /// </summary>
         public IEnumerable<Alarm> AvailableAlarms => _windowAlarms
             .Where(a => a.type != null)
             .GroupBy(a => a.type.guid)
-            .Select(g => g.First())
+            .Select(g => AllowedAlarms?.FirstOrDefault(a => a.type?.guid == g.Key) ?? g.First())
             .ToList();
 
         /// <summary>
@@ -401,11 +402,12 @@ namespace Telneria.ViewModels.EquipmentPageVM.BigChart
         }
 
         /// <summary>
-        /// Draws only the alarms of the chosen types (every type when all are chosen).
+        /// Draws only the alarms of the chosen types (every type when all or none are chosen, as
+        /// the popup then ticks them all).
         /// </summary>
         public void SetAlarmTypeFilters(List<Alarm> alarms, bool all)
         {
-            AllowedAlarms = all ? null : alarms;
+            AllowedAlarms = all || alarms.Count == 0 ? null : alarms;
         }
 
         public void DisableAlarmTypeFilters()
