@@ -248,6 +248,7 @@ namespace Telneria.Tests
         public async Task AForgottenPasswordIsRecoveredWithTheMailedCode() => await Restoring(Store.Users, new[] { DemoUser }, async () =>
         {
             var login = await LoginPage();
+            await Task.Delay(600); // the app's double-tap guard
             await Run(login.ForgotUsernamePasswordCommand);
             var page = await Shown<ForgotUsernamePasswordPage>();
             var form = page.viewModel;
