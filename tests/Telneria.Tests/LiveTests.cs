@@ -41,6 +41,7 @@ namespace Telneria.Tests
     {
         private const string Device123456 = "d0000000-0000-4000-8000-000000123456",
             Probe1 = "e2000000-0000-4000-8000-000000000001",
+            DigitalInput1 = "e2000000-0000-4000-8000-000000000004",
             Probe2 = "e2000000-0000-4000-8000-000000000002";
 
         private readonly AppFixture _app;
@@ -246,10 +247,13 @@ namespace Telneria.Tests
             Assert.All((await Filter()).AlarmTypesFilters, f => Assert.True(f.Checked));
         });
 
-        private JsonNode ParameterField(string source, string meaning, string field) =>
+        /// <summary>The alarms of a data source of board 123456, as the server keeps them.</summary>
+        private JsonNode SourceAlarms(string source) =>
             Store.FindBy(Store.Configurations, c => Store.Str(c, "deviceGuid") == Device123456)["dataConfiguration"]!.AsArray()
-                .Single(d => Store.Str(d!["dataSource"] as JsonObject, "guid") == source)!["alarms"]!["params"]!.AsArray()
-                .Single(p => Store.Str(p as JsonObject, "meaning") == meaning)![field];
+                .Single(d => Store.Str(d!["dataSource"] as JsonObject, "guid") == source)!["alarms"]!;
+
+        private JsonNode ParameterField(string source, string meaning, string field) =>
+            SourceAlarms(source)["params"]!.AsArray().Single(p => Store.Str(p as JsonObject, "meaning") == meaning)![field];
 
         private double Parameter(string source, string meaning) => (double)ParameterField(source, meaning, "value");
 
@@ -313,9 +317,7 @@ namespace Telneria.Tests
 
             await Tap(editor, "OnNextButtonClicked");
             await Shown<AlarmSettings>();
-            var active = Store.FindBy(Store.Configurations, c => Store.Str(c, "deviceGuid") == Device123456)["dataConfiguration"]!.AsArray()
-                .Single(d => Store.Str(d!["dataSource"] as JsonObject, "name") == "Digital input 1")!["alarms"]!["active"]!.AsArray();
-            Assert.Equal(new[] { "205" }, active.Select(a => Store.Str(a as JsonObject, "bleCode")));
+            Assert.Equal(new[] { "205" }, SourceAlarms(DigitalInput1)["active"]!.AsArray().Select(a => Store.Str(a as JsonObject, "bleCode")));
         });
 
         // J50: a threshold beyond what the device model allows is refused with its range.

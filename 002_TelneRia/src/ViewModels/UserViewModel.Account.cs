@@ -339,14 +339,14 @@ namespace Telneria.ViewModels
             {
                 UsernameError = TranslationHelper.Translate("generic_username_not_available");
             }
-            else if (error.StatusCode == System.Net.HttpStatusCode.Conflict && !error.isDeviceNotReclaimableError())
-            {
-                App.NavigationService.PushPopup(new DoubleUserPopup());
-                EmailError = TranslationHelper.Translate("generic_double_user_description");
-            }
             else if (error.isDeviceNotReclaimableError())
             {
                 PinUnlockError = TranslationHelper.Translate("device_not_reclaimable_error");
+            }
+            else if (error.StatusCode == System.Net.HttpStatusCode.Conflict)
+            {
+                App.NavigationService.PushPopup(new DoubleUserPopup());
+                EmailError = TranslationHelper.Translate("generic_double_user_description");
             }
             else if (error.isForbidden())
             {
