@@ -57,8 +57,10 @@ namespace Xamarin.Forms.Platform.Android
         public static void Print(string line)
         {
             Record(line);
-            var writer = _console ?? Console.Out;
-            lock (writer) writer.WriteLine(line);
+            // Console.Out (the tee once installed) first, then the console's own writer: the order in which a
+            // Console.WriteLine through the tee takes them, and the console stream locks Console.Out again.
+            var output = Console.Out;
+            lock (output) { var writer = _console ?? output; lock (writer) writer.WriteLine(line); }
         }
 
         static void Record(string line)
