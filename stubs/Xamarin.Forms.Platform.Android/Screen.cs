@@ -57,10 +57,10 @@ namespace Xamarin.Forms.Platform.Android
         public static void Print(string line)
         {
             Record(line);
-            // Console.Out (the tee once installed) first, then the console's own writer: the order in which a
-            // Console.WriteLine through the tee takes them, and the console stream locks Console.Out again.
+            // Under Console.Out (the tee once installed), the lock a Console.WriteLine through the tee holds while
+            // it writes to the console's own writer, and the one the console stream takes again.
             var output = Console.Out;
-            lock (output) { var writer = _console ?? output; lock (writer) writer.WriteLine(line); }
+            lock (output) (_console ?? output).WriteLine(line);
         }
 
         static void Record(string line)
