@@ -91,7 +91,7 @@ namespace Telneria.Tests
         private async Task<Pages.Equipment.AlarmsList.AlarmsListPage> AlarmsList()
         {
             var notice = await Notice();
-            await AppFixture.Tap(notice.FindByName<StackLayout>("EquipmentContainer").Children.Single(), "OnCardTapped");
+            await AppFixture.Tap(AppFixture.Look(() => notice.FindByName<StackLayout>("EquipmentContainer").Children.Single()), "OnCardTapped");
             var equipment = await AppFixture.Shown<EquipmentTabbedPage>();
             Pages.Equipment.Widget.EquipmentAlarmWidget widget = null;
             await AppFixture.Until(() => (widget = AppFixture.All(equipment).OfType<Pages.Equipment.Widget.EquipmentAlarmWidget>().FirstOrDefault()) != null);
@@ -138,7 +138,7 @@ namespace Telneria.Tests
         public async Task AnEquipmentIsMovedToAnotherLocation() => await _app.Keeping(new[] { "equipmentInstallations", "plants" }, async () =>
         {
             var notice = await Notice();
-            await AppFixture.Tap(notice.FindByName<StackLayout>("EquipmentContainer").Children.Single(), "OnCardTapped");
+            await AppFixture.Tap(AppFixture.Look(() => notice.FindByName<StackLayout>("EquipmentContainer").Children.Single()), "OnCardTapped");
             var equipment = await AppFixture.Shown<EquipmentTabbedPage>();
             Pages.Equipment.Widget.OperationsWidget.SingleOperationWidget move = null;
             await AppFixture.Until(() => (move = AppFixture.All(equipment).OfType<Pages.Equipment.Widget.OperationsWidget.SingleOperationWidget>()

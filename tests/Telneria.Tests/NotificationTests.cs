@@ -180,7 +180,7 @@ namespace Telneria.Tests
             await Screen.PressBackAsync();
             await AppFixture.Shown<NotificationPage>();
 
-            await AppFixture.Tap(view.FindByName<StackLayout>("EquipmentContainer").Children.Single(), "OnCardTapped");
+            await AppFixture.Tap(AppFixture.Look(() => view.FindByName<StackLayout>("EquipmentContainer").Children.Single()), "OnCardTapped");
             await AppFixture.Shown<EquipmentTabbedPage>();
         });
     }
