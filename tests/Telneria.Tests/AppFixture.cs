@@ -8,6 +8,7 @@ using Android.App;
 using Android.Content;
 using Android.Runtime;
 using Bluetooth;
+using Plugin.BLE;
 using Rg.Plugins.Popup.Services;
 using Telneria.Droid;
 using Telneria.Pages;
@@ -84,7 +85,33 @@ namespace Telneria.Tests
                     await PopupNavigation.Instance.PopAllAsync();
                 return true;
             });
+            // The app's firmware updates run on a board's link and outlive its pages; one whose step
+            // failed runs again 2 s later.
+            if (Sent() != _sentAtEnd || BleManager.Instance.ConnectedDevice != null)
+                await Quiet();
             await Unlinked();
+            _sentAtEnd = Sent();
+        }
+
+        private static int _sentAtEnd;
+
+        /// <summary>The messages the boards have been sent.</summary>
+        private static int Sent() => CrossBluetoothLE.Simulated.Peripherals.Sum(p => p.Board.Received.Count);
+
+        /// <summary>
+        /// Once no board has been sent anything for 3 s: no exchange holds a board, the firmware
+        /// checks the app started on a link have ended (a failed step runs again 2 s later), and the live
+        /// tab's next read of its board is 7 s away.
+        /// </summary>
+        public static async Task Quiet()
+        {
+            var (sent, since) = (Sent(), DateTime.UtcNow);
+            while (DateTime.UtcNow - since < TimeSpan.FromSeconds(3))
+            {
+                await Task.Delay(100);
+                if (Sent() != sent)
+                    (sent, since) = (Sent(), DateTime.UtcNow);
+            }
         }
 
         /// <summary>No board left linked: the link is ended on the main thread, where the app ends it too.</summary>

@@ -287,6 +287,8 @@ namespace Telneria.Tests
         public async Task TemperatureThresholdsAreWrittenToTheDeviceAndSaved() => await _app.Keeping(new[] { Store.Configurations }, async () =>
         {
             var page = await OpenLive();
+            // The board is written and read once the firmware checks on its link are over.
+            await Quiet();
             // Set on the device itself: 6.5 °C, where the server has 6.
             await BleManager.Instance.ConnectedDevice.SetProperties(new Dictionary<int, KeyValuePair<StreamUtils.DataType, object>>
             {
@@ -389,6 +391,8 @@ namespace Telneria.Tests
                 Assert.Contains(Text("firmware_update_widget_description"), Texts(Live(page)));
 
                 var firmware = NewerFirmware();
+                // Tapped when no exchange holds the board: it runs one at a time, and refuses a second as busy.
+                await Quiet();
                 await OnMain(() => Find<Button>(Find<FirmwareUpdateWidget>(Live(page)).Single()).Single().SendClicked());
                 await Popup<FirmwareUpdateDialog>();
                 await Until(() => live.FirmwareUploadText?.StartsWith(Text("fragment_firmware_update_process_description_install_text")) == true);
