@@ -76,7 +76,8 @@ namespace Telneria.Tests
             var page = await OpenLive();
             var live = page._viewModel.EquipmentLiveViewModel;
 
-            Assert.Equal(EquipmentDataTab.LiveTab, page.FindByName<EquipmentDataTab>("DataPage").SelectedTab);
+            // The page turns to the live tab on the main thread once the first read has loaded.
+            await Until(() => Look(() => page.FindByName<EquipmentDataTab>("DataPage").SelectedTab) == EquipmentDataTab.LiveTab);
             await Until(() => live.Temperatures.All(t => t.Value != null) && Texts(Live(page)).Contains("-71 dBm"));
             // The board reads tenths of a kelvin: 2781 ± 4 is about 5 °C.
             Assert.Equal(new[] { "CABINET TEMPERATURE", "EVAPORATOR TEMPERATURE" }, live.Temperatures.Select(t => t.WidgetTitle));
