@@ -109,8 +109,9 @@ namespace Telneria.Tests
             while (DateTime.UtcNow - since < TimeSpan.FromSeconds(3))
             {
                 await Task.Delay(100);
-                if (Sent() != sent)
-                    (sent, since) = (Sent(), DateTime.UtcNow);
+                var now = Sent();
+                if (now != sent)
+                    (sent, since) = (now, DateTime.UtcNow);
             }
         }
 
