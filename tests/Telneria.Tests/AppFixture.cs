@@ -223,6 +223,18 @@ namespace Telneria.Tests
             return page;
         }
 
+        /// <summary>
+        /// Back on the equipment's page from another page, once it has loaded again. Only that load
+        /// lets go of a link an operation kept (KeepConnection): a page left before it keeps its link
+        /// on leaving and then links again with nothing to end it, so that its live view outlives its app,
+        /// reads the board and starts a firmware update each time a later test links the board.
+        /// </summary>
+        public static async Task BackOnThePage(EquipmentTabbedPage page)
+        {
+            await Shown<EquipmentTabbedPage>();
+            await Until(() => page._viewModel.IsSuccess);
+        }
+
         /// <summary>Taps an option of the equipment's operations menu (tools tab).</summary>
         public static Task Choose(EquipmentTabbedPage page, string option) =>
             OnMain(() => Find<SingleOperationWidget>(page.FindByName<EquipmentToolsTab>("ToolsPage")).First(o => o.Option == option).Select());

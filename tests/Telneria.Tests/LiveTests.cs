@@ -536,7 +536,8 @@ namespace Telneria.Tests
         [Fact]
         public async Task AProbesOffsetIsWrittenToTheDeviceAndSaved() => await _app.Keeping(new[] { Store.Configurations }, async () =>
         {
-            var calibration = await Calibration(await OpenLive());
+            var page = await OpenLive();
+            var calibration = await Calibration(page);
             var probes = ((CalibrationConfigurationViewModel)calibration.BindingContext).CalibrationInfos;
             Assert.Equal(new[] { "Probe 1", "Probe 2" }, probes.Select(p => p.InputName));
             Assert.InRange(probes[0].Temperature, 4.5, 5.6);
@@ -548,14 +549,15 @@ namespace Telneria.Tests
             // Tenths of a degree, on each probe's own property.
             Assert.Equal(new short[] { 15, 0 }, new[] { Property(302), Property(312) });
             Assert.Equal(0, Parameter(Probe2, "CALIBRATION_VALUE"));
-            await Shown<EquipmentTabbedPage>();
+            await BackOnThePage(page);
         });
 
         // J67: an offset beyond the model's limits cannot be saved.
         [Fact]
         public async Task AnOffsetBeyondItsLimitsCannotBeSaved()
         {
-            var calibration = await Calibration(await OpenLive());
+            var page = await OpenLive();
+            var calibration = await Calibration(page);
             var model = (CalibrationConfigurationViewModel)calibration.BindingContext;
 
             await TypeOffset(calibration, 1, 12);
@@ -567,7 +569,7 @@ namespace Telneria.Tests
             await Tap(calibration, "OnCloseTapped");
             var sure = await Popup<FancyAlertDialog>();
             await OnMain(() => sure.OnLeftButtonTapped(null, EventArgs.Empty));
-            await Shown<EquipmentTabbedPage>();
+            await BackOnThePage(page);
         }
     }
 }

@@ -171,7 +171,7 @@ namespace Telneria.Tests
 
             await Task.Delay(600);
             await Screen.PressBackAsync();
-            await AppFixture.Shown<Pages.Equipment.EquipmentTabbedPage>();
+            await AppFixture.BackOnThePage(page);
             Assert.Equal(Android.Content.PM.ScreenOrientation.Portrait, activity.RequestedOrientation);
 
             await AppFixture.Choose(page, "HACCP configuration");
