@@ -224,10 +224,11 @@ namespace Telneria.Tests
         }
 
         /// <summary>
-        /// Back on the equipment's page from another page, once it has loaded again. Only that load
-        /// lets go of a link an operation kept (KeepConnection): a page left before it keeps its link
-        /// on leaving and then links again with nothing to end it, so that its live view outlives its app,
-        /// reads the board and starts a firmware update each time a later test links the board.
+        /// Back on the equipment's page from another page, once it has loaded again. A page left while
+        /// that load runs outlives its app: on leaving it keeps the link an operation kept (KeepConnection,
+        /// which only that load lets go of), or it lets go first and the load links the board again. Either
+        /// way nothing ends that link, and its live view reads the board and starts a firmware update each
+        /// time a later test links the board.
         /// </summary>
         public static async Task BackOnThePage(EquipmentTabbedPage page)
         {

@@ -26,6 +26,7 @@ using Telneria.Templates;
 using Telneria.Templates.ValbeVan;
 using Telneria.ViewModels;
 using Telneria.ViewModels.EquipmentPageVM.DeviceTests;
+using Telneria.ViewModels.EquipmentPageVM.Tabs;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -92,10 +93,14 @@ namespace Telneria.Tests
         [Fact]
         public async Task ANameEditedInTheInfoTabIsSavedAndShownAfterReopening() => await _app.Keeping(new[] { Store.Equipment }, async () =>
         {
-            var name = await NameOnTheInfoTab(await _app.Open(), "Beer tap Duomo");
+            var page = await _app.Open();
+            var name = await NameOnTheInfoTab(page, "Beer tap Duomo");
+            var info = (EquipmentInfoTabViewModel)Tab<EquipmentInfoTab>(page, "InfoPage").BindingContext;
 
             await Run(() => name.Edit("Beer tap Cathedral"));
             await Until(() => Store.Str(Store.Find(Store.Equipment, BeerTap), "name") == "Beer tap Cathedral");
+            // Saved, the page loads again, and is left once that load has ended (see AppFixture.BackOnThePage).
+            await Until(() => !info.IsRefreshing && page._viewModel.IsSuccess);
 
             await NameOnTheInfoTab(await _app.Open(), "Beer tap Cathedral");
         });
