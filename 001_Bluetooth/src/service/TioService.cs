@@ -253,7 +253,11 @@ namespace Bluetooth.service
                 Trace.Message("Credit semaphore full!");
                 // When a grant would go past the cap, the counter is filled only up to the maximum
                 // and the rest is dropped.
-                _ = _remoteCredits.Release(MAX_CREDITS_COUNT - _remoteCredits.CurrentCount);
+                int missing = MAX_CREDITS_COUNT - _remoteCredits.CurrentCount;
+                if (missing > 0)
+                {
+                    _ = _remoteCredits.Release(missing);
+                }
             }
             catch
             {
