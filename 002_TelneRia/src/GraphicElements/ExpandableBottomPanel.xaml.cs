@@ -12,7 +12,7 @@ namespace Telneria.GraphicElements
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ExpandableBottomPanel : ContentView
     {
-        public BindableProperty PanelTitleProperty = BindableProperty.Create("PanelTitle", typeof(string),
+        public static readonly BindableProperty PanelTitleProperty = BindableProperty.Create("PanelTitle", typeof(string),
             typeof(ExpandableBottomPanel), "default", BindingMode.OneWay);
 
         private ExpandableBottomPanelButton[] _buttons;
