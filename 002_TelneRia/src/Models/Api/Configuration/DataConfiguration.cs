@@ -33,8 +33,9 @@ namespace Telneria.Models.Api.Configuration {
         public string targetEquipmentGuid { get; set; }
 
         /// <summary>
-        /// Sorts by data source position. When the other entry has no position, this one sorts
-        /// first; when only this one lacks a position, it sorts after. Throws if the argument is
+        /// Sorts by data source position. When only the other entry has no position, this one sorts
+        /// first; when only this one lacks a position, it sorts after; when neither has one, they
+        /// are equal. Throws if the argument is
         /// not a DataConfiguration.
         /// </summary>
         public int CompareTo(object compare)
@@ -43,7 +44,7 @@ namespace Telneria.Models.Api.Configuration {
 
             if (!compareDataSource.HasValue)
             {
-                return -1;
+                return dataSource.position.HasValue ? -1 : 0;
             }                
             else if (!dataSource.position.HasValue)
             {
