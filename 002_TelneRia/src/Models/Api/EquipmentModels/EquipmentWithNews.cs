@@ -2,8 +2,8 @@ using System.Runtime.Serialization;
 
 namespace Telneria.Models.Api.EquipmentModels {
     /// <summary>
-    /// Pairs equipment with its news. The properties have no DataMember, so a data contract
-    /// serializer skips them, while Json.NET still serializes them.
+    /// Pairs equipment with its news. The properties carry DataMember, so both a data contract
+    /// serializer and Json.NET serialize them.
     /// </summary>
     [DataContract]
     public class EquipmentWithNews {
@@ -15,11 +15,13 @@ namespace Telneria.Models.Api.EquipmentModels {
         public EquipmentWithNews() {
         }
 
+        [DataMember]
         public Equipment equipment {
             get;
             set;
         }
 
+        [DataMember]
         public EquipmentNews equipmentNews {
             get;
             set;
