@@ -35,6 +35,7 @@ namespace Telneria.Pages.Equipment.AlarmDetails
             {
                 var a = diag.Actions[0];
                 await DisplayAlert(diag.Title, diag.Message, a.ActionName);
+                a.Action.Invoke();
             }
 
             if (diag.Actions.Count == 2)
