@@ -24,7 +24,6 @@ namespace Telneria.Pages.Equipment.AlarmsList
 {
     public partial class AlarmsListPage
     {
-        private readonly EquipmentAlarmsViewModel _alarmViewModel;
         
         /// <summary>
         /// Runs when a list row is tapped. The alarm is handed on first, then the selection is
