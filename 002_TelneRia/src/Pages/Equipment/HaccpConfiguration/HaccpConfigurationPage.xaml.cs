@@ -73,8 +73,13 @@ namespace Telneria.Pages.Equipment.HaccpConfiguration
 
             if (_configuration != null)
             {
-                // Single throws unless exactly one content type matches the saved category guid.
-                var ct = _model.ContentTypes.Where(ct => ct.guid.Equals(_configuration.productCategory.guid)).Single();
+                // The saved category is missing when the fetch failed or the model no longer
+                // offers it; the form then keeps its defaults.
+                var ct = _model.ContentTypes.FirstOrDefault(ct => ct.guid.Equals(_configuration.productCategory.guid));
+                if (ct == null)
+                {
+                    return;
+                }
                 _model.SelectedContentTypeIndex = _model.ContentTypes.IndexOf(ct);
 
                 // The saved limits are applied after this pause, so they replace the category
