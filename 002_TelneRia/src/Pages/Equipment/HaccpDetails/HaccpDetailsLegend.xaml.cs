@@ -22,10 +22,9 @@ namespace Telneria.Pages.Equipment.HaccpDetails
         {
             InRangeSquare.BackgroundColor = Color.FromHex(_configuration.inRangeColour);
 
-            // List.Reverse flips the shared configuration list in place, so every Build call
-            // changes the order others see. A second Build on the same configuration restores the
-            // original order.
-            _configuration.colderColours.Reverse();
+            // The colder colours are shown in reverse order. A reversed copy is used so the shared
+            // configuration list keeps its order for every Build call and other readers.
+            var colderColours = Enumerable.Reverse(_configuration.colderColours).ToList();
 
             // Four rows: the colder swatches, then their thresholds, then the hotter swatches,
             // then theirs.
@@ -41,7 +40,7 @@ namespace Telneria.Pages.Equipment.HaccpDetails
                 HotNColdGrid.Children.Add(
                     new AbsoluteLayout
                     {
-                        BackgroundColor = Color.FromHex(_configuration.colderColours[i]),
+                        BackgroundColor = Color.FromHex(colderColours[i]),
                         HorizontalOptions = LayoutOptions.FillAndExpand,
                         VerticalOptions = LayoutOptions.FillAndExpand
                     }, i, 0);
