@@ -6,6 +6,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System;
 using System.Diagnostics.CodeAnalysis;
+using System.Linq;
 
 namespace Telneria.Pages.Equipment.Settings.Calibration
 {
@@ -82,7 +83,7 @@ namespace Telneria.Pages.Equipment.Settings.Calibration
         {
             // This toggles between the Done button wired to OnEndTapped and the gray one with no
             // handler.
-            _model.AllValid = e;
+            _model.AllValid = _model.CalibrationInfos.All(info => info.ValidOffset);
         }
     }
 }
