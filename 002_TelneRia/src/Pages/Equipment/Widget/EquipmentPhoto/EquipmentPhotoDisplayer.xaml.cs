@@ -188,6 +188,8 @@ namespace Telneria.Pages.Equipment.Widget.EquipmentPhoto
 
             if (_currentPhoto.GeoPosition == null)
             {
+                MapSource = null;
+                CurrentPhotoCoordinates = string.Empty;
                 return;
             }
 
