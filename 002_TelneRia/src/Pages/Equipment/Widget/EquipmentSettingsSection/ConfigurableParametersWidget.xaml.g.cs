@@ -57,9 +57,11 @@ namespace Telneria.Pages.Equipment.Widget.EquipmentSettingsSection {
                 SetPointWidget.IsVisible = _model.HasSetPoint;
             });
 
-            if (_model.HasSetPoint && result[0] != null)
+            var setPointSection = System.Linq.Enumerable.FirstOrDefault(result, e => e.Guid == "cf88efda-29ef-4e64-a503-46e94fec08ac");
+
+            if (_model.HasSetPoint && setPointSection != null)
             {
-                SetPointWidget.LoadSection(result[0]);
+                SetPointWidget.LoadSection(setPointSection);
             }
             
             _model.SetSuccess();
