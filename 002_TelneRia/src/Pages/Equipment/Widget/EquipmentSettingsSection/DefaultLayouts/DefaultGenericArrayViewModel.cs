@@ -50,8 +50,12 @@ namespace Telneria.Pages.Equipment.Widget.EquipmentSettingsSection.DefaultLayout
         {
             base.LoadSection(item);
             // Values are taken in the order of item.Data.Values, so index i matches placeholder
-            // {i} in the layout and the "<PARAM i+1>" label.
-            _inputValues.AddRange(item.Data.Values.Values.Select(val => val.Value.Value));
+            // {i} in the layout and the "<PARAM i+1>" label. While editing, the entered values stay.
+            if (!Editing)
+            {
+                _inputValues.Clear();
+                _inputValues.AddRange(item.Data.Values.Values.Select(val => val.Value.Value));
+            }
             // Editing is offered only when the request goes to the REST API, every value is
             // editable text or number, and no update is pending. Fold starts from true, so an
             // empty value list passes the second check.
