@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading.Tasks;
 using Telneria.Helpers;
 using Telneria.Models.Api.EquipmentModels.EquipmentSections;
@@ -34,7 +35,7 @@ namespace Telneria.Pages.Equipment.Widget.EquipmentSettingsSection
                 return;
             }
 
-            if (!_model.IsValidValue(double.Parse(_model.UserValue)))
+            if (!double.TryParse(_model.UserValue, NumberStyles.Float, CultureInfo.InvariantCulture, out var value) || !_model.IsValidValue(value))
             {
                 // G is the grid holding the input, so only that row bounces and nothing is saved.
                 Helpers.AnimationHelper.AppleBounce(G, this);
