@@ -63,7 +63,7 @@ namespace TelneRia.Pages.Locations.LocationMap
             // The slider runs 0..1, so the stored radius is mapped onto it linearly: radius 17
             // with MinRadius 2 and MaxRadius 32 gives (17-2)/30 = 0.5. Integer arithmetic would
             // truncate to 0, hence the cast to double before dividing.
-            Slider.Value = (double) (_viewModel.Radius - _state.MinRadius) / (_state.MaxRadius - _state.MinRadius);
+            Slider.Value = (double) ((AppSettingsHelper.IsKmOn ? _viewModel.Radius : UnitOfMeasurementHelper.FromKmToMiles(_viewModel.Radius)) - _state.MinRadius) / (_state.MaxRadius - _state.MinRadius);
 
             SetUpMap();
 
@@ -123,7 +123,10 @@ namespace TelneRia.Pages.Locations.LocationMap
                 catch (Exception e)
                 {
                     Console.WriteLine(e);
-                    throw;
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        _state.SetError();
+                    });
                 }
             });
         }
@@ -159,6 +162,10 @@ namespace TelneRia.Pages.Locations.LocationMap
 
             await FetchData();
 
+            GMap.Pins.Clear();
+            GMap.Circles.Clear();
+            _pins.Clear();
+
             // The alarm count label replaces the alarm pins only in alarm-only mode and only when
             // there are more alarms than MaxAlarms.
             if (_viewModel.HasPermissionForAlarms && !ShowLocationSwitch.IsToggled &&
@@ -181,7 +188,7 @@ namespace TelneRia.Pages.Locations.LocationMap
             }
 
             DistanceLegend.Distance = _viewModel.Radius;
-            _state.Radius = _viewModel.Radius;
+            _state.Radius = AppSettingsHelper.IsKmOn ? _viewModel.Radius : (int) Math.Round(UnitOfMeasurementHelper.FromKmToMiles(_viewModel.Radius));
 
             LocIndicator.NearLocationsNumber = _viewModel.NearLocationsNumber;
             LocIndicator.FarLocationsNumber = _viewModel.FarLocationsNumber;
@@ -322,7 +329,7 @@ namespace TelneRia.Pages.Locations.LocationMap
             // 0.5*30 = 17, truncated to int. The result is in the display unit, so it is converted
             // to km only when miles are shown.
             var r = (int) (_state.MinRadius + v * (_state.MaxRadius - _state.MinRadius));
-            _viewModel.Radius = AppSettingsHelper.IsKmOn ? r : (int)UnitOfMeasurementHelper.FromMilesToKm(r);
+            _viewModel.Radius = AppSettingsHelper.IsKmOn ? r : (int)Math.Round(UnitOfMeasurementHelper.FromMilesToKm(r));
             SetUpMap();
         }
 
@@ -334,7 +341,7 @@ namespace TelneRia.Pages.Locations.LocationMap
         {
             var v = args.NewValue;
             var r = (int) (_state.MinRadius + v * (_state.MaxRadius - _state.MinRadius));
-            _viewModel.Radius = AppSettingsHelper.IsKmOn ? r : (int)UnitOfMeasurementHelper.FromMilesToKm(r);
+            _viewModel.Radius = AppSettingsHelper.IsKmOn ? r : (int)Math.Round(UnitOfMeasurementHelper.FromMilesToKm(r));
             DistanceLegend.Distance = _viewModel.Radius;
         }
 
