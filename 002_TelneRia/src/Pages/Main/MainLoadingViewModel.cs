@@ -68,8 +68,11 @@ namespace Telneria.Pages.Main
                 }
                 else
                 {
-                    // Any error is retried after one second until a call succeeds. Each retry
-                    // rereads the stored record.
+                    // An auth error stops here without navigating. Any other error is retried
+                    // after one second until a call succeeds. Each retry rereads the stored record.
+                    if (resp.Error.IsAuthError())
+                        return;
+
                     await Task.Delay(1000);
                     await ReclaimDevice();
                 }
