@@ -88,7 +88,7 @@ namespace Telneria.Pages.Settings.User.SubscriptionsFilters
             if (status.Equals(ServiceInstanceFilter.InstanceState.ACTIVE.ToString()))
                 instanceStateFilter = ServiceInstanceFilter.InstanceState.ACTIVE;
             else if (status.Equals(ServiceInstanceFilter.InstanceState.EXPIRED.ToString()))
-                instanceStateFilter = ServiceInstanceFilter.InstanceState.INACTIVE;
+                instanceStateFilter = ServiceInstanceFilter.InstanceState.EXPIRED;
 
             // With "all" selected, instanceState is left unset, so no status filter is applied.
             if (instanceStateFilter.HasValue)
