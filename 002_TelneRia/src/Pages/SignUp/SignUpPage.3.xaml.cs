@@ -24,6 +24,8 @@ namespace Telneria.Pages.SignUp {
         /// Tuple of two strings or the cast throws.
         /// </summary>
         public void SetOnErrorHandler(Action<Tuple<string, string>> action) {
+            errorHandler = action;
+            MessagingCenter.Unsubscribe<object>(this, GalmevexRestClient.TAG + " Error");
             MessagingCenter.Subscribe<object>(this, GalmevexRestClient.TAG + " Error", (o) => {
                 if (o == null) {
                     OnCheckFieldError();
@@ -32,8 +34,13 @@ namespace Telneria.Pages.SignUp {
                 action.Invoke((Tuple<string, string>)o);
             });
         }
+        private Action<Tuple<string, string>> errorHandler;
+
         protected override void OnAppearing() {
             base.OnAppearing();
+            if (errorHandler != null) {
+                SetOnErrorHandler(errorHandler);
+            }
             // Registers the error handler each time a QR message with a non-null payload arrives.
             MessagingCenter.Subscribe<object>(this, SelectQRAppPage.TAG, (o) => {
                 if (o == null) {
@@ -48,8 +55,9 @@ namespace Telneria.Pages.SignUp {
 
         protected override void OnDisappearing() {
             base.OnDisappearing();
-            // Only the QR subscription is removed here; the error subscription stays active.
+            // The QR and error subscriptions are removed here; the error one is restored on appearing.
             MessagingCenter.Unsubscribe<object>(this, SelectQRAppPage.TAG);
+            MessagingCenter.Unsubscribe<object>(this, GalmevexRestClient.TAG + " Error");
         }
     }
 }
