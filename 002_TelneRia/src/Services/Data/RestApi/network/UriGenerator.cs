@@ -575,7 +575,7 @@ namespace Telneria.Services.Data.RestApi.network
                 url += Params.ParamFilterGuid + '=' + queryParams.filterGuid + '&';
 
             if (queryParams.guids != null)
-                url += Params.ParamHideUnregistered + '=' + queryParams.guids + '&';
+                url = AddListOfParams(url, Params.ParamGuids, queryParams.guids);
 
             if (queryParams.key != null)
                 url += Params.ParamKey + '=' + queryParams.key + '&';
