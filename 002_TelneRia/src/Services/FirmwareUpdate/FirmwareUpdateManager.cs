@@ -119,7 +119,10 @@ namespace Telneria.Services.FirmwareUpdate
         {
             // Decremented before waiting, so three retries mean at most three restarts.
             retryTimesAvailable--;
+            var firmware = firmwareToUpdate;
             ClearLeaks();
+            if (startFromCheckInstallation)
+                firmwareToUpdate = firmware;
             await Task.Delay(RESTART_DELAY_MILLIS);
             Start(startFromCheckInstallation);
         }
@@ -368,8 +371,8 @@ namespace Telneria.Services.FirmwareUpdate
             try
             {
                 var info = await bleDevice.GetInfo(cancellationToken);
-                // A mismatch in either build or type reports KO to the server rather than raising
-                // an error, so no retry follows.
+                // A mismatch in either build or type reports KO to the server and ends with a
+                // final error, so no retry follows.
                 if (info.FirmwareBuild != firmwareToUpdate.build || info.FirmwareType != firmwareToUpdate.typeAppname)
                 {
                     NotifyInstallationKO();
@@ -419,7 +422,14 @@ namespace Telneria.Services.FirmwareUpdate
                     "KO"
                 )
             );
-            await NotifyInstallation(jp);
+            SetState(State.UPLOAD_NOTIFICATION);
+            var r = await ApiRepository.PatchDeviceData(
+                    device.guid,
+                    DateUtils.ToSendIso8601Zoned(DateTime.Now),
+                    jp
+                );
+            retryTimesAvailable = 0;
+            SetState(r.Response != null ? State.ERROR_CHECK_INSTALLATION : State.ERROR_NOTIFICATION);
         }
 
         private async Task NotifyInstallationOK(bool notifyFirmwareVersion = true)
