@@ -10,6 +10,7 @@ namespace Telneria.Templates
     public partial class TripleAnimatedArrows : ContentView
     {
 		private int _imgPos = 0;
+		private System.Threading.CancellationTokenSource _loopCts;
 		public int Time { get; set; } = 100;
         public TripleAnimatedArrows()
         {
@@ -35,11 +36,14 @@ namespace Telneria.Templates
 
         public void StartLoopAnimation()
         {
+            _loopCts?.Cancel();
+            _loopCts = new System.Threading.CancellationTokenSource();
+            var token = _loopCts.Token;
             var t = new System.Threading.Thread(async () =>
             {
-                while (true)
+                while (!token.IsCancellationRequested)
                 {
-                    for (int i = 0; i < G.RowDefinitions.Count; i++)
+                    for (int i = 0; i < G.RowDefinitions.Count && !token.IsCancellationRequested; i++)
                     {
                         // Each step sets the row on the main thread before waiting, so the arrow
                         // moves one grid row every Time milliseconds and wraps back to row 0 after
@@ -50,6 +54,11 @@ namespace Telneria.Templates
                 }
             });
             t.Start();
+        }
+
+        public void StopLoopAnimation()
+        {
+            _loopCts?.Cancel();
         }
 
         /// <summary>

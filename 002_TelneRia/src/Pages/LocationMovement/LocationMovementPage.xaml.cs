@@ -27,8 +27,21 @@ namespace Telneria.Pages.LocationMovement
             // Not awaited, so the constructor returns first and the cards appear once
             // FetchEquipments completes.
             BuildEquipments();
+        }
 
+        /// <summary>
+        /// The arrows move only while the page is shown.
+        /// </summary>
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
             AnimatedArrows.StartLoopAnimation();
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            AnimatedArrows.StopLoopAnimation();
         }
 
         private async void BuildEquipments()
