@@ -37,7 +37,7 @@ namespace Telneria.ViewModels
         {
             // The icon follows the Active flag of the rule's parameter settings, so the row shows
             // "alarm_on" or "alarm_off" as those settings say.
-            get => AlarmConfig.GetAlarmParametersSettingsViewModel().Active ? "alarm_on" : "alarm_off";
+            get => AlarmConfig.GetAlarmParametersSettingsViewModel()?.Active == true ? "alarm_on" : "alarm_off";
         }
 
         public string DataSource {
