@@ -34,6 +34,7 @@ public class SwitchAlarmParametersSettingsViewModel : AlarmParametersSettingsVie
         set
         {
             SetValue(ref _switchState, value);
+            OnPropertyChanged(nameof(ComboBoxStatus));
             OnPropertyChanged(nameof(RaiseConditions));
         }
     }
@@ -174,14 +175,14 @@ public class SwitchAlarmParametersSettingsViewModel : AlarmParametersSettingsVie
         if (_bleParamsByMeaning.ContainsKey("LOW_LOGIC_LEVEL_MONITORING_DELTA_TIME"))
             props.Add(_bleParamsByMeaning["LOW_LOGIC_LEVEL_MONITORING_DELTA_TIME"].bleCode,
                 formatBleProperty(_bleParamsByMeaning["LOW_LOGIC_LEVEL_MONITORING_DELTA_TIME"],
-                    SwitchState == 1 ? _alarmDelay.Value : 0));
+                    SwitchState != 0 ? (_alarmDelay ?? 0) : 0));
         if (_bleParamsByMeaning.ContainsKey("TIME_TO_WAIT_BEFORE_START_MONITORING"))
             props.Add(_bleParamsByMeaning["TIME_TO_WAIT_BEFORE_START_MONITORING"].bleCode,
                 formatBleProperty(_bleParamsByMeaning["TIME_TO_WAIT_BEFORE_START_MONITORING"], _startupTime.Value));
         if (_bleParamsByMeaning.ContainsKey("HIGH_LOGIC_LEVEL_MONITORING_DELTA_TIME"))
             props.Add(_bleParamsByMeaning["HIGH_LOGIC_LEVEL_MONITORING_DELTA_TIME"].bleCode,
                 formatBleProperty(_bleParamsByMeaning["HIGH_LOGIC_LEVEL_MONITORING_DELTA_TIME"],
-                    SwitchState == 0 ? _alarmDelay.Value : 0));
+                    SwitchState == 0 ? (_alarmDelay ?? 0) : 0));
         return props;
     }
 
