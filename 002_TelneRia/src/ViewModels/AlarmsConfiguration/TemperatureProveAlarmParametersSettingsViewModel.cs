@@ -223,10 +223,11 @@ namespace Telneria.ViewModels.AlarmsConfiguration
         {
             get
             {
-                return AppSettingsHelper.GetTemperatureValueFromCelsius(
-                    TemperatureConverter
-                        .ConvertTemperatureForUser(_minTemp, GetParamUnitOfMeasure("LOW_TEMP_LIMIT"), "CELSIUS")
-                        .Value);
+                double? celsius = TemperatureConverter
+                    .ConvertTemperatureForUser(_minTemp, GetParamUnitOfMeasure("LOW_TEMP_LIMIT"), "CELSIUS");
+                if (!celsius.HasValue)
+                    return null;
+                return AppSettingsHelper.GetTemperatureValueFromCelsius(celsius.Value);
             }
             // The inverse path: the value is converted from the app unit into the parameter's own
             // unit before it is stored. The conversion must stay symmetric with the getter, or
@@ -247,10 +248,11 @@ namespace Telneria.ViewModels.AlarmsConfiguration
         {
             get
             {
-                return AppSettingsHelper.GetTemperatureValueFromCelsius(
-                    TemperatureConverter
-                        .ConvertTemperatureForUser(_maxTemp, GetParamUnitOfMeasure("HIGH_TEMP_LIMIT"), "CELSIUS")
-                        .Value);
+                double? celsius = TemperatureConverter
+                    .ConvertTemperatureForUser(_maxTemp, GetParamUnitOfMeasure("HIGH_TEMP_LIMIT"), "CELSIUS");
+                if (!celsius.HasValue)
+                    return null;
+                return AppSettingsHelper.GetTemperatureValueFromCelsius(celsius.Value);
             }
             set
             {
@@ -331,7 +333,7 @@ namespace Telneria.ViewModels.AlarmsConfiguration
                         if (MaxActive)
                         {
                             result += " " + string.Format(TranslationHelper.Translate("probe_configuration_preview_text_max"),
-                                    MaxTemp.Value + AppSettingsHelper.TemperatureUnitOfMeasureText,
+                                    MaxTemp + AppSettingsHelper.TemperatureUnitOfMeasureText,
                                     MaxTempMonitoringTime);
                             if (MinActive)
                             {
@@ -342,7 +344,7 @@ namespace Telneria.ViewModels.AlarmsConfiguration
                         if (MinActive)
                         {
                             result += " " + string.Format(TranslationHelper.Translate("probe_configuration_preview_text_min"),
-                                    MinTemp.Value + AppSettingsHelper.TemperatureUnitOfMeasureText,
+                                    MinTemp + AppSettingsHelper.TemperatureUnitOfMeasureText,
                                     MinTempMonitoringTime);
                         }
 
