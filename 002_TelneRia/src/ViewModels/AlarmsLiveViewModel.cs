@@ -134,11 +134,13 @@ namespace Telneria.ViewModels
             // The bound list is replaced wholesale, so bindings see one property change rather
             // than per-item events.
             BleAlarmList = new ObservableCollection<Alarm>(alarms.AlarmList);
-            // On an empty list the stack layout and StatusLabel keep their previous contents; only
+            // On an empty list the stack layout is cleared, StatusLabel is reset to "0" and
             // HasAlarm is reset.
             if (alarms.AlarmList.Count == 0)
             {
                 this.HasAlarm = this._hasAlarm = false;
+                this.PageBuilder?.AlarmListStackLayout.Children.Clear();
+                this.StatusLabel = "0";
             }
             else
             {
