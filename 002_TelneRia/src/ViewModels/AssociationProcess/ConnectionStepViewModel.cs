@@ -131,6 +131,9 @@ namespace Telneria.ViewModels.AssociationProcess
 
         public async void StartSearchingDevice()
         {
+            // Leaving the step cancels the scan, which then ends here.
+            try
+            {
                 this.ConnectionText = string.Format(TranslationHelper.Translate("generic_try_to_connect"), Process.DeviceStepViewModel.GetResult().Core.model.name + " " + Process.DeviceStepViewModel.GetResult().Core.code);
 
                 // A device already connected is reused only if its IdDevice matches the chosen
@@ -165,6 +168,9 @@ namespace Telneria.ViewModels.AssociationProcess
                     this.bleDevice = await BleManager.Instance.ScanForDevice((uint)Process.DeviceStepViewModel.Device.Core.idDevice, token.Token);
                 }
 
+                if (token != null && token.IsCancellationRequested)
+                    return;
+
                 // The subscription is made before Connect is awaited, so a connected state raised
                 // during Connect still reaches it.
                 this.deviceConnection = this.bleDevice.ConnectionHandler.Subscribe(conn =>
@@ -180,6 +186,8 @@ namespace Telneria.ViewModels.AssociationProcess
                 });
 
                 await this.bleDevice.Connect();
+            }
+            catch (OperationCanceledException) { }
         }
 
         private void SetConnected()
@@ -280,14 +288,14 @@ namespace Telneria.ViewModels.AssociationProcess
         /// </summary>
         internal async Task DisconnectDevice()
         {
+            try
+            {
+                this.token?.Cancel();
+            }
+            catch (Exception e) { }
+
             if(bleDevice != null)
             {
-                try
-                {
-                    this.token.Cancel();
-                }
-                catch (Exception e) { }
-
                 try
                 {
                     this.deviceConnection.Dispose();
