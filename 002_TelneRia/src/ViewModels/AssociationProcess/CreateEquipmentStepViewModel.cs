@@ -384,6 +384,7 @@ namespace Telneria.ViewModels.AssociationProcess
             if (equipmentResp.Error != null)
             {
                 Error = TranslationHelper.Translate("generic_error");
+                IsRefreshing = false;
             }
             else
             {
