@@ -160,14 +160,14 @@ namespace Telneria.ViewModels.AssociationProcess
 
         /// <summary>
         /// True when nothing is saved yet, or when either limit differs from the saved one. The
-        /// saved values are compared directly with MinTemp and MaxTemp, which hold the converted
-        /// display values.
+        /// saved values are converted to the user's unit before being compared with MinTemp and
+        /// MaxTemp, which hold the converted display values.
         /// </summary>
         public bool HasValuesChanged()
         {
             return ExistingConfiguration == null
-                || this.ExistingConfiguration.maxTemperature != this.MaxTemp
-                || this.ExistingConfiguration.minTemperature != this.MinTemp;
+                || AppSettingsHelper.GetTemperatureValueFromCelsius(this.ExistingConfiguration.maxTemperature) != this.MaxTemp
+                || AppSettingsHelper.GetTemperatureValueFromCelsius(this.ExistingConfiguration.minTemperature) != this.MinTemp;
         }
     }
 }
