@@ -23,6 +23,7 @@ namespace Telneria.ViewModels
         private readonly UserFilter.Map userFilter = new UserFilter.Map();
         private bool canLoadMore;
         private bool isRefreshing;
+        private int listRequestId;
 
         /// <summary>
         /// These callbacks are set only in edit mode. The delete, enable and role handlers call
@@ -220,6 +221,7 @@ namespace Telneria.ViewModels
             // Any reload starts again from the first page, with limit 40 and offset 0.
             this.userFilter.limit = PAGE_SIZE;
             this.userFilter.offset = 0;
+            this.listRequestId++;
             // Rows are cleared before the fetch. Rows from the old filter never mix with the new
             // results.
             UserList.Clear();
@@ -231,7 +233,9 @@ namespace Telneria.ViewModels
         {
             IsRefreshing = true;
             this.UserViewModel.Info = string.Empty;
+            var requestId = this.listRequestId;
             var result = await ApiRepository.GetUsers(this.userFilter);
+            if (requestId != this.listRequestId) return;
             if (result.Response != null)
             {
                 foreach (var item in result.Response.list) UserList.Add(item);
