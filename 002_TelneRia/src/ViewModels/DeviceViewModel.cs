@@ -77,11 +77,11 @@ namespace Telneria.ViewModels
             filter.limit = PAGE_SIZE;
             filter.offset = 0;
             DevicesList.Clear();
-            // NextListPage runs from a background task here, so its first steps run off the main
+            // The delay runs in a background task; NextListPage is then dispatched to the main
             // thread.
             await Task.Run(async () => {
                 await Task.Delay(2000);
-                NextListPage(requestId);
+                Device.BeginInvokeOnMainThread(() => NextListPage(requestId));
             });
         }
 
