@@ -23,6 +23,7 @@ namespace Telneria.ViewModels
         bool _hasError;
         bool _hasNoAlarm;
         bool _isInElaboration;
+        bool _isLoadingPage;
         bool _isRefreshing;
         bool _noResults;
         int _offset;
@@ -157,6 +158,7 @@ namespace Telneria.ViewModels
             // A pull-to-refresh shows the refresh spinner, while loading more at the bottom does
             // not.
             IsRefreshing = !bottomRefresh;
+            _isLoadingPage = true;
             HasNoAlarm = false;
             HasAlarm = false;
 
@@ -185,10 +187,12 @@ namespace Telneria.ViewModels
                 // after two pages it is 40.
                 _offset += pageSize;
                 IsRefreshing = false;
+                _isLoadingPage = false;
             }
             else
             {
                 IsRefreshing = false;
+                _isLoadingPage = false;
                 Error = TranslationHelper.Translate("generic_error");
                 HasError = true;
             }
@@ -197,7 +201,7 @@ namespace Telneria.ViewModels
         public void OnListItemAppearing(object sender, ItemVisibilityEventArgs e)
         {
             // No extra request is made while one is loading or after the last page.
-            if (IsRefreshing || !CanLoadMore)
+            if (IsRefreshing || _isLoadingPage || !CanLoadMore)
             {
                 return;
             }
