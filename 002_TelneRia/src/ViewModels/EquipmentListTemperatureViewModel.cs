@@ -55,13 +55,12 @@ namespace Telneria.ViewModels
                     beginDate = Diagnostic.values[0].beginDate;
                 }
 
-                // The wall-clock time as written (no kind): ConvertTimeToUtc takes it as plant time,
-                // where a phone-local time would be refused for another zone.
-                var beginDateLocal = DateUtils.ParseWithoutLosingTimeZone(beginDate);
+                // The instant the zoned text names, whatever its offset.
+                var beginDateLocal = DateUtils.ParseZoned(beginDate);
 
-                // Converting to UTC and back yields a time in the plant zone, comparable with the
+                // Converting into the plant zone yields a time comparable with the
                 // cutoff.
-                var beginDateLocalUser = TimeZoneInfo.ConvertTime(TimeZoneInfo.ConvertTimeToUtc(beginDateLocal, timeZone), timeZone);
+                var beginDateLocalUser = TimeZoneInfo.ConvertTime(beginDateLocal, timeZone);
 
                 return beginDateLocalUser >= date;
             }
