@@ -103,6 +103,7 @@ namespace Telneria.ViewModels
         internal void reload(Telneria.Models.Api.EquipmentModels.Equipment equipment)
         {
             Destroy();
+            alarmConfig.Clear();
             _goToTab.Invoke(0);
             EquipmentGuid = equipment.core.guid;
             _equipment = equipment;
@@ -404,6 +405,11 @@ namespace Telneria.ViewModels
 
                 try
                 {
+                    // A device kept from an earlier load is dropped when it is not this one.
+                    if (this.bleDevice != null && this.bleDevice.IdDevice != device.idDevice)
+                    {
+                        this.bleDevice = null;
+                    }
                     this.stopConnection = false;
                     // An existing connection is reused when it belongs to this device. A
                     // connection to any other device is closed first, because only one device is
