@@ -37,7 +37,7 @@ namespace Telneria.ViewModels.EquipmentPageVM.Calibration
         /// </summary>
         private readonly CompositeDisposable _destroyer;
 
-        private readonly CancellationTokenSource _bleConnectionToken;
+        private CancellationTokenSource _bleConnectionToken;
         private CancellationTokenSource _temperatureReadingToken;
         private CancellationTokenSource _writeToken;
 
@@ -76,6 +76,12 @@ namespace Telneria.ViewModels.EquipmentPageVM.Calibration
                 catch (DeviceConnectionException)
                 {
                     await RecoverConnection();
+                }
+                catch (OperationCanceledException)
+                {
+                }
+                catch (ObjectDisposedException)
+                {
                 }
             };
             _temperatureReadingTimer.AutoReset = true;
@@ -285,7 +291,10 @@ namespace Telneria.ViewModels.EquipmentPageVM.Calibration
                 );
 
                 // A null scan result skips the connect and returns null, so callers retry.
-                await bleDevice?.ConnectAsync(_bleConnectionToken.Token);
+                if (bleDevice != null)
+                {
+                    await bleDevice.ConnectAsync(_bleConnectionToken.Token);
+                }
             }
             catch (Exception e)
             {
@@ -310,9 +319,13 @@ namespace Telneria.ViewModels.EquipmentPageVM.Calibration
             SetLoading();
 
             _bleDevice = null;
-            // Retries every second with no limit; after CloseConnection, FetchBleDevice returns
-            // null each time, so this loop does not end on its own.
-            while (_bleDevice == null)
+            if (!_destroyer.IsDisposed)
+            {
+                _bleConnectionToken.Dispose();
+                _bleConnectionToken = new CancellationTokenSource();
+            }
+            // Retries every second with no limit until the screen is closed.
+            while (_bleDevice == null && !_destroyer.IsDisposed)
             {
                 _bleDevice = await FetchBleDevice();
                 if (_bleDevice == null)
@@ -355,7 +368,7 @@ namespace Telneria.ViewModels.EquipmentPageVM.Calibration
                 {
                     LogHelper.E(Tag, $"Error writing offsets: {e.Message}");
                 }
-            } while (!ok);
+            } while (!ok && !_destroyer.IsDisposed);
         }
 
         private async Task<bool> UpdateTemperatureLabels(CancellationToken token)
