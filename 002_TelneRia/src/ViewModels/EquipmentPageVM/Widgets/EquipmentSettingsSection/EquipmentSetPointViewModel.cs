@@ -6,6 +6,7 @@ using Telneria.Services.Data.RestApi;
 using Telneria.Services.Data.RestApi.network;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net.Http;
 using System.Threading.Tasks;
 
@@ -110,10 +111,10 @@ namespace Telneria.ViewModels.EquipmentPageVM.Widgets.EquipmentSettingsSection
             var minValue = section.Data.Values[2].Value.Value;
             var maxValue = section.Data.Values[1].Value.Value;
 
-            // double.Parse uses the current culture, so "4.5" may be read differently on a device
-            // whose culture uses a comma as its decimal separator.
-            _minVal = minValue != "-" ? double.Parse(minValue) : (double?)null;
-            _maxVal = maxValue != "-" ? double.Parse(maxValue) : (double?)null;
+            // Limits are parsed with the invariant culture, so "4.5" is read the same on every
+            // device whatever its decimal separator.
+            _minVal = minValue != "-" ? double.Parse(minValue, CultureInfo.InvariantCulture) : (double?)null;
+            _maxVal = maxValue != "-" ? double.Parse(maxValue, CultureInfo.InvariantCulture) : (double?)null;
 
             UserValue = section.Data.Values[0].Value.Value;
             ActualValueLabel = UserValue + AppSettingsHelper.TemperatureUnitOfMeasureText;
@@ -141,7 +142,7 @@ namespace Telneria.ViewModels.EquipmentPageVM.Widgets.EquipmentSettingsSection
             // Parse throws.
             Dictionary<string, double> jsonDictionary = new Dictionary<string, double>()
             {
-                { "newValue", Double.Parse(UserValue) }
+                { "newValue", Double.Parse(UserValue, CultureInfo.InvariantCulture) }
             };
 
             string serializeObject = JsonConvert.SerializeObject(jsonDictionary);
@@ -152,9 +153,9 @@ namespace Telneria.ViewModels.EquipmentPageVM.Widgets.EquipmentSettingsSection
 
         public bool IsValidValue(double value)
         {
-            // With no limits any value passes; with only one limit, the comparison against the
-            // null side is false, so every value is rejected.
-            return (_minVal == null && _maxVal == null) || (_minVal <= value && _maxVal >= value);
+            // With no limits any value passes; with only one limit, only the present side is
+            // checked.
+            return (_minVal == null || _minVal <= value) && (_maxVal == null || _maxVal >= value);
         }
     }
 }
