@@ -148,7 +148,7 @@ namespace Telneria.ViewModels
                else
                {
                    this.eqFilter.key = text;
-                   this.ReloadList(withNews, this._lastRequestId, allEquipment);
+                   Device.BeginInvokeOnMainThread(() => this.ReloadList(withNews, requestId, allEquipment));
                }
            });
         }
@@ -171,10 +171,13 @@ namespace Telneria.ViewModels
             await NextListPage(withNews,allEquipment, requestId);
         }
 
+        private bool _allEquipment;
+
         public async Task NextListPage(bool withNews, bool allEquipment, int requestId)
         {
             HasError = false;
             IsRefreshing = true;
+            this._allEquipment = allEquipment;
 
             ApiResponse<PagingList<Equipment>> response;
 
@@ -265,7 +268,12 @@ namespace Telneria.ViewModels
                 return;
             }
 
+            int requestId = this._lastRequestId;
             var response = await ApiRepository.GetEquipmentNews(equipment.list[index].core.guid);
+            if (requestId != this._lastRequestId)
+            {
+                return;
+            }
             if (response.Response != null)
             {
                 this.AddEquipment(new EquipmentWithNews(equipment.list[index], response.Response));
@@ -327,7 +335,7 @@ namespace Telneria.ViewModels
             {
                 // This call is not awaited, and IsRefreshing is set at its start to block repeat
                 // triggers while it runs.
-                this.NextListPage(false, false, this.getRequestId());
+                this.NextListPage(false, this._allEquipment, this.getRequestId());
             }
         }
     }
