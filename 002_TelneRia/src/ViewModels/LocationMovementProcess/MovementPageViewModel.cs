@@ -69,30 +69,43 @@ public class MovementPageViewModel {
             if (response.Error != null) {
                 _process.HandleNetworkError();
                 HandleNetworkError();
+                return;
             }
         }
 
         // With moveLinked set, one call for the target equipment moves everything sharing its
         // device.
         if (_process.ShareDevice && _process.ShouldMoveAll) {
-            await ApiRepository.PutEquipmentInstallation(_process.TargetEquipment.core.guid, new EquipmentInstallationCreation() {
+            var moveResponse = await ApiRepository.PutEquipmentInstallation(_process.TargetEquipment.core.guid, new EquipmentInstallationCreation() {
                 installationDate = DateUtils.ToIso8601Zoned(DateTime.Now),
                 locationGuid = _process.NewLocation?.guid,
                 moveLinked = true
             });
+            if (moveResponse.Error != null) {
+                _process.HandleNetworkError();
+                HandleNetworkError();
+                return;
+            }
         } else {
             // Equipments comes from FetchEquipments, which must have completed before Next; the
-            // PUTs run in parallel and their responses are not checked.
+            // PUTs run in parallel and any failed response stops the flow.
+            var moveFailed = false;
             await Equipments.ParallelForEachAsync(async equipment => {
-                await ApiRepository.PutEquipmentInstallation(equipment.guid, new EquipmentInstallationCreation() {
+                var moveResponse = await ApiRepository.PutEquipmentInstallation(equipment.guid, new EquipmentInstallationCreation() {
                     installationDate = DateUtils.ToIso8601Zoned(DateTime.Now),
                     locationGuid = _process.NewLocation.guid,
                     moveLinked = false
                 });
+                if (moveResponse.Error != null) moveFailed = true;
             }, CancellationToken.None);
+            if (moveFailed) {
+                _process.HandleNetworkError();
+                HandleNetworkError();
+                return;
+            }
         }
         
-        // Reached even when the uninstall failed, so the flow still closes.
+        // Reached only when every request succeeded, so the flow closes.
         CurrentPageState.SetSuccess();
         _process.Next(Tag);
     }
@@ -125,7 +138,11 @@ public class MovementPageViewModel {
             });
     }
 
+    /// <summary>
+    /// The page has no error view, so it shows again and Next can be tapped again.
+    /// </summary>
     private void HandleNetworkError() {
+        CurrentPageState.SetSuccess();
     }
 
     public class PageState : StatedUiElement { }
