@@ -112,6 +112,7 @@ namespace Telneria.ViewModels
 
         public void ReloadList(int requestId)
         {
+            filterEquipment.offset = 0;
             EquipmentsAndDevicesList.Clear();
             NextListPageDeviceOrEquipments(requestId);
         }
@@ -131,9 +132,7 @@ namespace Telneria.ViewModels
             this.ClearErrors();
 
             filterEquipment.limit = PAGE_SIZE;
-            // Offset is reset to 0 on every call, so each page request asks for the first page
-            // again and the later increment has no effect.
-            filterEquipment.offset = 0;
+            // Offset is reset to 0 by ReloadList and advances after each loaded page.
             filterEquipment.exactMatch = false;
             filterEquipment.target = "ANY";
 
@@ -253,8 +252,8 @@ namespace Telneria.ViewModels
                 if (requestId != lastRequestId) return;
 
                 filterEquipment.key = text;
-                // Runs on a pool thread, so the list is cleared and filled off the UI thread.
-                ReloadList(requestId);
+                // The list is cleared and filled on the UI thread.
+                Device.BeginInvokeOnMainThread(() => ReloadList(requestId));
             });
         }
     }
