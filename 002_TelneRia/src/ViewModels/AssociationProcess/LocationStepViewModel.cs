@@ -135,7 +135,7 @@ namespace Telneria.ViewModels.AssociationProcess
                     _locFilter.DeviceOwnerGuid = Authenticator.Get().LoggedUser.isCustomerOriented ? process.Parent.DeviceStepViewModel.GetResult().Core.dataOwnerGuid : null;
                 }
 
-                await this.ReloadList(requestId);
+                await Xamarin.Forms.Device.InvokeOnMainThreadAsync(() => this.ReloadList(requestId));
             });
         }
 
