@@ -137,6 +137,31 @@ namespace Telneria.Tests
         [Fact]
         public async Task AnEquipmentIsMovedToAnotherLocation() => await _app.Keeping(new[] { "equipmentInstallations", "plants" }, async () =>
         {
+            var movement = await Movement();
+            await AppFixture.Tap(movement, "OnNext");
+            await AppFixture.Until(() => Store.Find("plants", Store.Str(Store.FindBy("equipmentInstallations",
+                i => Store.Str(i, "core") == Equipment && Store.Str(i, "removalDate") == null), "plant"))?["location"]?.ToString() == "10000000-0000-4000-8000-000000000002");
+        });
+
+        // J61: a move the server does not take leaves the page open, to try again.
+        [Fact]
+        public async Task AMoveThatFailsKeepsThePageOpen()
+        {
+            var movement = await Movement();
+            var state = ((ViewModels.LocationMovementProcess.MovementPageViewModel)movement.BindingContext).CurrentPageState;
+            await _app.Offline(async () =>
+            {
+                await AppFixture.Tap(movement, "OnNext");
+                await AppFixture.Until(() => state.IsLoading);
+                await AppFixture.Until(() => state.IsSuccess);
+                await Task.Delay(1000);
+                Assert.Same(movement, Screen.CurrentPage);
+            });
+        }
+
+        /// <summary>The move of the alarm's equipment to Minimarket Brera, before Next.</summary>
+        private async Task<Pages.LocationMovement.LocationMovementPage> Movement()
+        {
             var notice = await Notice();
             await AppFixture.Tap(AppFixture.Look(() => notice.FindByName<StackLayout>("EquipmentContainer").Children.Single()), "OnCardTapped");
             var equipment = await AppFixture.Shown<EquipmentTabbedPage>();
@@ -156,9 +181,7 @@ namespace Telneria.Tests
             var movement = await AppFixture.Shown<Pages.LocationMovement.LocationMovementPage>();
             Assert.Equal(("Bar Duomo", "Minimarket Brera"), (((ViewModels.LocationMovementProcess.MovementPageViewModel)movement.BindingContext).OldLocationName,
                 ((ViewModels.LocationMovementProcess.MovementPageViewModel)movement.BindingContext).NewLocationName));
-            await AppFixture.Tap(movement, "OnNext");
-            await AppFixture.Until(() => Store.Find("plants", Store.Str(Store.FindBy("equipmentInstallations",
-                i => Store.Str(i, "core") == Equipment && Store.Str(i, "removalDate") == null), "plant"))?["location"]?.ToString() == "10000000-0000-4000-8000-000000000002");
-        });
+            return movement;
+        }
     }
 }

@@ -296,6 +296,22 @@ namespace Telneria.Tests
             await Until(() => ((Telneria.ViewModels.EquipmentPageVM.Widgets.EquipmentSettingsSection.EquipmentSetPointViewModel)widget.BindingContext).UserValue == "6");
         });
 
+        // J46: with only a minimum, a value above it is sent.
+        [Fact]
+        public async Task ASetPointWithOnlyAMinimumIsSent() => await _app.Keeping(new[] { Store.Sections }, async () =>
+        {
+            var section = Section(BeerTap, SetPointSection);
+            section["Content"]![0]!["Data"]!["Values"]!["1"]!["Value"]!["Value"] = "-";
+            Store.Replace(Store.Sections, s => Store.Str(s, "equipmentGuid") == BeerTap && Store.Str(s, "sectionGuid") == SetPointSection, section);
+            var page = await _app.Open();
+            var widget = await Widget<EquipmentSetPointWidget>(Tab<EquipmentToolsTab>(page, "ToolsPage"));
+            var setPoint = (Telneria.ViewModels.EquipmentPageVM.Widgets.EquipmentSettingsSection.EquipmentSetPointViewModel)widget.BindingContext;
+            await Until(() => setPoint.UserValue == "4");
+
+            await Run(() => { setPoint.UserValue = "12"; Find<Button>(widget).Single().SendClicked(); });
+            await Until(() => Value(Section(BeerTap, SetPointSection)) == "12");
+        });
+
         // J47
         [Fact]
         public async Task AnAlarmParameterOfTheServerSectionIsSaved() => await _app.Keeping(new[] { Store.Sections }, async () =>

@@ -98,6 +98,17 @@ namespace Telneria.Tests
                 saved["minTemperature"]!.GetValue<double>(), saved["maxTemperature"]!.GetValue<double>()));
         });
 
+        // J63: a saved category the model no longer offers leaves the form to choose another.
+        [Fact]
+        public async Task AConfigurationWhoseCategoryIsNoLongerOfferedOpens() => await _app.Keeping(new[] { Store.ContentTypes }, async () =>
+        {
+            Store.Remove(Store.ContentTypes, "ec000000-0000-4000-8000-000000000001");
+            var recap = await Recap();
+            await RecapTap("OnEditTapped", recap.Infos.Single());
+            var form = (HaccpConfigurationViewModel)(await AppFixture.Shown<HaccpConfigurationPage>()).BindingContext;
+            await AppFixture.Until(() => form.ContentTypes?.Count > 0 && form.IsSuccess);
+        });
+
         /// <summary>The cabinet probe's HACCP widget on the beer tap's data tab.</summary>
         private async Task<HaccpWidgetViewModel> Widget()
         {

@@ -565,6 +565,9 @@ namespace Telneria.Tests
             Assert.False(model.CalibrationInfos[1].ValidOffset);
             // Done gives way to its inactive twin.
             Assert.Equal(new[] { false, true }, Find<Button>(calibration).Where(b => b.Text == Text("keyboard_done_label")).Select(b => b.IsVisible));
+            // A valid offset on the other probe leaves the invalid one standing.
+            await TypeOffset(calibration, 0, 1.5);
+            Assert.False(model.AllValid);
 
             await Tap(calibration, "OnCloseTapped");
             var sure = await Popup<FancyAlertDialog>();

@@ -263,6 +263,20 @@ namespace Telneria.Tests
             await Until(() => Instances(group).SequenceEqual(new[] { "SC4-123457" }));
         }
 
+        // J21: the expired status lists the devices whose plan has expired.
+        [Fact]
+        public async Task TheExpiredStatusListsTheExpiredDevices() => await _app.Keeping(new[] { "serviceInstances" }, async () =>
+        {
+            Store.Update("serviceInstances", "ee000000-0000-4000-8000-000000123457", i => i["plan"]!["status"] = "EXPIRED");
+            var group = await TelemetryGroup();
+            await AppFixture.Tap(group, "OnFilterButtonPressed");
+            var filters = await AppFixture.Shown<SubscriptionsFilter>();
+            await AppFixture.OnMain(() => AppFixture.Find<Picker>(filters).Single().SelectedIndex = 2);
+            await AppFixture.Tap(filters, "OnApplyButtonClicked");
+            await AppFixture.Shown<SubscriptionsGroup>();
+            await Until(() => Instances(group).SequenceEqual(new[] { "SC4-123457" }));
+        });
+
         // J22
         [Fact]
         public async Task APlanIsOrderedForADeviceAndAnActiveOneDismissed() => await _app.Keeping(new[] { "serviceInstances" }, async () =>
