@@ -1,6 +1,6 @@
 // Stand-in for Xamarin.CommunityToolkit (not served here). The app imports these namespaces
-// (LabelTitle.xaml.cs aliases Effects; AlarmDetailsPage.3, StatusWidget, AlarmsListPage and
-// AllEquipmentPage import UI.Views; AlarmDetailsPage.3 and DiscoveryPage import Extensions;
+// (LabelTitle.xaml.cs aliases Effects; AlarmDetailsPage.QueryProperties, StatusWidget, AlarmsListPage and
+// AllEquipmentPage import UI.Views; AlarmDetailsPage.QueryProperties and DiscoveryPage import Extensions;
 // ChangePasswordSettings imports Behaviors) but uses none of their views, behaviors or extensions.
 // A namespace exists only through a type, so each holds one empty internal class.
 namespace Xamarin.CommunityToolkit.Effects
