@@ -38,7 +38,7 @@ namespace Telneria.Droid
 
             // All four keys must be present before anything else runs, because later steps index
             // the dictionary by these keys directly.
-            if (!IsPresentNonNull(messageData, "title")
+            if (!IsPresentNonNull(messageData, NotificationKeys.Title)
                 || !IsPresentNonNull(messageData, NotificationKeys.Body)
                 || !IsPresentNonNull(messageData, NotificationKeys.Username)
                 || !IsPresentNonNull(messageData, NotificationKeys.Type))

@@ -260,7 +260,7 @@ namespace Telneria.Services.FirmwareUpdate
             var r = await ApiRepository.GetFirmwareMedia(latestFirmware.latest.guid, device.guid, headersReader);
             if (r.Response != null)
             {
-                var uri = Path.Combine(FileSystem.AppDataDirectory, "deviceFirmware.bin");
+                var uri = Path.Combine(FileSystem.AppDataDirectory, FileHelper.FIRMWARE_FILE_NAME);
                 FileHelper.GetInstance().WriteBytes(uri, r.Response);
                 UploadFirmware(new FileInfo(uri));
             }

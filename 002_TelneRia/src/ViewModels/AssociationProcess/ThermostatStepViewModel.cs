@@ -341,7 +341,7 @@ namespace Telneria.ViewModels.AssociationProcess
             if (apiResponse.Response != null)
             {
                 // The same file name is reused, so each download overwrites the previous one.
-                var path = Path.Combine(FileSystem.AppDataDirectory, "thermostatConfigFile.bin");
+                var path = Path.Combine(FileSystem.AppDataDirectory, FileHelper.THERMOSTAT_CONFIG_FILE_NAME);
                 FileHelper.GetInstance().WriteBytes(path, apiResponse.Response);
                 try
                 {

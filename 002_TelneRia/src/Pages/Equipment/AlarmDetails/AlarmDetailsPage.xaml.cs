@@ -19,7 +19,7 @@ namespace Telneria.Pages.Equipment.AlarmDetails
 
         protected override void OnDisappearing()
         {
-            MessagingCenter.Unsubscribe<EquipmentAlarmDetailsViewModel>(this, "AlarmDetailPageDialog");
+            MessagingCenter.Unsubscribe<EquipmentAlarmDetailsViewModel>(this, EquipmentAlarmDetailsViewModel.DialogTopic);
         }
 
         private async void ShowDialog(EquipmentAlarmDetailsViewModel vm)
@@ -57,7 +57,7 @@ namespace Telneria.Pages.Equipment.AlarmDetails
             base.OnAppearing();
             // Subscribed here and removed in OnDisappearing, so the page only reacts to dialog
             // requests while it is visible and a pushed-back page does not subscribe twice.
-            MessagingCenter.Subscribe<EquipmentAlarmDetailsViewModel>(this, "AlarmDetailPageDialog", ShowDialog);
+            MessagingCenter.Subscribe<EquipmentAlarmDetailsViewModel>(this, EquipmentAlarmDetailsViewModel.DialogTopic, ShowDialog);
             await _viewModel.FetchData();
         }
 

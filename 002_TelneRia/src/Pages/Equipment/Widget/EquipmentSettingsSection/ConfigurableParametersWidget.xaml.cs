@@ -50,14 +50,14 @@ namespace Telneria.Pages.Equipment.Widget.EquipmentSettingsSection {
                 return false;
             }
 
-            _model.HasSetPoint = Telneria.Helpers.FunctionalExtensions.FoldLeft(result, (b, e) => e.Guid == "cf88efda-29ef-4e64-a503-46e94fec08ac" || b, false);
+            _model.HasSetPoint = Telneria.Helpers.FunctionalExtensions.FoldLeft(result, (b, e) => e.Guid == ConfigurableParametersViewModel.SetPointGuid || b, false);
 
             Device.BeginInvokeOnMainThread(() =>
             {
                 SetPointWidget.IsVisible = _model.HasSetPoint;
             });
 
-            var setPointSection = System.Linq.Enumerable.FirstOrDefault(result, e => e.Guid == "cf88efda-29ef-4e64-a503-46e94fec08ac");
+            var setPointSection = System.Linq.Enumerable.FirstOrDefault(result, e => e.Guid == ConfigurableParametersViewModel.SetPointGuid);
 
             if (_model.HasSetPoint && setPointSection != null)
             {
