@@ -59,12 +59,12 @@ namespace Bluetooth.message
                 }
                 // The id is read as an unsigned 16-bit value and kept as its decimal text.
                 string id = _answerBuffer.ReadUInt16().ToString();
-                System.DateTime dateO = _answerBuffer.ReadDateTime();
+                System.DateTime timestamp = _answerBuffer.ReadDateTime();
 
-                int[] l1 = _answerBuffer.ReadArray(s => s.ReadUInt16Ex());
-                int[] l2 = _answerBuffer.ReadArray(s => s.ReadUInt16Ex());
+                int[] channels = _answerBuffer.ReadArray(s => s.ReadUInt16Ex());
+                int[] values = _answerBuffer.ReadArray(s => s.ReadUInt16Ex());
 
-                Alarm alarm = new Alarm(num, id, dateO, l1, l2);
+                Alarm alarm = new Alarm(num, id, timestamp, channels, values);
                 results.Add(alarm);
             }
 

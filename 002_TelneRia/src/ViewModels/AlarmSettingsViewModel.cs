@@ -230,7 +230,7 @@ namespace Telneria.ViewModels
                 if (++iterations == CONNECTION_ITERATION_TRYES && !Connected)
                 {
                     Destroy();
-                    _page.ShowCloudModePopupAsync();
+                    _page.ShowCloudModePopup();
                     return false;
                 }
                 if (Connected)

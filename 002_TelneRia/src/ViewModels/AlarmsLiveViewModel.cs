@@ -223,7 +223,6 @@ namespace Telneria.ViewModels
                 IsVisible = alarmToAdd.IsDescriptionPresent
             });
 
-            StackLayout stackLayout1 = layout_date;
                             // The severity colour is first parsed as a named or hex colour; only a
                             // null result falls back to Color.FromHex.
                             var color = new ColorTypeConverter().ConvertFrom(alarmToAdd.SeverityTextColor);
@@ -231,7 +230,7 @@ namespace Telneria.ViewModels
             {
                 color = Color.FromHex(alarmToAdd.SeverityTextColor);
             }
-            Frame item1 = new Frame()
+            Frame severityBadge = new Frame()
             {
                 Padding = new Thickness(8),
                 HasShadow = false,
@@ -245,7 +244,7 @@ namespace Telneria.ViewModels
             {
                 Orientation = StackOrientation.Horizontal,
                 VerticalOptions = LayoutOptions.Center,
-                Children = { item1, stackLayout1 }
+                Children = { severityBadge, layout_date }
             };
 
             var item = new StackLayout()

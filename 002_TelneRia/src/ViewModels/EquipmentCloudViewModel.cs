@@ -537,10 +537,10 @@ namespace Telneria.ViewModels
                             if (diagnostic.DiagnosticTypeAlarmConfig.DiagnosticType.supportsHaccp)
                             {
                                 bool configuredFlag = false;
-                                foreach (JSONHaccpConfiguration item36 in configurations.Where((jhc) => jhc.targetDiagnosticType.guid == diagnostic.DiagnosticTypeAlarmConfig.DiagnosticType.guid))
+                                foreach (JSONHaccpConfiguration configuration in configurations.Where((c) => c.targetDiagnosticType.guid == diagnostic.DiagnosticTypeAlarmConfig.DiagnosticType.guid))
                                 {
                                     configuredFlag = true;
-                                    configured.Add(new HaccpWidgetViewModel(Equipment, diagnostic.DiagnosticTypeAlarmConfig.DiagnosticType, item36));
+                                    configured.Add(new HaccpWidgetViewModel(Equipment, diagnostic.DiagnosticTypeAlarmConfig.DiagnosticType, configuration));
                                     break;
                                 }
                                 if (!configuredFlag && !IsTelemetryDeviceConfigurable() && PermissionsService.Equipment.HasPermissionToEditHaccp)

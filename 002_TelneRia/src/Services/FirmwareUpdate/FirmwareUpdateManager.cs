@@ -274,7 +274,7 @@ namespace Telneria.Services.FirmwareUpdate
         {
             SetState(State.UPLOADING, e);
         }
-        public static HashUtils.SignatureType? GetSignatureHasType(HeadersReader hr)
+        public static HashUtils.SignatureType? GetSignatureHashType(HeadersReader hr)
         {
             if(hr.xSignature!=null){
                 var split = hr.xSignature.Split(" ");
@@ -323,9 +323,9 @@ namespace Telneria.Services.FirmwareUpdate
             try
             {
                 progress.ProgressChanged += OnFwUpdate;
-                FileTransfer fwft = new FileTransfer(fileInfo, GetSignatureHasType(headersReader), GetSignature(headersReader));
+                FileTransfer fileTransfer = new FileTransfer(fileInfo, GetSignatureHashType(headersReader), GetSignature(headersReader));
                 const FileTransfer.UploadType uploadType = FileTransfer.UploadType.FwUpdate;
-                await bleDevice.Upload(uploadType, fwft, progress, cancellationToken);
+                await bleDevice.Upload(uploadType, fileTransfer, progress, cancellationToken);
                 // Disconnects so the device can install and reboot; the countdown then waits
                 // timerMillis before reconnecting.
                 await bleDevice.Disconnect();

@@ -366,7 +366,7 @@ namespace Telneria.ViewModels.AssociationProcess
             _cts = new CancellationTokenSource();
             var token = _cts.Token;
 
-            var fileTransfer = new FileTransfer(fileInfo, FirmwareUpdateManager.GetSignatureHasType(headersReader),
+            var fileTransfer = new FileTransfer(fileInfo, FirmwareUpdateManager.GetSignatureHashType(headersReader),
                 FirmwareUpdateManager.GetSignature(headersReader));
             await Process.ConnectionStepViewModel.bleDevice.Upload(
                 FileTransfer.UploadType.THERMOSTAT_CONFIG, fileTransfer, progress, token);

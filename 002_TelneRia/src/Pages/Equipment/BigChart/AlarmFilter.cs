@@ -34,12 +34,12 @@ namespace Telneria.Pages.Equipment.BigChart
             }
         }
 
-        public AlarmFilter(Alarm item1, bool item2)
+        public AlarmFilter(Alarm alarm, bool isChecked)
         {
             // Assigns through the setters, but nothing can be subscribed yet, so no event reaches
             // a handler.
-            Alarm = item1;
-            Checked = item2;
+            Alarm = alarm;
+            Checked = isChecked;
         }
         
         [NotifyPropertyChangedInvocator]

@@ -25,7 +25,7 @@ namespace Telneria.Pages.Equipment.Settings
         {
             _isFirstLoad = true;
             // The view model receives this page so it can call back into RenderAlarms and
-            // ShowCloudModePopupAsync. The binding context is set before InitializeComponent so
+            // ShowCloudModePopup. The binding context is set before InitializeComponent so
             // that the XAML bindings resolve against it from the start.
             BindingContext = _model = new AlarmSettingsViewModel(equipment, this);
             InitializeComponent();
@@ -59,7 +59,7 @@ namespace Telneria.Pages.Equipment.Settings
         /// Both buttons close the popup only after the view model has been told to switch to cloud
         /// mode or to retry the connection.
         /// </summary>
-        internal void ShowCloudModePopupAsync()
+        internal void ShowCloudModePopup()
         {
             App.NavigationService.PushPopup(new FancyAlertDialog(
                 TranslationHelper.Translate("device_connection_not_established"),

@@ -332,19 +332,19 @@ namespace Telneria.ViewModels.EquipmentPageVM.Widgets
 
         private async void OnPopUpConfirmation(object s, (double, double) data)
         {
-            var (d1, d2) = data;
+            var (feedbackPercent, stockPercent) = data;
             // The invariant format keeps the decimal point stable; ChangeAsync later parses this
             // string with short.Parse.
-            StockLevelRequest = d2.ToString(CultureInfo.InvariantCulture);
-            // d2 is a whole percent, as the patch sends it (d2 / 100).
-            _quantityPercentLabelUpload = " / ~" + ((int) (_stockLevelData.capacity * d2 / 100)) +
+            StockLevelRequest = stockPercent.ToString(CultureInfo.InvariantCulture);
+            // stockPercent is a whole percent, as the patch sends it (stockPercent / 100).
+            _quantityPercentLabelUpload = " / ~" + ((int) (_stockLevelData.capacity * stockPercent / 100)) +
                                           "#";
             // The popup is closed only after the confirmation dialog returns, whatever the answer.
-            await PushPopupAsync(d1, d2);
+            await PushPopupAsync(feedbackPercent, stockPercent);
             await App.NavigationService.PopPopup();
         }
 
-        private async Task PushPopupAsync(double d1, double d2)
+        private async Task PushPopupAsync(double feedbackPercent, double stockPercent)
         {
             var message =
                 string.Format(TranslationHelper.Translate("set_current_stock_level_request"), StockLevelRequest);
@@ -358,13 +358,13 @@ namespace Telneria.ViewModels.EquipmentPageVM.Widgets
                 // update later fails.
                 _isChange = true;
                 // Not awaited, so the popup closes while the update is still running.
-                ChangeAsync(d1, d2);
+                ChangeAsync(feedbackPercent, stockPercent);
             }
         }
 
-        private async Task ChangeAsync(double d1, double d2)
+        private async Task ChangeAsync(double feedbackPercent, double stockPercent)
         {
-            var patch = GetPatch(d1, d2);
+            var patch = GetPatch(feedbackPercent, stockPercent);
 
             var result = await ApiRepository.UpdateStockLevelData(EquipmentCoreGuid, patch);
             _page.SetCurrentLevelStockActivityIndicator.IsVisible = true;
@@ -386,15 +386,14 @@ namespace Telneria.ViewModels.EquipmentPageVM.Widgets
         }
 
         /// <summary>
-        /// Both values are sent as fractions of 1: stockPercent comes from d2 and
-        /// stockFeedbackPercent from d1.
+        /// Both values are whole percents, sent as fractions of 1.
         /// </summary>
-        private JsonPatch GetPatch(double d1, double d2) => new JsonPatch()
+        private JsonPatch GetPatch(double feedbackPercent, double stockPercent) => new JsonPatch()
         {
             list = new List<JsonPatchValue>()
             {
-                new JsonPatchValue(OpType.REPLACE, "/stockPercent", d2 / 100),
-                new JsonPatchValue(OpType.REPLACE, "/stockFeedbackPercent", d1 / 100)
+                new JsonPatchValue(OpType.REPLACE, "/stockPercent", stockPercent / 100),
+                new JsonPatchValue(OpType.REPLACE, "/stockFeedbackPercent", feedbackPercent / 100)
             }
         };
 
