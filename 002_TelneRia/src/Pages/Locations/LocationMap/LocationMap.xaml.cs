@@ -60,10 +60,9 @@ namespace TelneRia.Pages.Locations.LocationMap
             NearLocLbl.BgColor = _smallCircleColor.MultiplyAlpha(0.8);
             FarLocLbl.BgColor = _bigCircleColor.MultiplyAlpha(0.8);
             AlarmLbl.BgColor = ((Color) Application.Current.Resources["Accent"]).MultiplyAlpha(0.8);
-            // The slider runs 0..1, so the stored radius is mapped onto it linearly: radius 17
-            // with MinRadius 2 and MaxRadius 32 gives (17-2)/30 = 0.5. Integer arithmetic would
-            // truncate to 0, hence the cast to double before dividing.
-            Slider.Value = (double) ((AppSettingsHelper.IsKmOn ? _viewModel.Radius : UnitOfMeasurementHelper.FromKmToMiles(_viewModel.Radius)) - _state.MinRadius) / (_state.MaxRadius - _state.MinRadius);
+            // The slider runs 0..1, so the stored radius, in the shown unit, is mapped onto it
+            // linearly: radius 17 with MinRadius 2 and MaxRadius 32 gives (17-2)/30 = 0.5.
+            Slider.Value = ((AppSettingsHelper.IsKmOn ? _viewModel.Radius : UnitOfMeasurementHelper.FromKmToMiles(_viewModel.Radius)) - _state.MinRadius) / (_state.MaxRadius - _state.MinRadius);
 
             SetUpMap();
 
