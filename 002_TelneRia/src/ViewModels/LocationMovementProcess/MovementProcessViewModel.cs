@@ -44,10 +44,10 @@ public class MovementProcessViewModel : IProcess {
         if (tag == null) {
             _optionsViewModel = new MovementOptionsViewModel(this);
             await NavigateProcess(new LocationMovementOptionsPage(_optionsViewModel));
-        } else if (tag.Equals("LocationMovementOptionsViewModel") || tag.Equals("LocationMovementOptionsViewModelSkip")) {
+        } else if (tag.Equals(MovementOptionsViewModel.Tag) || tag.Equals(MovementOptionsViewModel.SkipTag)) {
             // The skip tag is remembered so Previous from the location step closes the modal
             // instead of going back to options.
-            _skipped = tag.Equals("LocationMovementOptionsViewModelSkip");
+            _skipped = tag.Equals(MovementOptionsViewModel.SkipTag);
             // Without an options view model the earlier ShareDevice and ShouldMoveAll values are
             // kept.
             if (_optionsViewModel != null) {
@@ -63,7 +63,7 @@ public class MovementProcessViewModel : IProcess {
             NewLocation = _locationStepViewModel?.GetResult();
             _movementPageViewModel = new MovementPageViewModel(this);
             await NavigateProcess(new LocationMovementPage(_movementPageViewModel));
-        } else if (tag.Equals("LocationMovementPageViewModel")) {
+        } else if (tag.Equals(MovementPageViewModel.Tag)) {
             await App.NavigationService.PopLastModal();
         } else
             throw new ArgumentException("Invalid Tag (Movement location proc)");

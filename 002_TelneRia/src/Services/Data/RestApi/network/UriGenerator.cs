@@ -421,9 +421,7 @@ namespace Telneria.Services.Data.RestApi.network
 
         public static string GetLocationUrl(string guid)
         {
-            // Writes the path literally instead of using the LOCATION template. The result is the
-            // same while API_VERSION stays "v7".
-            return URL_BASE + string.Format("v7/locations/{0}", guid) + "?";
+            return URL_BASE + string.Format(LOCATION, guid) + "?";
         }
 
         public static string GetDeviceConfiguration(string deviceGuid)
@@ -618,7 +616,7 @@ namespace Telneria.Services.Data.RestApi.network
         /// </summary>
         public static string GetEquipmentModels(bool param)
         {
-            return URL_BASE + "v7/equipment/models?" + Params.ParamWithCustomInfo + '=' + param + '&';
+            return URL_BASE + API_VERSION + "/equipment/models?" + Params.ParamWithCustomInfo + '=' + param + '&';
         }
 
         /// <summary>
