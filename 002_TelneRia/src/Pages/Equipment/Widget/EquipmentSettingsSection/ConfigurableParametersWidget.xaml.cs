@@ -50,16 +50,15 @@ namespace Telneria.Pages.Equipment.Widget.EquipmentSettingsSection {
                 return false;
             }
 
-            _model.HasSetPoint = Telneria.Helpers.FunctionalExtensions.FoldLeft(result, (b, e) => e.Guid == ConfigurableParametersViewModel.SetPointGuid || b, false);
+            var setPointSection = System.Linq.Enumerable.FirstOrDefault(result, e => e.Guid == ConfigurableParametersViewModel.SetPointGuid);
+            _model.HasSetPoint = setPointSection != null;
 
             Device.BeginInvokeOnMainThread(() =>
             {
                 SetPointWidget.IsVisible = _model.HasSetPoint;
             });
 
-            var setPointSection = System.Linq.Enumerable.FirstOrDefault(result, e => e.Guid == ConfigurableParametersViewModel.SetPointGuid);
-
-            if (_model.HasSetPoint && setPointSection != null)
+            if (setPointSection != null)
             {
                 SetPointWidget.LoadSection(setPointSection);
             }
