@@ -387,7 +387,7 @@ namespace Telneria.Services.FirmwareUpdate
             }
         }
 
-        private async Task NotifyInstallation(JsonPatch jsonPatch, bool notifyFirmwareVersion = true)
+        private async Task NotifyInstallation(JsonPatch jsonPatch, bool notifyFirmwareVersion = true, State sent = State.SUCCESS)
         {
             if (notifyFirmwareVersion)
             {
@@ -407,7 +407,7 @@ namespace Telneria.Services.FirmwareUpdate
                     jsonPatch
                 );
             if (r.Response != null)
-                SetState(State.SUCCESS);
+                SetState(sent);
             else
                 SetState(State.ERROR_NOTIFICATION);
         }
@@ -422,14 +422,8 @@ namespace Telneria.Services.FirmwareUpdate
                     "KO"
                 )
             );
-            SetState(State.UPLOAD_NOTIFICATION);
-            var r = await ApiRepository.PatchDeviceData(
-                    device.guid,
-                    DateUtils.ToSendIso8601Zoned(DateTime.Now),
-                    jp
-                );
             retryTimesAvailable = 0;
-            SetState(r.Response != null ? State.ERROR_CHECK_INSTALLATION : State.ERROR_NOTIFICATION);
+            await NotifyInstallation(jp, false, State.ERROR_CHECK_INSTALLATION);
         }
 
         private async Task NotifyInstallationOK(bool notifyFirmwareVersion = true)
