@@ -92,6 +92,10 @@ namespace Telneria.Tests
             Feed(message, Answer(MessageCode.READ_SLAVES_ANS, 0, new byte[] { 1, 3, 12 }, message.QueryId + 1));
             var e = Assert.Throws<CorruptedMessageException>(() => message.ParseMessage());
             Assert.Contains("Wrong id", e.Message);
+
+            // A start cut short by a new one: the frame that begins there is still found.
+            Feed(message, BoardId[..2].Concat(Answer(MessageCode.READ_SLAVES_ANS, 0, new byte[] { 1, 3, 12 }, message.QueryId)).ToArray());
+            Assert.NotNull(message.ParseMessage());
         }
 
         [Fact]

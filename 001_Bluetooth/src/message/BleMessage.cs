@@ -328,8 +328,9 @@ namespace Bluetooth.message
                         // clear buffer with old BoardID so as Restart does
                         ClearAnswer();
 
-                        // Have the new start byte and eventual following bytes treated by Restart
+                        // Have the bytes after the old start, then the new byte, treated as a new beginning
                         id.ForEach(b => WriteAnswer(b));
+                        WriteAnswer(data);
                     }
 
                     break;
