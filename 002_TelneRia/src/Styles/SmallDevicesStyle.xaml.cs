@@ -15,7 +15,7 @@ namespace Telneria.Styles
         /// <summary>
         /// Built once when this type initializes; every caller shares this instance.
         /// </summary>
-        public static GeneralDevicesStyle SharedInstance { get; } = new GeneralDevicesStyle();
+        public static SmallDevicesStyle SharedInstance { get; } = new SmallDevicesStyle();
 
     }
 }
