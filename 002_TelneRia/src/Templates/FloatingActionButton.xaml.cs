@@ -95,6 +95,7 @@ namespace Telneria.Templates
             this.IsLoading = false;
 
             InitializeComponent();
+            FloatingActionButtonGrid.Children.Add(child);
         }
 
         /// <summary>
