@@ -147,14 +147,13 @@ namespace Telneria.ViewModels.AssociationProcess
         {
             CommonHelper.ManageDoubleClick(async () =>
             {
-                this.IsAllRefreshing = true;
-                this.IsNewItemListAdd = true;
-                // Returning here leaves IsAllRefreshing and IsNewItemListAdd set to true.
                 if (e.SelectedItem == null || !this.IsClickEnabled)
                 {
                     return;
                 }
 
+                this.IsAllRefreshing = true;
+                this.IsNewItemListAdd = true;
                 this.IsClickEnabled = false;
                 Location selectedLocation = (Location)e.SelectedItem;
 
