@@ -483,9 +483,11 @@ namespace Telneria.Services.FirmwareUpdate
             }
             catch (Exception e)
             {
-                // Failures here only cancel and clear state, without a new state, so subscribers
-                // get no error from this path.
                 ClearLeaks();
+                // A cancel comes from this update's own restart; any other failure of the search
+                // is told to subscribers as a connection error.
+                if (!(e is OperationCanceledException))
+                    SetState(State.ERROR_CONNECTION);
             }
             
         }
